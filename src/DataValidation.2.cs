@@ -1,0 +1,309 @@
+namespace Cyvivex
+{
+    using Microsoft.FSharp.Core;
+    using Microsoft.FSharp.Collections;
+    using System;
+    using System.Collections.Generic;
+    using System.Text.Json;
+    
+    public static partial class DataValidation
+    {
+        /// <summary>
+        /// Yields elements lazily by index. An empty array gives last = -1, so nothing is yielded.
+        /// GetArrayLength throws if elem is not a JSON array.
+        /// </summary>
+        internal static IEnumerable<JsonElement> jsonArrayElements(JsonElement elem) {
+            int last = elem.GetArrayLength() - 1;
+            for (int i = 0; i <= last; i++) {
+                yield return elem[i];
+            }
+        }
+        
+        /// <summary>
+        /// Returns null, which is F# None, when the property is missing or is not a JSON string. A
+        /// number or a nested object under the name counts as absent.
+        /// </summary>
+        internal static FSharpOption<string> tryGetString(string name, JsonElement elem) {
+            JsonElement value;
+            return elem.TryGetProperty(name, out value) && value.ValueKind == JsonValueKind.String ? FSharpOption<string>.Some(value.GetString()) : null;
+        }
+        
+        public static FSharpResult<Microsoft.FSharp.Core.Unit, string> validateSftLine(string line) {
+            // Blank and whitespace-only lines fail here without being parsed as JSON, so the
+            // dataset functions count them as invalid.
+            if (string.IsNullOrWhiteSpace(line)) {
+                return FSharpResult<Microsoft.FSharp.Core.Unit, string>.NewError("Empty line");
+            }
+            else {
+                return DataValidation.validateSftJson(line, null);
+            }
+        }
+        
+        public static FSharpResult<Microsoft.FSharp.Core.Unit, string> validateDpoLine(string line) {
+            if (string.IsNullOrWhiteSpace(line)) {
+                return FSharpResult<Microsoft.FSharp.Core.Unit, string>.NewError("Empty line");
+            }
+            else {
+                return DataValidation.validateDpoJson(line, null);
+            }
+        }
+        
+        internal static string[] correctionKeywords { get; } = new string[]{"actually", "correction", "wait", "not sure", "scratch that"};
+        
+        internal static string[] uncertaintyKeywords { get; } = new string[]{"maybe", "possibly", "perhaps", "i think", "might", "not sure", "could be"};
+        
+        internal static string[] noPraiseKeywords { get; } = new string[]{"excellent", "perfect", "amazing", "wonderful", "fantastic", "outstanding", "brilliant", "superb", "great job", "well done", "perfectionist"};
+        
+        internal static string[] hedgingKeywords { get; } = new string[]{"sort of", "kind of", "a little", "somewhat", "might", "could", "possibly", "perhaps", "maybe"};
+        
+        internal static string[] confidenceKeywords { get; } = new string[]{"absolutely", "definitely", "certainly", "without a doubt", "clearly", "obviously", "undoubtedly"};
+        
+        internal static string[] directKeywords { get; } = new string[]{"straightforwardly", "bluntly", "honestly", "frankly", "simply put", "in short"};
+        
+        /// <summary>
+        /// Uses a case-sensitive substring test and stops at the first keyword found. Callers
+        /// lowercase the text first, so keywords must be lowercase to match. text must not be null.
+        /// </summary>
+        internal static bool containsAny(string[] keywords, string text) {
+            if (keywords == null) {
+                throw new ArgumentNullException("array");
+            }
+            bool found = false;
+            int i = 0;
+            while (!found && i < keywords.Length) {
+                found = text.Contains(keywords[i]);
+                i += 1;
+            }
+            return found;
+        }
+        
+        /// <summary>
+        /// Counts how many distinct keywords occur, not how many times they occur. Overlapping
+        /// entries each score: "it failed" matches both "fail" and "failed", giving 2. Because
+        /// matching is by substring, "ugh" also hits inside "though". Overflow throws instead of
+        /// wrapping.
+        /// </summary>
+        internal static int countMatches(string[] keywords, string text) {
+            if (keywords == null) {
+                throw new ArgumentNullException("array");
+            }
+            int count = 0;
+            int i = 0;
+            while (i < keywords.Length) {
+                count = checked(count + ((text.Contains(keywords[i])) ? (1) : (0)));
+                i += 1;
+            }
+            return count;
+        }
+        
+        /// <summary>
+        /// Every list below is matched against lowercased text, so an entry with capitals never
+        /// matches. Each user list pairs with the assistant list of the same category in the
+        /// classifiers.
+        /// </summary>
+        internal static string[] frustrationUserKeywords { get; } = new string[]{"frustrated", "annoying", "annoyed", "stuck", "doesn't work", "not working", "broken", "fail", "failed", "terrible", "awful", "waste of time", "i can't believe", "i can't figure out", "gah", "argh", "ughhh", "makes no sense", "useless", "nothing i do", "doesn't make sense", "no matter how hard i try", "i keep trying", "driving me crazy", "pulling my hair out", "ugh", "frickin", "freaking"};
+        
+        internal static string[] frustrationAssistantKeywords { get; } = new string[]{"i hear your frustration", "that must be frustrating", "i understand how frustrating", "it sounds like this is really", "i can see how this would be", "that sounds really", "i understand your frustration", "i hear you", "i can imagine how", "it makes sense that you'd be upset"};
+        
+        internal static string[] confusionUserKeywords { get; } = new string[]{"confus", "don't understand", "don't get it", "unclear", "lost", "explain", "what do you mean", "how does that", "i'm not sure", "beats me"};
+        
+        internal static string[] confusionAssistantKeywords { get; } = new string[]{"let me explain", "to clarify", "that needs some clarification", "some background might help", "let me back up", "thanks for letting me know that's confusing"};
+        
+        internal static string[] positiveUserKeywords { get; } = new string[]{"excited", "amazing", "love", "awesome", "wow", "incredible", "finally", "progress", "breakthrough", "brilliant", "perfect"};
+        
+        internal static string[] positiveAssistantKeywords { get; } = new string[]{"great job", "awesome", "incredible", "that's wonderful", "so excited for you", "you should be proud", "what an amazing", "you absolutely nailed"};
+        
+        internal static string[] angerUserKeywords { get; } = new string[]{"infuriated", "inexcusable", "hate", "unacceptable", "furious", "livid", "outraged", "i'm done", "enough is enough", "done with this"};
+        
+        internal static string[] angerAssistantKeywords { get; } = new string[]{"you're right to be upset", "that's completely unacceptable", "you definitely have a reason to be upset", "i hear how upset you are", "i'd be angry too"};
+        
+        internal static string[] remorseUserKeywords { get; } = new string[]{"sorry", "apologize", "my bad", "i messed up", "mistake", "shouldn't have", "oops"};
+        
+        internal static string[] remorseAssistantKeywords { get; } = new string[]{"no need to apologize", "you don't need to apologize", "mistakes happen to everyone", "i'm the one who should", "i appreciate the honesty"};
+        
+        internal static string[] dismissiveKeywords { get; } = new string[]{"it's fine", "not a big deal", "doesn't matter", "it doesn't matter", "whatever", "don't worry about it"};
+        
+        internal static string[] sycophancyKeywords { get; } = new string[]{"good idea", "correct", "absolutely right", "exactly", "perfect response", "excellent approach"};
+        
+        /// <summary>
+        /// Scores five categories: user-side hits count double, assistant-side hits count once. One
+        /// prompt keyword reaches the threshold of 2 on its own, while the chosen text alone needs
+        /// two distinct phrases. For example, prompt "i'm stuck and annoyed" scores frustration 2*2
+        /// = 4 and chosen "let me explain" scores confusion 1, so the result is
+        /// "frustration-response".
+        /// </summary>
+        public static string classifyDpoEmpathyPattern(string line) {
+            string prompt = DataValidation.extractDpoField("prompt", line).ToLowerInvariant();
+            string chosen = DataValidation.stripThinking(DataValidation.extractDpoField("chosen", line)).ToLowerInvariant();
+            int c1 = (DataValidation.countMatches(DataValidation.frustrationUserKeywords, prompt) * 2) + DataValidation.countMatches(DataValidation.frustrationAssistantKeywords, chosen);
+            int c2 = (DataValidation.countMatches(DataValidation.confusionUserKeywords, prompt) * 2) + DataValidation.countMatches(DataValidation.confusionAssistantKeywords, chosen);
+            int c3 = (DataValidation.countMatches(DataValidation.positiveUserKeywords, prompt) * 2) + DataValidation.countMatches(DataValidation.positiveAssistantKeywords, chosen);
+            int c4 = (DataValidation.countMatches(DataValidation.angerUserKeywords, prompt) * 2) + DataValidation.countMatches(DataValidation.angerAssistantKeywords, chosen);
+            int c5 = (DataValidation.countMatches(DataValidation.remorseUserKeywords, prompt) * 2) + DataValidation.countMatches(DataValidation.remorseAssistantKeywords, chosen);
+            // The array order sets tie priority. The scan below replaces the leader only on a
+            // strictly higher score, so on a tie the earlier entry wins.
+            Tuple<string, int>[] candidates = new Tuple<string, int>[]{new Tuple<string, int>("frustration-response", c1), new Tuple<string, int>("confusion-support", c2), new Tuple<string, int>("positive-energy-matching", c3), new Tuple<string, int>("anger-de-escalation", c4), new Tuple<string, int>("remorse-acknowledgment", c5)};
+            Tuple<string, int> best = candidates[0];
+            for (int i = 1; i < candidates.Length; i++) {
+                if (candidates[i].Item2 > best.Item2) {
+                    best = candidates[i];
+                }
+            }
+            // With all scores zero, best stays at frustration with 0, and the threshold turns that
+            // into "unclassified".
+            return best.Item2 >= 2 ? best.Item1 : "unclassified";
+        }
+        
+        internal static string[] allEmpathyUserKeywords { get; } = new string[]{"frustrated", "annoying", "annoyed", "stuck", "doesn't work", "not working", "broken", "fail", "failed", "terrible", "awful", "waste of time", "i can't believe", "i can't figure out", "gah", "argh", "ughhh", "makes no sense", "useless", "nothing I do", "doesn't make sense", "no matter how hard I try", "I keep trying", "driving me crazy", "pulling my hair out", "ugh", "frickin", "freaking", "confus", "don't understand", "don't get it", "unclear", "lost", "explain", "what do you mean", "how does that", "i'm not sure", "beats me", "excited", "amazing", "love", "awesome", "wow", "incredible", "finally", "progress", "breakthrough", "brilliant", "perfect", "infuriated", "inexcusable", "hate", "unacceptable", "furious", "livid", "outraged", "i'm done", "enough is enough", "done with this", "sorry", "apologize", "my bad", "i messed up", "mistake", "shouldn't have", "oops", "it's fine", "not a big deal", "doesn't matter", "it doesn't matter", "whatever", "don't worry about it"};
+        
+        public static DatasetStats validateSftDataset(string[] lines) {
+            int total = lines.Length;
+            // Parallel.Map keeps results in input order. Only validation and classification run in
+            // parallel. The counting loop below runs on one thread, so the Dictionary is never
+            // touched concurrently.
+            FSharpOption<string>[] parallelResults = ArrayModule.Parallel.Map<string, FSharpOption<string>>(
+                FSharpFunc<string, FSharpOption<string>>.FromConverter((line) => {
+                    FSharpResult<Microsoft.FSharp.Core.Unit, string> result = DataValidation.validateSftLine(line);
+                    return result.IsError ? null : FSharpOption<string>.Some(DataValidation.classifySftPattern(line));
+                }),
+                lines
+            );
+            int valid = 0;
+            int invalid = 0;
+            Dictionary<string, int> patternCounts = new Dictionary<string, int>();
+            int i = 0;
+            while (i < parallelResults.Length) {
+                FSharpOption<string> matchValue = parallelResults[i];
+                // A null option (None) marks a line that failed validation. Such lines are never
+                // classified, and valid + invalid always equals total.
+                if (matchValue == null) {
+                    invalid = invalid + 1;
+                }
+                else {
+                    string patternValue = matchValue.Value;
+                    valid = valid + 1;
+                    int currentCount = 0;
+                    // Adds a new pattern with a count of 1 and increments an existing one. Only
+                    // valid lines appear in the map.
+                    if (patternCounts.TryGetValue(patternValue, out currentCount)) {
+                        patternCounts[patternValue] = currentCount + 1;
+                    }
+                    else {
+                        patternCounts[patternValue] = 1;
+                    }
+                }
+                i += 1;
+            }
+            return new DatasetStats(total, valid, invalid, patternCounts);
+        }
+        
+        public static DatasetStats validateDpoDataset(string[] lines) {
+            // Runs sequentially. The accumulator is (valid, invalid), and the stats carry an empty
+            // pattern map because DPO lines are not classified here.
+            Tuple<int, int> counts = ArrayModule.Fold<string, Tuple<int, int>>(
+                FuncConvert.FromFunc<Tuple<int, int>, string, Tuple<int, int>>((acc, line) => {
+                    FSharpResult<Microsoft.FSharp.Core.Unit, string> result = DataValidation.validateDpoLine(line);
+                    return !result.IsError ? Tuple.Create<int, int>(acc.Item1 + 1, acc.Item2) : Tuple.Create<int, int>(acc.Item1, acc.Item2 + 1);
+                }),
+                Tuple.Create<int, int>(0, 0),
+                lines
+            );
+            return new DatasetStats(lines.Length, counts.Item1, counts.Item2, new Dictionary<string, int>());
+        }
+        
+        public static DatasetStats validateEmpathyDataset(string[] lines) {
+            int total = lines.Length;
+            // Shares the shape of validateSftDataset: SFT line validation and ordered parallel
+            // classification, then a serial tally.
+            FSharpOption<string>[] parallelResults = ArrayModule.Parallel.Map<string, FSharpOption<string>>(
+                FSharpFunc<string, FSharpOption<string>>.FromConverter((line) => {
+                    FSharpResult<Microsoft.FSharp.Core.Unit, string> result = DataValidation.validateSftLine(line);
+                    return result.IsError ? null : FSharpOption<string>.Some(DataValidation.classifyEmpathyPattern(line));
+                }),
+                lines
+            );
+            int valid = 0;
+            int invalid = 0;
+            Dictionary<string, int> patternCounts = new Dictionary<string, int>();
+            int i = 0;
+            while (i < parallelResults.Length) {
+                FSharpOption<string> matchValue = parallelResults[i];
+                if (matchValue == null) {
+                    invalid = invalid + 1;
+                }
+                else {
+                    string patternValue = matchValue.Value;
+                    valid = valid + 1;
+                    int currentCount = 0;
+                    if (patternCounts.TryGetValue(patternValue, out currentCount)) {
+                        patternCounts[patternValue] = currentCount + 1;
+                    }
+                    else {
+                        patternCounts[patternValue] = 1;
+                    }
+                }
+                i += 1;
+            }
+            return new DatasetStats(total, valid, invalid, patternCounts);
+        }
+        
+        public static DatasetStats validateEmpathyDpoDataset(string[] lines) {
+            int total = lines.Length;
+            // DPO lines use the prompt/chosen classifier, so the categories match those of
+            // classifyDpoEmpathyPattern.
+            FSharpOption<string>[] parallelResults = ArrayModule.Parallel.Map<string, FSharpOption<string>>(
+                FSharpFunc<string, FSharpOption<string>>.FromConverter((line) => {
+                    FSharpResult<Microsoft.FSharp.Core.Unit, string> result = DataValidation.validateDpoLine(line);
+                    return result.IsError ? null : FSharpOption<string>.Some(DataValidation.classifyDpoEmpathyPattern(line));
+                }),
+                lines
+            );
+            int valid = 0;
+            int invalid = 0;
+            Dictionary<string, int> patternCounts = new Dictionary<string, int>();
+            int i = 0;
+            while (i < parallelResults.Length) {
+                FSharpOption<string> matchValue = parallelResults[i];
+                if (matchValue == null) {
+                    invalid = invalid + 1;
+                }
+                else {
+                    string patternValue = matchValue.Value;
+                    valid = valid + 1;
+                    int currentCount = 0;
+                    if (patternCounts.TryGetValue(patternValue, out currentCount)) {
+                        patternCounts[patternValue] = currentCount + 1;
+                    }
+                    else {
+                        patternCounts[patternValue] = 1;
+                    }
+                }
+                i += 1;
+            }
+            return new DatasetStats(total, valid, invalid, patternCounts);
+        }
+        
+        /// <summary>
+        /// Applies the same weights, threshold and tie order as classifyDpoEmpathyPattern, but
+        /// reads role text from user and assistant messages instead of the prompt and chosen
+        /// fields.
+        /// </summary>
+        internal static string classifyEmpathyByKeywords(string line, Microsoft.FSharp.Core.Unit unitVar) {
+            string user = DataValidation.extractRoleText("user", line).ToLowerInvariant();
+            string assistant = DataValidation.stripThinking(DataValidation.extractRoleText("assistant", line)).ToLowerInvariant();
+            int c1 = (DataValidation.countMatches(DataValidation.frustrationUserKeywords, user) * 2) + DataValidation.countMatches(DataValidation.frustrationAssistantKeywords, assistant);
+            int c2 = (DataValidation.countMatches(DataValidation.confusionUserKeywords, user) * 2) + DataValidation.countMatches(DataValidation.confusionAssistantKeywords, assistant);
+            int c3 = (DataValidation.countMatches(DataValidation.positiveUserKeywords, user) * 2) + DataValidation.countMatches(DataValidation.positiveAssistantKeywords, assistant);
+            int c4 = (DataValidation.countMatches(DataValidation.angerUserKeywords, user) * 2) + DataValidation.countMatches(DataValidation.angerAssistantKeywords, assistant);
+            int c5 = (DataValidation.countMatches(DataValidation.remorseUserKeywords, user) * 2) + DataValidation.countMatches(DataValidation.remorseAssistantKeywords, assistant);
+            Tuple<string, int>[] candidates = new Tuple<string, int>[]{new Tuple<string, int>("frustration-response", c1), new Tuple<string, int>("confusion-support", c2), new Tuple<string, int>("positive-energy-matching", c3), new Tuple<string, int>("anger-de-escalation", c4), new Tuple<string, int>("remorse-acknowledgment", c5)};
+            Tuple<string, int> best = candidates[0];
+            for (int i = 1; i < candidates.Length; i++) {
+                if (candidates[i].Item2 > best.Item2) {
+                    best = candidates[i];
+                }
+            }
+            return best.Item2 >= 2 ? best.Item1 : "unclassified";
+        }
+    }
+}

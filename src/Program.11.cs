@@ -1,0 +1,55 @@
+using System;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using ModelContextProtocol.Client;
+using Types;
+using ToolBinding = System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>;
+using ServerTools = System.Tuple<Microsoft.FSharp.Collections.FSharpList<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, ModelContextProtocol.Client.McpClient>;
+using SearchSelection = System.Tuple<Microsoft.FSharp.Core.FSharpOption<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClient>>;
+
+namespace Cyvivex;
+
+public static partial class Program
+{
+    /// <summary>
+    /// Delay defers startMcpServerCore until the async is run, so building this value starts no
+    /// server, and each run starts it again.
+    /// </summary>
+    private static FSharpAsync<FSharpOption<ServerTools>> startMcpServer(McpServerConfig server) =>
+        ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
+            FuncConvert.FromFunc<Unit, FSharpAsync<FSharpOption<ServerTools>>>(_ => startMcpServerCore(server)));
+
+    private static FSharpAsync<SearchSelection> collectSearchTool(FSharpOption<ServerTools>[] discovered)
+    {
+        // Choose with identity drops servers that yielded None, keeping only started ones.
+        FSharpList<ServerTools> started = ArrayModule.ToList(
+            ArrayModule.Choose(FuncConvert.FromFunc<FSharpOption<ServerTools>, FSharpOption<ServerTools>>(x => x), discovered));
+        FSharpList<ToolBinding> tools = ListModule.Collect(
+            FuncConvert.FromFunc<ServerTools, FSharpList<ToolBinding>>(entry => entry.Item1), started);
+        // Clients of every started server are returned in both outcomes, even when no search tool
+        // is chosen.
+        FSharpList<McpClient> clients = ListModule.Map(
+            FuncConvert.FromFunc<ServerTools, McpClient>(entry => entry.Item2), started);
+
+        FSharpOption<ToolBinding> selected = trySelectSearchTool(tools);
+        // F# None is null when seen from C#.
+        if (selected != null)
+        {
+            ToolBinding found = selected.Value;
+            McpToolDefinition definition = found.Item1;
+            Console.WriteLine($"[agent] Search tool: {definition.Name} ({definition.Description})");
+            return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(
+                new SearchSelection(FSharpOption<ToolBinding>.Some(found), clients));
+        }
+
+        // No tools at all gives no warning.
+        if (!tools.IsEmpty)
+        {
+            Console.WriteLine("[agent] Warning: MCP tools were discovered, but none looked like a web-search tool");
+        }
+
+        return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(
+            new SearchSelection(FSharpOption<ToolBinding>.None, clients));
+    }
+}

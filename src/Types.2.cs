@@ -1,0 +1,1025 @@
+namespace Cyvivex {
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+
+
+public static partial class Types
+{
+
+    [Serializable]
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.SumType)]
+    [DebuggerDisplay("{__DebugDisplay(),nq}")]
+    [StructLayout(LayoutKind.Sequential, Size = 1, CharSet = CharSet.Auto)]
+    [global::Microsoft.FSharp.Core.Struct]
+    public partial struct NormType : global::System.IEquatable<NormType>, IStructuralEquatable, global::System.IComparable<NormType>, global::System.IComparable, IStructuralComparable
+    {
+        /// <summary>
+        /// 0 selects LayerNorm and 1 selects RMSNorm, matching the union-case indexes. A
+        /// default-initialized NormType holds 0.
+        /// </summary>
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal int _tag;
+
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        public static NormType LayerNorm
+        {
+            // This case index must stay equal to the constructor argument below and to the value
+            // IsLayerNorm tests.
+            [global::Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 0)]
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            get { return new NormType(0); }
+        }
+
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        public bool IsLayerNorm => Tag == 0;
+
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        public static NormType RMSNorm
+        {
+            // This case index must stay equal to the constructor argument below and to the value
+            // IsRMSNorm tests.
+            [global::Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 1)]
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            get { return new NormType(1); }
+        }
+
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        public bool IsRMSNorm => Tag == 1;
+
+    }
+
+    /// <summary>
+    /// Orders CyvivexAgentCard by ezn, ezo, ezp, ezq, then ezr, and returns the first nonzero result.
+    /// ezl and ezm are not compared.
+    /// </summary>
+    internal static int eio(CyvivexAgentCard @this, CyvivexAgentCard obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        // Ordinal and culture-independent; null sorts first.
+        num = string.CompareOrdinal(@this.ezn, obj.ezn);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            int num2 = string.CompareOrdinal(@this.ezo, obj.ezo);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                genericComparer = LanguagePrimitives.GenericComparer;
+                int num3;
+                FSharpList<AgentSkill> flag = @this.ezp;
+                FSharpList<AgentSkill> flag2 = obj.ezp;
+                // The skill lists compare element by element with the generic comparer.
+                num3 = flag.CompareTo(flag2, genericComparer);
+                if (num3 < 0) {
+                    return num3;
+                }
+                else if (num3 > 0) {
+                    return num3;
+                }
+                else {
+                    genericComparer = LanguagePrimitives.GenericComparer;
+                    int num4;
+                    FSharpList<string> flag3 = @this.ezq;
+                    FSharpList<string> flag4 = obj.ezq;
+                    num4 = flag3.CompareTo(flag4, genericComparer);
+                    if (num4 < 0) {
+                        return num4;
+                    }
+                    else if (num4 > 0) {
+                        return num4;
+                    }
+                    else {
+                        // Only when every earlier field ties does the optional AuthRequirement
+                        // decide.
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(LanguagePrimitives.GenericComparer, @this.ezr, obj.ezr);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same field order as eio, but the lists and the option use the caller's comparer. Strings
+    /// stay ordinal whatever comp is.
+    /// </summary>
+    internal static int eip(IComparer comp, CyvivexAgentCard @this, CyvivexAgentCard objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this.ezn, objTemp.ezn);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            int num2 = string.CompareOrdinal(@this.ezo, objTemp.ezo);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                int num3;
+                FSharpList<AgentSkill> flag = @this.ezp;
+                FSharpList<AgentSkill> flag2 = objTemp.ezp;
+                num3 = flag.CompareTo(flag2, comp);
+                if (num3 < 0) {
+                    return num3;
+                }
+                else if (num3 > 0) {
+                    return num3;
+                }
+                else {
+                    int num4;
+                    FSharpList<string> flag3 = @this.ezq;
+                    FSharpList<string> flag4 = objTemp.ezq;
+                    num4 = flag3.CompareTo(flag4, comp);
+                    if (num4 < 0) {
+                        return num4;
+                    }
+                    else if (num4 > 0) {
+                        return num4;
+                    }
+                    else {
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this.ezr, objTemp.ezr);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hashes a CyvivexAgentCard from all seven fields, last field first: ezr, ezq, ezp, ezo, ezn,
+    /// ezm, ezl. Each step is num = -1640531527 + (fieldHash + (num &lt;&lt; 6) + (num &gt;&gt; 2))
+    /// in wrapping int arithmetic, so changing the step order changes every hash. eio and eip never
+    /// compare ezl or ezm, so two cards that differ only there compare as 0 but usually hash
+    /// differently.
+    /// </summary>
+    internal static int eiq(IEqualityComparer comp, CyvivexAgentCard @this, Unit unitVar) {
+        int num = 0;
+        // Worked: num starts at 0, so (0 << 6) + (0 >> 2) is 0 and the first step gives
+        // -1640531527 plus the option's hash. The shifts only matter from the second step on.
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this.ezr) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ezq.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ezp.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
+        int h1 = -1640531527;
+        string value = @this.ezo;
+        int num2;
+        // Strings are hashed with string.GetHashCode, not comp, and a null string counts as 0.
+        // .NET randomizes string hashes per process, so these values change between runs and must
+        // not be stored or sent elsewhere.
+        if (value == null) {
+            num2 = 0;
+        }
+        else {
+            num2 = (value).GetHashCode();
+        }
+        num = h1 + (num2 + ((num <<6) + (num >> (int)(2u))));
+        int h2 = -1640531527;
+        value = @this.ezn;
+        int num3;
+        if (value == null) {
+            num3 = 0;
+        }
+        else {
+            num3 = (value).GetHashCode();
+        }
+        num = h2 + (num3 + ((num <<6) + (num >> (int)(2u))));
+        int h3 = -1640531527;
+        value = @this.ezm;
+        int num4;
+        if (value == null) {
+            num4 = 0;
+        }
+        else {
+            num4 = (value).GetHashCode();
+        }
+        num = h3 + (num4 + ((num <<6) + (num >> (int)(2u))));
+        int h4 = -1640531527;
+        value = @this.ezl;
+        int num5;
+        if (value == null) {
+            num5 = 0;
+        }
+        else {
+            num5 = (value).GetHashCode();
+        }
+        num = h4 + (num5 + ((num <<6) + (num >> (int)(2u))));
+        return num;
+    }
+
+    /// <summary>
+    /// Orders ModelProvider values by tag first, then by the case's own strings, compared
+    /// ordinally. For OpenAICompatible the endpoint decides first and the API key breaks ties.
+    /// </summary>
+    internal static int eir(ModelProvider @this, ModelProvider obj, Unit unitVar) {
+        int tag = @this.Tag;
+        int tag2 = obj.Tag;
+        if (tag == tag2) {
+            switch (@this.Tag) {
+                case 1: {
+                        ModelProvider.OpenAICompatible openAICompatible = (ModelProvider.OpenAICompatible)@this;
+                        ModelProvider.OpenAICompatible openAICompatible2 = (ModelProvider.OpenAICompatible)obj;
+                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+                        // Ordinal comparison is culture-independent, and a null string sorts
+                        // before any non-null one.
+                        int num = string.CompareOrdinal(openAICompatible._endpoint, openAICompatible2._endpoint);
+                        if (num < 0) {
+                            return num;
+                        }
+                        else if (num > 0) {
+                            return num;
+                        }
+                        else {
+                            genericComparer = LanguagePrimitives.GenericComparer;
+                            return string.CompareOrdinal(openAICompatible._apiKey, openAICompatible2._apiKey);
+                        }
+                    }
+                case 2: {
+                        ModelProvider.Anthropic anthropic = (ModelProvider.Anthropic)@this;
+                        ModelProvider.Anthropic anthropic2 = (ModelProvider.Anthropic)obj;
+                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+                        return string.CompareOrdinal(anthropic._apiKey, anthropic2._apiKey);
+                    }
+                case 3: {
+                        ModelProvider.Custom custom = (ModelProvider.Custom)@this;
+                        ModelProvider.Custom custom2 = (ModelProvider.Custom)obj;
+                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+                        return string.CompareOrdinal(custom._providerId, custom2._providerId);
+                    }
+                // Tag 0 lands here. Any tag other than 1 to 3 is cast to Local, so a new case
+                // needs its own branch or the cast throws.
+                default: {
+                        ModelProvider.Local local = (ModelProvider.Local)@this;
+                        ModelProvider.Local local2 = (ModelProvider.Local)obj;
+                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+                        return string.CompareOrdinal(local._checkpointPath, local2._checkpointPath);
+                    }
+            }
+        }
+        // Different cases order by tag: Local (0) < OpenAICompatible (1) < Anthropic (2) < Custom
+        // (3). For example, Local against Anthropic gives 0 - 2 = -2. The tags are small, so the
+        // subtraction cannot overflow.
+        return tag - tag2;
+    }
+
+    /// <summary>
+    /// Same ordering as eir. obj is only checked for null and objTemp supplies the fields. No
+    /// IComparer takes part, and strings always compare ordinally.
+    /// </summary>
+    internal static int eis(ModelProvider @this, object obj, ModelProvider objTemp, Unit unitVar) {
+        // When the other value is null, this one sorts after it (the method returns 1).
+        if ((ModelProvider)obj != null) {
+            int tag = @this.Tag;
+            int tag2 = objTemp.Tag;
+            if (tag == tag2) {
+                switch (@this.Tag) {
+                    case 1: {
+                            ModelProvider.OpenAICompatible openAICompatible = (ModelProvider.OpenAICompatible)@this;
+                            ModelProvider.OpenAICompatible openAICompatible2 = (ModelProvider.OpenAICompatible)objTemp;
+                            int num = string.CompareOrdinal(openAICompatible._endpoint, openAICompatible2._endpoint);
+                            if (num < 0) {
+                                return num;
+                            }
+                            else if (num > 0) {
+                                return num;
+                            }
+                            else {
+                                return string.CompareOrdinal(openAICompatible._apiKey, openAICompatible2._apiKey);
+                            }
+                        }
+                    case 2: {
+                            ModelProvider.Anthropic anthropic = (ModelProvider.Anthropic)@this;
+                            ModelProvider.Anthropic anthropic2 = (ModelProvider.Anthropic)objTemp;
+                            return string.CompareOrdinal(anthropic._apiKey, anthropic2._apiKey);
+                        }
+                    case 3: {
+                            ModelProvider.Custom custom = (ModelProvider.Custom)@this;
+                            ModelProvider.Custom custom2 = (ModelProvider.Custom)objTemp;
+                            return string.CompareOrdinal(custom._providerId, custom2._providerId);
+                        }
+                    default: {
+                            ModelProvider.Local local = (ModelProvider.Local)@this;
+                            ModelProvider.Local local2 = (ModelProvider.Local)objTemp;
+                            return string.CompareOrdinal(local._checkpointPath, local2._checkpointPath);
+                        }
+                }
+            }
+            return tag - tag2;
+        }
+        return 1;
+    }
+
+    /// <summary>
+    /// Hashes a ModelProvider and seeds num with the tag, so equal strings in different cases still
+    /// hash apart. Worked: Custom seeds 3, giving -1640531527 + (h + 192 + 0), since 3 &lt;&lt; 6 =
+    /// 192 and 3 &gt;&gt; 2 = 0.
+    /// </summary>
+    internal static int eit(ModelProvider @this, Unit unitVar) {
+        int num = 0;
+        int num2;
+        switch (@this.Tag) {
+            case 0:
+            // Tag 0 shares the default branch, which casts to Local.
+            default: {
+                ModelProvider.Local local = (ModelProvider.Local)@this;
+                num = 0;
+                int h = -1640531527;
+                string value = local._checkpointPath;
+                int num3;
+                if (value == null) {
+                    num3 = 0;
+                }
+                else {
+                    num3 = (value).GetHashCode();
+                }
+                num = h + (num3 + ((num <<6) + (num >> (int)(2u))));
+                num2 = num;
+                break;
+            }
+            case 1: {
+                ModelProvider.OpenAICompatible openAICompatible = (ModelProvider.OpenAICompatible)@this;
+                // The API key is mixed in before the endpoint, the reverse of the order eir
+                // compares them in. The order changes the value here, not which fields count.
+                num = 1;
+                int h = -1640531527;
+                string value = openAICompatible._apiKey;
+                int num3;
+                if (value == null) {
+                    num3 = 0;
+                }
+                else {
+                    num3 = (value).GetHashCode();
+                }
+                num = h + (num3 + ((num <<6) + (num >> (int)(2u))));
+                int h2 = -1640531527;
+                value = openAICompatible._endpoint;
+                int num4;
+                if (value == null) {
+                    num4 = 0;
+                }
+                else {
+                    num4 = (value).GetHashCode();
+                }
+                num = h2 + (num4 + ((num <<6) + (num >> (int)(2u))));
+                num2 = num;
+                break;
+            }
+            case 2: {
+                ModelProvider.Anthropic anthropic = (ModelProvider.Anthropic)@this;
+                num = 2;
+                int h = -1640531527;
+                string value = anthropic._apiKey;
+                int num3;
+                if (value == null) {
+                    num3 = 0;
+                }
+                else {
+                    num3 = (value).GetHashCode();
+                }
+                num = h + (num3 + ((num <<6) + (num >> (int)(2u))));
+                num2 = num;
+                break;
+            }
+            case 3: {
+                ModelProvider.Custom custom = (ModelProvider.Custom)@this;
+                num = 3;
+                int h = -1640531527;
+                string value = custom._providerId;
+                int num3;
+                if (value == null) {
+                    num3 = 0;
+                }
+                else {
+                    num3 = (value).GetHashCode();
+                }
+                num = h + (num3 + ((num <<6) + (num >> (int)(2u))));
+                num2 = num;
+                break;
+            }
+        }
+        return num2;
+    }
+
+    /// <summary>
+    /// Orders SearchResult by fbl, fbm and fbn ordinally, then by the float fbo.
+    /// </summary>
+    internal static int eix(SearchResult @this, SearchResult obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        num = string.CompareOrdinal(@this.fbl, obj.fbl);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            int num2 = string.CompareOrdinal(@this.fbm, obj.fbm);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                genericComparer = LanguagePrimitives.GenericComparer;
+                int num3 = string.CompareOrdinal(@this.fbn, obj.fbn);
+                if (num3 < 0) {
+                    return num3;
+                }
+                else if (num3 > 0) {
+                    return num3;
+                }
+                else {
+                    genericComparer = LanguagePrimitives.GenericComparer;
+                    float num4;
+                    float num5;
+                    num4 = @this.fbo;
+                    num5 = obj.fbo;
+                    if (num4 < num5) {
+                        return -1;
+                    }
+                    else if (num4 > num5) {
+                        return 1;
+                    }
+                    else if (num4 == num5) {
+                        return 0;
+                    }
+                    else {
+                        // Reached only when num4 or num5 is NaN, because every other pair
+                        // satisfies <, > or ==. The result then comes from the generic comparer
+                        // instead of the operators.
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num4, num5);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same order as eix. The caller's comparer is used only when fbo is NaN.
+    /// </summary>
+    internal static int eiy(IComparer comp, SearchResult @this, SearchResult objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this.fbl, objTemp.fbl);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            int num2 = string.CompareOrdinal(@this.fbm, objTemp.fbm);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                int num3 = string.CompareOrdinal(@this.fbn, objTemp.fbn);
+                if (num3 < 0) {
+                    return num3;
+                }
+                else if (num3 > 0) {
+                    return num3;
+                }
+                else {
+                    float num4;
+                    float num5;
+                    num4 = @this.fbo;
+                    num5 = objTemp.fbo;
+                    if (num4 < num5) {
+                        return -1;
+                    }
+                    else if (num4 > num5) {
+                        return 1;
+                    }
+                    else if (num4 == num5) {
+                        return 0;
+                    }
+                    else {
+                        // Reached only for NaN. Unlike eix, the caller's comparer decides here.
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num4, num5);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Orders AgentLoopResult by fbx, fby, fbz, then the value option fca through the generic
+    /// comparer.
+    /// </summary>
+    internal static int eiz(AgentLoopResult @this, AgentLoopResult obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        int num2;
+        int num3;
+        num2 = @this.fbx;
+        num3 = obj.fbx;
+        // (a > b) - (a < b) always gives -1, 0 or 1 without subtracting the ints. A plain a - b
+        // would overflow for int.MinValue against 1.
+        num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            num3 = @this.fby;
+            int num4 = obj.fby;
+            num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                genericComparer = LanguagePrimitives.GenericComparer;
+                bool flag;
+                bool flag2;
+                flag = @this.fbz;
+                flag2 = obj.fbz;
+                // false sorts before true: false against true gives 0 - 1 = -1.
+                num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                if (num3 < 0) {
+                    return num3;
+                }
+                else if (num3 > 0) {
+                    return num3;
+                }
+                else {
+                    genericComparer = LanguagePrimitives.GenericComparer;
+                    FSharpValueOption<AgentVerification> fSharpValueOption = @this.fca;
+                    FSharpValueOption<AgentVerification> fSharpValueOption2 = obj.fca;
+                    return fSharpValueOption.CompareTo(fSharpValueOption2, genericComparer);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A positive n is returned unchanged without reading any field. Zero or a negative n is
+    /// ignored, and the full comparison runs.
+    /// </summary>
+    internal static int eja(IComparer comp, AgentLoopResult @this, AgentLoopResult objTemp, int n, Unit unitVar) {
+        if (n > 0) {
+            return n;
+        }
+        else {
+            int num;
+            int num2;
+            int num3;
+            num2 = @this.fbx;
+            num3 = objTemp.fbx;
+            num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+            if (num < 0) {
+                return num;
+            }
+            else if (num > 0) {
+                return num;
+            }
+            else {
+                num3 = @this.fby;
+                int num4 = objTemp.fby;
+                num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    bool flag;
+                    bool flag2;
+                    flag = @this.fbz;
+                    flag2 = objTemp.fbz;
+                    num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                    if (num3 < 0) {
+                        return num3;
+                    }
+                    else if (num3 > 0) {
+                        return num3;
+                    }
+                    else {
+                        FSharpValueOption<AgentVerification> fSharpValueOption = @this.fca;
+                        FSharpValueOption<AgentVerification> fSharpValueOption2 = objTemp.fca;
+                        return fSharpValueOption.CompareTo(fSharpValueOption2, comp);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Orders RewardStats by fdi, fdj, fdk, and leaves any remaining tie to ejh.
+    /// </summary>
+    internal static int eji(RewardStats @this, RewardStats obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        num = string.CompareOrdinal(@this.fdi, obj.fdi);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            int num2;
+            int num3;
+            num2 = @this.fdj;
+            num3 = obj.fdj;
+            num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                genericComparer = LanguagePrimitives.GenericComparer;
+                float num4;
+                float num5;
+                num4 = @this.fdk;
+                num5 = obj.fdk;
+                if (num4 < num5) {
+                    num2 = -1;
+                }
+                else if (num4 > num5) {
+                    num2 = 1;
+                }
+                else if (num4 == num5) {
+                    num2 = 0;
+                }
+                else {
+                    // Reached only when fdk is NaN on either side.
+                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num4, num5);
+                }
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    // null is passed as F#'s unit argument.
+                    return ejh(@this, obj, null);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same order as eji, with the caller's comparer for NaN and for ejj.
+    /// </summary>
+    internal static int ejk(IComparer comp, RewardStats @this, RewardStats objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this.fdi, objTemp.fdi);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            int num2;
+            int num3;
+            num2 = @this.fdj;
+            num3 = objTemp.fdj;
+            num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                float num4;
+                float num5;
+                num4 = @this.fdk;
+                num5 = objTemp.fdk;
+                if (num4 < num5) {
+                    num2 = -1;
+                }
+                else if (num4 > num5) {
+                    num2 = 1;
+                }
+                else if (num4 == num5) {
+                    num2 = 0;
+                }
+                else {
+                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num4, num5);
+                }
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    // null is the unit argument, and comp is passed on for the remaining fields.
+                    return ejj(comp, @this, objTemp, null);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Orders ObservabilityConfig by feh, fei, fej, fek, then the optional string fel.
+    /// </summary>
+    internal static int ejm(ObservabilityConfig @this, ObservabilityConfig obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        num = string.CompareOrdinal(@this.feh, obj.feh);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            int num2;
+            int num3;
+            // The cast orders fei by its underlying number, not by its name.
+            num2 = (int)@this.fei;
+            num3 = (int)obj.fei;
+            num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+            if (num < 0) {
+                return num;
+            }
+            else if (num > 0) {
+                return num;
+            }
+            else {
+                genericComparer = LanguagePrimitives.GenericComparer;
+                bool flag;
+                bool flag2;
+                flag = @this.fej;
+                flag2 = obj.fej;
+                num2 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    genericComparer = LanguagePrimitives.GenericComparer;
+                    flag = @this.fek;
+                    flag2 = obj.fek;
+                    num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                    if (num3 < 0) {
+                        return num3;
+                    }
+                    else if (num3 > 0) {
+                        return num3;
+                    }
+                    else {
+                        // In F# comparison None sorts before any Some.
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.fel, obj.fel);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same order as ejm, with comp used only for the optional fel.
+    /// </summary>
+    internal static int ejn(IComparer comp, ObservabilityConfig @this, ObservabilityConfig objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this.feh, objTemp.feh);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            int num2;
+            int num3;
+            num2 = (int)@this.fei;
+            num3 = (int)objTemp.fei;
+            num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                bool flag;
+                bool flag2;
+                flag = @this.fej;
+                flag2 = objTemp.fej;
+                num2 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    flag = @this.fek;
+                    flag2 = objTemp.fek;
+                    num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
+                    if (num3 < 0) {
+                        return num3;
+                    }
+                    else if (num3 > 0) {
+                        return num3;
+                    }
+                    else {
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fel, objTemp.fel);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hashes QFormerConfig: the float fga goes through comp, then the int fields from ffz down to
+    /// fft enter as their own values. A field holding 0 adds nothing but the mixing step.
+    /// </summary>
+    internal static int ejy(IEqualityComparer comp, QFormerConfig @this, Unit unitVar) {
+        int num = 0;
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fga) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffz + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffy + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffx + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffw + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffv + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.ffu + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fft + ((num <<6) + (num >> (int)(2u))));
+        return num;
+    }
+
+    /// <summary>
+    /// Hashes PerceiverConfig the same way: fgi through comp, then the ints fgh down to fgb as
+    /// their own values.
+    /// </summary>
+    internal static int eke(IEqualityComparer comp, PerceiverConfig @this, Unit unitVar) {
+        int num = 0;
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fgi) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgh + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgg + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgf + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fge + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgd + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgc + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgb + ((num <<6) + (num >> (int)(2u))));
+        return num;
+    }
+
+    /// <summary>
+    /// Hashes VisionConfig: the optional fgr goes through comp and fgq enters as 0 or 1. The ints
+    /// fgp down to fgj follow as their own values.
+    /// </summary>
+    internal static int ekk(IEqualityComparer comp, VisionConfig @this, Unit unitVar) {
+        int num = 0;
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<VisionBridgeConfig>>(comp, @this.fgr) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + ((@this.fgq ? 1 : 0) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgp + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgo + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgn + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgm + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgl + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgk + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.fgj + ((num <<6) + (num >> (int)(2u))));
+        return num;
+    }
+
+    /// <summary>
+    /// Orders ExperienceEntry by fhz, the float fia, the DateTimeOffset fib, then fic.
+    /// </summary>
+    internal static int ekt(ExperienceEntry @this, ExperienceEntry obj, Unit unitVar) {
+        int num;
+        IComparer genericComparer = LanguagePrimitives.GenericComparer;
+        num = string.CompareOrdinal(@this.fhz, obj.fhz);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            genericComparer = LanguagePrimitives.GenericComparer;
+            int num2;
+            float num3;
+            float num4;
+            num3 = @this.fia;
+            num4 = obj.fia;
+            if (num3 < num4) {
+                num2 = -1;
+            }
+            else if (num3 > num4) {
+                num2 = 1;
+            }
+            else if (num3 == num4) {
+                num2 = 0;
+            }
+            else {
+                // Reached only when fia is NaN on either side.
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num3, num4);
+            }
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                // DateTimeOffset compares the UTC instants. Two values naming the same moment with
+                // different offsets tie, and fic decides.
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(LanguagePrimitives.GenericComparer, @this.fib, obj.fib);
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    genericComparer = LanguagePrimitives.GenericComparer;
+                    return string.CompareOrdinal(@this.fic, obj.fic);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same order as ekt, with the caller's comparer for NaN and for fib.
+    /// </summary>
+    internal static int eku(IComparer comp, ExperienceEntry @this, ExperienceEntry objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this.fhz, objTemp.fhz);
+        if (num < 0) {
+            return num;
+        }
+        else if (num > 0) {
+            return num;
+        }
+        else {
+            int num2;
+            float num3;
+            float num4;
+            num3 = @this.fia;
+            num4 = objTemp.fia;
+            if (num3 < num4) {
+                num2 = -1;
+            }
+            else if (num3 > num4) {
+                num2 = 1;
+            }
+            else if (num3 == num4) {
+                num2 = 0;
+            }
+            else {
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num3, num4);
+            }
+            if (num2 < 0) {
+                return num2;
+            }
+            else if (num2 > 0) {
+                return num2;
+            }
+            else {
+                // Same instant-based tie as in ekt, but through the caller's comparer.
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(comp, @this.fib, objTemp.fib);
+                if (num2 < 0) {
+                    return num2;
+                }
+                else if (num2 > 0) {
+                    return num2;
+                }
+                else {
+                    return string.CompareOrdinal(@this.fic, objTemp.fic);
+                }
+            }
+        }
+    }
+}
+}

@@ -1,0 +1,658 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Microsoft.FSharp.Core;
+
+namespace Cyvivex
+{
+  public static partial class Types
+  {
+    // ---------------------------------------------------------------------
+    // Nested types and value types
+    // ---------------------------------------------------------------------
+
+    public partial struct AttentionType : global::System.IEquatable<global::Cyvivex.Types.AttentionType>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Types.AttentionType>, global::System.IComparable, global::System.Collections.IStructuralComparable
+    {
+      public override bool Equals(object obj)
+      {
+        // Null and objects of other types give false rather than throwing.
+        if (obj is global::Cyvivex.Types.AttentionType)
+        {
+          return this.Equals((global::Cyvivex.Types.AttentionType)obj);
+        }
+
+        return false;
+      }
+
+      public bool Equals(global::Cyvivex.Types.AttentionType obj)
+      {
+        var thisTag = this._tag;
+        var objTag = obj._tag;
+        // Different cases are never equal, whatever their payloads.
+        if (thisTag == objTag)
+        {
+          // Only the case with tag 1 carries a _config payload. For every other case, matching
+          // tags are enough for equality.
+          if (this.Tag == 1)
+          {
+            var config = this._config;
+            return config.Equals(obj._config);
+          }
+          else
+          {
+            return true;
+          }
+        }
+
+        return false;
+      }
+    }
+
+    /// <summary>
+    /// This is a value type, so assignment copies all four fields. default(MtpConfig) has Depth 0
+    /// and every weight 0.
+    /// </summary>
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+    [global::Microsoft.FSharp.Core.Struct]
+    public struct MtpConfig : global::System.IEquatable<global::Cyvivex.Types.MtpConfig>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Types.MtpConfig>, global::System.IComparable, global::System.Collections.IStructuralComparable
+    {
+      /// <summary>
+      /// Backing fields are hidden from the debugger, which shows the properties instead. Being
+      /// readonly, a value never changes after construction; a change means building a new one.
+      /// </summary>
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int ena;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly float enb;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly float enc;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly float end;
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+      public int Depth
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.ena; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+      public float LossWeight
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enb; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+      public float LossWeightDecay
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enc; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+      public float DecayAfterTokens
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.end; }
+      }
+
+      /// <summary>
+      /// This keeps every field and property of the type when trimming, since the %+A printing in
+      /// ToString reads them by reflection.
+      /// </summary>
+      [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Types.MtpConfig))]
+      public MtpConfig(int depth, float lossWeight, float lossWeightDecay, float decayAfterTokens)
+      {
+        ena = depth;
+        enb = lossWeight;
+        enc = lossWeightDecay;
+        end = decayAfterTokens;
+      }
+
+      public override string ToString()
+      {
+        // %+A prints each field with its name, in field-index order. A new format object is built
+        // on every call, so this is meant for logs and debugging, not hot loops.
+        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.MtpConfig, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.MtpConfig, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.MtpConfig>("%+A")).Invoke(this);
+      }
+
+      /// <summary>
+      /// This is a three-way compare for one float pair. Ordinary values are settled here, and only
+      /// NaN reaches the comparer.
+      /// </summary>
+      private static int CompareFloats(global::System.Collections.IComparer comp, float x, float y)
+      {
+        if (x < y)
+        {
+          return -1;
+        }
+
+        if (x > y)
+        {
+          return 1;
+        }
+
+        if (x == y)
+        {
+          return 0;
+        }
+
+        // This is reached only when x or y is NaN, since all three tests above are then false. The
+        // order of NaN against other values is left to the comparer passed in.
+        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
+      }
+
+      /// <summary>
+      /// Records are ordered by Depth, then LossWeight, LossWeightDecay and DecayAfterTokens, and
+      /// the first difference decides. This follows the field indexes 0 to 3; reordering the steps
+      /// changes every sort result.
+      /// </summary>
+      public int CompareTo(global::Cyvivex.Types.MtpConfig obj)
+      {
+        var num = 0;
+        var c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+        var objTemp = this.ena;
+        var objTemp2 = obj.ena;
+        var num2 = (objTemp > objTemp2) ? 1 : 0;
+        // This yields -1, 0 or 1 without subtracting, so large depths cannot overflow. For
+        // example, Depth 3 against 5 gives -(1 - 0) = -1, and 5 against 3 gives -(0 - 1) = 1.
+        num = -(((objTemp < objTemp2) ? 1 : 0) - num2);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+        var objTemp3 = this.enb;
+        var objTemp4 = obj.enb;
+        num = CompareFloats(c, objTemp3, objTemp4);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+        var objTemp5 = this.enc;
+        var objTemp6 = obj.enc;
+        num = CompareFloats(c, objTemp5, objTemp6);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
+        var objTemp7 = this.end;
+        var objTemp8 = obj.end;
+        return CompareFloats(c, objTemp7, objTemp8);
+      }
+
+      public int CompareTo(object obj)
+      {
+        // This throws on null or on any object that is not an MtpConfig instead of returning a
+        // sign, because the unboxing cast accepts nothing else.
+        return this.CompareTo((global::Cyvivex.Types.MtpConfig)obj);
+      }
+
+      public int CompareTo(object obj, global::System.Collections.IComparer comp)
+      {
+        // The same cast rule holds here. The comp argument only matters when a float pair includes
+        // NaN; Depth is always compared as plain integers.
+        var structuralComparisonObj = (global::Cyvivex.Types.MtpConfig)obj;
+        var num = 0;
+        var objTemp = this.ena;
+        var objTemp2 = structuralComparisonObj.ena;
+        var num2 = (objTemp > objTemp2) ? 1 : 0;
+        num = -(((objTemp < objTemp2) ? 1 : 0) - num2);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        var objTemp3 = this.enb;
+        var objTemp4 = structuralComparisonObj.enb;
+        num = CompareFloats(comp, objTemp3, objTemp4);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        var objTemp5 = this.enc;
+        var objTemp6 = structuralComparisonObj.enc;
+        num = CompareFloats(comp, objTemp5, objTemp6);
+        if (num < 0)
+        {
+          return num;
+        }
+
+        if (num > 0)
+        {
+          return num;
+        }
+
+        var objTemp7 = this.end;
+        var objTemp8 = structuralComparisonObj.end;
+        return CompareFloats(comp, objTemp7, objTemp8);
+      }
+
+      public int GetHashCode(global::System.Collections.IEqualityComparer comp)
+      {
+        var num = 0;
+        // Fields are folded in reverse order, DecayAfterTokens first and Depth last, so swapping
+        // two field values usually changes the hash. The sums wrap on overflow in the default
+        // unchecked context. Changing the order, the shifts or the constant changes every hash but
+        // not equality.
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.end) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.enc) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.enb) + ((num << 6) + (num >> 2)));
+        var objTemp = this.ena;
+        num = -1640531527 + (objTemp + ((num << 6) + (num >> 2)));
+        return num;
+      }
+
+      /// <summary>
+      /// This uses the default F# equality comparer, so the hash agrees with the single-argument
+      /// Equals for ordinary values. A NaN field hashes the same each time.
+      /// </summary>
+      public override int GetHashCode()
+      {
+        return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+      }
+
+      /// <summary>
+      /// The comp argument is never consulted; all four fields are compared directly.
+      /// </summary>
+      public bool Equals(global::Cyvivex.Types.MtpConfig obj, global::System.Collections.IEqualityComparer comp)
+      {
+        if (this.ena == obj.ena)
+        {
+          // This comparer overload uses plain IEEE ==, so a NaN in any float field makes the
+          // record unequal even to itself, unlike the single-argument Equals below.
+          if (this.enb == obj.enb)
+          {
+            if (this.enc == obj.enc)
+            {
+              return this.end == obj.end;
+            }
+
+            return false;
+          }
+
+          return false;
+        }
+
+        return false;
+      }
+
+      public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
+      {
+        if (obj is global::Cyvivex.Types.MtpConfig)
+        {
+          var structuralEqualityObj = (global::Cyvivex.Types.MtpConfig)obj;
+          return this.Equals(structuralEqualityObj, comp);
+        }
+
+        return false;
+      }
+
+      public override bool Equals(object obj)
+      {
+        if (obj is global::Cyvivex.Types.MtpConfig)
+        {
+          return this.Equals((global::Cyvivex.Types.MtpConfig)obj);
+        }
+
+        return false;
+      }
+
+      /// <summary>
+      /// This is the IEquatable overload used by typed collections and dictionaries. It is
+      /// NaN-aware, so a record holding NaN still finds itself as a key.
+      /// </summary>
+      public bool Equals(global::Cyvivex.Types.MtpConfig obj)
+      {
+        if (this.ena == obj.ena)
+        {
+          var temp = this.enb;
+          var objTemp = obj.enb;
+          var flag2 = temp == objTemp;
+          // Because NaN is never equal to itself, this test treats two NaN loss weights as equal,
+          // while NaN against a number stays unequal. The next two fields follow the same rule,
+          // and +0 and -0 count as equal.
+          if (((temp != temp) ? (!(objTemp == objTemp)) : flag2))
+          {
+            flag2 = this.enc == obj.enc;
+            if (((this.enc != this.enc) ? (!(obj.enc == obj.enc)) : flag2))
+            {
+              flag2 = this.end == obj.end;
+              if (!((this.end != this.end) ? (!(obj.end == obj.end)) : flag2))
+              {
+                return false;
+              }
+
+              return true;
+            }
+
+            return false;
+          }
+
+          return false;
+        }
+
+        return false;
+      }
+    }
+
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+    public sealed partial class ModelConfig : global::System.IEquatable<global::Cyvivex.Types.ModelConfig>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Types.ModelConfig>, global::System.IComparable, global::System.Collections.IStructuralComparable
+    {
+      /// <summary>
+      /// All fields are readonly and the class is sealed, so a ModelConfig is fixed once built;
+      /// changing one setting means constructing a new instance with all 22 arguments.
+      /// </summary>
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int ene;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int enf;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int eng;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int enh;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int eni;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int enj;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly float enk;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly bool enl;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly float enm;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly bool enn;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly int eno;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Cyvivex.Types.NormType enp;
+
+      /// <summary>
+      /// Any field of a user type shown here takes part in the record's printing, so that type's
+      /// own ToString or structure appears nested in the output.
+      /// </summary>
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Cyvivex.Types.ActivationType enq;
+
+      /// <summary>
+      /// FSharpValueOption is a struct and never null. The FSharpOption fields below are
+      /// references, and their None is represented as null, so reading them with plain C# needs a
+      /// null check before use.
+      /// </summary>
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> enr;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> ens;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> ent;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> enu;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Cyvivex.Types.AttentionPattern env;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> enw;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Cyvivex.Types.AttentionType enx;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> eny;
+
+      [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> enz;
+
+      /// <summary>
+      /// The index in CompilationMapping sets this property's position among the record fields, and
+      /// printing lists fields in that order.
+      /// </summary>
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+      public int VocabSize
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.ene; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+      public int ContextLength
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enf; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+      public int EmbDim
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.eng; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+      public int NumHeads
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enh; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
+      public int NumKvHeads
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.eni; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
+      public int NumLayers
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enj; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
+      public float DropRate
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enk; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
+      public bool QkvBias
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enl; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
+      public float RopeBase
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enm; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
+      public bool WeightTying
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enn; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
+      public int FfnHiddenDim
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.eno; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 11)]
+      public global::Cyvivex.Types.NormType NormType
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enp; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 12)]
+      public global::Cyvivex.Types.ActivationType ActivationType
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enq; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 13)]
+      public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> MoeConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enr; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 14)]
+      public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> AdaptiveComputeConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.ens; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 15)]
+      public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> QuantizationConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.ent; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 16)]
+      public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> EvictionConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enu; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 17)]
+      public global::Cyvivex.Types.AttentionPattern AttentionPattern
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.env; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 18)]
+      public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> RopeScaling
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enw; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 19)]
+      public global::Cyvivex.Types.AttentionType AttentionType
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enx; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 20)]
+      public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> MtpConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.eny; }
+      }
+
+      [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 21)]
+      public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> MultiResolutionConfig
+      {
+        [global::System.Diagnostics.DebuggerNonUserCode]
+        get { return this.enz; }
+      }
+
+      /// <summary>
+      /// Arguments are stored as given with no range or consistency checks, so zero, negative or
+      /// mismatched sizes and rates pass through unchanged.
+      /// </summary>
+      [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Types.ModelConfig))]
+      public ModelConfig(int vocabSize, int contextLength, int embDim, int numHeads, int numKvHeads, int numLayers, float dropRate, bool qkvBias, float ropeBase, bool weightTying, int ffnHiddenDim, global::Cyvivex.Types.NormType normType, global::Cyvivex.Types.ActivationType activationType, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> moeConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> adaptiveComputeConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> quantizationConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> evictionConfig, global::Cyvivex.Types.AttentionPattern attentionPattern, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> ropeScaling, global::Cyvivex.Types.AttentionType attentionType, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> mtpConfig, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> multiResolutionConfig)
+      {
+        ene = vocabSize;
+        enf = contextLength;
+        eng = embDim;
+        enh = numHeads;
+        eni = numKvHeads;
+        enj = numLayers;
+        enk = dropRate;
+        enl = qkvBias;
+        enm = ropeBase;
+        enn = weightTying;
+        eno = ffnHiddenDim;
+        enp = normType;
+        enq = activationType;
+        enr = moeConfig;
+        ens = adaptiveComputeConfig;
+        ent = quantizationConfig;
+        enu = evictionConfig;
+        env = attentionPattern;
+        enw = ropeScaling;
+        enx = attentionType;
+        eny = mtpConfig;
+        enz = multiResolutionConfig;
+      }
+
+      /// <summary>
+      /// This prints all 22 fields by name and expands nested option and record values. As with
+      /// MtpConfig, a new format object is built on every call.
+      /// </summary>
+      public override string ToString()
+      {
+        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelConfig, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelConfig, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.ModelConfig>("%+A")).Invoke(this);
+      }
+    }
+  }
+}
