@@ -1,5 +1,5 @@
 using Microsoft.FSharp.Core;
-using Types;
+using static Cyvivex.Types;
 
 namespace Cyvivex;
 

@@ -1,6 +1,6 @@
 using Spectre.Console;
 
-using Types;
+using static Cyvivex.Types;
 using Validation;
 using Prompt;
 

@@ -3,7 +3,7 @@ using Microsoft.FSharp.Core;
 using System;
 using System.IO;
 using System.Linq;
-using Types;
+using static Cyvivex.Types;
 
 namespace Cyvivex;
 

@@ -14,20 +14,20 @@ namespace Cyvivex
     public static partial class FanOutOrchestration
     {
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static global::System.Lazy<global::Observability.ObservabilityConfig> observabilityConfig => o.ad.FanOutOrchestration.brh;
+        internal static global::System.Lazy<global::Cyvivex.Observability.ObservabilityConfig> observabilityConfig => o.ad.FanOutOrchestration.brh;
         
-        internal static global::Microsoft.FSharp.Collections.FSharpList<string> completedOutputs(global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult> results) => global::Microsoft.FSharp.Collections.ListModule.Choose<global::Types.AgentTaskResult, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, global::Microsoft.FSharp.Core.FSharpOption<string>>)FanOutOrchestration.ov.bqm, results);
+        internal static global::Microsoft.FSharp.Collections.FSharpList<string> completedOutputs(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results) => global::Microsoft.FSharp.Collections.ListModule.Choose<global::Cyvivex.Types.AgentTaskResult, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, global::Microsoft.FSharp.Core.FSharpOption<string>>)FanOutOrchestration.ov.bqm, results);
         
-        internal static global::System.Tuple<int, int> statusCounts(global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult> results)
+        internal static global::System.Tuple<int, int> statusCounts(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results)
         {
-            int count = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, bool>)FanOutOrchestration.ow.bqn, results).Length;
-            int failed = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, bool>)FanOutOrchestration.ox.bqo, results).Length;
+            int count = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ow.bqn, results).Length;
+            int failed = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ox.bqo, results).Length;
             // The order is (count, failed), and aggregate reads the values back in that order.
             return new global::System.Tuple<int, int>(count, failed);
         }
         
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[]{ 1, 1 })]
-        public static string aggregate(global::Types.AggregationStrategy strategy, global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult> results)
+        public static string aggregate(global::Cyvivex.Types.AggregationStrategy strategy, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results)
         {
             global::Microsoft.FSharp.Collections.FSharpList<string> completed = completedOutputs(results);
             switch (strategy.Tag)
@@ -113,7 +113,7 @@ namespace Cyvivex
         }
 
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult> runWithIsolation(global::Microsoft.FSharp.Core.FSharpFunc<global::Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> runner, global::Types.SubInstance sub)
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> runWithIsolation(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Cyvivex.Types.SubInstance sub)
         {
             int timeoutMs;
             // A configured timeout is cut to whole milliseconds by an unchecked int cast, so it
@@ -131,10 +131,10 @@ namespace Cyvivex
             // The timed-out result is built before the run starts. Its duration is the timeout
             // limit, not the time that actually passed. Its output is empty and it has no
             // artifacts.
-            global::Types.AgentTaskResult timedOutResult = new global::Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, global::Types.AgentTaskStatus.TimedOut, "", global::Microsoft.FSharp.Collections.FSharpList<global::Types.Artifact>.Empty, global::System.TimeSpan.FromMilliseconds((double)timeoutMs));
+            global::Cyvivex.Types.AgentTaskResult timedOutResult = new global::Cyvivex.Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, global::Cyvivex.Types.AgentTaskStatus.TimedOut, "", global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.Artifact>.Empty, global::System.TimeSpan.FromMilliseconds((double)timeoutMs));
             // Delay defers the work, so nothing runs and no timer starts until the returned async
             // is started. Each start runs the work again.
-            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>>)new FanOutOrchestration.qg(runner, sub, timeoutMs, timedOutResult));
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.qg(runner, sub, timeoutMs, timedOutResult));
         }
         
         /// <summary>
@@ -142,7 +142,7 @@ namespace Cyvivex
         /// and they are spawned again on each run.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult>> spawnSubInstances(global::Microsoft.FSharp.Core.FSharpFunc<global::Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Collections.FSharpList<global::Types.SubInstance> subs) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult>>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult>>>)new FanOutOrchestration.ql(runner, subs));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>> spawnSubInstances(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.SubInstance> subs) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>>)new FanOutOrchestration.ql(runner, subs));
 
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
         internal static global::Microsoft.FSharp.Collections.FSharpList<string> conditionalKeywords => o.ad.FanOutOrchestration.bri;
@@ -276,15 +276,15 @@ namespace Cyvivex
         /// backend, using bqa when no other choice applies.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1 })]
-        public static global::Types.ModelBackend selectBackendForSubtask(global::Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Types.ModelBackend> backends, string subtaskDescription)
+        public static global::Cyvivex.Types.ModelBackend selectBackendForSubtask(global::Cyvivex.Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.ModelBackend> backends, string subtaskDescription)
         {
             switch (routing.Tag)
             {
                 case 0:
                     {
-                        global::Types.RoutingStrategy.Fixed fixed_ = (global::Types.RoutingStrategy.Fixed)routing;
+                        global::Cyvivex.Types.RoutingStrategy.Fixed fixed_ = (global::Cyvivex.Types.RoutingStrategy.Fixed)routing;
                         string backendId = fixed_._backendId;
-                        global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> option = bpz(backends, backendId);
+                        global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> option = bpz(backends, backendId);
                         if (option != null)
                         {
                             return option.Value;
@@ -299,7 +299,7 @@ namespace Cyvivex
 
                 case 2:
                     {
-                        global::Types.RoutingStrategy.CostCascade costCascade_ = (global::Types.RoutingStrategy.CostCascade)routing;
+                        global::Cyvivex.Types.RoutingStrategy.CostCascade costCascade_ = (global::Cyvivex.Types.RoutingStrategy.CostCascade)routing;
                         string preferred = costCascade_._preferred;
                         string fallback = costCascade_._fallback;
                         float confidenceThreshold = costCascade_._confidenceThreshold;
@@ -310,9 +310,9 @@ namespace Cyvivex
                         // resolves, bqa picks from the whole list.
                         if (complexity > 1.0 - (double)confidenceThreshold)
                         {
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> first = bpz(backends, fallback);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> second = bpz(backends, preferred);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> chosen;
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = bpz(backends, fallback);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = bpz(backends, preferred);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> chosen;
                             if (first != null)
                             {
                                 chosen = first;
@@ -332,9 +332,9 @@ namespace Cyvivex
                         }
                         else
                         {
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> first = bpz(backends, preferred);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> second = bpz(backends, fallback);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend> chosen;
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = bpz(backends, preferred);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = bpz(backends, fallback);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> chosen;
                             if (first != null)
                             {
                                 chosen = first;
@@ -362,7 +362,7 @@ namespace Cyvivex
         }
         
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1, 1 })]
-        public static global::Types.ModelBackend selectBackendForSubtaskWithProfile(global::Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Types.ModelBackend> backends, global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig> profile, string subtaskDescription)
+        public static global::Cyvivex.Types.ModelBackend selectBackendForSubtaskWithProfile(global::Cyvivex.Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.ModelBackend> backends, global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig> profile, string subtaskDescription)
         {
             // The profile is consulted only for CostCascade routing with a profile present. Every
             // other case gives the same result as selectBackendForSubtask.
@@ -375,28 +375,28 @@ namespace Cyvivex
                 if (profile != null)
                 {
                     global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig> profile_1 = profile;
-                    global::Types.RoutingStrategy.CostCascade costCascade = (global::Types.RoutingStrategy.CostCascade)routing;
+                    global::Cyvivex.Types.RoutingStrategy.CostCascade costCascade = (global::Cyvivex.Types.RoutingStrategy.CostCascade)routing;
                     global::CompressionPipeline.CompressionCoDesignConfig cfg = profile_1.Value;
                     string preferred = costCascade._preferred;
                     string fallback = costCascade._fallback;
-                    global::Orchestrator.BackendRegistry registry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Types.ModelBackend, global::Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Types.ModelBackend, global::Orchestrator.BackendRegistry>>)FanOutOrchestration.rb.bqy, global::Orchestrator.emptyRegistry, backends);
+                    global::Cyvivex.Orchestrator.BackendRegistry registry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rb.bqy, global::Cyvivex.Orchestrator.emptyRegistry, backends);
                     double complexity = estimateComplexity(subtaskDescription);
-                    global::Microsoft.FSharp.Core.FSharpOption<global::Types.TaskCategory> category = inferTaskCategory(subtaskDescription);
-                    global::Types.ConfidenceSignals signals = confidenceFromComplexity(complexity);
+                    global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.TaskCategory> category = inferTaskCategory(subtaskDescription);
+                    global::Cyvivex.Types.ConfidenceSignals signals = confidenceFromComplexity(complexity);
                     // The token counts are rough estimates taken from the text. A 200-character
                     // description gives 50 input tokens, and anything under 32 characters is
                     // raised to 8. At complexity 0.5 the output estimate is 48 + 16 = 64, with a
                     // floor of 16.
                     int inputTokens = global::Microsoft.FSharp.Core.Operators.Max<int>(8, subtaskDescription.Length / 4);
                     int outputTokens = global::Microsoft.FSharp.Core.Operators.Max<int>(16, (int)(96.0 * complexity) + 16);
-                    global::Orchestrator.RoutingContext context = new global::Orchestrator.RoutingContext(category, signals, null, inputTokens, outputTokens);
+                    global::Cyvivex.Orchestrator.RoutingContext context = new global::Cyvivex.Orchestrator.RoutingContext(category, signals, null, inputTokens, outputTokens);
                     // Distinct keeps a preferred id that equals the fallback id from being
                     // registered twice. Ids that rd cannot resolve from the full registry are
                     // dropped, so the selection sees at most these two backends, in this order.
                     global::Microsoft.FSharp.Collections.FSharpList<string> preferredChain = global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(preferred, global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(fallback, global::Microsoft.FSharp.Collections.FSharpList<string>.Empty));
-                    global::Orchestrator.BackendRegistry orderedRegistry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Types.ModelBackend, global::Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Types.ModelBackend, global::Orchestrator.BackendRegistry>>)FanOutOrchestration.rc.bqz, global::Orchestrator.emptyRegistry, global::Microsoft.FSharp.Collections.ListModule.Choose<string, global::Types.ModelBackend>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpOption<global::Types.ModelBackend>>)new FanOutOrchestration.rd(registry), global::Microsoft.FSharp.Collections.ListModule.Distinct<string>(preferredChain)));
+                    global::Cyvivex.Orchestrator.BackendRegistry orderedRegistry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rc.bqz, global::Cyvivex.Orchestrator.emptyRegistry, global::Microsoft.FSharp.Collections.ListModule.Choose<string, global::Cyvivex.Types.ModelBackend>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend>>)new FanOutOrchestration.rd(registry), global::Microsoft.FSharp.Collections.ListModule.Distinct<string>(preferredChain)));
                     // An empty history map is passed, so past outcomes never affect this choice.
-                    global::Microsoft.FSharp.Core.FSharpResult<global::Types.ModelBackend, string> selection = global::Orchestrator.selectBackendWithHistoryAndProfile(orderedRegistry, global::Microsoft.FSharp.Collections.MapModule.Empty<string, global::Orchestrator.BackendOutcomeStats>(), global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig>.Some(cfg), context);
+                    global::Microsoft.FSharp.Core.FSharpResult<global::Cyvivex.Types.ModelBackend, string> selection = global::Cyvivex.Orchestrator.selectBackendWithHistoryAndProfile(orderedRegistry, global::Microsoft.FSharp.Collections.MapModule.Empty<string, global::Cyvivex.Orchestrator.BackendOutcomeStats>(), global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig>.Some(cfg), context);
                     // If profile-based selection returns an error, the plain cost cascade decides
                     // instead, so a backend is still returned.
                     if (selection.IsError)
@@ -433,30 +433,30 @@ namespace Cyvivex
         /// Sums up one fan-out run from the number spawned and the results that came back.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        public static global::Types.OrchestrationMetrics computeMetrics(int spawnedCount, global::Microsoft.FSharp.Collections.FSharpList<global::Types.AgentTaskResult> results)
+        public static global::Cyvivex.Types.OrchestrationMetrics computeMetrics(int spawnedCount, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results)
         {
             // With nothing spawned, every metric is zero whatever the results contain.
             if (spawnedCount == 0)
             {
-                return new global::Types.OrchestrationMetrics(0.0, 0.0, 0.0, 0, 0);
+                return new global::Cyvivex.Types.OrchestrationMetrics(0.0, 0.0, 0.0, 0, 0);
             }
             else
             {
                 // Parallelism is a 0/1 flag, not a ratio: 0 for a single spawn and 1 for two or
                 // more.
                 double parallelism = spawnedCount == 1 ? 0.0 : 1.0;
-                int succeeded = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, bool>)FanOutOrchestration.ri.brb, results).Length;
+                int succeeded = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ri.brb, results).Length;
                 // The success rate divides by the number spawned, not by the number of results.
                 // For example, 3 spawned and 2 succeeded gives about 0.667, and a missing result
                 // counts as a non-success.
                 double successRate = (double)succeeded / (double)spawnedCount;
                 // Wall clock is the largest per-result value, because the subtasks run
                 // concurrently. With no results it is 0.
-                double wallClock = !results.IsEmpty ? global::Microsoft.FSharp.Collections.ListModule.Max<double>(global::Microsoft.FSharp.Collections.ListModule.Map<global::Types.AgentTaskResult, double>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, double>)FanOutOrchestration.rj.brc, results)) : 0.0;
+                double wallClock = !results.IsEmpty ? global::Microsoft.FSharp.Collections.ListModule.Max<double>(global::Microsoft.FSharp.Collections.ListModule.Map<global::Cyvivex.Types.AgentTaskResult, double>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, double>)FanOutOrchestration.rj.brc, results)) : 0.0;
                 // A fallback is counted only when exactly one instance was spawned.
                 int sequentialFallbacks = spawnedCount == 1 ? 1 : 0;
-                int failedTasks = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Types.AgentTaskResult, bool>)FanOutOrchestration.rk.brd, results).Length;
-                return new global::Types.OrchestrationMetrics(parallelism, successRate, wallClock, sequentialFallbacks, failedTasks);
+                int failedTasks = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.rk.brd, results).Length;
+                return new global::Cyvivex.Types.OrchestrationMetrics(parallelism, successRate, wallClock, sequentialFallbacks, failedTasks);
             }
         }
         
@@ -482,21 +482,21 @@ namespace Cyvivex
         /// started.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executePlanWithTelemetry(global::Microsoft.FSharp.Core.FSharpFunc<global::Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.rx(runner, telemetryPath, plan));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executePlanWithTelemetry(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Cyvivex.Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.rx(runner, telemetryPath, plan));
 
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeOrderedPlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> runner, global::Types.AggregationStrategy aggregation, global::Microsoft.FSharp.Collections.FSharpList<global::Types.SubInstance> subs, global::Cyvivex.FanOutOrchestration.DependencyGraph graph) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.sy(runner, aggregation, subs, graph));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeOrderedPlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Cyvivex.Types.AggregationStrategy aggregation, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.SubInstance> subs, global::Cyvivex.FanOutOrchestration.DependencyGraph graph) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.sy(runner, aggregation, subs, graph));
 
         /// <summary>
         /// Deferred; the checkpoint at checkpointPath is not touched until the returned async runs.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeResumablePlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> runner, string checkpointPath, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.tp(runner, checkpointPath, telemetryPath, plan));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeResumablePlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, string checkpointPath, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Cyvivex.Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.tp(runner, checkpointPath, telemetryPath, plan));
 
         /// <summary>
         /// Turns a timeout into the prepared timed-out result and marks the trace span as an error.
         /// </summary>
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult> bpx(global::Types.AgentTaskResult timedOutResult, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception error)
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> bpx(global::Cyvivex.Types.AgentTaskResult timedOutResult, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception error)
         {
             global::System.TimeoutException ex = error as global::System.TimeoutException;
             if (ex != null)
@@ -522,23 +522,23 @@ namespace Cyvivex
                 {
                     reportTimeout = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
-                global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>>)new FanOutOrchestration.pp(timedOutResult));
-                global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> continuation = new FanOutOrchestration.pq(ret);
-                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.pr(reportTimeout, continuation));
+                global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.pp(timedOutResult));
+                global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.pq(ret);
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.pr(reportTimeout, continuation));
             }
             // Only a TimeoutException turns into the prepared timed-out result. Any other
             // exception is rethrown through ExceptionDispatchInfo, which keeps its original stack
             // trace. The return after Throw is never reached; it is there only so every path
             // returns a value.
             global::System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            return default(global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>);
+            return default(global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>);
         }
         
         /// <summary>
         /// Turns any failure into a result for the subinstance, tagging the trace span when one is
         /// present.
         /// </summary>
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult> bpy(global::Types.SubInstance sub, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception ex)
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> bpy(global::Cyvivex.Types.SubInstance sub, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception ex)
         {
             global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> reportFailure;
             // Every exception that reaches this method is reported as Failed, with the exception
@@ -562,9 +562,9 @@ namespace Cyvivex
             {
                 reportFailure = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
-            global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>>)new FanOutOrchestration.py(sub, ex));
-            global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Types.AgentTaskResult>> continuation = new FanOutOrchestration.pz(ret);
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.qa(reportFailure, continuation));
+            global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.py(sub, ex));
+            global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.pz(ret);
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.qa(reportFailure, continuation));
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using Types;
+using static Cyvivex.Types;
 
 namespace Cyvivex;
 

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.FSharp.Core;
-using Types;
+using static Cyvivex.Types;
 
 namespace Cyvivex;
 

@@ -3,7 +3,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using ModelContextProtocol.Client;
-using Types;
+using static Cyvivex.Types;
 using ToolBinding = System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>;
 using ServerTools = System.Tuple<Microsoft.FSharp.Collections.FSharpList<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, ModelContextProtocol.Client.McpClient>;
 using SearchSelection = System.Tuple<Microsoft.FSharp.Core.FSharpOption<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClient>>;

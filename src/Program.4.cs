@@ -6,14 +6,14 @@ using Microsoft.FSharp.Core;
 namespace Cyvivex;
 
 using Checkpoint;
-using CorpusCompression;
+using static Cyvivex.CorpusCompression;
 using Distributed;
 using Evaluator;
 using LocalAttention;
 using Lora;
-using Orchestrator;
+using static Cyvivex.Orchestrator;
 using Server;
-using Types;
+using static Cyvivex.Types;
 
 /// <summary>
 /// Cyvivex — local AI model.

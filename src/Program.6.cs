@@ -3,10 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.FSharp.Core;
 using TorchSharp;
-using Types = global::Types;
-using Model = global::Model;
-using Inference = global::Inference;
-using Verifier = global::Verifier;
+using Types = global::Cyvivex.Types;
+using Model = global::Cyvivex.Model;
+using Inference = global::Cyvivex.Inference;
+using Verifier = global::Cyvivex.Verifier;
 
 namespace Cyvivex
 {

@@ -793,6 +793,7 @@ public static partial class Types
     }
 
 
+#if REPEATED_COPY // repeats Observability.ObservabilityConfig (Observability.cs), the fuller copy that is built
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed partial class ObservabilityConfig : IEquatable<ObservabilityConfig>, IStructuralEquatable, IComparable<ObservabilityConfig>, IComparable, IStructuralComparable
@@ -851,4 +852,5 @@ public static partial class Types
             get { return _metricsFilePath; }
         }
     }
+#endif
 }

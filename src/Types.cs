@@ -114,6 +114,7 @@ public static partial class Types
         public IReadOnlyList<string> ScenarioNames { get; set; } = [];
     }
 
+#if REPEATED_COPY // these repeat fuller classes in Types.10.cs, which are the ones built
     /// Quality evaluation result
     public sealed record QualityEvalResult
     {
@@ -148,6 +149,7 @@ public static partial class Types
         public string ScenarioName { get; set; } = string.Empty;
         public string ExecutionName { get; set; } = string.Empty;
     }
+#endif
 
     // ============================================================================
     // LLM Judge Types - Automated LLM-as-a-judge evaluation
@@ -171,6 +173,7 @@ public static partial class Types
     // Combined Pipeline Result
     // ============================================================================
 
+#if REPEATED_COPY // these repeat fuller classes in Types.10/11/18/19/20.cs, which are the ones built
     /// Combined result from the evaluation pipeline
     public sealed record EvalQualityPipelineResult
     {
@@ -271,4 +274,5 @@ public static partial class Types
         /// JSON result from tool
         public string Result { get; set; } = string.Empty;
     }
+#endif
 }

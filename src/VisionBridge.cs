@@ -4,8 +4,8 @@ using TorchSharp;
 using TorchSharp.Modules;
 using TorchSharp.PyBridge;
 using static TorchSharp.torch;
-using Types;
-using Vision;
+using static Cyvivex.Types;
+using static Cyvivex.Vision;
 
 namespace Cyvivex;
 

@@ -2,10 +2,10 @@ global using global::System;
 global using global::System.Collections.Generic;
 global using global::System.Linq;
 global using global::System.Threading.Tasks;
-global using global::Cyvivex.Types;
+global using static global::Cyvivex.Types;
 global using global::Microsoft.ML.Tokenizers;
 global using global::Microsoft.FSharp.Core;
-namespace Cyvivex.Types
+namespace Cyvivex.StartupCode
 {
     using System;
     using System.Collections.Generic;

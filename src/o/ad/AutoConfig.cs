@@ -3,7 +3,7 @@ namespace o.ad
     using System;
     using System.Diagnostics;
     using Microsoft.FSharp.Control;
-    using Cyvivex.AttentionConfig;
+    using static Cyvivex.AttentionConfig;
 
     internal static class AutoConfig
     {
