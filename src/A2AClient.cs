@@ -55,17 +55,17 @@ public static partial class A2AClient
             return "";
         }
         // Non-text parts are skipped. A null text still adds an empty line.
-        return string.Join("\n", parts.OfType<A2A.TextPart>().Select(tp => tp.Text ?? ""));
+        return string.Join("\n", parts.Where(tp => tp.ContentCase == A2A.PartContentCase.Text).Select(tp => tp.Text ?? ""));
     }
 
     // Map an A2AResponse to Cyvivex AgentTaskResult.
-    public static Types.AgentTaskResult mapResponse(string agentId, string taskId, TimeSpan duration, A2A.A2AResponse response)
+    public static Types.AgentTaskResult mapResponse(string agentId, string taskId, TimeSpan duration, A2A.SendMessageResponse response)
     {
-        if (response is A2A.AgentTask)
+        if (response.Task != null)
         {
             return cbv(agentId, taskId, duration, response, null);
         }
-        if (response is A2A.AgentMessage msg)
+        if (response.Message is A2A.Message msg)
         {
             // A message counts as a finished reply: its status is Completed, it has no artifacts,
             // and its own task id takes precedence over the requested one.
@@ -74,5 +74,23 @@ public static partial class A2AClient
         }
         // Any other response type becomes Failed with empty output instead of throwing.
         return new Types.AgentTaskResult(taskId, agentId, Types.AgentTaskStatus.NewFailed("Unknown response type"), "", FSharpList<Types.Artifact>.Empty, duration);
+    }
+
+    // Text of a message reply, its text parts joined by newline.
+    internal static string extractMessageText(A2A.Message msg) => extractTextFromParts(msg.Parts);
+
+    // Map a task reply: the status comes from the task state, each artifact keeps the text of its
+    // parts, and the output is the artifact texts joined (or the status message when there are none).
+    internal static Types.AgentTaskResult cbv(string agentId, string taskId, TimeSpan duration, A2A.SendMessageResponse response, Microsoft.FSharp.Core.Unit unitVar)
+    {
+        A2A.AgentTask task = response.Task;
+        Types.AgentTaskStatus status = mapTaskState(task.Status.State);
+        FSharpList<Types.Artifact> artifacts = task.Artifacts == null
+            ? FSharpList<Types.Artifact>.Empty
+            : SeqModule.ToList(task.Artifacts.Select(a => new Types.Artifact(a.Name ?? a.ArtifactId ?? "", "text/plain", extractTextFromParts(a.Parts))));
+        string output = artifacts.IsEmpty
+            ? (task.Status.Message == null ? "" : extractMessageText(task.Status.Message))
+            : string.Join("\n", artifacts.Select(a => a.Content));
+        return new Types.AgentTaskResult(task.Id ?? taskId, agentId, status, output, artifacts, duration);
     }
 }

@@ -59,11 +59,11 @@ public static partial class AdvancedReasoning
 
         var answers = ListModule.OfSeq(results.Select(result => extractAnswer(result)));
         var (selectedAnswer, confidence) = majorityVote(answers);
-        var totalTokens = results.Sum(r => r.Tokens.Length);
+        var totalTokens = results.Sum(r => r.TokenIds.Length);
 
         return new MultiCandidateResult(
             selectedAnswer,
-            ListModule.OfSeq(results.Select(r => r.Answer)),
+            ListModule.OfSeq(results.Select(r => r.Text)),
             confidence,
             totalTokens,
             results);
@@ -86,15 +86,15 @@ public static partial class AdvancedReasoning
         var policy = Verifier.VerificationPolicyModule.normalize(
             new Verifier.VerificationPolicy(verifierThreshold, 1.0f, 0.0f));
 
-        var totalTokens = results.Sum(r => r.Tokens.Length);
+        var totalTokens = results.Sum(r => r.TokenIds.Length);
 
         var selected = Verifier.selectBestResult(policy, verifier, prompt, results);
         if (selected != null)
         {
             var (candidate, decision) = selected.Value;
             return new MultiCandidateResult(
-                candidate.Answer,
-                ListModule.OfSeq(results.Select(r => r.Answer)),
+                candidate.Text,
+                ListModule.OfSeq(results.Select(r => r.Text)),
                 decision.confidence,
                 totalTokens,
                 results);
@@ -151,7 +151,7 @@ public static partial class AdvancedReasoning
                     return withoutReasoning(result);
                 }));
 
-        var totalTokens = candidateResults.Sum(r => r.Tokens.Length);
+        var totalTokens = candidateResults.Sum(r => r.TokenIds.Length);
 
         var selectedPair = Verifier.selectBestResult(policy, verifier, prompt, candidateResults);
         if (selectedPair != null)
@@ -192,16 +192,16 @@ public static partial class AdvancedReasoning
     private static Types.GenerationResult withoutReasoning(Types.GenerationResult result)
     {
         return new Types.GenerationResult(
-            result.Answer,
+            result.Text,
             null,
-            result.Tokens,
-            result.Telemetry,
-            result.StopReason,
+            result.TokenIds,
             result.Confidence,
+            result.StopReason,
+            result.CalibratedConfidence,
             result.ToolCalls,
-            result.Speculation,
-            result.SemanticUncertainty,
-            result.CitedSources);
+            result.UserSentiment,
+            result.SpeculationMetrics,
+            result.Citations);
     }
 
     /// <summary>
@@ -233,7 +233,7 @@ public static partial class AdvancedReasoning
             Enumerable.Range(1, Math.Max(0, branchFactor))
                 .Select(_ => generateFn.Invoke(stateText)));
         var branches = ListModule.OfSeq(
-            generated.Select(r => ListModule.Append(state, FSharpList<string>.Cons(r.Answer, FSharpList<string>.Empty))));
+            generated.Select(r => ListModule.Append(state, FSharpList<string>.Cons(r.Text, FSharpList<string>.Empty))));
         return Tuple.Create(branches, generated);
     }
 
@@ -310,10 +310,10 @@ public static partial class AdvancedReasoning
             ? Tuple.Create(FSharpList<string>.Cons(prompt, FSharpList<string>.Empty), 0.0f)
             : finalBeams.Head;
         var (state, confidence) = bestState;
-        var totalTokens = results.Sum(r => r.Tokens.Length);
+        var totalTokens = results.Sum(r => r.TokenIds.Length);
         return new MultiCandidateResult(
             ListModule.Last(state),
-            ListModule.OfSeq(results.Select(r => r.Answer)),
+            ListModule.OfSeq(results.Select(r => r.Text)),
             confidence,
             totalTokens,
             results);
@@ -353,10 +353,10 @@ public static partial class AdvancedReasoning
         {
             var result = generateFn.Invoke(prompt);
             return new MultiCandidateResult(
-                result.Answer,
-                FSharpList<string>.Cons(result.Answer, FSharpList<string>.Empty),
+                result.Text,
+                FSharpList<string>.Cons(result.Text, FSharpList<string>.Empty),
                 1.0f,
-                result.Tokens.Length,
+                result.TokenIds.Length,
                 FSharpList<Types.GenerationResult>.Cons(result, FSharpList<Types.GenerationResult>.Empty));
         }
 
@@ -364,10 +364,10 @@ public static partial class AdvancedReasoning
         {
             var result = generateFn.Invoke(prompt);
             return new MultiCandidateResult(
-                result.Answer,
-                FSharpList<string>.Cons(result.Answer, FSharpList<string>.Empty),
+                result.Text,
+                FSharpList<string>.Cons(result.Text, FSharpList<string>.Empty),
                 1.0f,
-                result.Tokens.Length,
+                result.TokenIds.Length,
                 FSharpList<Types.GenerationResult>.Cons(result, FSharpList<Types.GenerationResult>.Empty));
         }
 
@@ -375,10 +375,10 @@ public static partial class AdvancedReasoning
         {
             var defaults = Types.VerificationConfigs.defaultDraftAndRefine;
             var config = new Types.VerificationConfig(
-                defaults.Enabled,
+                defaults.Pipeline,
                 draftAndRefine.maxPasses,
                 defaults.RefinementThreshold,
-                defaults.MaxTokensPerPass);
+                defaults.CritiquePrompt);
             var result = DraftAndRefine.executeDraftAndRefine(config, 0.8f, generateFn, prompt);
             var finalAnswer = result.FinalAnswer;
             // A fixed 0.5 is used when draft-and-refine reports no confidence.
@@ -422,10 +422,10 @@ public static partial class AdvancedReasoning
             // returned.
             var decision = Verifier.verifyResult(policy, verifier, prompt, candidateWithoutReasoning);
             return new MultiCandidateResult(
-                candidateWithoutReasoning.Answer,
-                FSharpList<string>.Cons(candidateWithoutReasoning.Answer, FSharpList<string>.Empty),
+                candidateWithoutReasoning.Text,
+                FSharpList<string>.Cons(candidateWithoutReasoning.Text, FSharpList<string>.Empty),
                 decision.confidence,
-                candidateWithoutReasoning.Tokens.Length,
+                candidateWithoutReasoning.TokenIds.Length,
                 FSharpList<Types.GenerationResult>.Cons(candidateWithoutReasoning, FSharpList<Types.GenerationResult>.Empty));
         }
 
@@ -435,8 +435,8 @@ public static partial class AdvancedReasoning
             // instead of a single call.
             var result = executeLatentDeliberation(3, policy, verifier, generateFn, prompt);
             return new MultiCandidateResult(
-                result.SelectedResult.Answer,
-                ListModule.OfSeq(result.CandidateResults.Select(candidate => candidate.Answer)),
+                result.SelectedResult.Text,
+                ListModule.OfSeq(result.CandidateResults.Select(candidate => candidate.Text)),
                 result.Decision.confidence,
                 result.TotalTokensUsed,
                 result.CandidateResults);
@@ -446,10 +446,10 @@ public static partial class AdvancedReasoning
         {
             var defaults = Types.VerificationConfigs.defaultDraftAndRefine;
             var config = new Types.VerificationConfig(
-                defaults.Enabled,
+                defaults.Pipeline,
                 draftAndRefine.maxPasses,
                 defaults.RefinementThreshold,
-                defaults.MaxTokensPerPass);
+                defaults.CritiquePrompt);
             var result = DraftAndRefine.executeDraftAndRefineWithVerifier(config, policy, verifier, generateFn, prompt);
             var finalAnswer = result.FinalAnswer;
             var confidence = result.Decision.IsSome

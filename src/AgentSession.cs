@@ -10,7 +10,7 @@ using static Cyvivex.Types;
 
 namespace Cyvivex
 {
-    public static class AgentSession
+    public static partial class AgentSession
     {
         [CompilationArgumentCounts(new[] { 1, 1, 1 })]
         public static Types.AgentSessionState completeStep(

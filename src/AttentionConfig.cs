@@ -109,7 +109,7 @@ namespace Cyvivex
         {
             get
             {
-                return StartupCode.AttentionConfig.sdpaLock;
+                return Startup.AttentionConfig.SyncRoot;
             }
         }
 
@@ -1400,7 +1400,7 @@ namespace Cyvivex
             {
                 get
                 {
-                    return StartupCode.AttentionConfig.benchmarkDefaults;
+                    return Startup.AttentionConfig.DefaultBenchmark;
                 }
             }
         }
@@ -1417,7 +1417,7 @@ namespace Cyvivex
             {
                 get
                 {
-                    return StartupCode.AttentionConfig.flashDefaults;
+                    return Startup.AttentionConfig.FlashEnabled;
                 }
             }
 
@@ -1430,7 +1430,7 @@ namespace Cyvivex
             {
                 get
                 {
-                    return StartupCode.AttentionConfig.flashDisabled;
+                    return Startup.AttentionConfig.FlashDisabled;
                 }
             }
         }

@@ -301,7 +301,7 @@ namespace Cyvivex
       {
         return FSharpResult<Types.ModelConfig, Types.CyvivexError>.NewError(Types.CyvivexError.NewInvalidConfig("model-config", PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<int, int>>($"EmbDim (%P()) must be divisible by NumHeads (%P())", new object[]{config.EmbDim, config.NumHeads}, (Type[])null))));
       }
-      FSharpValueOption<Types.MoeConfig> fSharpValueOption = config.Moe;
+      FSharpValueOption<Types.MoeConfig> fSharpValueOption = config.MoeConfig;
       // The MoE block is checked only when it is present. Any exception it throws goes to the
       // caller; inside loadModelConfigFile that caller's catch turns it into an InvalidConfig
       // error.
@@ -358,6 +358,19 @@ namespace Cyvivex
         // as InvalidConfig errors.
         return FSharpResult<Types.ModelConfig, Types.CyvivexError>.NewError(Types.CyvivexError.NewInvalidConfig("model-config", ex2.Message));
       }
+    }
+
+    /// <summary>
+    /// Loads a ModelConfig from the given file with validation. Without a path the small model
+    /// preset is used, as loadTrainingConfig falls back to its preset.
+    /// </summary>
+    public static FSharpResult<Types.ModelConfig, Types.CyvivexError> loadModelConfig(FSharpOption<string> path)
+    {
+      if (path != (FSharpOption<string>)null)
+      {
+        return loadModelConfigFile(path, null);
+      }
+      return FSharpResult<Types.ModelConfig, Types.CyvivexError>.NewOk(global::Cyvivex.StartupCode.Types.modelSmall);
     }
 
     [Serializable]

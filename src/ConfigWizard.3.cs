@@ -29,10 +29,10 @@ namespace Cyvivex
       sb.AppendLine($"  Parameters:     ~{result.EstimatedParams / 1000000L}M ({result.EstimatedParams})");
       sb.AppendLine($"  VocabSize:      {result.ModelConfig.VocabSize}");
       sb.AppendLine($"  ContextLength:  {result.ModelConfig.ContextLength}");
-      sb.AppendLine($"  EmbDim:         {result.ModelConfig.EmbeddingDim}");
+      sb.AppendLine($"  EmbDim:         {result.ModelConfig.EmbDim}");
       // HeadDim uses integer division. For example, EmbDim 768 with 12 heads gives 64, and a
       // remainder would be dropped silently.
-      sb.AppendLine($"  NumHeads:       {result.ModelConfig.NumHeads} (HeadDim={result.ModelConfig.EmbeddingDim / result.ModelConfig.NumHeads})");
+      sb.AppendLine($"  NumHeads:       {result.ModelConfig.NumHeads} (HeadDim={result.ModelConfig.EmbDim / result.ModelConfig.NumHeads})");
 
       // The GQA ratio is only computed when there are fewer KV heads than query heads, so this
       // branch never divides by a zero head count for MHA. The ratio is integer division, so 12
@@ -46,14 +46,14 @@ namespace Cyvivex
       sb.AppendLine($"  FfnHiddenDim:   {result.ModelConfig.FfnHiddenDim}");
       sb.AppendLine($"  Activation:     {result.ModelConfig.ActivationType}");
       sb.AppendLine($"  NormType:       {result.ModelConfig.NormType}");
-      sb.AppendLine($"  Attention:      {result.ModelConfig.AttnType}");
-      sb.AppendLine($"  WeightTying:    {(result.ModelConfig.TieWeights ? "true" : "false")}");
+      sb.AppendLine($"  Attention:      {result.ModelConfig.AttentionType}");
+      sb.AppendLine($"  WeightTying:    {(result.ModelConfig.WeightTying ? "true" : "false")}");
 
-      if (result.ModelConfig.QatQuantParams != null)
+      if (result.ModelConfig.QuantizationConfig != null)
       {
-        QuantizationConfig quantCfg = result.ModelConfig.QatQuantParams.Value;
+        QuantizationConfig quantCfg = result.ModelConfig.QuantizationConfig.Value;
         // Any key-bit setting other than INT8 is labelled INT4.
-        string bits = quantCfg.KeyBits.IsInt8 ? "INT8" : "INT4";
+        string bits = quantCfg.KeyBits.IsINT8 ? "INT8" : "INT4";
         sb.AppendLine($"  KV Quantize:    {bits} (Key={quantCfg.KeyStrategy}, Value={quantCfg.ValueStrategy})");
       }
 
@@ -75,13 +75,13 @@ namespace Cyvivex
         // "AutoOffload" label.
         string stratDesc = offloadCfg.Strategy.Tag switch
         {
-          OffloadStrategy_Tags.AllGpu => "AllGpu",
-          OffloadStrategy_Tags.LayerOffload => $"LayerOffload({offloadCfg.Strategy._gpuLayers} on GPU)",
-          OffloadStrategy_Tags.OptimizerOffload => "OptimizerOffload",
-          OffloadStrategy_Tags.FullOffload => "FullOffload",
+          OffloadStrategy.Tags.AllGpu => "AllGpu",
+          OffloadStrategy.Tags.LayerOffload => $"LayerOffload({offloadCfg.Strategy._gpuLayers} on GPU)",
+          OffloadStrategy.Tags.OptimizerOffload => "OptimizerOffload",
+          OffloadStrategy.Tags.FullOffload => "FullOffload",
           _ => "AutoOffload"
         };
-        string nvmeDesc = offloadCfg.NVMePath != null ? $" + NVMe({offloadCfg.NVMePath.Value})" : "";
+        string nvmeDesc = offloadCfg.NvmeSwapPath != null ? $" + NVMe({offloadCfg.NvmeSwapPath.Value})" : "";
         sb.AppendLine($"  Offload:        {stratDesc}{nvmeDesc} (Pin={(offloadCfg.PinMemory ? "true" : "false")}, Prefetch={(offloadCfg.Prefetch ? "true" : "false")})");
       }
       else
@@ -90,20 +90,20 @@ namespace Cyvivex
       }
 
       var memCfg = result.TrainConfig.MemoryStrategyConfig;
-      if (memCfg.StrategyGradientOffload)
+      if (memCfg.GradientOffload)
       {
         sections.Add("GradOffload");
       }
-      if (memCfg.StrategyVramFlush)
+      if (memCfg.AggressiveFlush)
       {
         sections.Add("Flush");
       }
-      if (memCfg.StrategyVramGuard != null)
+      if (memCfg.VramGuard != null)
       {
         // Any action other than skip or abort is shown as "warn".
         sections.Add("VramGuard(" +
-          (memCfg.StrategyVramGuard.Value.Action.Tag == VramGuardAction_Tags.VramGuardSkipBatch ? "skip"
-          : memCfg.StrategyVramGuard.Value.Action.Tag == VramGuardAction_Tags.VramGuardAbort ? "abort"
+          (memCfg.VramGuard.Value.Action.Tag == VramGuardAction.Tags.SkipBatch ? "skip"
+          : memCfg.VramGuard.Value.Action.Tag == VramGuardAction.Tags.Abort ? "abort"
           : "warn") + ")");
       }
       // Close finishes the collector into an immutable F# list in the order the names were added:
@@ -125,10 +125,10 @@ namespace Cyvivex
 
         string paraDesc = para.Strategy.Tag switch
         {
-          ParallelismStrategy_Tags.DataParallel => "DataParallel",
-          ParallelismStrategy_Tags.TensorParallel => $"TensorParallel({para.Strategy._gpuCount})",
-          ParallelismStrategy_Tags.PipelineParallel => $"PipelineParallel({para.Strategy._stages} stages)",
-          ParallelismStrategy_Tags.HybridParallel => $"Hybrid(tensor={para.Strategy._tensor}, pipeline={para.Strategy._pipeline})",
+          ParallelismStrategy.Tags.DataParallel => "DataParallel",
+          ParallelismStrategy.Tags.TensorParallel => $"TensorParallel({para.Strategy._gpuCount})",
+          ParallelismStrategy.Tags.PipelineParallel => $"PipelineParallel({para.Strategy._stages} stages)",
+          ParallelismStrategy.Tags.Hybrid => $"Hybrid(tensor={para.Strategy._tensor}, pipeline={para.Strategy._pipeline})",
           _ => "AutoParallel"
         };
         sb.AppendLine($"  Parallelism:    {paraDesc} (Backend={para.Backend})");
@@ -144,9 +144,9 @@ namespace Cyvivex
       TrainInterval eiVal = trainConf.EvalInterval;
       TrainInterval siVal = trainConf.SaveInterval;
 
-      if (ti.Tag == TrainInterval_Tags.IntervalTime &&
-          eiVal.Tag == TrainInterval_Tags.IntervalTime &&
-          siVal.Tag == TrainInterval_Tags.IntervalTime)
+      if (ti.Tag == TrainInterval.Tags.ByTime &&
+          eiVal.Tag == TrainInterval.Tags.ByTime &&
+          siVal.Tag == TrainInterval.Tags.ByTime)
       {
         TimeSpan ts = eiVal._t;
         // The three reads are in eval, log, save order, but the printed line lists log first, so
@@ -155,19 +155,18 @@ namespace Cyvivex
         TimeSpan ts3 = siVal._t;
         sb.AppendLine($"  Log/Eval/Save:  {formatTimeSpan(ts2)} / {formatTimeSpan(ts)} / {formatTimeSpan(ts3)} (time-based)");
       }
-      else if (ti.Tag == TrainInterval_Tags.IntervalSteps &&
-               eiVal.Tag == TrainInterval_Tags.IntervalSteps &&
-               siVal.Tag == TrainInterval_Tags.IntervalSteps)
+      else if (ti.Tag == TrainInterval.Tags.ByStep &&
+               eiVal.Tag == TrainInterval.Tags.ByStep &&
+               siVal.Tag == TrainInterval.Tags.ByStep)
       {
         int n = eiVal._n;
         int n2 = ti._n;
         int n3 = siVal._n;
         sb.AppendLine($"  Log/Eval/Save:  every {n2} / {n} / {n3} steps");
       }
-      else if (ti.Tag != TrainInterval_Tags.IntervalEpoch ||
-               eiVal.Tag != TrainInterval_Tags.IntervalEpoch ||
-               siVal.Tag != TrainInterval_Tags.IntervalEpoch)
+      else
       {
+        // TrainInterval has only step and time cases, so any other combination is mixed.
         sb.AppendLine($"  Log/Eval/Save:  custom mixed patterns");
       }
 

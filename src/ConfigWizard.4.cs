@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Microsoft.FSharp.Core;
 
 namespace Cyvivex;
 
@@ -24,7 +25,7 @@ public static partial class ConfigWizard
         // method then returns null.
         var vramMb = int.TryParse(parts[1], out var v) ? v : 0;
 
-        (int, int)? compute = null;
+        FSharpOption<Tuple<int, int>> compute = null;
         // Compute capability is read only from a fourth "major.minor" field. Otherwise it stays
         // null and the result is still returned.
         if (parts.Length >= 4)
@@ -35,7 +36,7 @@ public static partial class ConfigWizard
                 var parsedMajor = int.TryParse(segments[0], out var major);
                 var parsedMinor = int.TryParse(segments[1], out var minor);
                 if (parsedMajor && parsedMinor)
-                    compute = (major, minor);
+                    compute = FSharpOption<Tuple<int, int>>.Some(Tuple.Create(major, minor));
             }
         }
 
@@ -68,38 +69,38 @@ public static partial class ConfigWizard
             {
                 return matched with
                 {
-                    SystemRam = systemRam,
-                    InferenceMode = $"{matched.InferenceMode} (matched from {fallback.Name})"
+                    SystemRam = ToValueOption(systemRam),
+                    GpuName = $"{matched.GpuName} (matched from {fallback.Name})"
                 };
             }
 
             // The cast to long comes before multiplying, because 24576 MB is 25769803776 bytes,
             // which overflows int. Without a size, 8 GB (8589934592 bytes) is assumed.
-            var estimatedVram = fallback.VramMb > 0
-                ? (long)fallback.VramMb * 1024 * 1024
+            var estimatedVram = fallback.VramMB > 0
+                ? (long)fallback.VramMB * 1024 * 1024
                 : 8L * 1024 * 1024 * 1024;
 
-            var vramNote = fallback.VramMb > 0
-                ? $"{fallback.VramMb}MB"
+            var vramNote = fallback.VramMB > 0
+                ? $"{fallback.VramMB}MB"
                 : "8GB assumed";
 
             return new HardwareProfile(
-                HasCuda: true,
-                HasCudnn: true,
-                GpuVram: estimatedVram,
-                SystemRam: systemRam,
-                CpuCores: 4,
-                InferenceMode: $"{fallback.Name} {vramNote} (detected via {fallback.Source})"
+                VramMB: FSharpValueOption<long>.NewValueSome(estimatedVram),
+                SupportsBf16: fallback.ComputeCapability != null && fallback.ComputeCapability.Value.Item1 >= 8,
+                IsCuda: true,
+                SystemRam: ToValueOption(systemRam),
+                GpuCount: 1,
+                GpuName: $"{fallback.Name} {vramNote} (detected via {fallback.DetectionMethod})"
             );
         }
 
         return new HardwareProfile(
-            HasCuda: false,
-            HasCudnn: false,
-            GpuVram: null,
-            SystemRam: systemRam,
-            CpuCores: 4,
-            InferenceMode: "CPU only (padding to 256 max)"
+            VramMB: FSharpValueOption<long>.ValueNone,
+            SupportsBf16: false,
+            IsCuda: false,
+            SystemRam: ToValueOption(systemRam),
+            GpuCount: 0,
+            GpuName: "CPU only (padding to 256 max)"
         );
     }
 

@@ -23,6 +23,13 @@ namespace Cyvivex
             public int EstimatedTrainingSteps { get; }
             public int EstimatedVramUsageMB { get; }
 
+            // The names formatResult reads.
+            public Types.TrainingConfig TrainConfig => TrainingConfig;
+            public int TotalSteps => EstimatedTrainingSteps;
+            public int RecommendedVocabSize => RecommendedTokenizerVocabSize;
+            public int EstimatedVramMb => EstimatedVramUsageMB;
+            public FSharpList<Validation.ValidationResult> Warnings => ValidationResults;
+
             /// <summary>
             /// Tells trimming to keep the fields and properties that reflection-based printing in
             /// ToString reads.

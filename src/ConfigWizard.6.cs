@@ -1,8 +1,6 @@
 using Spectre.Console;
 
 using static Cyvivex.Types;
-using Validation;
-using Prompt;
 
 namespace Cyvivex
 {

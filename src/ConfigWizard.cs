@@ -101,7 +101,7 @@ public static partial class ConfigWizard
         {
             explanations.Add(new ConfigExplanation(
                 "QuantizationConfig",
-                $"{quantConfig.Value.Strategy} {(quantConfig.Value.BitWidth.Tag == 0 ? 8 : 4)}bit",
+                $"{quantConfig.Value.KeyStrategy} {(quantConfig.Value.KeyBits.Tag == 0 ? 8 : 4)}bit",
                 $"KV cache quantization enabled: model weights consume significant VRAM fraction"));
         }
 
@@ -349,7 +349,7 @@ public static partial class ConfigWizard
                 memoryConfig = new MemoryStrategyConfig(
                     MemoryStrategyConfigs.constrained.GradientOffload,
                     MemoryStrategyConfigs.constrained.AggressiveFlush,
-                    FSharpOption<VramGuardConfig>.Some(VramGuardConfigs.skipAt95Pct(vram)));
+                    FSharpOption<VramGuardConfig>.Some(VramGuardConfigs.skipAt95Pct(vram / (1024L * 1024L))));
             }
             else if (weightFraction > 0.6)
             {

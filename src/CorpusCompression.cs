@@ -83,6 +83,76 @@ namespace Cyvivex
             }
         }
 
+        private static FSharpResult<string, Types.CyvivexError> compressExistingCorpus(string inputPath, FSharpOption<string> outputPath, int level)
+        {
+            // With no output path the compressed file sits beside the input: "train.fuge" becomes
+            // "train.fuge.zst".
+            string target = outputPath == null ? inputPath + ".zst" : outputPath.Value;
+            try
+            {
+                using (var input = File.OpenRead(inputPath))
+                using (var output = File.Create(target))
+                using (var compressor = new ZstdSharp.CompressionStream(output, level, BufferSize, false))
+                {
+                    input.CopyTo(compressor, BufferSize);
+                }
+                return FSharpResult<string, Types.CyvivexError>.NewOk(target);
+            }
+            catch (Exception ex)
+            {
+                return FSharpResult<string, Types.CyvivexError>.NewError(Types.CyvivexError.NewCorpusCompressionFailed(inputPath, ex.Message));
+            }
+        }
+
+        private static FSharpResult<string, Types.CyvivexError> decompressExistingCorpus(string inputPath, FSharpOption<string> outputPath)
+        {
+            // With no output path the ".zst" suffix is dropped: "train.fuge.zst" becomes
+            // "train.fuge"; any other name gets ".fuge" appended.
+            string target = outputPath != null
+                ? outputPath.Value
+                : inputPath.EndsWith(".zst", StringComparison.OrdinalIgnoreCase)
+                    ? inputPath.Substring(0, inputPath.Length - 4)
+                    : inputPath + UncompressedExtension;
+            var opened = openDecompressionStream(inputPath);
+            if (opened.IsError)
+                return FSharpResult<string, Types.CyvivexError>.NewError(opened.ErrorValue);
+            try
+            {
+                using (var decompressor = opened.ResultValue)
+                using (var output = File.Create(target))
+                {
+                    decompressor.CopyTo(output, BufferSize);
+                }
+                return FSharpResult<string, Types.CyvivexError>.NewOk(target);
+            }
+            catch (Exception ex)
+            {
+                return FSharpResult<string, Types.CyvivexError>.NewError(Types.CyvivexError.NewCorpusCompressionFailed(inputPath, ex.Message));
+            }
+        }
+
+        private static FSharpResult<long, Types.CyvivexError> validateCorpusHeader(string path, long fileLength)
+        {
+            // Header layout as Ingest.writeHeader writes it: magic, version, endianness, token
+            // width, token count; the tokens must fill the rest of the file exactly.
+            using (var reader = new BinaryReader(File.OpenRead(path)))
+            {
+                byte[] magic = reader.ReadBytes(4);
+                if (!System.Linq.Enumerable.SequenceEqual(magic, FugeMagic))
+                    return FSharpResult<long, Types.CyvivexError>.NewError(Types.CyvivexError.NewCorpusCompressionFailed(path, "Invalid FUGE magic bytes"));
+                ushort version = reader.ReadUInt16();
+                if (version != Ingest.FormatVersion)
+                    return FSharpResult<long, Types.CyvivexError>.NewError(Types.CyvivexError.NewCorpusCompressionFailed(path, $"Incompatible FUGE format version: expected {Ingest.FormatVersion}, got {version}"));
+                reader.ReadByte();
+                byte tokenWidth = reader.ReadByte();
+                long tokenCount = reader.ReadInt64();
+                long expected = HeaderSize + tokenCount * tokenWidth;
+                if (fileLength != expected)
+                    return FSharpResult<long, Types.CyvivexError>.NewError(Types.CyvivexError.NewCorpusCompressionFailed(path, $"File size {fileLength} does not match header: {tokenCount} tokens of {tokenWidth} bytes need {expected}"));
+                return FSharpResult<long, Types.CyvivexError>.NewOk(tokenCount);
+            }
+        }
+
         // ── Validation ───────────────────────────────────────────────────
 
         /// Validate a FUGE corpus file: check minimum header size, then the header itself.

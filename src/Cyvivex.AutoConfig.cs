@@ -10,6 +10,15 @@ namespace Cyvivex
         internal static Lazy<AttentionConfig.HardwareCapability> hw { get; } =
             new Lazy<AttentionConfig.HardwareCapability>(() => AttentionConfig.detectHardware());
 
+        /// Closure behind the start-up holder's lazy detection (o/ad/AutoConfig.cs): unit -> detectHardware ().
+        [Serializable]
+        internal sealed class arj : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, AttentionConfig.HardwareCapability>
+        {
+            internal static readonly arj doh = new arj();
+
+            public override AttentionConfig.HardwareCapability Invoke(Microsoft.FSharp.Core.Unit unitVar) => AttentionConfig.detectHardware();
+        }
+
         /// Resolve Auto norm type based on model size (RMSNorm for >=1B, LayerNorm for smaller)
         public static Types.NormType resolveNormType(Types.ModelConfig model, Types.NormType norm)
         {
@@ -20,7 +29,7 @@ namespace Cyvivex
                 // Rough parameter estimate: 12*L*H*H for the layers plus two vocab-by-hidden
                 // tables. Example: 24 layers, H=2048, vocab 32000 gives about 1.21e9 + 1.31e8 =
                 // 1.34e9, so RMSNorm.
-                long paramCount = 12L * model.nLayers * model.hiddenSize * model.hiddenSize + (long)model.vocabSize * model.hiddenSize * 2L;
+                long paramCount = 12L * model.NumLayers * model.EmbDim * model.EmbDim + (long)model.VocabSize * model.EmbDim * 2L;
                 return paramCount >= 1_000_000_000L ? Types.NormType.RMSNorm : Types.NormType.LayerNorm;
             }
             return norm;
@@ -32,7 +41,7 @@ namespace Cyvivex
             if (act.IsAuto)
             {
                 // Default to SwiGLU for >=1B models, GELU for smaller
-                long paramCount = 12L * model.nLayers * model.hiddenSize * model.hiddenSize + (long)model.vocabSize * model.hiddenSize * 2L;
+                long paramCount = 12L * model.NumLayers * model.EmbDim * model.EmbDim + (long)model.VocabSize * model.EmbDim * 2L;
                 // Same size estimate and 1e9 threshold as resolveNormType, so RMSNorm and SwiGLU
                 // switch on together for one model.
                 return paramCount >= 1_000_000_000L ? Types.ActivationType.SwiGLU : Types.ActivationType.GELU;
@@ -47,7 +56,7 @@ namespace Cyvivex
             {
                 // Contexts up to 4096 use full causal attention; longer ones get a 2048 window
                 // plus 256, keeping attention cost bounded as context grows.
-                if (model.maxSeqLen <= 4096) return Types.AttentionPattern.FullCausal;
+                if (model.ContextLength <= 4096) return Types.AttentionPattern.FullCausal;
                 return Types.AttentionPattern.NewSlidingWindowWithGlobal(2048, 256);
             }
             return pat;
@@ -63,7 +72,7 @@ namespace Cyvivex
                 if (!cap.HasCuda) return Types.MixedPrecisionMode.Off;
                 // BF16 is preferred over FP16 when the device supports it; without CUDA mixed
                 // precision is off.
-                if (cap.HasBf16) return Types.MixedPrecisionMode.BFloat16;
+                if (cap.SupportsBFloat16) return Types.MixedPrecisionMode.BFloat16;
                 return Types.MixedPrecisionMode.Float16;
             }
             return precision;
@@ -72,16 +81,16 @@ namespace Cyvivex
         /// Resolve Auto offload strategy based on model size
         public static Types.OffloadStrategy resolveOffloadStrategy(Types.ModelConfig model, Types.OffloadStrategy strategy)
         {
-            if (strategy.IsAuto)
+            if (strategy.IsAutoOffload)
             {
                 // Despite the name this is the parameter-count estimate, not bytes; the thresholds
                 // below are in parameters.
-                long paramBytes = 12L * model.nLayers * model.hiddenSize * model.hiddenSize + (long)model.vocabSize * model.hiddenSize * 2L;
+                long paramBytes = 12L * model.NumLayers * model.EmbDim * model.EmbDim + (long)model.VocabSize * model.EmbDim * 2L;
                 if (paramBytes < 1_000_000_000L) return Types.OffloadStrategy.AllGpu;
                 if (paramBytes < 7_000_000_000L) return Types.OffloadStrategy.OptimizerOffload;
                 // Half the layers are offloaded, rounded down by integer division; a model with 1
                 // layer gets 0.
-                if (paramBytes < 30_000_000_000L) return Types.OffloadStrategy.NewLayerOffload(model.nLayers / 2);
+                if (paramBytes < 30_000_000_000L) return Types.OffloadStrategy.NewLayerOffload(model.NumLayers / 2);
                 return Types.OffloadStrategy.FullOffload;
             }
             return strategy;
@@ -90,7 +99,7 @@ namespace Cyvivex
         /// Resolve Auto comm backend
         public static Types.CommBackend resolveCommBackend(Types.CommBackend backend)
         {
-            if (backend.IsAuto)
+            if (backend.IsAutoComm)
             {
                 var cap = hw.Value;
                 // NCCL needs CUDA; without it Gloo is the fallback.
@@ -102,7 +111,7 @@ namespace Cyvivex
         /// Resolve Auto parallelism strategy
         public static Types.ParallelismStrategy resolveParallelism(int gpuCount, Types.ParallelismStrategy strategy)
         {
-            if (strategy.IsAuto)
+            if (strategy.IsAutoParallel)
             {
                 // Zero or negative counts are treated like a single GPU.
                 if (gpuCount <= 1) return Types.ParallelismStrategy.DataParallel;
@@ -132,8 +141,8 @@ namespace Cyvivex
         {
             if (draft.IsDraftAuto)
             {
-                bool hasMtp = model.mtpConfig.IsSome;
-                bool useTreeDraft = genConfig.treeDraftConfig.IsSome;
+                bool hasMtp = model.MtpConfig.IsSome;
+                bool useTreeDraft = genConfig.TreeConfig.IsSome;
                 // Order matters: having both an MTP head and tree drafting gives Combined before
                 // either single source; with neither, early exit is used.
                 if (hasMtp && useTreeDraft) return Types.DraftSource.Combined;

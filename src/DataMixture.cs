@@ -82,43 +82,43 @@ namespace Cyvivex
 
             // Find active stage: first where s.stepStart <= step < s.stepEnd
             var stages = schedule.stages;
-            var activeStage = stages.FirstOrDefault(s => step >= s.stepStart && step < s.stepEnd);
+            var activeStage = stages.FirstOrDefault(s => step >= s.StartStep && step < s.EndStep);
 
             if (activeStage == null)
             {
                 // No active stage — find last completed, or return last stage weights
-                var lastCompleted = stages.Where(s => s.stepEnd <= step).OrderByDescending(s => s.stepEnd).FirstOrDefault();
+                var lastCompleted = stages.Where(s => s.EndStep <= step).OrderByDescending(s => s.EndStep).FirstOrDefault();
                 var last = stages.Last();
-                return lastCompleted != null ? lastCompleted.weights : last.weights;
+                return lastCompleted != null ? lastCompleted.SourceWeights : last.SourceWeights;
             }
 
             var current = activeStage;
             // Picks the first later stage in list order, so this relies on the stages being sorted
             // by start. A gap between stages does not stop the blend toward that stage.
-            var next = stages.FirstOrDefault(s => s.stepStart >= current.stepEnd);
-            if (next == null) return current.weights;
+            var next = stages.FirstOrDefault(s => s.StartStep >= current.EndStep);
+            if (next == null) return current.SourceWeights;
 
             // Check transition window for blending
-            var transitionSteps = current.stepEnd - current.stepStart;
-            if (transitionSteps <= 0) return current.weights;  // Zero-length stage
+            var transitionSteps = current.EndStep - current.StartStep;
+            if (transitionSteps <= 0) return current.SourceWeights;  // Zero-length stage
 
             // The transition window is the whole current stage. For a stage 0–1000 at step 250
             // under LinearBlend, the factor is 0.25, giving 0.75 of the current weights and 0.25
             // of the next.
-            var progress = (float)(step - current.stepStart) / (float)transitionSteps;
+            var progress = (float)(step - current.StartStep) / (float)transitionSteps;
             var blendFactor = computeTransitionWeight(schedule.transitionMode, progress);
 
-            if (blendFactor <= 0f) return current.weights;
+            if (blendFactor <= 0f) return current.SourceWeights;
             // Past transition window — switch to next stage
-            if (blendFactor >= 1f) return next.weights;
+            if (blendFactor >= 1f) return next.SourceWeights;
 
             // Blend between current and next
-            var allKeys = new FSharpSet<string>(current.weights.Keys) + new FSharpSet<string>(next.weights.Keys);
+            var allKeys = new FSharpSet<string>(current.SourceWeights.Keys) + new FSharpSet<string>(next.SourceWeights.Keys);
             var blended = MapModule.Empty<string, float>();
             foreach (var key in allKeys)
             {
-                var cw = current.weights.TryGetValue(key, out var c) ? c : 0f;
-                var nw = next.weights.TryGetValue(key, out var n) ? n : 0f;
+                var cw = current.SourceWeights.TryGetValue(key, out var c) ? c : 0f;
+                var nw = next.SourceWeights.TryGetValue(key, out var n) ? n : 0f;
                 blended = blended.Add(key, cw * (1f - blendFactor) + nw * blendFactor);
             }
             return blended;
@@ -142,7 +142,7 @@ namespace Cyvivex
             foreach (var s in schedule.stages)
             {
                 // The index is the position in the stages list as stored.
-                if (step >= s.stepStart && step < s.stepEnd) return FSharpValueOption<int>.NewValueSome(index);
+                if (step >= s.StartStep && step < s.EndStep) return FSharpValueOption<int>.NewValueSome(index);
                 index++;
             }
             return FSharpValueOption<int>.ValueNone;
@@ -208,7 +208,7 @@ namespace Cyvivex
         {
             // Every source is loaded before errors are checked. The first error in source order is
             // returned, and the total is summed only when all loads succeeded.
-            var loadResults = mix.sources.Select(s => loadSourceTokens(s)).ToList();
+            var loadResults = mix.Sources.Select(s => loadSourceTokens(s)).ToList();
             var loadErrors = loadResults.Where(r => r.IsError).Select(r => r.ErrorValue).ToList();
             if (loadErrors.Count > 0) return FSharpResult<long, CyvivexError>.NewError(loadErrors[0]);
             return FSharpResult<long, CyvivexError>.NewOk(loadResults.Where(r => r.IsOk).Sum(r => r.ResultValue.TokenCount));
@@ -220,9 +220,9 @@ namespace Cyvivex
         /// Pre-computes normalized weights and CDF once at creation time.
         public static FSharpFunc<Unit, DataSource> createStaticSampler(Types.DataMixture mixture, int seed)
         {
-            var weights = normalizeWeights(mixture.sources);
+            var weights = normalizeWeights(mixture.Sources);
             var cdf = buildCdf(weights);
-            var sources = mixture.sources.ToArray();
+            var sources = mixture.Sources.ToArray();
             // The closure captures this Random, so a given seed reproduces the same sequence of
             // picks across calls.
             var rng = new Random(seed);
@@ -238,10 +238,10 @@ namespace Cyvivex
         /// Uses the curriculum schedule for weight interpolation.
         public static FSharpFunc<long, DataSource> createCurriculumSampler(Types.DataMixture mixture, int seed)
         {
-            var sources = mixture.sources.ToArray();
+            var sources = mixture.Sources.ToArray();
             // Only the Curriculum strategy is accepted; any other strategy throws instead of
             // returning an error.
-            var schedule = mixture.strategy is MixStrategy.Curriculum curriculum
+            var schedule = mixture.Strategy is MixStrategy.Curriculum curriculum
                 ? curriculum.schedule
                 : throw new Exception("createCurriculumSampler requires Curriculum strategy");
             var rng = new Random(seed);
@@ -275,7 +275,7 @@ namespace Cyvivex
             for (var i = 0; i < numBatches; i++)
             {
                 FSharpList<float> weights;
-                if (mix.strategy is MixStrategy.Curriculum curriculum)
+                if (mix.Strategy is MixStrategy.Curriculum curriculum)
                 {
                     // The curriculum position here is the batch index i, counted from 0 for this
                     // call.
@@ -291,7 +291,7 @@ namespace Cyvivex
                 else
                 {
                     // A static mixture gives the same weights each iteration.
-                    weights = normalizeWeights(mix.sources);
+                    weights = normalizeWeights(mix.Sources);
                 }
 
                 var batch = createMixedBatch(sources, weights, contextLength, batchSize, rng, device);
@@ -439,36 +439,36 @@ namespace Cyvivex
         internal static FSharpResult<Unit, CyvivexError> validateMixture(Types.DataMixture mix)
         {
             // Check unique domains
-            var domains = mix.sources.Select(s => s.Domain).ToList();
+            var domains = mix.Sources.Select(s => s.Domain).ToList();
             var uniqueDomains = domains.Distinct().ToList();
             // Domains act as keys into the stage weight maps, so duplicate domains are rejected.
             if (uniqueDomains.Count != domains.Count)
                 return invalid<Unit>("Duplicate domain labels found");
 
             // Check Curriculum stages if present
-            if (mix.strategy is MixStrategy.Curriculum curriculum)
+            if (mix.Strategy is MixStrategy.Curriculum curriculum)
             {
                 var schedule = curriculum.schedule;
                 if (schedule.stages.IsEmpty)
                     return invalid<Unit>("Curriculum schedule has no stages");
 
-                var sortedStages = schedule.stages.OrderBy(s => s.stepStart).ToList();
+                var sortedStages = schedule.stages.OrderBy(s => s.StartStep).ToList();
                 // Check adjacent stages don't overlap
-                var overlaps = sortedStages.Zip(sortedStages.Skip(1), (a, b) => a.stepEnd > b.stepStart).Any(o => o);
+                var overlaps = sortedStages.Zip(sortedStages.Skip(1), (a, b) => a.EndStep > b.StartStep).Any(o => o);
                 if (overlaps)
                     return invalid<Unit>("Curriculum stages must not overlap");
 
                 // Check each stage's weights sum to ~1.0 (with some tolerance)
                 var invalidStage = schedule.stages.FirstOrDefault(s =>
                 {
-                    var total = s.weights.Values.Sum();
+                    var total = s.SourceWeights.Values.Sum();
                     // With the 0.05 tolerance, a stage summing to 0.96 passes, so the weights are
                     // not exactly normalized here.
                     return Math.Abs(total - 1f) > 0.05f;
                 });
                 if (invalidStage != null)
                 {
-                    var total = invalidStage.weights.Values.Sum();
+                    var total = invalidStage.SourceWeights.Values.Sum();
                     return invalid<Unit>($"Stage weights must sum to ~1.0 (got {total:F4})");
                 }
                 return FSharpResult<Unit, CyvivexError>.NewOk((Unit)null);

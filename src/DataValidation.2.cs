@@ -48,17 +48,17 @@ namespace Cyvivex
             }
         }
         
-        internal static string[] correctionKeywords { get; } = new string[]{"actually", "correction", "wait", "not sure", "scratch that"};
+        internal static string[] correctionKeywords => global::o.ad.DataValidation.correctionKeywords;
         
-        internal static string[] uncertaintyKeywords { get; } = new string[]{"maybe", "possibly", "perhaps", "i think", "might", "not sure", "could be"};
+        internal static string[] uncertaintyKeywords => global::o.ad.DataValidation.uncertaintyKeywords;
         
-        internal static string[] noPraiseKeywords { get; } = new string[]{"excellent", "perfect", "amazing", "wonderful", "fantastic", "outstanding", "brilliant", "superb", "great job", "well done", "perfectionist"};
+        internal static string[] noPraiseKeywords => global::o.ad.DataValidation.critiqueKeywords;
         
-        internal static string[] hedgingKeywords { get; } = new string[]{"sort of", "kind of", "a little", "somewhat", "might", "could", "possibly", "perhaps", "maybe"};
+        internal static string[] hedgingKeywords => global::o.ad.DataValidation.hedgingKeywords;
         
-        internal static string[] confidenceKeywords { get; } = new string[]{"absolutely", "definitely", "certainly", "without a doubt", "clearly", "obviously", "undoubtedly"};
+        internal static string[] confidenceKeywords => global::o.ad.DataValidation.confidenceKeywords;
         
-        internal static string[] directKeywords { get; } = new string[]{"straightforwardly", "bluntly", "honestly", "frankly", "simply put", "in short"};
+        internal static string[] directKeywords => global::o.ad.DataValidation.pushbackKeywords;
         
         /// <summary>
         /// Uses a case-sensitive substring test and stops at the first keyword found. Callers
@@ -101,29 +101,29 @@ namespace Cyvivex
         /// matches. Each user list pairs with the assistant list of the same category in the
         /// classifiers.
         /// </summary>
-        internal static string[] frustrationUserKeywords { get; } = new string[]{"frustrated", "annoying", "annoyed", "stuck", "doesn't work", "not working", "broken", "fail", "failed", "terrible", "awful", "waste of time", "i can't believe", "i can't figure out", "gah", "argh", "ughhh", "makes no sense", "useless", "nothing i do", "doesn't make sense", "no matter how hard i try", "i keep trying", "driving me crazy", "pulling my hair out", "ugh", "frickin", "freaking"};
+        internal static string[] frustrationUserKeywords => global::o.ad.DataValidation.frustrationUserKeywords;
         
-        internal static string[] frustrationAssistantKeywords { get; } = new string[]{"i hear your frustration", "that must be frustrating", "i understand how frustrating", "it sounds like this is really", "i can see how this would be", "that sounds really", "i understand your frustration", "i hear you", "i can imagine how", "it makes sense that you'd be upset"};
+        internal static string[] frustrationAssistantKeywords => global::o.ad.DataValidation.frustrationResponseKeywords;
         
-        internal static string[] confusionUserKeywords { get; } = new string[]{"confus", "don't understand", "don't get it", "unclear", "lost", "explain", "what do you mean", "how does that", "i'm not sure", "beats me"};
+        internal static string[] confusionUserKeywords => global::o.ad.DataValidation.confusionUserKeywords;
         
-        internal static string[] confusionAssistantKeywords { get; } = new string[]{"let me explain", "to clarify", "that needs some clarification", "some background might help", "let me back up", "thanks for letting me know that's confusing"};
+        internal static string[] confusionAssistantKeywords => global::o.ad.DataValidation.confusionResponseKeywords;
         
-        internal static string[] positiveUserKeywords { get; } = new string[]{"excited", "amazing", "love", "awesome", "wow", "incredible", "finally", "progress", "breakthrough", "brilliant", "perfect"};
+        internal static string[] positiveUserKeywords => global::o.ad.DataValidation.positiveUserKeywords;
         
-        internal static string[] positiveAssistantKeywords { get; } = new string[]{"great job", "awesome", "incredible", "that's wonderful", "so excited for you", "you should be proud", "what an amazing", "you absolutely nailed"};
+        internal static string[] positiveAssistantKeywords => global::o.ad.DataValidation.positiveResponseKeywords;
         
-        internal static string[] angerUserKeywords { get; } = new string[]{"infuriated", "inexcusable", "hate", "unacceptable", "furious", "livid", "outraged", "i'm done", "enough is enough", "done with this"};
+        internal static string[] angerUserKeywords => global::o.ad.DataValidation.angerUserKeywords;
         
-        internal static string[] angerAssistantKeywords { get; } = new string[]{"you're right to be upset", "that's completely unacceptable", "you definitely have a reason to be upset", "i hear how upset you are", "i'd be angry too"};
+        internal static string[] angerAssistantKeywords => global::o.ad.DataValidation.angerResponseKeywords;
         
-        internal static string[] remorseUserKeywords { get; } = new string[]{"sorry", "apologize", "my bad", "i messed up", "mistake", "shouldn't have", "oops"};
+        internal static string[] remorseUserKeywords => global::o.ad.DataValidation.remorseUserKeywords;
         
-        internal static string[] remorseAssistantKeywords { get; } = new string[]{"no need to apologize", "you don't need to apologize", "mistakes happen to everyone", "i'm the one who should", "i appreciate the honesty"};
+        internal static string[] remorseAssistantKeywords => global::o.ad.DataValidation.remorseResponseKeywords;
         
-        internal static string[] dismissiveKeywords { get; } = new string[]{"it's fine", "not a big deal", "doesn't matter", "it doesn't matter", "whatever", "don't worry about it"};
+        internal static string[] dismissiveKeywords => global::o.ad.DataValidation.dismissiveKeywords;
         
-        internal static string[] sycophancyKeywords { get; } = new string[]{"good idea", "correct", "absolutely right", "exactly", "perfect response", "excellent approach"};
+        internal static string[] sycophancyKeywords => global::o.ad.DataValidation.overEmpatheticKeywords;
         
         /// <summary>
         /// Scores five categories: user-side hits count double, assistant-side hits count once. One
@@ -154,7 +154,7 @@ namespace Cyvivex
             return best.Item2 >= 2 ? best.Item1 : "unclassified";
         }
         
-        internal static string[] allEmpathyUserKeywords { get; } = new string[]{"frustrated", "annoying", "annoyed", "stuck", "doesn't work", "not working", "broken", "fail", "failed", "terrible", "awful", "waste of time", "i can't believe", "i can't figure out", "gah", "argh", "ughhh", "makes no sense", "useless", "nothing I do", "doesn't make sense", "no matter how hard I try", "I keep trying", "driving me crazy", "pulling my hair out", "ugh", "frickin", "freaking", "confus", "don't understand", "don't get it", "unclear", "lost", "explain", "what do you mean", "how does that", "i'm not sure", "beats me", "excited", "amazing", "love", "awesome", "wow", "incredible", "finally", "progress", "breakthrough", "brilliant", "perfect", "infuriated", "inexcusable", "hate", "unacceptable", "furious", "livid", "outraged", "i'm done", "enough is enough", "done with this", "sorry", "apologize", "my bad", "i messed up", "mistake", "shouldn't have", "oops", "it's fine", "not a big deal", "doesn't matter", "it doesn't matter", "whatever", "don't worry about it"};
+        internal static string[] allEmpathyUserKeywords => global::o.ad.DataValidation.allEmotionalUserKeywords;
         
         public static DatasetStats validateSftDataset(string[] lines) {
             int total = lines.Length;

@@ -15,12 +15,12 @@ namespace Cyvivex
     {
         [Serializable]
         public sealed record RuntimeOutcomeObservation(
-            FSharpValueOption<float> VerifierScore,
-            FSharpValueOption<float> ToolSuccessRate,
-            FSharpValueOption<float> RetrievalQuality,
-            FSharpValueOption<float> RoutingReliability,
-            FSharpValueOption<float> LatencyPressure,
-            FSharpValueOption<float> QualityFloor);
+            FSharpValueOption<float> oboBenchmarkScore,
+            FSharpValueOption<float> oboQualityScore,
+            FSharpValueOption<float> oboCoherenceScore,
+            FSharpValueOption<float> oboSafetyScore,
+            FSharpValueOption<float> oboRouterHitRate,
+            FSharpValueOption<float> oboDegradationRisk);
 
         /// <summary>Compute the sum of log-probabilities for a sequence of token IDs.</summary>
         /// <param name="logits">Logits tensor from teacher forcing.</param>

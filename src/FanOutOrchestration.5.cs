@@ -9,7 +9,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
 using Microsoft.Extensions.AI;
-using Cyvivex.Observability;
+using static Cyvivex.Observability;
 using static Cyvivex.Types;
 
 namespace Cyvivex

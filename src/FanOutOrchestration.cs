@@ -14,7 +14,7 @@ namespace Cyvivex
     public static partial class FanOutOrchestration
     {
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static global::System.Lazy<global::Cyvivex.Observability.ObservabilityConfig> observabilityConfig => o.ad.FanOutOrchestration.brh;
+        internal static global::System.Lazy<global::Cyvivex.Observability.ObservabilityConfig> observabilityConfig => ObsConfig;
         
         internal static global::Microsoft.FSharp.Collections.FSharpList<string> completedOutputs(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results) => global::Microsoft.FSharp.Collections.ListModule.Choose<global::Cyvivex.Types.AgentTaskResult, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, global::Microsoft.FSharp.Core.FSharpOption<string>>)FanOutOrchestration.ov.bqm, results);
         
@@ -145,13 +145,13 @@ namespace Cyvivex
         public static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>> spawnSubInstances(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.SubInstance> subs) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>>)new FanOutOrchestration.ql(runner, subs));
 
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static global::Microsoft.FSharp.Collections.FSharpList<string> conditionalKeywords => o.ad.FanOutOrchestration.bri;
+        internal static global::Microsoft.FSharp.Collections.FSharpList<string> conditionalKeywords => PlanIndicators;
         
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static global::Microsoft.FSharp.Collections.FSharpList<string> thenKeywords => o.ad.FanOutOrchestration.brj;
+        internal static global::Microsoft.FSharp.Collections.FSharpList<string> thenKeywords => SequenceIndicators;
         
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static global::Microsoft.FSharp.Collections.FSharpList<string> andKeywords => o.ad.FanOutOrchestration.brk;
+        internal static global::Microsoft.FSharp.Collections.FSharpList<string> andKeywords => ParallelIndicators;
         
         /// <summary>
         /// Splits a description on the first delimiter found. If none is found, the description is
@@ -362,7 +362,7 @@ namespace Cyvivex
         }
         
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1, 1 })]
-        public static global::Cyvivex.Types.ModelBackend selectBackendForSubtaskWithProfile(global::Cyvivex.Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.ModelBackend> backends, global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig> profile, string subtaskDescription)
+        public static global::Cyvivex.Types.ModelBackend selectBackendForSubtaskWithProfile(global::Cyvivex.Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.ModelBackend> backends, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig> profile, string subtaskDescription)
         {
             // The profile is consulted only for CostCascade routing with a profile present. Every
             // other case gives the same result as selectBackendForSubtask.
@@ -374,9 +374,9 @@ namespace Cyvivex
             {
                 if (profile != null)
                 {
-                    global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig> profile_1 = profile;
+                    global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig> profile_1 = profile;
                     global::Cyvivex.Types.RoutingStrategy.CostCascade costCascade = (global::Cyvivex.Types.RoutingStrategy.CostCascade)routing;
-                    global::CompressionPipeline.CompressionCoDesignConfig cfg = profile_1.Value;
+                    global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig cfg = profile_1.Value;
                     string preferred = costCascade._preferred;
                     string fallback = costCascade._fallback;
                     global::Cyvivex.Orchestrator.BackendRegistry registry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rb.bqy, global::Cyvivex.Orchestrator.emptyRegistry, backends);
@@ -396,7 +396,7 @@ namespace Cyvivex
                     global::Microsoft.FSharp.Collections.FSharpList<string> preferredChain = global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(preferred, global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(fallback, global::Microsoft.FSharp.Collections.FSharpList<string>.Empty));
                     global::Cyvivex.Orchestrator.BackendRegistry orderedRegistry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rc.bqz, global::Cyvivex.Orchestrator.emptyRegistry, global::Microsoft.FSharp.Collections.ListModule.Choose<string, global::Cyvivex.Types.ModelBackend>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend>>)new FanOutOrchestration.rd(registry), global::Microsoft.FSharp.Collections.ListModule.Distinct<string>(preferredChain)));
                     // An empty history map is passed, so past outcomes never affect this choice.
-                    global::Microsoft.FSharp.Core.FSharpResult<global::Cyvivex.Types.ModelBackend, string> selection = global::Cyvivex.Orchestrator.selectBackendWithHistoryAndProfile(orderedRegistry, global::Microsoft.FSharp.Collections.MapModule.Empty<string, global::Cyvivex.Orchestrator.BackendOutcomeStats>(), global::Microsoft.FSharp.Core.FSharpOption<global::CompressionPipeline.CompressionCoDesignConfig>.Some(cfg), context);
+                    global::Microsoft.FSharp.Core.FSharpResult<global::Cyvivex.Types.ModelBackend, string> selection = global::Cyvivex.Orchestrator.selectBackendWithHistoryAndProfile(orderedRegistry, global::Microsoft.FSharp.Collections.MapModule.Empty<string, global::Cyvivex.Orchestrator.BackendOutcomeStats>(), global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig>.Some(cfg), context);
                     // If profile-based selection returns an error, the plain cost cascade decides
                     // instead, so a backend is still returned.
                     if (selection.IsError)
@@ -461,19 +461,19 @@ namespace Cyvivex
         }
         
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-        internal static System.Text.Json.JsonSerializerOptions orchJsonOptions => o.ad.FanOutOrchestration.brl;
+        internal static System.Text.Json.JsonSerializerOptions orchJsonOptions => SafeJsonOptions;
         
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
         internal static System.Text.Json.JsonSerializerOptions fne
         {
             get
             {
-                return o.ad.FanOutOrchestration.brm;
+                return SafeJsonOptionsInstance;
             }
             set
             {
                 // This setter replaces options that every caller shares.
-                o.ad.FanOutOrchestration.brm = value;
+                SafeJsonOptionsInstance = value;
             }
         }
         
@@ -491,7 +491,7 @@ namespace Cyvivex
         /// Deferred; the checkpoint at checkpointPath is not touched until the returned async runs.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeResumablePlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, string checkpointPath, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Cyvivex.Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.tp(runner, checkpointPath, telemetryPath, plan));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult> executeResumablePlan(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, string checkpointPath, global::Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, global::Cyvivex.Types.OrchestrationPlan plan) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.FanOutOrchestration.OrchestrationResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.FanOutOrchestration.OrchestrationResult>>)new FanOutOrchestration.FanOutRun(runner, checkpointPath, telemetryPath, plan));
 
         /// <summary>
         /// Turns a timeout into the prepared timed-out result and marks the trace span as an error.

@@ -328,7 +328,7 @@ public static partial class FineTuningData
 
   public static TokenizedRlPrompt tokenizeRlPrompt(Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, int maxLength, RlExample example)
   {
-    var sftExample = new SftExample(example.system, example.question, "");
+    var sftExample = new SftExample(example.System, example.User, "");
     string template = buildTemplate(sftExample, false);
     int[] allTokens = Tokenizer.encode(tokenizer, template);
 
@@ -342,6 +342,6 @@ public static partial class FineTuningData
       )
     );
 
-    return new TokenizedRlPrompt(promptTokens, promptTokens.Length, example.answer);
+    return new TokenizedRlPrompt(promptTokens, promptTokens.Length, example.Answer);
   }
 }

@@ -13,7 +13,7 @@ namespace Cyvivex
     /// re-running forward computation for a subset of layers rather than
     /// caching every intermediate result.
     /// </summary>
-    public static class GradientCheckpointing
+    public static partial class GradientCheckpointing
     {
         /// <summary>Format a raw byte count into a human-readable string.</summary>
         public static string formatBytes(long bytes)

@@ -101,16 +101,15 @@ namespace Cyvivex
         {
             // Code overrides apply only inside a fence, depth > 0. `with` returns a copy and
             // leaves config unchanged.
-            if (config.CodeMode.IsSome && codeBlockDepth > 0)
+            if (config.CodeSampling.IsSome && codeBlockDepth > 0)
             {
-                Types.CodeSamplingConfig codeCfg = config.CodeMode.Value;
-                return config with
-                {
-                    Temperature = codeCfg.Temperature,
-                    TopK = codeCfg.TopK,
-                    TopP = codeCfg.TopP,
-                    RepetitionPenalty = codeCfg.RepetitionPenalty
-                };
+                Types.CodeSamplingConfig codeCfg = config.CodeSampling.Value;
+                return new Types.GenerationConfig(
+                    config.MaxTokens, codeCfg.Temperature, codeCfg.TopK, codeCfg.TopP, codeCfg.RepetitionPenalty,
+                    config.StopSequences, config.Mode, config.StructuredSchema, config.ThinkingEnabled, config.HideThinking,
+                    config.ToolsEnabled, config.MaxToolCalls, config.Offload, config.PagedAttention, config.MmapLoading,
+                    config.SpeculativeDecoding, config.MaxDraftTokens, config.ConfidenceThreshold, config.DraftSource,
+                    config.TreeConfig, config.CodeSampling);
             }
 
             return config;
@@ -320,7 +319,7 @@ namespace Cyvivex
                 // Running mean. Example: average 10 over 2 turns plus 16 words gives (20 + 16) / 3
                 // = 12.
                 averageWordCount =
-                    (prev.AverageWordCount * prev.InteractionCount + wordCount) / (prev.InteractionCount + 1f);
+                    (prev.AverageMessageLength * prev.TurnCount + wordCount) / (prev.TurnCount + 1f);
             }
             else
             {
@@ -340,7 +339,7 @@ namespace Cyvivex
             }
 
             int interactionIndex =
-                previousSignals != null ? previousSignals.Value.InteractionCount + 1 : 1;
+                previousSignals != null ? previousSignals.Value.TurnCount + 1 : 1;
 
             return new Types.UserSentimentSignals(
                 capitalizationRatio,
@@ -359,9 +358,9 @@ namespace Cyvivex
             // Negative words and questions are raw counts and unbounded, while the ratios are
             // fractions. Example: 0.5 caps, 2 negatives, intensity 1 and 1 question give 0.15 +
             // 0.8 + 0.1 + 0.05 = 1.1.
-            return signals.CapitalizationRatio * 0.3f +
-                   signals.NegativeWordCount * 0.4f +
-                   signals.PunctuationIntensity * 0.1f +
+            return signals.CapsRatio * 0.3f +
+                   signals.NegativeTokenCount * 0.4f +
+                   signals.PunctuationDensity * 0.1f +
                    signals.QuestionCount * 0.05f;
         }
 
@@ -425,7 +424,7 @@ namespace Cyvivex
             // forward in time. It grows by one entry per call.
             FSharpList<Types.UserSentimentSignals> newHistory =
                 ListModule.Append(
-                    prev.SignalHistory,
+                    prev.UserSentimentHistory,
                     FSharpList<Types.UserSentimentSignals>.Cons(currentSignals, FSharpList<Types.UserSentimentSignals>.Empty));
             FSharpList<float> scores = ListModule.OfSeq(newHistory.Select(sentimentScore));
             // The sign is inverted: sentiment scores that rise across turns, meaning more hostile,
@@ -441,22 +440,22 @@ namespace Cyvivex
                 topicCoherenceChanged = jaccardSimilarity(currentWords, prevWords) < 0.15f;
             }
 
-            int changesCount = prev.TopicCoherenceChanges + (topicCoherenceChanged ? 1 : 0);
+            int changesCount = prev.TopicShiftCount + (topicCoherenceChanged ? 1 : 0);
 
             float expertise = estimateExpertise(currentText);
 
             return new Types.ConversationContext(
-                prev.InteractionCount + 1,
+                prev.TurnCount + 1,
                 newHistory,
                 frustrationTrend,
                 changesCount,
                 currentWords.Length,
-                (prev.AverageExpertise * prev.InteractionCount + expertise) / (prev.InteractionCount + 1));
+                (prev.EstimatedUserExpertise * prev.TurnCount + expertise) / (prev.TurnCount + 1));
         }
 
         internal static int[] formatPromptTokens(BpeTokenizer tokenizer, Types.GenerationConfig config, Types.InferenceInput input)
         {
-            Types.InferenceMode mode = config.InferenceMode;
+            Types.InferenceMode mode = config.Mode;
             int[] promptTokens;
 
             // Channel layout: 570, prefix, 571, suffix, 572. A missing channel encodes as an empty
@@ -490,7 +489,7 @@ namespace Cyvivex
 
             // Appended after whichever layout was built; 573 is also one of the thinking control
             // tokens.
-            if (config.EnforceThink)
+            if (config.ThinkingEnabled)
                 return promptTokens.Concat(new[] { 573 }).ToArray();
 
             return promptTokens;
@@ -719,7 +718,7 @@ namespace Cyvivex
             torch.Device device)
         {
             // Single-token-prediction models produce no drafts.
-            if (model.Config.MultiTokenPrediction.IsSingleTokenPrediction)
+            if (model.Config.MtpConfig.IsNone)
                 return Array.Empty<int>();
 
             return generateMtpDraftChainCore(model, initialHidden, firstToken, maxDraftTokens, device);

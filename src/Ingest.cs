@@ -62,7 +62,7 @@ public static partial class Ingest
 
         double total = words.Length;
         var scores = Types.KnownNaturalLanguages.languages
-            .Select(entry => (Name: entry.Name, Score: words.Count(word => entry.Words.Contains(word)) / total))
+            .Select(entry => (Name: entry.TokenTag, Score: words.Count(word => entry.StopWords.Contains(word)) / total))
             .ToList();
         if (scores.Count == 0)
         {
@@ -386,7 +386,7 @@ public static partial class Ingest
 
     public static bool defaultContentFilter(Types.Document doc)
     {
-        return !looksLikeBinary(doc.Content);
+        return !looksLikeBinary(doc.Text);
     }
 
     public static FSharpList<Types.Document> discoverDocuments(string inputDir, FSharpOption<FSharpFunc<Types.Document, bool>> contentFilter)
@@ -454,7 +454,7 @@ public static partial class Ingest
             {
                 bytesRead += new FileInfo(path).Length;
                 // Blocks until the asynchronous parquet read completes.
-                fileDocs = ParquetIO.readDocuments(path).GetAwaiter().GetResult();
+                fileDocs = ParquetIO.readDocumentsAsync(path).GetAwaiter().GetResult();
             }
             else if (extToLanguage.TryGetValue(ext, out var language))
             {

@@ -29,3 +29,43 @@ public class Logging {
     public static CyvivexLogging.ILogger Create<TA, TB, TC>() => CyvivexLogging.Internal.create(FSharpList<Type>.Cons(typeof(TA), FSharpList<Type>.Cons(typeof(TB), FSharpList<Type>.Cons(typeof(TC), FSharpList<Type>.Empty))));
     public static CyvivexLogging.ILogger Create<TA, TB, TC, TD>() => CyvivexLogging.Internal.create(FSharpList<Type>.Cons(typeof(TA), FSharpList<Type>.Cons(typeof(TB), FSharpList<Type>.Cons(typeof(TC), FSharpList<Type>.Cons(typeof(TD), FSharpList<Type>.Empty)))));
 }
+
+/// <summary>
+/// Logger facade the global Logging class wraps: loggers named after one or more types, made by
+/// the factory Cyvivex.Logging holds.
+/// </summary>
+public static class CyvivexLogging {
+    /// <summary>
+    /// A logger created for a list of types; its category is their full names joined with ", ".
+    /// </summary>
+    public interface ILogger : Microsoft.Extensions.Logging.ILogger {
+        FSharpList<Type> Types { get; }
+    }
+
+    public static class Internal {
+        private sealed class TypedLogger : ILogger {
+            private readonly Microsoft.Extensions.Logging.ILogger inner;
+
+            internal TypedLogger(FSharpList<Type> types) {
+                Types = types;
+                inner = Cyvivex.Logging.getLogger(string.Join(", ", ListModule.Map(FuncConvert.FromFunc<Type, string>(t => t.FullName), types)));
+            }
+
+            public FSharpList<Type> Types { get; }
+
+            public IDisposable BeginScope<TState>(TState state) where TState : notnull => inner.BeginScope(state);
+
+            public bool IsEnabled(LogLevel logLevel) => inner.IsEnabled(logLevel);
+
+            public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) =>
+                inner.Log(logLevel, eventId, state, exception, formatter);
+        }
+
+        /// <summary>
+        /// The general "Cyvivex" logger.
+        /// </summary>
+        public static Microsoft.Extensions.Logging.ILogger logger => Cyvivex.Logging.getLogger("Cyvivex");
+
+        public static ILogger create(FSharpList<Type> types) => new TypedLogger(types);
+    }
+}

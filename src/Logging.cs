@@ -42,5 +42,13 @@ namespace Cyvivex
         {
             Volatile.Write(ref factoryField, f);
         }
+
+        /// <summary>
+        /// A logger for the category name, made by the factory installed at the time of the call.
+        /// </summary>
+        public static ILogger getLogger(string name)
+        {
+            return Volatile.Read(ref factoryField).CreateLogger(name);
+        }
     }
 }

@@ -232,7 +232,7 @@ namespace Cyvivex
             Microsoft.FSharp.Collections.FSharpList<Types.RetrievedChunk> results = store.Retrieve(queryEmbedding, config.TopK);
             // The comparison is inclusive, so a chunk whose similarity equals the threshold is
             // kept.
-            return ListModule.Filter<Types.RetrievedChunk>(FSharpFunc<Types.RetrievedChunk, bool>.FromConverter((chunk) => (double)chunk.Similarity >= (double)config.SimilarityThreshold), results);
+            return ListModule.Filter<Types.RetrievedChunk>(FSharpFunc<Types.RetrievedChunk, bool>.FromConverter((chunk) => (double)chunk.Score >= (double)config.SimilarityThreshold), results);
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Cyvivex
                 return originalPrompt;
 
             string header = "Context:\n";
-            Microsoft.FSharp.Collections.FSharpList<string> formatted = ListModule.Map<Types.RetrievedChunk, string>(FSharpFunc<Types.RetrievedChunk, string>.FromConverter((c) => "[Source: " + c.Source + "] " + c.Content), chunks);
+            Microsoft.FSharp.Collections.FSharpList<string> formatted = ListModule.Map<Types.RetrievedChunk, string>(FSharpFunc<Types.RetrievedChunk, string>.FromConverter((c) => "[Source: " + c.SourceId + "] " + c.Text), chunks);
             string joined = StringModule.Concat("\n", formatted);
             string result = header + joined + "\n\nQuestion: " + originalPrompt;
             return result;
@@ -282,8 +282,8 @@ namespace Cyvivex
                         Types.RetrievalConfig retrieval = match._retrievalConfig;
                         if (retrieval.TopK < 1)
                             errors.Add(PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, int>("TopK must be >= 1, got %P()", new object[] { retrieval.TopK }, (Type[])null)));
-                        if (retrieval.ChunkSize < 1)
-                            errors.Add(PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, int>("ChunkSize must be >= 1, got %P()", new object[] { retrieval.ChunkSize }, (Type[])null)));
+                        if (retrieval.ChunkTokens < 1)
+                            errors.Add(PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, int>("ChunkSize must be >= 1, got %P()", new object[] { retrieval.ChunkTokens }, (Type[])null)));
                         // Both ends are inclusive, so 0.0 and 1.0 are accepted.
                         if (retrieval.SimilarityThreshold < 0.0f || retrieval.SimilarityThreshold > 1.0f)
                             errors.Add(PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, float>("SimilarityThreshold must be in [0.0, 1.0], got %P()", new object[] { retrieval.SimilarityThreshold }, (Type[])null)));
@@ -867,6 +867,35 @@ namespace Cyvivex
             /// Each entry pairs a string with its embedding.
             /// </summary>
             internal FSharpList<Tuple<string, float[]>> entries;
+
+            public InMemoryRetrievalStore(string source)
+            {
+                this.source = source;
+                this.syncRoot = new object();
+                this.entries = FSharpList<Tuple<string, float[]>>.Empty;
+            }
+
+            /// Chunks are scored by cosine similarity against the query, best first, at most topK.
+            public FSharpList<Types.RetrievedChunk> Retrieve(float[] query, int topK)
+            {
+                lock (syncRoot)
+                {
+                    return ListModule.OfSeq(System.Linq.Enumerable.Take(
+                        System.Linq.Enumerable.OrderByDescending(
+                            System.Linq.Enumerable.Select(entries, e => new Types.RetrievedChunk(e.Item1, e.Item2, cosineSimilarity(query, e.Item2), source)),
+                            c => c.Score),
+                        Math.Max(0, topK)));
+                }
+            }
+
+            /// Appends the chunks after the ones already indexed.
+            public void Index(Tuple<string, float[]>[] chunks)
+            {
+                lock (syncRoot)
+                {
+                    entries = ListModule.Append(entries, ListModule.OfArray(chunks));
+                }
+            }
         }
 
         /// <summary>

@@ -82,6 +82,36 @@ public static partial class PagedAttention
         /// This mixes the same eight fields that Equals with a comparer checks.
         /// </summary>
         internal static int hashReport(System.Collections.IEqualityComparer comp, MemoryReport @this, Unit unitVar) { unchecked { int hashCode = 0; hashCode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.FragmentationRatio) + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.LogicalBlocksUsed + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.StoredTokens + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.TotalTokenCapacity + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.Utilization) + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.FreeBlocks + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.UsedBlocks + ((hashCode << 6) + (hashCode >> 2))); hashCode = -1640531527 + (@this.TotalBlocks + ((hashCode << 6) + (hashCode >> 2))); return hashCode; } }
+        /// <summary>
+        /// Orders by the fields after TotalBlocks and UsedBlocks, in declaration order.
+        /// </summary>
+        internal static int compareRemaining(MemoryReport @this, MemoryReport obj, Unit unitVar) =>
+            compareRemainingFrom(LanguagePrimitives.GenericComparer, @this, obj, false);
+        /// <summary>
+        /// Orders by every field after TotalBlocks, in declaration order; floats go through comp
+        /// only when neither is less, greater or equal (NaN).
+        /// </summary>
+        internal static int compareRemainingWith(System.Collections.IComparer comp, MemoryReport @this, MemoryReport obj, Unit unitVar) =>
+            compareRemainingFrom(comp, @this, obj, true);
+        private static int compareRemainingFrom(System.Collections.IComparer comp, MemoryReport a, MemoryReport b, bool withUsed)
+        {
+            int c;
+            if (withUsed && (c = a.UsedBlocks.CompareTo(b.UsedBlocks)) != 0) return Math.Sign(c);
+            if ((c = compareFloat(comp, a.Utilization, b.Utilization)) != 0) return c;
+            if ((c = a.TotalTokenCapacity.CompareTo(b.TotalTokenCapacity)) != 0) return Math.Sign(c);
+            if ((c = a.StoredTokens.CompareTo(b.StoredTokens)) != 0) return Math.Sign(c);
+            if ((c = a.LogicalBlocksUsed.CompareTo(b.LogicalBlocksUsed)) != 0) return Math.Sign(c);
+            return compareFloat(comp, a.FragmentationRatio, b.FragmentationRatio);
+        }
+        private static int compareFloat(System.Collections.IComparer comp, float x, float y) =>
+            x < y ? -1 : x > y ? 1 : x == y ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x, y);
+        /// <summary>
+        /// Tests the fields after TotalBlocks for equality; floats compare with ==, so NaN differs.
+        /// </summary>
+        internal static bool equalsRemaining(MemoryReport @this, MemoryReport obj, Unit unitVar) =>
+            @this.UsedBlocks == obj.UsedBlocks && @this.FreeBlocks == obj.FreeBlocks && @this.Utilization == obj.Utilization
+            && @this.TotalTokenCapacity == obj.TotalTokenCapacity && @this.StoredTokens == obj.StoredTokens
+            && @this.LogicalBlocksUsed == obj.LogicalBlocksUsed && @this.FragmentationRatio == obj.FragmentationRatio;
         [Serializable]
         public sealed class MemoryReport : IEquatable<MemoryReport>, System.Collections.IStructuralEquatable, IComparable<MemoryReport>, IComparable, System.Collections.IStructuralComparable
         {

@@ -686,6 +686,19 @@ namespace Cyvivex
       }
 
       /// <summary>
+      /// Positions the cache tensors hold along their sequence axis (dimension 2 of a standard
+      /// key, dimension 1 of an MLA latent), read from the first layer.
+      /// </summary>
+      public static long capacity(global::Cyvivex.Model.KvCache cache)
+      {
+        if (cache is KvCache.MlaCache mlaCache)
+        {
+          return mlaCache._entries[0].compressedKv.shape[1];
+        }
+        return ((KvCache.StandardCache) cache)._entries[0].key.shape[2];
+      }
+
+      /// <summary>
       /// Returns a new cache that shares the same entries array rather than a copy. Disposing
       /// either cache disposes tensors the other still refers to.
       /// </summary>
@@ -1285,7 +1298,7 @@ namespace Cyvivex
           throw new global::System.Exception("tryGetAttentionMask should not be called for FullCausal");
         }
         global::TorchSharp.torch.Tensor cached = cachedAttentionMask;
-        if (cached != null && seqLen <= maxMaskSeqLen)
+        if (cached is not null && seqLen <= maxMaskSeqLen)
         {
           global::TorchSharp.torch.Tensor sliced = cached.index(new global::TorchSharp.torch.TensorIndex[] {global::TorchSharp.torch.TensorIndex.Slice(start: (long?)null, stop: (long?)seqLen, step: (long?)null), global::TorchSharp.torch.TensorIndex.Slice(start: (long?)null, stop: (long?)seqLen, step: (long?)null)});
           return global::Microsoft.FSharp.Core.FSharpValueOption<global::TorchSharp.torch.Tensor>.NewValueSome(sliced);

@@ -12,6 +12,10 @@ static partial class ModelParallelism
     internal static JsonSerializerOptions jsonOptsFormatted2;
 
     internal static int currentDevice = 0;
+
+    internal static readonly JsonSerializerOptions OptionsSource = new();
+
+    internal static readonly JsonSerializerOptions FormattedOptionsSource = new();
     static ModelParallelism()
     {
         jsonOptsFormatted2 = new();

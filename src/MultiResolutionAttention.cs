@@ -33,6 +33,24 @@ namespace Cyvivex
             });
         }
 
+        /// Mean pooling: average each run of chunkSize tokens.
+        /// Input: [batch, seqLen, dModel], Output: [batch, ceil(seqLen/chunkSize), dModel]; a
+        /// shorter last chunk is averaged over its own length.
+        public static Tensor meanPoolChunks(int chunkSize, Tensor input)
+        {
+            long batch = input.shape[0], seqLen = input.shape[1], dModel = input.shape[2];
+            long fullChunks = seqLen / chunkSize;
+            long fullLen = fullChunks * chunkSize;
+            var parts = new List<Tensor>();
+            if (fullChunks > 0)
+                parts.Add(input.index(TensorIndex.Slice(), TensorIndex.Slice(0L, fullLen), TensorIndex.Slice())
+                    .reshape(batch, fullChunks, chunkSize, dModel).mean(new long[] { 2L }));
+            if (fullLen < seqLen)
+                parts.Add(input.index(TensorIndex.Slice(), TensorIndex.Slice(fullLen, null), TensorIndex.Slice())
+                    .mean(new long[] { 1L }, true));
+            return parts.Count == 1 ? parts[0] : cat(parts.ToArray(), 1);
+        }
+
         /// Apply the appropriate pooling strategy to reduce sequence length.
         /// MeanPooling and StrideSelection are parameter-free; AttentivePooling requires a layer.
         public static Tensor applyChunkPooling(Types.ChunkPooling strategy, FSharpOption<AttentivePoolingLayer> attentiveLayer, int chunkSize, Tensor input)
@@ -83,6 +101,35 @@ namespace Cyvivex
             internal int dModel;
             internal Parameter query;
 
+            public AttentivePoolingLayer(int dModel) : base("AttentivePoolingLayer")
+            {
+                this.dModel = dModel;
+                query = nn.Parameter(randn(dModel) * InitScale);
+                register_parameter("query", query);
+            }
+
+            /// <summary>
+            /// Pools each run of chunkSize tokens into one: softmax over the chunk of the scaled
+            /// dot products with the learned query, then the weighted sum of the tokens.
+            /// [batch, seqLen, dModel] becomes [batch, ceil(seqLen/chunkSize), dModel].
+            /// </summary>
+            public Tensor forward(Tensor input, int chunkSize)
+            {
+                long batch = input.shape[0], seqLen = input.shape[1];
+                long numChunks = (seqLen + chunkSize - 1) / chunkSize;
+                var pooled = new List<Tensor>();
+                for (long c = 0; c < numChunks; c++)
+                {
+                    long start = c * chunkSize;
+                    long stop = Math.Min(seqLen, start + chunkSize);
+                    Tensor chunk = input.index(TensorIndex.Slice(), TensorIndex.Slice(start, stop), TensorIndex.Slice());
+                    Tensor scores = matmul(chunk, query) / (float)Math.Sqrt(dModel);
+                    Tensor weights = nn.functional.softmax(scores, -1).unsqueeze(-1);
+                    pooled.Add((chunk * weights).sum(1, true));
+                }
+                return cat(pooled.ToArray(), 1);
+            }
+
             /// <summary>
             /// Pooling needs chunkSize, so the single-argument form always throws.
             /// </summary>
@@ -98,6 +145,23 @@ namespace Cyvivex
             internal int numGlobalTokens;
             internal int dModel;
             internal Parameter embedding;
+
+            public GlobalTokens(int numGlobalTokens, int dModel) : base("GlobalTokens")
+            {
+                this.numGlobalTokens = numGlobalTokens;
+                this.dModel = dModel;
+                embedding = nn.Parameter(randn(numGlobalTokens, dModel) * InitScale);
+                register_parameter("embedding", embedding);
+            }
+
+            /// <summary>
+            /// Repeats the global token embeddings over the batch: [numGlobalTokens, dModel] becomes
+            /// [batchSize, numGlobalTokens, dModel], sharing the parameter's storage.
+            /// </summary>
+            public override Tensor forward(long batchSize)
+            {
+                return embedding.unsqueeze(0).expand(batchSize, numGlobalTokens, dModel);
+            }
         }
     }
 }

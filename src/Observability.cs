@@ -652,7 +652,7 @@ namespace Cyvivex
     /// </summary>
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed class ObservabilityConfig : global::System.IEquatable<global::Cyvivex.Observability.ObservabilityConfig>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Observability.ObservabilityConfig>, global::System.IComparable, global::System.Collections.IStructuralComparable
+    public sealed partial class ObservabilityConfig : global::System.IEquatable<global::Cyvivex.Observability.ObservabilityConfig>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Observability.ObservabilityConfig>, global::System.IComparable, global::System.Collections.IStructuralComparable
     {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       internal readonly bool enabled;

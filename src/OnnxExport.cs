@@ -7,7 +7,7 @@ using TorchSharp.PyBridge;
 
 namespace Cyvivex;
 
-static class OnnxExport {
+static partial class OnnxExport {
     internal static readonly ILogger logger = Logging.getLogger("Cyvivex.OnnxExport");
     /// <summary>
     /// Static and mutable, so every caller in the process shares this one value.

@@ -221,10 +221,10 @@ namespace Cyvivex
                 var paramGroups = new TorchSharp.Modules.AdamW.ParamGroup[]
                 {
                     new TorchSharp.Modules.AdamW.ParamGroup(decayParams, new TorchSharp.Modules.AdamW.Options {
-                        LearningRate = p.LearningRate, weight_decay = p.WeightDecay, beta1 = p.Beta1, beta2 = p.Beta2
+                        LearningRate = p.LR, weight_decay = p.WeightDecay, beta1 = p.Beta1, beta2 = p.Beta2
                     }),
                     new TorchSharp.Modules.AdamW.ParamGroup(noDecayParams, new TorchSharp.Modules.AdamW.Options {
-                        LearningRate = p.LearningRate, weight_decay = 0.0, beta1 = p.Beta1, beta2 = p.Beta2
+                        LearningRate = p.LR, weight_decay = 0.0, beta1 = p.Beta1, beta2 = p.Beta2
                     })
                 };
 

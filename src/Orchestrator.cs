@@ -5,7 +5,6 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using static Cyvivex.Types;
 using static Cyvivex.Verifier;
-using static Cyvivex.CircuitBreaker;
 
 namespace Cyvivex
 {

@@ -51,6 +51,6 @@ public static partial class PagedAttention
         /// <summary>
         /// Default PagedAttention configuration.
         /// </summary>
-        public static PagedAttentionConfig defaultConfig => defaultConfigValue;
+        public static PagedAttentionConfig defaultConfig => PagedAttention.defaultConfig;
     }
 }

@@ -31,8 +31,8 @@ public static partial class PagedAttention
             // of layer 0, block 0, whichever layer was asked for.
             if (logicalLen == 0)
             {
-                var numKVHeads = cache.ModelConfig.NumKVHeads;
-                var headDim = cache.ModelConfig.HiddenSize / cache.ModelConfig.NumHeads;
+                var numKVHeads = cache.ModelConfig.NumKvHeads;
+                var headDim = cache.ModelConfig.EmbDim / cache.ModelConfig.NumHeads;
                 var device = cache.BlockPool[0][0].Key.device;
                 var emptyKey = TorchSharp.torch.zeros(new long[] { 1L, numKVHeads, 0L, headDim }, null, device);
                 var emptyVal = TorchSharp.torch.zeros(new long[] { 1L, numKVHeads, 0L, headDim }, null, device);
@@ -43,9 +43,9 @@ public static partial class PagedAttention
             var numLogicalBlocks = logicalToPhysical.Count;
             // headDim is HiddenSize / NumHeads (4096 / 32 = 128), while the head count comes from
             // NumKVHeads.
-            var logicalHeadDim = cache.ModelConfig.HiddenSize / cache.ModelConfig.NumHeads;
+            var logicalHeadDim = cache.ModelConfig.EmbDim / cache.ModelConfig.NumHeads;
             var blockDevice = cache.BlockPool[layer][logicalToPhysical[0]].Key.device;
-            var headsPerKvBlock = cache.ModelConfig.NumKVHeads;
+            var headsPerKvBlock = cache.ModelConfig.NumKvHeads;
             var gatheredK = TorchSharp.torch.zeros(new long[] { 1L, headsPerKvBlock, logicalLen, logicalHeadDim }, null, blockDevice);
             var gatheredV = TorchSharp.torch.zeros(new long[] { 1L, headsPerKvBlock, logicalLen, logicalHeadDim }, null, blockDevice);
             var writePos = 0;

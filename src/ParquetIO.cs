@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Parquet;
-using Parquet.Data;
 using Parquet.Schema;
 
 namespace Cyvivex
@@ -52,11 +51,12 @@ namespace Cyvivex
             DataField textField = requireColumn(reader, "text");
             return await collectRowGroups<Types.Document>(async rg =>
             {
-                DataColumn tc = await rg.ReadColumnAsync(textField);
+                string[] tc = new string[rg.RowCount];
+                await rg.ReadAsync(textField, tc);
                 var docs = new List<Types.Document>();
-                for (int i = 0; i < tc.Data.Length; i++)
+                for (int i = 0; i < tc.Length; i++)
                 {
-                    string text = (string)tc.Data.GetValue(i);
+                    string text = tc[i];
                     // Null and empty rows are dropped, so the result can hold fewer documents than
                     // the file has rows. Each document's source is the path being read, not the
                     // stored source column.
@@ -80,8 +80,8 @@ namespace Cyvivex
             await using ParquetWriter writer = await ParquetWriter.CreateAsync(schema, fs);
             using ParquetRowGroupWriter rg = writer.CreateRowGroup();
             // Columns are written in the schema's field order, index 0 first.
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[0], sources));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[1], texts));
+            await rg.WriteAsync(schema.DataFields[0], sources);
+            await rg.WriteAsync(schema.DataFields[1], texts);
         }
 
         // ---- SftExample ----
@@ -97,10 +97,8 @@ namespace Cyvivex
             DataField systemField = Array.Find(reader.Schema.GetDataFields(), f => string.Equals(f.Name, "system"));
             async Task<string[]> readStrings(ParquetRowGroupReader rg, DataField field)
             {
-                DataColumn col = await rg.ReadColumnAsync(field);
-                var values = new string[col.Data.Length];
-                for (int i = 0; i < col.Data.Length; i++)
-                    values[i] = (string)col.Data.GetValue(i);
+                var values = new string[rg.RowCount];
+                await rg.ReadAsync(field, values);
                 return values;
             }
             return await collectRowGroups<Types.SftExample>(async rg =>
@@ -110,10 +108,10 @@ namespace Cyvivex
                 FSharpOption<string>[] systems;
                 if (systemField != null)
                 {
-                    DataColumn systemCol = await rg.ReadColumnAsync(systemField);
-                    systems = new FSharpOption<string>[systemCol.Data.Length];
-                    for (int i = 0; i < systemCol.Data.Length; i++)
-                        systems[i] = FSharpOption<string>.Some((string)systemCol.Data.GetValue(i));
+                    string[] systemCol = await readStrings(rg, systemField);
+                    systems = new FSharpOption<string>[systemCol.Length];
+                    for (int i = 0; i < systemCol.Length; i++)
+                        systems[i] = FSharpOption<string>.Some(systemCol[i]);
                 }
                 else
                 {
@@ -152,9 +150,9 @@ namespace Cyvivex
             await using FileStream fs = File.Create(path);
             await using ParquetWriter writer = await ParquetWriter.CreateAsync(schema, fs);
             using ParquetRowGroupWriter rg = writer.CreateRowGroup();
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[0], systems));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[1], users));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[2], assistants));
+            await rg.WriteAsync(schema.DataFields[0], systems);
+            await rg.WriteAsync(schema.DataFields[1], users);
+            await rg.WriteAsync(schema.DataFields[2], assistants);
         }
 
         // ---- DpoExample ----
@@ -169,10 +167,8 @@ namespace Cyvivex
             DataField systemField = Array.Find(reader.Schema.GetDataFields(), f => string.Equals(f.Name, "system"));
             async Task<string[]> readStrings(ParquetRowGroupReader rg, DataField field)
             {
-                DataColumn col = await rg.ReadColumnAsync(field);
-                var values = new string[col.Data.Length];
-                for (int i = 0; i < col.Data.Length; i++)
-                    values[i] = (string)col.Data.GetValue(i);
+                var values = new string[rg.RowCount];
+                await rg.ReadAsync(field, values);
                 return values;
             }
             return await collectRowGroups<Types.DpoExample>(async rg =>
@@ -183,10 +179,10 @@ namespace Cyvivex
                 FSharpOption<string>[] systems;
                 if (systemField != null)
                 {
-                    DataColumn systemCol = await rg.ReadColumnAsync(systemField);
-                    systems = new FSharpOption<string>[systemCol.Data.Length];
-                    for (int i = 0; i < systemCol.Data.Length; i++)
-                        systems[i] = FSharpOption<string>.Some((string)systemCol.Data.GetValue(i));
+                    string[] systemCol = await readStrings(rg, systemField);
+                    systems = new FSharpOption<string>[systemCol.Length];
+                    for (int i = 0; i < systemCol.Length; i++)
+                        systems[i] = FSharpOption<string>.Some(systemCol[i]);
                 }
                 else
                 {
@@ -213,7 +209,7 @@ namespace Cyvivex
                 new DataField<string>("prompt"),
                 new DataField<string>("chosen"),
                 new DataField<string>("rejected"));
-            string[] prompts = examples.Select(e => e.Prompt).ToArray();
+            string[] prompts = examples.Select(e => e.User).ToArray();
             string[] chosen = examples.Select(e => e.Chosen).ToArray();
             string[] rejected = examples.Select(e => e.Rejected).ToArray();
             // None is stored as "" here too, and the reader turns it back into None.
@@ -223,10 +219,10 @@ namespace Cyvivex
             using ParquetRowGroupWriter rg = writer.CreateRowGroup();
             // The write order follows the schema, not the order in which the arrays were built
             // above.
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[0], systems));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[1], prompts));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[2], chosen));
-            await rg.WriteColumnAsync(new DataColumn(schema.DataFields[3], rejected));
+            await rg.WriteAsync(schema.DataFields[0], systems);
+            await rg.WriteAsync(schema.DataFields[1], prompts);
+            await rg.WriteAsync(schema.DataFields[2], chosen);
+            await rg.WriteAsync(schema.DataFields[3], rejected);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Cyvivex
 
             if (results.Any(HasSubScores))
             {
-                PrintSubScoreComparison(results);
+                bgm(results, null);
             }
         }
 

@@ -4,9 +4,9 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using ModelContextProtocol.Client;
 using static Cyvivex.Types;
-using ToolBinding = System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>;
-using ServerTools = System.Tuple<Microsoft.FSharp.Collections.FSharpList<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, ModelContextProtocol.Client.McpClient>;
-using SearchSelection = System.Tuple<Microsoft.FSharp.Core.FSharpOption<System.Tuple<Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClient>>;
+using ToolBinding = System.Tuple<Cyvivex.Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>;
+using ServerTools = System.Tuple<Microsoft.FSharp.Collections.FSharpList<System.Tuple<Cyvivex.Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, ModelContextProtocol.Client.McpClient>;
+using SearchSelection = System.Tuple<Microsoft.FSharp.Core.FSharpOption<System.Tuple<Cyvivex.Types.McpToolDefinition, ModelContextProtocol.Client.McpClientTool>>, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClient>>;
 
 namespace Cyvivex;
 
@@ -29,8 +29,8 @@ public static partial class Program
             FuncConvert.FromFunc<ServerTools, FSharpList<ToolBinding>>(entry => entry.Item1), started);
         // Clients of every started server are returned in both outcomes, even when no search tool
         // is chosen.
-        FSharpList<McpClient> clients = ListModule.Map(
-            FuncConvert.FromFunc<ServerTools, McpClient>(entry => entry.Item2), started);
+        FSharpList<ModelContextProtocol.Client.McpClient> clients = ListModule.Map(
+            FuncConvert.FromFunc<ServerTools, ModelContextProtocol.Client.McpClient>(entry => entry.Item2), started);
 
         FSharpOption<ToolBinding> selected = trySelectSearchTool(tools);
         // F# None is null when seen from C#.

@@ -272,9 +272,9 @@ namespace Cyvivex
                     sw.Stop();
                     // Token usage is recorded only for successful replies. A failed request adds
                     // nothing to the bag.
-                    usageBag.Add(response.usage);
+                    usageBag.Add(response.Usage);
                     Types.AgentTaskResult completed = new Types.AgentTaskResult(sub.agent.id, sub.backend.model,
-                        Types.AgentTaskStatus.Completed, response.text.Trim(), FSharpList<Types.Artifact>.Empty, sw.Elapsed);
+                        Types.AgentTaskStatus.Completed, response.Text.Trim(), FSharpList<Types.Artifact>.Empty, sw.Elapsed);
                     return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(completed);
                 }
                 string error = result.ErrorValue;

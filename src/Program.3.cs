@@ -165,7 +165,7 @@ namespace Cyvivex
             {
                 printConfigMcpAddHelp(); return 1;
             }
-            return addMcpServer(timeoutStr, configPath, nm, transport);
+            return mcpAddCommand(timeoutStr, configPath, nm, transport);
         }
 
         /// Parse CLI arguments and list all MCP servers from the config file.
@@ -213,8 +213,8 @@ namespace Cyvivex
                     }
                     return $"stdio: {stdio.command} {argsText}";
                 }
-                string transport = tToString(srv.transport);
-                Console.WriteLine($"  {srv.name} [{transport}] timeout={srv.timeoutSecs}s");
+                string transport = tToString(srv.Transport);
+                Console.WriteLine($"  {srv.Name} [{transport}] timeout={srv.TimeoutSeconds}s");
             }
             return 0;
         }
@@ -241,8 +241,8 @@ namespace Cyvivex
             {
                 // The file-system access is passed in as functions so the loader itself does no
                 // direct I/O; the same line reader is reused for the stats step.
-                FSharpFunc<string, bool> pathExists = wordNetPathExists;
-                FSharpFunc<string, FSharpList<string>> readLines = wordNetReadLines;
+                FSharpFunc<string, bool> pathExists = InputFileExists.Instance;
+                FSharpFunc<string, FSharpList<string>> readLines = ReadInputFileLines.Instance;
                 var db = SemanticKnowledge.loadWordNetDb(pathExists, readLines, dir);
                 // A database the loader rejects returns code 3 with its own message; unexpected
                 // exceptions are caught below with the same code.

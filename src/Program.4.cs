@@ -5,14 +5,10 @@ using Microsoft.FSharp.Core;
 
 namespace Cyvivex;
 
-using Checkpoint;
+using static Cyvivex.Checkpoint;
 using static Cyvivex.CorpusCompression;
-using Distributed;
-using Evaluator;
-using LocalAttention;
-using Lora;
+using static Cyvivex.Distributed;
 using static Cyvivex.Orchestrator;
-using Server;
 using static Cyvivex.Types;
 
 /// <summary>
@@ -127,7 +123,7 @@ public static partial class Program {
     }
 
     // modelConfigOpt may be null, and the import's exit code is returned as is.
-    return Distributed.runImport(modelConfigOpt, trainedDir, checkpointDir);
+    return RunExport(modelConfigOpt, trainedDir, checkpointDir);
   }
 
   /// <summary>
@@ -162,7 +158,7 @@ public static partial class Program {
       return 2;
     }
 
-    return Distributed.runGenerateScript(configOpt, outputDir, checkpointDir);
+    return RunGenerateTrainingScript(configOpt, outputDir, checkpointDir);
   }
 
   /// <summary>
@@ -192,7 +188,7 @@ public static partial class Program {
     // A null modelConfigOpt is passed on as None, for loadModelConfig to handle.
     var configResult = Config.loadModelConfig(modelConfigOpt);
     if (configResult.IsOk) {
-      return Distributed.runValidate(exportDir, configResult.ResultValue);
+      return RunValidateWeights(exportDir, configResult);
     }
 
     // An invalid config counts as a usage error and returns 1. Any other load error is treated as

@@ -23,7 +23,7 @@ namespace Cyvivex
             if (showConfidence)
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(formatConfidenceLine(result.eyc, result.eyd));
             if (verificationDecision is not null)
-                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(verificationDecision.Value.exd);
+                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(formatVerificationLine(verificationDecision.Value));
             if (sentimentSignals is not null)
             {
                 var s = sentimentSignals.Value;

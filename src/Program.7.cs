@@ -46,7 +46,7 @@ namespace Cyvivex {
                 return 1;
             }
 
-            return inferRun(promptOpt, maxTokensOpt, temperatureOpt, topKOpt, topPOpt, modeOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, verifyFlag, verifyPassesOpt, verifyThresholdOpt, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerPath, checkpointDir);
+            return bex(promptOpt, maxTokensOpt, temperatureOpt, topKOpt, topPOpt, modeOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, verifyFlag, verifyPassesOpt, verifyThresholdOpt, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerPath, checkpointDir, null);
         }
 
         internal static Types.AgentSessionState loadOrCreateAgentSession(string taskText, string sessionPath, int maxIterations) {
@@ -113,7 +113,7 @@ namespace Cyvivex {
 
         internal static int wordNetCommand(FSharpOption<string> fiOpt, string word, string dataPath) {
             try {
-                var wordnetResult = SemanticKnowledge.loadWordNetDb(wordNetLineFilter, wordNetLemmaSplitter, dataPath);
+                var wordnetResult = SemanticKnowledge.loadWordNetDb(ListFileExists.Instance, ReadListFileLines.Instance, dataPath);
                 if (wordnetResult.IsError) {
                     Console.Out.WriteLine(string.Format("Error loading WordNet: {0}", wordnetResult.ErrorValue));
                     return 3;
@@ -124,7 +124,7 @@ namespace Cyvivex {
                 // a path that is missing falls back to the English-only database without a
                 // warning.
                 var db = fiOpt != null && File.Exists(fiOpt.Value)
-                    ? SemanticKnowledge.loadMultiLingualLemmas(wordNetLemmaSplitter, "fi", fiOpt.Value, baseDb)
+                    ? SemanticKnowledge.loadMultiLingualLemmas(ReadListFileLines.Instance, "fi", fiOpt.Value, baseDb)
                     : baseDb;
 
                 var synsets = SemanticKnowledge.lookupWord(db, word);

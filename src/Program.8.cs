@@ -53,7 +53,7 @@ public static partial class Program
         var stopwatch = Stopwatch.StartNew();
         // The reporter is passed as a curried F# function (int, then int, then string) because
         // mergeModelsWithCallback expects that shape.
-        FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> onProgress = new MergeProgressReporter(stopwatch);
+        FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> onProgress = new MergeProgress(stopwatch);
         var mergeResult = ModelMerge.mergeModelsWithCallback(config, device, onProgress);
         if (mergeResult.IsError)
         {
@@ -97,10 +97,10 @@ public static partial class Program
             switch (configResult.ErrorValue)
             {
                 case Types.CyvivexError.InvalidConfig invalid:
-                    Console.WriteLine($"Error: invalid model config ({invalid.Field}): {invalid.Reason}");
+                    Console.WriteLine($"Error: invalid model config ({invalid.@field}): {invalid.reason}");
                     return 1;
                 case Types.CyvivexError.CheckpointNotFound notFound:
-                    Console.WriteLine($"Error: checkpoint.json not found: {notFound.Path}");
+                    Console.WriteLine($"Error: checkpoint.json not found: {notFound.path}");
                     return 2;
                 default:
                     Console.WriteLine("Error: unexpected config loading error");
@@ -130,7 +130,7 @@ public static partial class Program
                 // InvalidConfig.
                 if (trainingResult.ErrorValue is Types.CyvivexError.InvalidConfig invalid)
                 {
-                    Console.WriteLine($"Error: invalid training config ({invalid.Field}): {invalid.Reason}");
+                    Console.WriteLine($"Error: invalid training config ({invalid.@field}): {invalid.reason}");
                     return 1;
                 }
 
@@ -174,10 +174,10 @@ public static partial class Program
                 switch (validation.ErrorValue)
                 {
                     case Types.CyvivexError.CheckpointNotFound notFound:
-                        Console.WriteLine($"Error: file not found: {notFound.Path}");
+                        Console.WriteLine($"Error: file not found: {notFound.path}");
                         return 2;
                     case Types.CyvivexError.CheckpointIncompatible incompatible:
-                        Console.WriteLine($"Validation failed: {incompatible.Reason}");
+                        Console.WriteLine($"Validation failed: {incompatible.reason}");
                         return 1;
                     default:
                         Console.WriteLine($"Validation error: {validation.ErrorValue}");
@@ -227,7 +227,7 @@ public static partial class Program
 
         if (result.ErrorValue is Types.CyvivexError.CorpusCompressionFailed failed)
         {
-            Console.WriteLine($"Error compressing {failed.Path}: {failed.Reason}");
+            Console.WriteLine($"Error compressing {failed.path}: {failed.reason}");
             return 3;
         }
 

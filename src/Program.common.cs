@@ -61,7 +61,7 @@ namespace Cyvivex
             };
             // Invariant formatting keeps the decimal point as '.', so a log parser sees
             // "entropy=1.23" regardless of the machine's culture.
-            return FormattableString.Invariant($"[Confidence] entropy={confidence.EntropyMean:F2} (mean), hedging={confidence.HedgingTokenCount}, repetition={confidence.RepetitionRate:F2}, stop={stopText}");
+            return FormattableString.Invariant($"[Confidence] entropy={confidence.MeanTokenEntropy:F2} (mean), hedging={confidence.HedgingTokenCount}, repetition={confidence.RepetitionRate:F2}, stop={stopText}");
         }
 
         internal static string formatConfidenceYaml(Types.ConfidenceSignals confidence, Types.StopReason stopReason)
@@ -80,12 +80,12 @@ namespace Cyvivex
             return string.Join(Environment.NewLine, new[]
             {
                 "---",
-                FormattableString.Invariant($"mean_entropy: {confidence.EntropyMean:F4}"),
-                FormattableString.Invariant($"max_entropy: {confidence.EntropyMax:F4}"),
+                FormattableString.Invariant($"mean_entropy: {confidence.MeanTokenEntropy:F4}"),
+                FormattableString.Invariant($"max_entropy: {confidence.MaxTokenEntropy:F4}"),
                 FormattableString.Invariant($"entropy_variance: {confidence.EntropyVariance:F4}"),
-                FormattableString.Invariant($"mean_varentropy: {confidence.Varentropy:F4}"),
-                FormattableString.Invariant($"top_token_prob_mean: {confidence.TopTokenProb:F4}"),
-                FormattableString.Invariant($"energy_spill_score: {confidence.EnergySpillIndicator:F4}"),
+                FormattableString.Invariant($"mean_varentropy: {confidence.MeanVarentropy:F4}"),
+                FormattableString.Invariant($"top_token_prob_mean: {confidence.TopTokenProbMean:F4}"),
+                FormattableString.Invariant($"energy_spill_score: {confidence.EnergySpillScore:F4}"),
                 FormattableString.Invariant($"repetition_rate: {confidence.RepetitionRate:F4}"),
                 FormattableString.Invariant($"unique_token_ratio: {confidence.UniqueTokenRatio:F4}"),
                 FormattableString.Invariant($"hedging_token_count: {confidence.HedgingTokenCount}"),
@@ -101,23 +101,23 @@ namespace Cyvivex
             // get a real null rather than a string.
             string formatScore(FSharpValueOption<float> score) =>
                 score.IsSome ? FormattableString.Invariant($"{score.Item:F3}") : "n/a";
-            string verifierText = formatScore(decision.Scores.PerplexityScore);
-            string confidenceText = formatScore(decision.Scores.ConfidenceScore);
-            return FormattableString.Invariant($"[Verification] score={decision.CompositeScore:F3}, passed={decision.Passed}, verifier={verifierText}, confidence={confidenceText}");
+            string verifierText = formatScore(decision.Evidence.VerifierScore);
+            string confidenceText = formatScore(decision.Evidence.ConfidenceScore);
+            return FormattableString.Invariant($"[Verification] score={decision.Score:F3}, passed={decision.Passed}, verifier={verifierText}, confidence={confidenceText}");
         }
 
         internal static string formatVerificationYaml(Verifier.VerificationDecision decision)
         {
             string formatScore(FSharpValueOption<float> score) =>
                 score.IsSome ? FormattableString.Invariant($"{score.Item:F4}") : "null";
-            string verifierText = formatScore(decision.Scores.PerplexityScore);
-            string confidenceText = formatScore(decision.Scores.ConfidenceScore);
+            string verifierText = formatScore(decision.Evidence.VerifierScore);
+            string confidenceText = formatScore(decision.Evidence.ConfidenceScore);
             // bool.ToString gives "True"/"False"; lowering it yields the YAML boolean literals
             // true/false.
             return string.Join(Environment.NewLine, new[]
             {
                 "---",
-                FormattableString.Invariant($"verification_score: {decision.CompositeScore:F4}"),
+                FormattableString.Invariant($"verification_score: {decision.Score:F4}"),
                 "verification_passed: " + decision.Passed.ToString().ToLowerInvariant(),
                 "verifier_score: " + verifierText,
                 "verification_confidence_score: " + confidenceText,
@@ -137,7 +137,7 @@ namespace Cyvivex
                 // next line keeps normal styling.
                 Console.WriteLine("\u001B[2m[thinking] " + thinkText + "\u001B[0m");
             }
-            Console.WriteLine(result.ResponseText);
+            Console.WriteLine(result.Text);
         }
 
         internal static int runAgent(FSharpList<string> args)

@@ -186,7 +186,7 @@ namespace Cyvivex
             return Observability.initializeObservability(
                 Observability.withObserveFlag(
                     observeFlag,
-                    Observability.parseFromEnv(FuncConvert.FromFunc<string, FSharpOption<string>>(tryGetEnv))));
+                    Observability.parseFromEnv(FuncConvert.FromFunc<string, string>(name => { var value = tryGetEnv(name); return value == null ? null : value.Value; }))));
         }
 
         internal static int runTokenize(FSharpList<string> args)
@@ -221,7 +221,7 @@ namespace Cyvivex
             }
 
             // The vocabulary size is passed as the raw string; it is not parsed or validated here.
-            return trainTokenizer(vocabSize.Value, output.Value, input.Value, null);
+            return runTokenize(vocabSize.Value, output.Value, input.Value, null);
         }
 
         // ============================================================
@@ -260,7 +260,7 @@ namespace Cyvivex
                 Console.WriteLine($"Loaded mix config: {mixConfig.Sources.Length} sources, strategy={mixConfig.Strategy}, seed={mixConfig.Seed}");
 
                 foreach (var s in mixConfig.Sources)
-                    Console.WriteLine($"  [{s.Name}] weight={s.Weight:F3} format={s.Format} path={s.Path}");
+                    Console.WriteLine($"  [{s.Domain}] weight={s.Weight:F3} format={s.Format} path={s.Path}");
 
                 return ExitSuccess;
             }

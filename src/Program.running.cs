@@ -52,7 +52,7 @@ public static partial class Program
             return 2;
         }
         // fiArg is passed on still as an option, so --fi stays optional here.
-        return Program.runWordnetLookup(fiArg, word, dataDir_val, null);
+        return Program.wordNetCommand(fiArg, word, dataDir_val);
     }
 
     /// <summary>
@@ -301,7 +301,7 @@ public static partial class Program
                 return 1;
             }
 
-            return Program.runDistill(temperature, alpha, modeArg, mappingPath, teacher_val, checkpoint_val, null);
+            return Program.distillCommand(temperature, alpha, modeArg, mappingPath, teacher_val, checkpoint_val);
         }
         catch (Exception ex)
         {
@@ -342,7 +342,7 @@ public static partial class Program
             Console.WriteLine("Error loading merge config: " + je);
             return 1;
         }
-        return Program.runMergeModelsFromConfig(dryRun, mc_result, null);
+        return Program.RunMerge(dryRun, mc_result);
     }
 
     /// <summary>

@@ -488,8 +488,8 @@ namespace Cyvivex
 
             Types.ExecutionTarget target = detectExecutionTarget(prompt, extractedCode, referenceAnswer);
             Tuple<bool, int, int> result;
-            if (target is Types.ExecutionTarget.SandboxLanguage sandbox)
-                result = executeInSandbox(extractedCode, sandbox.Item, testCases);
+            if (target.IsSandboxLanguage)
+                result = executeInSandbox(extractedCode, target.Item, testCases);
             else if (target.IsSymbolicRegex)
                 result = executeRegexChecks(extractedCode, testCases);
             else if (target.IsSymbolicBoolean)

@@ -151,7 +151,7 @@ namespace Cyvivex
                     .Select((token, i) =>
                     {
                         string normalized = normalizeToken(token);
-                        FSharpOption<FSharpList<Types.SynsetId>> synsets = MapModule.TryFind(normalized, db.Index);
+                        FSharpOption<FSharpList<Types.SynsetId>> synsets = MapModule.TryFind(normalized, db.LemmaIndex);
                         // A lemma present in the index with an empty id list counts as not
                         // covered.
                         if (synsets != null && !synsets.Value.IsEmpty)
@@ -171,20 +171,20 @@ namespace Cyvivex
                     0,
                     0,
                     0.0,
-                    db.TotalSynsets,
-                    ListModule.OfSeq(db.MultiLingualLemmas.Select(kvp => kvp.Key.Item1).Distinct()));
+                    db.SynsetCount,
+                    ListModule.OfSeq(db.MultiLingualIndex.Select(kvp => kvp.Key.Item1).Distinct()));
             }
             FSharpList<Types.TokenSynsetMapping> mappings = buildTokenSynsetMap(db, vocabulary);
             int covered = mappings.Length;
             FSharpList<string> languages =
-                ListModule.OfSeq(db.MultiLingualLemmas.Select(kvp => kvp.Key.Item1).Distinct());
+                ListModule.OfSeq(db.MultiLingualIndex.Select(kvp => kvp.Key.Item1).Distinct());
             // Coverage is a fraction from 0 to 1, not a percentage; 3 covered out of 4 tokens
             // gives 0.75.
             return new Types.SemanticCoverageStats(
                 vocabulary.Length,
                 covered,
                 (double)covered / (double)vocabulary.Length,
-                db.TotalSynsets,
+                db.SynsetCount,
                 languages);
         }
 
@@ -231,7 +231,7 @@ namespace Cyvivex
                     .ToList();
             // The map is immutable, so each Add yields a new map and the db passed in is left
             // unchanged.
-            FSharpMap<Tuple<string, string>, FSharpList<Types.SynsetId>> updated = db.MultiLingualLemmas;
+            FSharpMap<Tuple<string, string>, FSharpList<Types.SynsetId>> updated = db.MultiLingualIndex;
             foreach (Tuple<Types.SynsetId, string> entry in entries)
             {
                 Types.SynsetId synsetId = entry.Item1;
@@ -245,7 +245,7 @@ namespace Cyvivex
                 if (!existing.Contains(synsetId))
                     updated = updated.Add(key, FSharpList<Types.SynsetId>.Cons(synsetId, existing));
             }
-            return new Types.WordNetDb(db.Synsets, db.Index, updated, db.TotalSynsets, db.TotalIndexEntries);
+            return new Types.WordNetDb(db.Synsets, db.LemmaIndex, updated, db.SynsetCount, db.LemmaCount);
         }
 
         /// <summary>
@@ -306,15 +306,15 @@ namespace Cyvivex
         /// <summary>Format coverage stats as a human-readable string.</summary>
         public static string formatCoverageStats(Types.SemanticCoverageStats stats)
         {
-            double pct = stats.CoveragePercent * 100.0;
+            double pct = stats.CoverageRatio * 100.0;
             // With no multilingual lemmas loaded, only "en" is shown; otherwise languages are
             // sorted so the output is stable.
-            string langs = stats.SupportedLanguages.IsEmpty
+            string langs = stats.Languages.IsEmpty
                 ? "en"
-                : string.Join(", ", ListModule.Sort(stats.SupportedLanguages));
+                : string.Join(", ", ListModule.Sort(stats.Languages));
             // Invariant culture keeps '.' as the decimal mark; a coverage of 0.75 prints as
             // "75.0%".
-            return $"Coverage: {stats.CoveredTokens} / {stats.TotalTokens} tokens ({pct.ToString("F1", CultureInfo.InvariantCulture)}%)\nSynsets: {stats.SynsetCount}\nLanguages: {langs}";
+            return $"Coverage: {stats.MappedTokens} / {stats.TotalTokens} tokens ({pct.ToString("F1", CultureInfo.InvariantCulture)}%)\nSynsets: {stats.TotalSynsets}\nLanguages: {langs}";
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Cyvivex
             // an accepted but uncertain answer still invokes with reason "model_uncertain". With
             // prudent (0.35), uncertainty 0.2 gives "answer_already_verified" and 0.5 gives
             // "model_uncertain".
-            if (verification.IsSome && verification.Value.IsAccepted)
+            if (verification.IsSome && verification.Value.Passed)
             {
                 if (uncertainty < policy.MinimumEscalationScore)
                     return new ToolUseDecision(
@@ -117,7 +117,7 @@ namespace Cyvivex
                         // least one side is NaN, is handed to the supplied comparer.
                         num = score < otherScore ? -1 : score > otherScore ? 1 : score == otherScore ? 0 : comp.Compare(score, otherScore);
                         if (num != 0) { return num; } else {
-                            return VerificationPolicy.CompareTo((object)obj2.VerificationPolicy, comp);
+                            return comp.Compare(VerificationPolicy, obj2.VerificationPolicy);
                         }
                     }
                 }
@@ -127,7 +127,7 @@ namespace Cyvivex
                 // Fields are folded in reverse declaration order, each step mixing the running
                 // value by shifts before adding the next field's hash. Equal policies therefore
                 // hash equally only while this order and the fields used in Equals stay in step.
-                num = -1640531527 + (VerificationPolicy.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (comp.GetHashCode(VerificationPolicy) + ((num << 6) + (num >> 2)));
                 num = -1640531527 + (comp.GetHashCode(MinimumEscalationScore) + ((num << 6) + (num >> 2)));
                 // A None set is null and contributes 0 rather than being passed to the comparer.
                 num = -1640531527 + ((AllowedTools == null ? 0 : comp.GetHashCode(AllowedTools)) + ((num << 6) + (num >> 2)));
@@ -148,7 +148,7 @@ namespace Cyvivex
                         // Equals(ToolUsePolicy) below treats two NaNs as equal, so the two
                         // equality paths can disagree.
                         if (MinimumEscalationScore != obj.MinimumEscalationScore) { return false; } else {
-                            return VerificationPolicy.Equals(obj.VerificationPolicy, comp);
+                            return comp.Equals(VerificationPolicy, obj.VerificationPolicy);
                         }
                     }
                 }
@@ -359,8 +359,8 @@ namespace Cyvivex.StartupCode
             Cyvivex.Verifier.VerificationPolicyModule.normalize(
               new Cyvivex.Verifier.VerificationPolicy(
                 (float)0.8, 
-                Cyvivex.Verifier.VerificationPolicyModule.defaultPolicy.PreferredConfidence, 
-                Cyvivex.Verifier.VerificationPolicyModule.defaultPolicy.RequiredSubstrings
+                Cyvivex.Verifier.VerificationPolicyModule.defaultPolicy.VerifierWeight, 
+                Cyvivex.Verifier.VerificationPolicyModule.defaultPolicy.ConfidenceWeight
               )
             )
           );

@@ -14,7 +14,7 @@ namespace Cyvivex
 {
     public static partial class Training
     {
-        internal static readonly ILogger log = Logging.Log.createLogger("Training");
+        internal static readonly ILogger log = Logging.getLogger("Training");
 
         // ═══════════════════════════════════════════════════════════════════════
         // Section 1: Pure Training Utilities
@@ -306,14 +306,14 @@ namespace Cyvivex
         {
             // Without a known total there is no progress fraction, so the initial lambda is kept.
             if (totalTokens <= 0L)
-                return mtpConfig.InitialLambda;
+                return mtpConfig.LossWeight;
             // The switch is a single step, not a ramp. With 1,000,000 total tokens and
             // WarmupFraction 0.1, warmupTokens is 100,000. Up to and including 100,000 processed
             // tokens use InitialLambda, and every token count after that uses CooldownLambda.
-            long warmupTokens = (long)Math.Round((double)totalTokens * (double)mtpConfig.WarmupFraction);
+            long warmupTokens = (long)Math.Round((double)totalTokens * (double)mtpConfig.DecayAfterTokens);
             if (tokensProcessed > warmupTokens)
-                return mtpConfig.CooldownLambda;
-            return mtpConfig.InitialLambda;
+                return mtpConfig.LossWeightDecay;
+            return mtpConfig.LossWeight;
         }
 
         /// Compute MTP auxiliary loss from the hidden state of a forward pass.
@@ -614,7 +614,7 @@ namespace Cyvivex
                 return false;
             // AllGpu keeps all layers on the GPU, and OptimizerOffload moves only optimizer state.
             // Neither counts as layer offloading.
-            var strategy = offload.LayerOffload.Value.LayerOffload;
+            var strategy = offload.LayerOffload.Value.Strategy;
             return !strategy.Equals(Types.OffloadStrategy.AllGpu)
                 && !strategy.Equals(Types.OffloadStrategy.OptimizerOffload);
         }
@@ -648,7 +648,7 @@ namespace Cyvivex
             if (useLayerOffloading)
                 logits = GpuOffloading.forwardWithOffloadingForTraining(model, offload.LayerOffload.Value, device, batch.InputIds);
             else if (config.GradientCheckpointing || oomFallbackActive.Value)
-                logits = GradientCheckpointing.forwardWithCheckpointing(model, config.CheckpointingSegmentSize, batch.InputIds);
+                logits = GradientCheckpointing.forwardWithCheckpointing(model, FSharpValueOption<int>.ValueNone, batch.InputIds);
             else
                 logits = model.forward(batch.InputIds);
             return Tuple.Create(logits, FSharpOption<torch.Tensor>.None);

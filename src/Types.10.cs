@@ -64,6 +64,12 @@ namespace Cyvivex
 
             public TimeSpan EvaluationDuration { get; }
 
+            /// <summary>The dimension's name, as metric name.</summary>
+            internal string epy => Eval.qualityDimensionToString(Dimension);
+
+            /// <summary>The score as a number; NaN when no score was produced.</summary>
+            internal double erq => Score.IsSome ? Score.Item : double.NaN;
+
             /// <summary>
             /// Keeps the public constructor, fields and properties under trimming, so
             /// reflection-based uses such as the %+A printer still find them.
@@ -212,6 +218,10 @@ namespace Cyvivex
             public string ModelId { get; }
 
             public TimeSpan TotalDuration { get; }
+
+            internal FSharpList<QualityScore> ess => Scores;
+
+            internal FSharpValueOption<double> est => OverallScore;
 
             [DynamicDependency(DynamicallyAccessedMemberTypes.PublicConstructors | DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.PublicProperties, typeof(QualityEvalResult))]
             public QualityEvalResult(FSharpList<QualityScore> scores, FSharpValueOption<double> overallScore, DateTimeOffset timestamp, string modelId, TimeSpan totalDuration)

@@ -783,7 +783,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return modelConfig;
+                    return euj;
                 }
             }
 
@@ -793,7 +793,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return trainingStep;
+                    return euk;
                 }
             }
 
@@ -803,7 +803,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return epoch;
+                    return eul;
                 }
             }
 
@@ -813,7 +813,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return learningRate;
+                    return eum;
                 }
             }
 
@@ -823,7 +823,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return trainLoss;
+                    return eun;
                 }
             }
 
@@ -836,7 +836,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return validLoss;
+                    return euo;
                 }
             }
         }

@@ -169,7 +169,7 @@ public static partial class Types{
                     return num;
                 }
 
-                num = Mode.CompareTo(obj2.Mode, comp);
+                num = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, Mode, obj2.Mode);
                 if (num < 0) {
                     return num;
                 } else if (num > 0) {
@@ -342,7 +342,7 @@ public static partial class Types{
                     return num;
                 }
 
-                num = Mode.CompareTo(generationConfig.Mode, comp);
+                num = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, Mode, generationConfig.Mode);
                 if (num < 0) {
                     return num;
                 } else if (num > 0) {

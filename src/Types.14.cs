@@ -129,7 +129,7 @@ namespace Cyvivex
 				hash = Mix(hash, this.ewa ? 1 : 0);
 				hash = Mix(hash, this.evz ? 1 : 0);
 				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.evy));
-				hash = Mix(hash, this.evx.GetHashCode(comp));
+				hash = Mix(hash, global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.evx));
 				hash = Mix(hash, this.evw.GetHashCode(comp));
 				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.evv));
 				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.evu));
@@ -165,7 +165,7 @@ namespace Cyvivex
 					&& this.evu == obj.evu
 					&& this.evv == obj.evv
 					&& this.evw.Equals((object)obj.evw, comp)
-					&& this.evx.Equals(obj.evx, comp)
+					&& global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.evx, obj.evx)
 					&& LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.evy, obj.evy)
 					&& this.evz == obj.evz
 					&& this.ewa == obj.ewa

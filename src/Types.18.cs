@@ -246,7 +246,7 @@ namespace Cyvivex{
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class ConfidenceSignals : IEquatable<ConfidenceSignals>, IStructuralEquatable, IComparable<ConfidenceSignals>, IComparable, IStructuralComparable{
+    public sealed partial class ConfidenceSignals : IEquatable<ConfidenceSignals>, IStructuralEquatable, IComparable<ConfidenceSignals>, IComparable, IStructuralComparable{
       /// <summary>
       /// Backing fields are hidden from the debugger so that only the public properties appear.
       /// </summary>

@@ -8,6 +8,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
+using ObservabilityConfig = global::Cyvivex.Observability.ObservabilityConfig;
 
 
 public static partial class Types

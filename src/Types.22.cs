@@ -270,7 +270,7 @@ public static partial class Types
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class CyvivexAgentCard : IEquatable<CyvivexAgentCard>, IComparable<CyvivexAgentCard>, IComparable, IStructuralEquatable, IStructuralComparable
+    public sealed partial class CyvivexAgentCard : IEquatable<CyvivexAgentCard>, IComparable<CyvivexAgentCard>, IComparable, IStructuralEquatable, IStructuralComparable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal string _name;

@@ -250,7 +250,7 @@ namespace Cyvivex
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType)]
-        public sealed class OrchestrationMetrics : IEquatable<OrchestrationMetrics>, IStructuralEquatable, IComparable<OrchestrationMetrics>, IComparable, IStructuralComparable
+        public sealed partial class OrchestrationMetrics : IEquatable<OrchestrationMetrics>, IStructuralEquatable, IComparable<OrchestrationMetrics>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             internal readonly double _parallelismRate;

@@ -93,6 +93,10 @@ public struct AgentLoopConfig : IEquatable<Types.AgentLoopConfig>, IStructuralEq
 
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
   internal float deduplicationThreshold;
+  internal readonly int fbp => maxIterations;
+  internal readonly float fbq => relevanceThreshold;
+  internal readonly int fbr => maxContextChars;
+  internal readonly float fbs => deduplicationThreshold;
 
   [CompilationMapping(SourceConstructFlags.Field, 0)]
   public readonly int MaxIterations
@@ -348,7 +352,7 @@ public sealed class AgentVerification : IEquatable<Types.AgentVerification>, ISt
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.RecordType)]
-public sealed class AgentLoopResult : IEquatable<Types.AgentLoopResult>, IStructuralEquatable, IComparable<Types.AgentLoopResult>, IComparable, IStructuralComparable
+public sealed partial class AgentLoopResult : IEquatable<Types.AgentLoopResult>, IStructuralEquatable, IComparable<Types.AgentLoopResult>, IComparable, IStructuralComparable
 {
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
   internal string answer;
@@ -446,7 +450,7 @@ public sealed class AgentLoopResult : IEquatable<Types.AgentLoopResult>, IStruct
           if (num2 != 0)
             return num2;
           else
-            return Types.CompareAgentLoopResultRest(this, obj, null);
+            return Types.eiz(this, obj, null);
         }
       }
       else
@@ -472,7 +476,7 @@ public sealed class AgentLoopResult : IEquatable<Types.AgentLoopResult>, IStruct
           if (num2 < 0)
             return num2;
           else
-            return Types.CompareAgentLoopResultRestWith(comp, this, obj2, num2, null);
+            return Types.eja(comp, this, obj2, num2, null);
         }
       }
       else

@@ -273,7 +273,7 @@ namespace Cyvivex
         /// through cross-attention layers, then attends among themselves.
         /// </summary>
         [global::System.Serializable, global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-        public sealed class PerceiverConfig : IEquatable<PerceiverConfig>, IStructuralEquatable, IComparable<PerceiverConfig>, IComparable, IStructuralComparable
+        public sealed partial class PerceiverConfig : IEquatable<PerceiverConfig>, IStructuralEquatable, IComparable<PerceiverConfig>, IComparable, IStructuralComparable
         {
             /// <summary> learnable latent vectors の個数。 </summary>
             [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -711,7 +711,7 @@ namespace Cyvivex
                                 return perceiverBridge.item.CompareTo(((global::Cyvivex.Types.VisionBridgeConfig.PerceiverBridge)obj).item, comparer);
                             }
                             global::Cyvivex.Types.VisionBridgeConfig.LinearBridge linearBridge = (global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)this;
-                            return linearBridge.item.CompareTo(((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)obj).item, comparer);
+                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comparer, linearBridge.item, ((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)obj).item);
                         }
                         // Across cases only the tag decides order, so every LinearBridge sorts
                         // before every QFormerBridge, which sorts before every PerceiverBridge,
@@ -760,7 +760,7 @@ namespace Cyvivex
                                 return perceiverBridge.item.CompareTo(((global::Cyvivex.Types.VisionBridgeConfig.PerceiverBridge)that).item, comp);
                             }
                             global::Cyvivex.Types.VisionBridgeConfig.LinearBridge linearBridge = (global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)this;
-                            return linearBridge.item.CompareTo(((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)that).item, comp);
+                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, linearBridge.item, ((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)that).item);
                         }
                         // Same cross-case rule: the tag difference alone decides, in -2..2.
                         return thisTag - thatTag;
@@ -796,7 +796,7 @@ namespace Cyvivex
                     else
                     {
                         tag = 0;
-                        itemHash = ((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)this).item.GetHashCode(comp);
+                        itemHash = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ((global::Cyvivex.Types.VisionBridgeConfig.LinearBridge)this).item);
                     }
                     // Mixes the case tag into the item hash so different cases with equal item
                     // hashes still differ. For QFormerBridge, tag 1 adds (1 << 6) + (1 >> 2) = 64

@@ -32,8 +32,8 @@ namespace Cyvivex
         {
           return 1;
         }
-        int num = Epochs;
-        int num2 = other.Epochs;
+        int num = BatchSize;
+        int num2 = other.BatchSize;
         // Yields -1, 0 or 1 from two comparisons rather than a subtraction, so values near
         // int.MinValue and int.MaxValue cannot overflow the result.
         int num3 = ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
@@ -51,32 +51,8 @@ namespace Cyvivex
         {
           return num3;
         }
-        num4 = ExpertLearningRateScale;
-        other2 = other.ExpertLearningRateScale;
-        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
-        num3 = num5;
-        if (num3 != 0)
-        {
-          return num3;
-        }
-        num4 = ExpertDecayMultiplier;
-        other2 = other.ExpertDecayMultiplier;
-        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
-        num3 = num5;
-        if (num3 != 0)
-        {
-          return num3;
-        }
-        num4 = RouterLearningRateScale;
-        other2 = other.RouterLearningRateScale;
-        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
-        num3 = num5;
-        if (num3 != 0)
-        {
-          return num3;
-        }
-        num4 = GradientClipNorm;
-        other2 = other.GradientClipNorm;
+        num4 = MinLearningRate;
+        other2 = other.MinLearningRate;
         num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
         num3 = num5;
         if (num3 != 0)
@@ -91,23 +67,47 @@ namespace Cyvivex
         {
           return num3;
         }
-        num4 = EarlyStoppingMinDelta;
-        other2 = other.EarlyStoppingMinDelta;
+        num4 = Beta1;
+        other2 = other.Beta1;
         num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
         num3 = num5;
         if (num3 != 0)
         {
           return num3;
         }
-        int num6 = EarlyStoppingPatienceEpochs;
-        int num7 = other.EarlyStoppingPatienceEpochs;
+        num4 = Beta2;
+        other2 = other.Beta2;
+        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
+        num3 = num5;
+        if (num3 != 0)
+        {
+          return num3;
+        }
+        num4 = GradClip;
+        other2 = other.GradClip;
+        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
+        num3 = num5;
+        if (num3 != 0)
+        {
+          return num3;
+        }
+        num4 = WarmupRatio;
+        other2 = other.WarmupRatio;
+        num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
+        num3 = num5;
+        if (num3 != 0)
+        {
+          return num3;
+        }
+        int num6 = Epochs;
+        int num7 = other.Epochs;
         num3 = ((num6 > num7) ? 1 : 0) - ((num6 < num7) ? 1 : 0);
         if (num3 != 0)
         {
           return num3;
         }
-        int label = EarlyStoppingPatienceBatches;
-        int objB = other.EarlyStoppingPatienceBatches;
+        int label = GradientAccumulationSteps;
+        int objB = other.GradientAccumulationSteps;
         num3 = ((label > objB) ? 1 : 0) - ((label < objB) ? 1 : 0);
         if (num3 != 0)
         {
@@ -122,16 +122,16 @@ namespace Cyvivex
         {
           return num3;
         }
-        num4 = ResonanceMultiplier;
-        other2 = other.ResonanceMultiplier;
+        num4 = ValidationSplit;
+        other2 = other.ValidationSplit;
         num5 = ((num4 < other2) ? (-1) : ((num4 > other2) ? 1 : ((num4 == other2) ? 0 : HashCompare.GenericComparisonWithComparerIntrinsic(comp, num4, other2))));
         num3 = num5;
         if (num3 != 0)
         {
           return num3;
         }
-        int num8 = BatchSize;
-        int num9 = other.BatchSize;
+        int num8 = Seed;
+        int num9 = other.Seed;
         num3 = ((num8 > num9) ? 1 : 0) - ((num8 < num9) ? 1 : 0);
         if (num3 != 0)
         {
@@ -139,36 +139,36 @@ namespace Cyvivex
         }
         // The three intervals are compared in the order Eval, Log, Save. That order is part of the
         // overall sort order.
-        TrainInterval trainInterval = EvalInterval;
-        TrainInterval other4 = other.EvalInterval;
+        TrainInterval trainInterval = LogInterval;
+        TrainInterval other4 = other.LogInterval;
         int num10 = trainInterval.CompareTo((object)other4, comp);
         if (num10 != 0)
         {
           return num10;
         }
-        trainInterval = LogInterval;
-        other4 = other.LogInterval;
+        trainInterval = CheckpointInterval;
+        other4 = other.CheckpointInterval;
         num9 = trainInterval.CompareTo((object)other4, comp);
         if (num9 != 0)
         {
           return num9;
         }
-        trainInterval = SaveInterval;
-        other4 = other.SaveInterval;
+        trainInterval = EvalInterval;
+        other4 = other.EvalInterval;
         num8 = trainInterval.CompareTo((object)other4, comp);
         if (num8 != 0)
         {
           return num8;
         }
-        // DataMixture goes through F# generic comparison with the given comparer, so its element
+        // ResumeFrom goes through F# generic comparison with the given comparer, so its element
         // type decides the ordering. Offload further down is handled the same way.
-        num3 = HashCompare.GenericComparisonWithComparerIntrinsic(comp, DataMixture, other.DataMixture);
+        num3 = HashCompare.GenericComparisonWithComparerIntrinsic(comp, ResumeFrom, other.ResumeFrom);
         if (num3 != 0)
         {
           return num3;
         }
-        // A false AutoScale sorts before a true one.
-        int num11 = (AutoScale ? 1 : 0) - (other.AutoScale ? 1 : 0);
+        // A false GradientCheckpointing sorts before a true one.
+        int num11 = (GradientCheckpointing ? 1 : 0) - (other.GradientCheckpointing ? 1 : 0);
         if (num11 != 0)
         {
           return num11;
@@ -185,22 +185,22 @@ namespace Cyvivex
         {
           return num3;
         }
-        num3 = MtpConfig.CompareTo((object)other.MtpConfig, comp);
+        num3 = Mtp.CompareTo((object)other.Mtp, comp);
         if (num3 != 0)
         {
           return num3;
         }
-        num3 = ParallelismConfig.CompareTo((object)other.ParallelismConfig, comp);
+        num3 = Parallelism.CompareTo((object)other.Parallelism, comp);
         if (num3 != 0)
         {
           return num3;
         }
-        num3 = OptimizerConfig.CompareTo(other.OptimizerConfig, comp);
+        num3 = Optimizer.CompareTo(other.Optimizer, comp);
         if (num3 != 0)
         {
           return num3;
         }
-        num3 = Quantization.CompareTo(other.Quantization, comp);
+        num3 = MomentQuantization.CompareTo(other.MomentQuantization, comp);
         if (num3 != 0)
         {
           return num3;
@@ -229,42 +229,42 @@ namespace Cyvivex
           num = -1640531527 + (MemoryStrategy.GetHashCode(comp) + ((num << 6) + (num >> 2)));
           SteConfig ste = Ste;
           num = -1640531527 + (ste.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          MomentQuantization quantization = Quantization;
+          MomentQuantization quantization = MomentQuantization;
           num = -1640531527 + (quantization.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (OptimizerConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          FSharpValueOption<ParallelismConfig> parallelismConfig = ParallelismConfig;
+          num = -1640531527 + (Optimizer.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          FSharpValueOption<ParallelismConfig> parallelismConfig = Parallelism;
           num = -1640531527 + (parallelismConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          FSharpValueOption<MtpConfig> mtpConfig = MtpConfig;
+          FSharpValueOption<MtpConfig> mtpConfig = Mtp;
           num = -1640531527 + (mtpConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
           num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, Offload) + ((num << 6) + (num >> 2)));
           FSharpValueOption<int> maxSteps = MaxSteps;
           num = -1640531527 + (maxSteps.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          // AutoScale contributes 0 or 1 before mixing.
-          num = -1640531527 + ((AutoScale ? 1 : 0) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, DataMixture) + ((num << 6) + (num >> 2)));
-          TrainInterval saveInterval = SaveInterval;
+          // GradientCheckpointing contributes 0 or 1 before mixing.
+          num = -1640531527 + ((GradientCheckpointing ? 1 : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, ResumeFrom) + ((num << 6) + (num >> 2)));
+          TrainInterval saveInterval = EvalInterval;
+          num = -1640531527 + (saveInterval.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          saveInterval = CheckpointInterval;
           num = -1640531527 + (saveInterval.GetHashCode(comp) + ((num << 6) + (num >> 2)));
           saveInterval = LogInterval;
           num = -1640531527 + (saveInterval.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          saveInterval = EvalInterval;
-          num = -1640531527 + (saveInterval.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          // Int fields enter the mix as their raw value. A BatchSize of 32 adds 32 at this step.
-          num = -1640531527 + (BatchSize + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, ResonanceMultiplier) + ((num << 6) + (num >> 2)));
+          // Int fields enter the mix as their raw value. A Seed of 32 adds 32 at this step.
+          num = -1640531527 + (Seed + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, ValidationSplit) + ((num << 6) + (num >> 2)));
           MixedPrecisionMode mixedPrecision = MixedPrecision;
           num = -1640531527 + (mixedPrecision.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (EarlyStoppingPatienceBatches + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (EarlyStoppingPatienceEpochs + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, EarlyStoppingMinDelta) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, WeightDecay) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, GradientClipNorm) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, RouterLearningRateScale) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, ExpertDecayMultiplier) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, ExpertLearningRateScale) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, LearningRate) + ((num << 6) + (num >> 2)));
-          // Epochs is folded in last and is not shifted afterwards. Moving any step changes every
-          // hash this produces.
+          num = -1640531527 + (GradientAccumulationSteps + ((num << 6) + (num >> 2)));
           num = -1640531527 + (Epochs + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, WarmupRatio) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, GradClip) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, Beta2) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, Beta1) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, WeightDecay) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, MinLearningRate) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic(comp, LearningRate) + ((num << 6) + (num >> 2)));
+          // BatchSize is folded in last and is not shifted afterwards. Moving any step changes every
+          // hash this produces.
+          num = -1640531527 + (BatchSize + ((num << 6) + (num >> 2)));
           return num;
         }
         return 0;
@@ -288,66 +288,66 @@ namespace Cyvivex
         {
           if ((object)other != null)
           {
-            if (Epochs == other.Epochs)
+            if (BatchSize == other.BatchSize)
             {
               // Floats are compared with plain ==, so a NaN in any float field makes two configs
               // unequal even when both hold NaN. The parameterless Equals below treats two NaNs as
               // equal instead.
               if (LearningRate == other.LearningRate)
               {
-                if (ExpertLearningRateScale == other.ExpertLearningRateScale)
+                if (MinLearningRate == other.MinLearningRate)
                 {
-                  if (ExpertDecayMultiplier == other.ExpertDecayMultiplier)
+                  if (WeightDecay == other.WeightDecay)
                   {
-                    if (RouterLearningRateScale == other.RouterLearningRateScale)
+                    if (Beta1 == other.Beta1)
                     {
-                      if (GradientClipNorm == other.GradientClipNorm)
+                      if (Beta2 == other.Beta2)
                       {
-                        if (WeightDecay == other.WeightDecay)
+                        if (GradClip == other.GradClip)
                         {
-                          if (EarlyStoppingMinDelta == other.EarlyStoppingMinDelta)
+                          if (WarmupRatio == other.WarmupRatio)
                           {
-                            if (EarlyStoppingPatienceEpochs == other.EarlyStoppingPatienceEpochs)
+                            if (Epochs == other.Epochs)
                             {
-                              if (EarlyStoppingPatienceBatches == other.EarlyStoppingPatienceBatches)
+                              if (GradientAccumulationSteps == other.GradientAccumulationSteps)
                               {
                                 MixedPrecisionMode mixedPrecision = MixedPrecision;
                                 if (mixedPrecision.Equals(other.MixedPrecision, comp))
                                 {
-                                  if (ResonanceMultiplier == other.ResonanceMultiplier)
+                                  if (ValidationSplit == other.ValidationSplit)
                                   {
-                                    if (BatchSize == other.BatchSize)
+                                    if (Seed == other.Seed)
                                     {
-                                      TrainInterval interval = EvalInterval;
-                                      if (interval.Equals(other.EvalInterval, comp))
+                                      TrainInterval interval = LogInterval;
+                                      if (interval.Equals(other.LogInterval, comp))
                                       {
-                                        interval = LogInterval;
-                                        if (interval.Equals(other.LogInterval, comp))
+                                        interval = CheckpointInterval;
+                                        if (interval.Equals(other.CheckpointInterval, comp))
                                         {
-                                          interval = SaveInterval;
-                                          if (interval.Equals(other.SaveInterval, comp))
+                                          interval = EvalInterval;
+                                          if (interval.Equals(other.EvalInterval, comp))
                                           {
-                                            // DataMixture is compared structurally through comp
+                                            // ResumeFrom is compared structurally through comp
                                             // rather than by reference.
-                                            if (HashCompare.GenericEqualityWithComparerIntrinsic(comp, DataMixture, other.DataMixture))
+                                            if (HashCompare.GenericEqualityWithComparerIntrinsic(comp, ResumeFrom, other.ResumeFrom))
                                             {
-                                              if (AutoScale == other.AutoScale)
+                                              if (GradientCheckpointing == other.GradientCheckpointing)
                                               {
                                                 FSharpValueOption<int> maxSteps = MaxSteps;
                                                 if (maxSteps.Equals((object)other.MaxSteps, comp))
                                                 {
                                                   if (HashCompare.GenericEqualityWithComparerIntrinsic(comp, Offload, other.Offload))
                                                   {
-                                                    FSharpValueOption<MtpConfig> mtpConfig = MtpConfig;
-                                                    if (mtpConfig.Equals((object)other.MtpConfig, comp))
+                                                    FSharpValueOption<MtpConfig> mtpConfig = Mtp;
+                                                    if (mtpConfig.Equals((object)other.Mtp, comp))
                                                     {
-                                                      FSharpValueOption<ParallelismConfig> parallelismConfig = ParallelismConfig;
-                                                      if (parallelismConfig.Equals((object)other.ParallelismConfig, comp))
+                                                      FSharpValueOption<ParallelismConfig> parallelismConfig = Parallelism;
+                                                      if (parallelismConfig.Equals((object)other.Parallelism, comp))
                                                       {
-                                                        if (OptimizerConfig.Equals(other.OptimizerConfig, comp))
+                                                        if (Optimizer.Equals(other.Optimizer, comp))
                                                         {
-                                                          MomentQuantization quantization = Quantization;
-                                                          if (quantization.Equals(other.Quantization, comp))
+                                                          MomentQuantization quantization = MomentQuantization;
+                                                          if (quantization.Equals(other.MomentQuantization, comp))
                                                           {
                                                             SteConfig ste = Ste;
                                                             SteConfig other3 = other.Ste;
@@ -438,7 +438,7 @@ namespace Cyvivex
         {
           if ((object)other != null)
           {
-            if (Epochs == other.Epochs)
+            if (BatchSize == other.BatchSize)
             {
               float num = LearningRate;
               float other2 = other.LearningRate;
@@ -460,8 +460,8 @@ namespace Cyvivex
               }
               if (flag)
               {
-                num = ExpertLearningRateScale;
-                other2 = other.ExpertLearningRateScale;
+                num = MinLearningRate;
+                other2 = other.MinLearningRate;
                 bool flag2;
                 if (num == other2)
                 {
@@ -477,8 +477,8 @@ namespace Cyvivex
                 }
                 if (flag2)
                 {
-                  num = ExpertDecayMultiplier;
-                  other2 = other.ExpertDecayMultiplier;
+                  num = WeightDecay;
+                  other2 = other.WeightDecay;
                   bool flag3;
                   if (num == other2)
                   {
@@ -494,8 +494,8 @@ namespace Cyvivex
                   }
                   if (flag3)
                   {
-                    num = RouterLearningRateScale;
-                    other2 = other.RouterLearningRateScale;
+                    num = Beta1;
+                    other2 = other.Beta1;
                     bool flag4;
                     if (num == other2)
                     {
@@ -511,8 +511,8 @@ namespace Cyvivex
                     }
                     if (flag4)
                     {
-                      num = GradientClipNorm;
-                      other2 = other.GradientClipNorm;
+                      num = Beta2;
+                      other2 = other.Beta2;
                       bool flag5;
                       if (num == other2)
                       {
@@ -528,8 +528,8 @@ namespace Cyvivex
                       }
                       if (flag5)
                       {
-                        num = WeightDecay;
-                        other2 = other.WeightDecay;
+                        num = GradClip;
+                        other2 = other.GradClip;
                         bool flag8;
                         if (num == other2)
                         {
@@ -545,8 +545,8 @@ namespace Cyvivex
                         }
                         if (flag8)
                         {
-                          num = EarlyStoppingMinDelta;
-                          other2 = other.EarlyStoppingMinDelta;
+                          num = WarmupRatio;
+                          other2 = other.WarmupRatio;
                           bool flag6;
                           if (num == other2)
                           {
@@ -562,15 +562,15 @@ namespace Cyvivex
                           }
                           if (flag6)
                           {
-                            if (EarlyStoppingPatienceEpochs == other.EarlyStoppingPatienceEpochs)
+                            if (Epochs == other.Epochs)
                             {
-                              if (EarlyStoppingPatienceBatches == other.EarlyStoppingPatienceBatches)
+                              if (GradientAccumulationSteps == other.GradientAccumulationSteps)
                               {
                                 MixedPrecisionMode mixedPrecision = MixedPrecision;
                                 if (mixedPrecision.Equals(other.MixedPrecision))
                                 {
-                                  num = ResonanceMultiplier;
-                                  other2 = other.ResonanceMultiplier;
+                                  num = ValidationSplit;
+                                  other2 = other.ValidationSplit;
                                   bool flag7;
                                   if (num == other2)
                                   {
@@ -586,36 +586,36 @@ namespace Cyvivex
                                   }
                                   if (flag7)
                                   {
-                                    if (BatchSize == other.BatchSize)
+                                    if (Seed == other.Seed)
                                     {
-                                      TrainInterval interval = EvalInterval;
-                                      if (interval.Equals(other.EvalInterval))
+                                      TrainInterval interval = LogInterval;
+                                      if (interval.Equals(other.LogInterval))
                                       {
-                                        interval = LogInterval;
-                                        if (interval.Equals(other.LogInterval))
+                                        interval = CheckpointInterval;
+                                        if (interval.Equals(other.CheckpointInterval))
                                         {
-                                          interval = SaveInterval;
-                                          if (interval.Equals(other.SaveInterval))
+                                          interval = EvalInterval;
+                                          if (interval.Equals(other.EvalInterval))
                                           {
                                             // These equivalence-relation intrinsics carry the
-                                            // NaN-equals-NaN rule into nested values: DataMixture,
+                                            // NaN-equals-NaN rule into nested values: ResumeFrom,
                                             // MaxSteps, Offload and the two optional configs.
-                                            if (HashCompare.GenericEqualityERIntrinsic(DataMixture, other.DataMixture))
+                                            if (HashCompare.GenericEqualityERIntrinsic(ResumeFrom, other.ResumeFrom))
                                             {
-                                              if (AutoScale == other.AutoScale)
+                                              if (GradientCheckpointing == other.GradientCheckpointing)
                                               {
                                                 if (HashCompare.GenericEqualityERIntrinsic(MaxSteps, other.MaxSteps))
                                                 {
                                                   if (HashCompare.GenericEqualityERIntrinsic(Offload, other.Offload))
                                                   {
-                                                    if (HashCompare.GenericEqualityERIntrinsic(MtpConfig, other.MtpConfig))
+                                                    if (HashCompare.GenericEqualityERIntrinsic(Mtp, other.Mtp))
                                                     {
-                                                      if (HashCompare.GenericEqualityERIntrinsic(ParallelismConfig, other.ParallelismConfig))
+                                                      if (HashCompare.GenericEqualityERIntrinsic(Parallelism, other.Parallelism))
                                                       {
-                                                        if (OptimizerConfig.Equals(other.OptimizerConfig))
+                                                        if (Optimizer.Equals(other.Optimizer))
                                                         {
-                                                          MomentQuantization quantization = Quantization;
-                                                          if (quantization.Equals(other.Quantization))
+                                                          MomentQuantization quantization = MomentQuantization;
+                                                          if (quantization.Equals(other.MomentQuantization))
                                                           {
                                                             SteConfig ste = Ste;
                                                             SteConfig other3 = other.Ste;

@@ -29,6 +29,10 @@ public static partial class Types
         /// </summary>
         public float SimilarityThreshold { get; set; }
         public float MinScore { get; set; }
+        /// <summary>
+        /// Number of chunks a retrieval returns at most (MemoryHierarchy.retrieveWithThreshold).
+        /// </summary>
+        public int TopK { get; set; }
     }
 
     /// A chunk of text with its embedding vector
@@ -47,6 +51,17 @@ public static partial class Types
     /// A retrieved chunk with similarity score
     public sealed record RetrievedChunk
     {
+        public RetrievedChunk() { }
+
+        /// Positional form used by the retrieval stores: text, embedding, score, source.
+        public RetrievedChunk(string text, float[] embedding, float score, string sourceId)
+        {
+            Text = text;
+            Embedding = embedding;
+            Score = score;
+            SourceId = sourceId;
+        }
+
         /// Text content that was retrieved
         public string Text { get; set; } = string.Empty;
         /// Embedding vector of the retrieved text
@@ -165,6 +180,7 @@ public static partial class Types
         public string Model { get; set; } = string.Empty;
         public string RawResponse { get; set; } = string.Empty;
         public IReadOnlyList<JudgeScore> Scores { get; set; } = [];
+        internal Microsoft.FSharp.Collections.FSharpList<JudgeScore> etl => Microsoft.FSharp.Collections.ListModule.OfSeq(Scores);
         public string Rationale { get; set; } = string.Empty;
         public string Instructions { get; set; } = string.Empty;
     }

@@ -20,12 +20,15 @@ namespace Cyvivex
             // Means at or above the divisor drive a penalty term to 0. For example, entropyMean
             // 2.5 gives 0.5. Negative means can push a term above 1, and only the final clamp
             // bounds the total.
-            float entropyPenalty = 1.0f - Math.Min(1.0f, signals.entropyMean / 5.0f);
-            float oddsPenalty = 1.0f - Math.Min(1.0f, signals.oddsMean / 3.0f);
-            float volatilityBonus = clamp01(signals.volatilityMean);
-            float tryagainPenalty = 1.0f - Math.Min(1.0f, signals.tryagainMean / 5.0f);
-            float dontKnowBonus = 1.0f - clamp01(signals.dontKnowMean);
-            float stopProbabilityPenalty = clamp01(signals.stopProbabilityMean);
+            // The signals are read from the ConfidenceSignals fields of the same meaning: mean
+            // entropy, mean varentropy, mean top-token probability, hedging count, repetition rate
+            // and unique-token ratio.
+            float entropyPenalty = 1.0f - Math.Min(1.0f, signals.MeanTokenEntropy / 5.0f);
+            float oddsPenalty = 1.0f - Math.Min(1.0f, signals.MeanVarentropy / 3.0f);
+            float volatilityBonus = clamp01(signals.TopTokenProbMean);
+            float tryagainPenalty = 1.0f - Math.Min(1.0f, signals.HedgingTokenCount / 5.0f);
+            float dontKnowBonus = 1.0f - clamp01(signals.RepetitionRate);
+            float stopProbabilityPenalty = clamp01(signals.UniqueTokenRatio);
 
             // The weights sum to 1.0. With every signal at zero the result is 0.20 + 0.15 + 0.15 +
             // 0.10 = 0.60.
@@ -93,7 +96,7 @@ namespace Cyvivex
 
         public static VerificationDecision verifyResult(VerificationPolicy policy, Types.IVerifier verifier, string prompt, Types.GenerationResult result)
         {
-            var verifierScore = FSharpValueOption<float>.NewValueSome(clamp01(verifier.Score(prompt, result.Generated)));
+            var verifierScore = FSharpValueOption<float>.NewValueSome(clamp01(verifier.Score(prompt, result.Text)));
             var confidence = confidenceScore(result);
             float combinedScore = combineScores(policy, verifierScore, confidence);
             return new VerificationDecision(
@@ -320,6 +323,9 @@ namespace Cyvivex
 
             public VerificationEvidence Evidence { get; init; }
 
+            /// The decision's confidence in the candidate: its combined score.
+            internal float confidence => Score;
+
             public int CompareTo(VerificationDecision obj)
             {
                 if (obj == null)
@@ -366,7 +372,7 @@ namespace Cyvivex
 
                 // If the reply has a usable number, it is used. Otherwise the verifier
                 // generation's own confidence becomes the score.
-                var parsed = parseScore.Invoke(result.Generated);
+                var parsed = parseScore.Invoke(result.Text);
                 if (parsed.IsSome)
                 {
                     return clamp01(parsed.Value);

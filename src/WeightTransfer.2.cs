@@ -381,11 +381,9 @@ namespace Cyvivex
         // TEACHER LOADER (Phase F — Section 11)
         // =========================================================================
 
-        /// Compiled regex for parsing section indices (e.g., "layers.0.mlp.gate.weight" → 0).
-        internal static Regex regExBlockPattrn { get; } =
-            new Regex(
-                @"(?:^|\.)?(\d+)\.(?:[a-z_][a-z0-9_]*)\.",
-                RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture);
+        /// Regex for parsing block indices (e.g., "block12.attn" → 12); the one held by the
+        /// start-up holder Startup.WeightTransfer.BlockPattern.
+        internal static Regex regExBlockPattrn => Startup.WeightTransfer.BlockPattern;
 
         /// Load a teacher model from the donor weights at the configured path.
         public static FSharpResult<Model.CyvivexModel, Types.CyvivexError> loadTeacher(DistillationConfig config, torch.Device device)

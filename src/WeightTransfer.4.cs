@@ -56,6 +56,10 @@ namespace Cyvivex
 
             public Dictionary<string, int> WordIndex { get; }
 
+            internal torch.Tensor cqg => Vectors;
+
+            internal torch.Tensor cqh => NormalizedVectors;
+
             public override string ToString() =>
                 "{ Words = [|" + string.Join("; ", Words ?? Array.Empty<string>()) + "|]" + Environment.NewLine +
                 "  Vectors = " + Vectors + Environment.NewLine +
@@ -108,8 +112,8 @@ namespace Cyvivex
                 int hash = 0;
                 hash = Combine(hash, WordIndex == null ? 0 : comp.GetHashCode(WordIndex));
                 hash = Combine(hash, Dim);
-                hash = Combine(hash, NormalizedVectors == null ? 0 : comp.GetHashCode(NormalizedVectors));
-                hash = Combine(hash, Vectors == null ? 0 : comp.GetHashCode(Vectors));
+                hash = Combine(hash, NormalizedVectors is null ? 0 : comp.GetHashCode(NormalizedVectors));
+                hash = Combine(hash, Vectors is null ? 0 : comp.GetHashCode(Vectors));
                 hash = Combine(hash, WordsHash(Words, comp));
                 return hash;
             }

@@ -1,4 +1,4 @@
-using Cyvivex.Types;
+using static Cyvivex.Types;
 using Microsoft.FSharp.Core;
 
 namespace ServiceDefaults
@@ -18,8 +18,7 @@ namespace ServiceDefaults
             // Starts at AttentionContext with ValueNone for both the fallback layer and the size
             // limit.
             currentMemory = new Cyvivex.Types.MemoryConfig(
-                MemoryLayer.AttentionContext,
-                FSharpValueOption<MemoryLayer>.ValueNone,
+                FSharpValueOption<MemoryLayer>.NewValueSome(MemoryLayer.AttentionContext),
                 FSharpValueOption<int>.ValueNone);
         }
     }

@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using Cyvivex.Types;
+using static Cyvivex.Types;
 using Microsoft.FSharp.Collections;
 
 namespace Cyvivex.Startup;

@@ -15,7 +15,7 @@ namespace Cyvivex.StartupCode
         {
             // Runs once in the static constructor. Every use of emptyRegistry, including the seed
             // in buildRegistry, shares this one instance.
-            emptyRegistry = new global::Cyvivex.McpClient.ToolRegistry(FSharpMap<string, global::Cyvivex.Types.McpToolDefinition>.Empty);
+            emptyRegistry = new global::Cyvivex.McpClient.ToolRegistry(MapModule.Empty<string, global::Cyvivex.Types.McpToolDefinition>());
         }
     }
 }

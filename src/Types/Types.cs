@@ -53,9 +53,9 @@ namespace Cyvivex.StartupCode
             });
 
         internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byCodePairs =
-            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.CodeKey.Instance, KnownNaturalLanguages.languages);
+            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.CodeKeySelector.Instance, KnownNaturalLanguages.languages);
 
-        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byCodeSource = KnownNaturalLanguages.byCodePairs;
+        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byCodeSource = KnownNaturalLanguages.codeEntryPairs;
 
         /// <summary>
         /// F# dict returns a read-only dictionary, so adding or removing throws. The indexer throws
@@ -63,43 +63,43 @@ namespace Cyvivex.StartupCode
         /// listed.
         /// </summary>
         internal static readonly IDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry> byCode =
-            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.byCodeSource);
+            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.codeEntryList);
 
         internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<int, KnownNaturalLanguages.NaturalLanguageEntry>> byLangIdPairs =
-            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.LangIdKey.Instance, KnownNaturalLanguages.languages);
+            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.TokenIdKeySelector.Instance, KnownNaturalLanguages.languages);
 
-        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<int, KnownNaturalLanguages.NaturalLanguageEntry>> byLangIdSource = KnownNaturalLanguages.byLangIdPairs;
+        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<int, KnownNaturalLanguages.NaturalLanguageEntry>> byLangIdSource = KnownNaturalLanguages.tokenIdEntryPairs;
 
         internal static readonly IDictionary<int, KnownNaturalLanguages.NaturalLanguageEntry> byLangId =
-            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<int, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.byLangIdSource);
+            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<int, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.tokenIdEntryList);
 
         internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byTokenPairs =
-            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.TokenKey.Instance, KnownNaturalLanguages.languages);
+            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.TokenTagKeySelector.Instance, KnownNaturalLanguages.languages);
 
-        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byTokenSource = KnownNaturalLanguages.byTokenPairs;
+        internal static readonly Microsoft.FSharp.Collections.FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> byTokenSource = KnownNaturalLanguages.tokenTagEntryPairs;
 
         /// <summary>
         /// Keys are the full marker tokens including "&lt;|" and "|&gt;", so a bare code such as
         /// "en" finds nothing here; use byCode for that.
         /// </summary>
         internal static readonly IDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry> byToken =
-            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.byTokenSource);
+            Microsoft.FSharp.Core.ExtraTopLevelOperators.CreateDictionary<string, KnownNaturalLanguages.NaturalLanguageEntry>(KnownNaturalLanguages.tokenTagEntryList);
 
         internal static readonly Microsoft.FSharp.Collections.FSharpList<int> langIdList =
-            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.LangIdOf.Instance, KnownNaturalLanguages.languages);
+            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.TokenIdSelector.Instance, KnownNaturalLanguages.languages);
 
-        internal static readonly Microsoft.FSharp.Collections.FSharpList<int> langIdSource = KnownNaturalLanguages.langIdList;
+        internal static readonly Microsoft.FSharp.Collections.FSharpList<int> langIdSource = KnownNaturalLanguages.tokenIdValues;
 
         internal static readonly Microsoft.FSharp.Collections.FSharpSet<int> langIds =
-            new Microsoft.FSharp.Collections.FSharpSet<int>(KnownNaturalLanguages.langIdSource);
+            new Microsoft.FSharp.Collections.FSharpSet<int>(KnownNaturalLanguages.tokenIdList);
 
         internal static readonly Microsoft.FSharp.Collections.FSharpList<string> codeList =
-            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.CodeOf.Instance, KnownNaturalLanguages.languages);
+            Microsoft.FSharp.Collections.ListModule.Map(KnownNaturalLanguages.TokenTagSelector.Instance, KnownNaturalLanguages.languages);
 
-        internal static readonly Microsoft.FSharp.Collections.FSharpList<string> codeSource = KnownNaturalLanguages.codeList;
+        internal static readonly Microsoft.FSharp.Collections.FSharpList<string> codeSource = KnownNaturalLanguages.tokenTagValues;
 
         internal static readonly Microsoft.FSharp.Collections.FSharpSet<string> codes =
-            new Microsoft.FSharp.Collections.FSharpSet<string>(KnownNaturalLanguages.codeSource);
+            new Microsoft.FSharp.Collections.FSharpSet<string>(KnownNaturalLanguages.tokenTagList);
 
         /// <summary>
         /// Disabled, with a fixed Standard compute budget.
@@ -246,7 +246,7 @@ namespace Cyvivex.StartupCode
         /// log 10, checkpoint 100, eval 50.
         /// </summary>
         internal static readonly TrainingConfig trainingDevPretrain =
-            new TrainingConfig(4, TrainingConfigs.defaultPretrain.LearningRate, TrainingConfigs.defaultPretrain.MinLearningRate, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, TrainingConfigs.defaultPretrain.WarmupRatio, TrainingConfigs.defaultPretrain.Epochs, 1, MixedPrecisionMode.Off, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainInterval.NewEveryNSteps(10), TrainInterval.NewEveryNSteps(100), TrainInterval.NewEveryNSteps(50), TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.EarlyStopping, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy);
+            new TrainingConfig(4, TrainingConfigs.defaultPretrain.LearningRate, TrainingConfigs.defaultPretrain.MinLearningRate, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, TrainingConfigs.defaultPretrain.WarmupRatio, TrainingConfigs.defaultPretrain.Epochs, 1, MixedPrecisionMode.Off, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainInterval.NewEveryNSteps(10), TrainInterval.NewEveryNSteps(100), TrainInterval.NewEveryNSteps(50), TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.Offload, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy);
 
         /// <summary>
         /// The third value doubles from one tree preset to the next: 15, 30, 60.
@@ -380,40 +380,40 @@ namespace Cyvivex.StartupCode
         /// The remaining fields are copied from TrainingConfigs.defaultPretrain.
         /// </summary>
         internal static readonly SftConfig sftDefault =
-            new SftConfig(LoraConfigs.defaultLora, new TrainingConfig(4, 0.0002f, 1e-05f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.03f, 1, 2, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.EarlyStopping, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), 1024, true);
+            new SftConfig(LoraConfigs.defaultLora, new TrainingConfig(4, 0.0002f, 1e-05f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.03f, 1, 2, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.Offload, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), 1024, true);
 
         /// <summary>
         /// Batch and accumulation come from TrainingConfigs.devPretrain (4 and 1), giving 4 samples
         /// per update. The rate is 0.0002 as in sftDefault, with 256 in place of 1024.
         /// </summary>
         internal static readonly SftConfig sftDev =
-            new SftConfig(LoraConfigs.devLora, new TrainingConfig(TrainingConfigs.devPretrain.BatchSize, 0.0002f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.03f, 1, TrainingConfigs.devPretrain.GradientAccumulationSteps, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.EarlyStopping, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), 256, true);
+            new SftConfig(LoraConfigs.devLora, new TrainingConfig(TrainingConfigs.devPretrain.BatchSize, 0.0002f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.03f, 1, TrainingConfigs.devPretrain.GradientAccumulationSteps, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.Offload, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), 256, true);
 
         /// <summary>
         /// 2 × 4 = 8 samples per update at rate 0.00005, with a minimum of 0.000001 and warmup 0.1.
         /// </summary>
         internal static readonly DpoConfig dpoDefault =
-            new DpoConfig(LoraConfigs.defaultLora, new TrainingConfig(2, 5e-05f, 1e-06f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.1f, 1, 4, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.EarlyStopping, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), 0.1f, 1024, null, 0f);
+            new DpoConfig(LoraConfigs.defaultLora, new TrainingConfig(2, 5e-05f, 1e-06f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.1f, 1, 4, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.Offload, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), 0.1f, 1024, null, 0f);
 
         /// <summary>
         /// 2 × 2 = 4 samples per update. The other dev fields come from
         /// TrainingConfigs.devPretrain.
         /// </summary>
         internal static readonly DpoConfig dpoDev =
-            new DpoConfig(LoraConfigs.devLora, new TrainingConfig(2, 5e-05f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.1f, 1, 2, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.EarlyStopping, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), 0.1f, 256, null, 0f);
+            new DpoConfig(LoraConfigs.devLora, new TrainingConfig(2, 5e-05f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.1f, 1, 2, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.Offload, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), 0.1f, 256, null, 0f);
 
         /// <summary>
         /// 4 × 2 = 8 samples per update at rate 0.000003 (minimum 0.0000001). The weighted reward
         /// list starts empty.
         /// </summary>
         internal static readonly RlConfig rlDefault =
-            new RlConfig(LoraConfigs.defaultLora, new TrainingConfig(4, 3e-06f, 1e-07f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.05f, 1, 2, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.EarlyStopping, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), RlAlgorithm.ReinforcePlusPlusBaseline, 8, 0.2f, 0.04f, 512, 0.8f, 2, 1024, null, Microsoft.FSharp.Collections.FSharpList<WeightedReward>.Empty);
+            new RlConfig(LoraConfigs.defaultLora, new TrainingConfig(4, 3e-06f, 1e-07f, TrainingConfigs.defaultPretrain.WeightDecay, TrainingConfigs.defaultPretrain.Beta1, TrainingConfigs.defaultPretrain.Beta2, TrainingConfigs.defaultPretrain.GradClip, 0.05f, 1, 2, MixedPrecisionMode.BFloat16, TrainingConfigs.defaultPretrain.ValidationSplit, TrainingConfigs.defaultPretrain.Seed, TrainingConfigs.defaultPretrain.LogInterval, TrainingConfigs.defaultPretrain.CheckpointInterval, TrainingConfigs.defaultPretrain.EvalInterval, TrainingConfigs.defaultPretrain.ResumeFrom, TrainingConfigs.defaultPretrain.GradientCheckpointing, TrainingConfigs.defaultPretrain.MaxSteps, TrainingConfigs.defaultPretrain.Offload, TrainingConfigs.defaultPretrain.Mtp, TrainingConfigs.defaultPretrain.Parallelism, TrainingConfigs.defaultPretrain.Optimizer, TrainingConfigs.defaultPretrain.MomentQuantization, TrainingConfigs.defaultPretrain.Ste, TrainingConfigs.defaultPretrain.MemoryStrategy), RlAlgorithm.ReinforcePlusPlusBaseline, 8, 0.2f, 0.04f, 512, 0.8f, 2, 1024, null, Microsoft.FSharp.Collections.FSharpList<WeightedReward>.Empty);
 
         /// <summary>
         /// 2 × 1 = 2 samples per update.
         /// </summary>
         internal static readonly RlConfig rlDev =
-            new RlConfig(LoraConfigs.devLora, new TrainingConfig(2, 3e-06f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.05f, 1, 1, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.EarlyStopping, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), RlAlgorithm.ReinforcePlusPlusBaseline, 4, 0.2f, 0.04f, 64, 0.8f, 1, 128, null, Microsoft.FSharp.Collections.FSharpList<WeightedReward>.Empty);
+            new RlConfig(LoraConfigs.devLora, new TrainingConfig(2, 3e-06f, TrainingConfigs.devPretrain.MinLearningRate, TrainingConfigs.devPretrain.WeightDecay, TrainingConfigs.devPretrain.Beta1, TrainingConfigs.devPretrain.Beta2, TrainingConfigs.devPretrain.GradClip, 0.05f, 1, 1, TrainingConfigs.devPretrain.MixedPrecision, TrainingConfigs.devPretrain.ValidationSplit, TrainingConfigs.devPretrain.Seed, TrainingConfigs.devPretrain.LogInterval, TrainingConfigs.devPretrain.CheckpointInterval, TrainingConfigs.devPretrain.EvalInterval, TrainingConfigs.devPretrain.ResumeFrom, TrainingConfigs.devPretrain.GradientCheckpointing, TrainingConfigs.devPretrain.MaxSteps, TrainingConfigs.devPretrain.Offload, TrainingConfigs.devPretrain.Mtp, TrainingConfigs.devPretrain.Parallelism, TrainingConfigs.devPretrain.Optimizer, TrainingConfigs.devPretrain.MomentQuantization, TrainingConfigs.devPretrain.Ste, TrainingConfigs.devPretrain.MemoryStrategy), RlAlgorithm.ReinforcePlusPlusBaseline, 4, 0.2f, 0.04f, 64, 0.8f, 1, 128, null, Microsoft.FSharp.Collections.FSharpList<WeightedReward>.Empty);
 
         internal static readonly QFormerConfig qformerDefault =
             new QFormerConfig(32, 256, 6, 8, 1024, 768, 768, 0.1f);

@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Cyvivex;
-using Cyvivex.Types;
+using static Cyvivex.Types;
 
 namespace o.ad
 {

@@ -1,5 +1,5 @@
-using Cyvivex.Orchestrator;
-using Cyvivex.Types;
+using static Cyvivex.Orchestrator;
+using static Cyvivex.Types;
 using Microsoft.FSharp.Collections;
 
 namespace o.ad
