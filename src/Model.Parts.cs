@@ -61,7 +61,7 @@ namespace Cyvivex
     {
       /// <summary>
       /// SwiGLU uses three bias-free projections (swigluGate, swigluUp: embDim → hiddenDim;
-      /// swigluDown: hiddenDim → embDim). GELU (and an unresolved Auto) uses fc1/fc2 with bias.
+      /// swigluDown: hiddenDim → embDim). GELU (and an unresolved Auto) uses geluUp/geluDown with bias.
       /// </summary>
       public FeedForward(string name, int embDim, int hiddenDim, Types.ActivationType activationType, float dropRate) : base(name)
       {
@@ -76,8 +76,8 @@ namespace Cyvivex
         }
         else
         {
-          this.layers["fc1"] = nn.Linear(embDim, hiddenDim, true);
-          this.layers["fc2"] = nn.Linear(hiddenDim, embDim, true);
+          this.layers["geluUp"] = nn.Linear(embDim, hiddenDim, true);
+          this.layers["geluDown"] = nn.Linear(hiddenDim, embDim, true);
         }
         this.dropout = nn.Dropout(dropRate);
         foreach (KeyValuePair<string, nn.Module<torch.Tensor, torch.Tensor>> kvp in this.layers)
@@ -102,7 +102,7 @@ namespace Cyvivex
         }
         else
         {
-          output = this.layers["fc2"].forward(nn.functional.gelu(this.layers["fc1"].forward(x)));
+          output = this.layers["geluDown"].forward(nn.functional.gelu(this.layers["geluUp"].forward(x)));
         }
         return this.dropout.forward(output);
       }

@@ -6296,6 +6296,23 @@ namespace Cyvivex
                 return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<CyvivexError, string>, Unit, string, string, CyvivexError>("%+A")).Invoke(this);
             }
 
+            public partial class MmapLoadFailed
+            {
+                [CompilationMapping(SourceConstructFlags.Field, 25, 0)]
+                public string path
+                {
+                    [DebuggerNonUserCode]
+                    get { return _path; }
+                }
+
+                [CompilationMapping(SourceConstructFlags.Field, 25, 1)]
+                public string reason
+                {
+                    [DebuggerNonUserCode]
+                    get { return _reason; }
+                }
+            }
+
             internal partial class FisherMatrixNotFoundDebugTypeProxy
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -53,8 +53,7 @@ public static partial class VisionBridge
     {
         public QFormerLayer(string name, QFormerConfig config) : base(name)
         {
-            // fft, ffu, ffv: the record's numQueries, queryDim and numLayers fields.
-            queryDim = config.ffu;
+            queryDim = config.QueryDim;
             numHeads = config.NumHeads;
             headDim = queryDim / numHeads;
             crossAttn = new CrossModalAttention("crossAttn", queryDim, config.VisionInputDim, numHeads);
@@ -85,10 +84,10 @@ public static partial class VisionBridge
     {
         public QFormerBridgeModule(string name, QFormerConfig config) : base(name)
         {
-            queryDim = config.ffu;
-            numQueries = config.fft;
+            queryDim = config.QueryDim;
+            numQueries = config.NumQueries;
             queryTokens = new Parameter(randn(1L, numQueries, queryDim) * 0.02f);
-            layers = Enumerable.Range(0, config.ffv)
+            layers = Enumerable.Range(0, config.NumLayers)
                 .Select(i => new QFormerLayer("layers_" + i, config))
                 .ToArray();
             outputProj = nn.Linear(queryDim, config.OutputDim);

@@ -134,7 +134,8 @@ public static class Server
 
     private static readonly Regex JudgeDims = new(@"on these dimensions: (?<dims>[^\r\n]*?)\.\r?\n");
     private static readonly Regex JudgeRange = new(@"score from (?<lo>-?\d+(\.\d+)?) \(worst\) to (?<hi>-?\d+(\.\d+)?) \(best\)");
-    private static readonly Regex TagRange = new(@"(?<lo>\d+) to (?<hi>\d+)");
+    private static readonly Regex ScaleRange = new(@"on a scale from (?<lo>\d+) \(worst\) to (?<hi>\d+) \(best\)");
+    private static readonly Regex CriterionForm = new(@"'(?<name>[A-Z][a-z]+): <n>'");
 
     internal static string Reply(string prompt, string conversation)
     {
@@ -162,15 +163,21 @@ public static class Server
             return Overlap(question, candidate).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // Rubric prompts that ask for the score inside <S2> tags (the quality evaluators).
-        if (prompt.Contains("<S2>"))
+        // Rubric prompts of the quality evaluators (stubs/EvaluationQuality): "on a scale from 1 (worst) to
+        // 5 (best)", with the request and the response under "## Request" and "## Response". A prompt that
+        // asks for "<S2>" tags gets the score inside them; one that names criteria as 'Name: <n>' gets a line
+        // for each; otherwise the score stands alone on the first line.
+        var scale = ScaleRange.Match(prompt);
+        if (scale.Success)
         {
-            var r = TagRange.Match(prompt);
-            int lo = r.Success ? int.Parse(r.Groups["lo"].Value) : 1, hi = r.Success ? int.Parse(r.Groups["hi"].Value) : 5;
-            string response = prompt.Contains("## Response") ? Section(prompt, "## Response", null) : prompt;
-            string question = prompt.Contains("## Query") ? Section(prompt, "## Query", "## Response") : conversation;
-            double overlap = Overlap(question, response);
-            return $"<S0>Compared the response with the request.</S0><S1>{Math.Round(overlap * 100)}% word overlap.</S1><S2>{(int)Math.Round(lo + overlap * (hi - lo))}</S2>";
+            int lo = int.Parse(scale.Groups["lo"].Value), hi = int.Parse(scale.Groups["hi"].Value);
+            double overlap = Overlap(Section(prompt, "## Request", "## "), Section(prompt, "## Response", null));
+            int score = (int)Math.Round(lo + overlap * (hi - lo));
+            string reason = $"{Math.Round(overlap * 100)}% of the request's words are taken up in the response.";
+            if (prompt.Contains("<S2>")) return $"<S0>{reason}</S0><S1>Scored by overlap.</S1><S2>{score}</S2>";
+            var criteria = CriterionForm.Matches(prompt).Select(m => m.Groups["name"].Value).Distinct().ToList();
+            if (criteria.Count > 0) return string.Join("\n", criteria.Select(c => $"{c}: {score}")) + "\n" + reason;
+            return score + "\n" + reason;
         }
 
         // Anything else: a short answer made of the prompt's own most frequent words.

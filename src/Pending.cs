@@ -1,11 +1,15 @@
+// Temporary bodies for missing methods whose real code is a job's own work (a to-do list, see README.md).
+// Each prints or throws "<name>: not available yet"; each job's issue replaces its entries with real code.
 using System;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using TorchSharp;
-
-// Temporary entries: command workers the Program files call whose bodies are not in src yet.
-// Each one says so on stderr and returns 3, or throws where it returns no exit code.
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.ML.Tokenizers;
+using ModelContextProtocol.Client;
+using TensorMap = Microsoft.FSharp.Collections.FSharpMap<string, TorchSharp.torch.Tensor>;
 
 namespace Cyvivex
 {
@@ -153,6 +157,175 @@ namespace Cyvivex
         {
             Console.Error.WriteLine("Orchestrator.runOrchestrate: not available yet");
             return 3;
+        }
+    }
+}
+
+namespace Cyvivex
+{
+    public static partial class Inference
+    {
+        internal static Types.GenerationResult generateCore(
+            Model.CyvivexModel model, BpeTokenizer tokenizer, Types.GenerationConfig config, int[] promptTokens,
+            int contextLength, torch.Device device, FSharpOption<FSharpFunc<int, Unit>> onToken)
+            => throw new NotImplementedException("generateCore: not available yet");
+
+        internal static Types.GenerationResult generateCoreWithKvCache(
+            Model.CyvivexModel model, BpeTokenizer tokenizer, Types.GenerationConfig config, int[] promptTokens,
+            torch.Device device, FSharpOption<FSharpFunc<int, Unit>> onToken)
+            => throw new NotImplementedException("generateCoreWithKvCache: not available yet");
+
+        internal static int[] generateMtpDraftChainCore(
+            Model.CyvivexModel model, torch.Tensor initialHidden, int firstToken, int maxDraftTokens, torch.Device device)
+            => throw new NotImplementedException("generateMtpDraftChainCore: not available yet");
+
+        internal static Types.GenerationResult generateCoreSpeculative(
+            Model.CyvivexModel model, BpeTokenizer tokenizer, Types.GenerationConfig config, int[] promptTokens,
+            torch.Device device, int skipLayers, FSharpOption<FSharpFunc<int, Unit>> onToken)
+            => throw new NotImplementedException("generateCoreSpeculative: not available yet");
+
+        public static Task<Types.GenerationResult> generateWithToolsUsingPolicy(
+            Model.CyvivexModel model, BpeTokenizer tokenizer, Types.GenerationConfig config, Types.InferenceInput input,
+            torch.Device device, FSharpList<McpClientTool> clientTools, ToolPolicy.ToolUsePolicy policy,
+            FSharpOption<Types.IVerifier> verifier, int timeoutSeconds, CancellationToken ct)
+            => throw new NotImplementedException("generateWithToolsUsingPolicy: not available yet");
+    }
+}
+
+namespace Cyvivex
+{
+    public static partial class WeightTransfer
+    {
+        // job 13 `transfer` (WECHSEL): initialize target embeddings from the aligned donor embeddings.
+        internal static FSharpResult<torch.Tensor, Types.CyvivexError> cou(
+            WechselConfig config,
+            torch.Tensor donorEmbeddings,
+            string[] cyvivexVocab,
+            torch.Device device,
+            FastTextModel targetFt,
+            FastTextModel sourceFt,
+            FSharpResult<torch.Tensor, Types.CyvivexError> alignment,
+            Unit unitVar) =>
+            throw new NotImplementedException("WeightTransfer.cou: not available yet");
+
+        // job 14 `distill`: build the teacher model from its loaded weights.
+        internal static FSharpResult<Model.CyvivexModel, Types.CyvivexError> coy(
+            DistillationConfig config,
+            FSharpResult<TensorMap, Types.CyvivexError> donor,
+            Unit unitVar) =>
+            throw new NotImplementedException("WeightTransfer.coy: not available yet");
+    }
+
+    public static partial class CompressionPipeline
+    {
+        // job 24 `prune`
+        public static FSharpResult<CompressionResult, string> runPipelineWithCallback(
+            Model.CyvivexModel model,
+            CompressionPipelineConfig config,
+            torch.Device device,
+            FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> progressCallback) =>
+            throw new NotImplementedException("CompressionPipeline.runPipelineWithCallback: not available yet");
+    }
+
+    public static partial class ModelMerge
+    {
+        // job 15 `merge-models`
+        public static FSharpResult<Unit, Types.CyvivexError> mergeModelsWithCallback(
+            Types.MergeConfig config,
+            torch.Device device,
+            FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> onProgress) =>
+            throw new NotImplementedException("ModelMerge.mergeModelsWithCallback: not available yet");
+    }
+
+    public static partial class DistributedTraining
+    {
+        // job 19 `distributed generate-script`
+        public static void generateTrainingScript(Types.ModelConfig modelConfig, Types.TrainingConfig trainingConfig, string outputPath) =>
+            throw new NotImplementedException("DistributedTraining.generateTrainingScript: not available yet");
+
+        // job 20 `distributed validate`
+        public static FSharpResult<Unit, Types.CyvivexError> validateWeightCompatibility(string exportDir, Types.ModelConfig modelConfig, torch.Device device) =>
+            throw new NotImplementedException("DistributedTraining.validateWeightCompatibility: not available yet");
+    }
+
+    static partial class OnnxExport
+    {
+        // job 27 `export-package --onnx`
+        internal static void exportToOnnx(Model.CyvivexModel model, string outputPath, OnnxExportConfig config) =>
+            throw new NotImplementedException("OnnxExport.exportToOnnx: not available yet");
+
+        // job 27 `export-package --onnx` (quantized)
+        internal static void exportQuantized(Model.CyvivexModel model, string outputPath, OnnxQuantization quantization) =>
+            throw new NotImplementedException("OnnxExport.exportQuantized: not available yet");
+    }
+}
+
+namespace Cyvivex
+{
+    public static partial class Tokenizer
+    {
+        // job 1 (tokenize)
+        public static void trainBpe(TokenizerConfig config, FSharpList<string> samples)
+        {
+            throw new NotImplementedException("Tokenizer.trainBpe: not available yet");
+        }
+
+        // jobs 5-7, 28 (sft, dpo, rl, infer)
+        public static int[] encode(BpeTokenizer tokenizer, string text)
+        {
+            throw new NotImplementedException("Tokenizer.encode: not available yet");
+        }
+
+        // job 28 (infer)
+        public static string decode(BpeTokenizer tokenizer, int[] ids)
+        {
+            throw new NotImplementedException("Tokenizer.decode: not available yet");
+        }
+    }
+}
+
+namespace Cyvivex
+{
+    public static partial class AgentSession
+    {
+        // job 26 (agent)
+        public static FSharpOption<Types.AgentSessionState> load(string path)
+        {
+            throw new NotImplementedException("AgentSession.load: not available yet");
+        }
+
+        // job 26 (agent)
+        public static Types.AgentSessionState create(string sessionId, string goal, FSharpList<string> plan, int maxSteps)
+        {
+            throw new NotImplementedException("AgentSession.create: not available yet");
+        }
+
+        // job 23 (orchestrate, --resume)
+        public static FSharpOption<Types.OrchestrationCheckpoint> loadOrchestrationCheckpoint(string path)
+        {
+            throw new NotImplementedException("AgentSession.loadOrchestrationCheckpoint: not available yet");
+        }
+
+        // job 23 (orchestrate, --resume)
+        public static void saveOrchestrationCheckpoint(string path, Types.OrchestrationCheckpoint checkpoint)
+        {
+            throw new NotImplementedException("AgentSession.saveOrchestrationCheckpoint: not available yet");
+        }
+    }
+
+
+    public static partial class DraftAndRefine
+    {
+        // reasoning engine (AdvancedReasoning.executeStrategy)
+        public static DraftAndRefineResult executeDraftAndRefine(Types.VerificationConfig config, float threshold, FSharpFunc<string, Types.GenerationResult> generateFn, string prompt)
+        {
+            throw new NotImplementedException("DraftAndRefine.executeDraftAndRefine: not available yet");
+        }
+
+        // reasoning engine (AdvancedReasoning.executeStrategyWithVerifier)
+        public static VerifiedDraftAndRefineResult executeDraftAndRefineWithVerifier(Types.VerificationConfig config, Verifier.VerificationPolicy policy, Types.IVerifier verifier, FSharpFunc<string, Types.GenerationResult> generateFn, string prompt)
+        {
+            throw new NotImplementedException("DraftAndRefine.executeDraftAndRefineWithVerifier: not available yet");
         }
     }
 }
