@@ -57,13 +57,16 @@ namespace Cyvivex
                     generations.Add(generateText.Invoke(prompt));
                 }
 
-                // 3. Extract completions (strip prompt prefix)
+                // 3. Extract completions (strip prompt prefix); leading indentation is kept, since
+                // the completion continues the function body of the prompt
                 string[] completions =
                     generations
-                        .Select(gen => gen.StartsWith(prompt) ? gen.Substring(prompt.Length).Trim() : gen.Trim())
+                        .Select(gen => gen.StartsWith(prompt) ? gen.Substring(prompt.Length).TrimEnd() : gen.TrimEnd())
                         .ToArray();
 
-                // 4. Compute pass@k for multiple k values
+                // 4. Compute pass@k for multiple k values, from the completions whose program passes
+                // the task's tests
+                int numPassing = completions.Count(completion => humanEvalPasses(item, completion));
                 int[] kValues = { 1, 5, 10, 30, 100 };
                 var passMap = new Dictionary<string, float>();
                 foreach (int k in kValues)
@@ -75,7 +78,6 @@ namespace Cyvivex
                         continue;
                     }
 
-                    int numPassing = 0;
                     float passK = HumanEval.passAtK(numSamplesPerTask, numPassing, k);
                     passMap[$"pass@{k}"] = passK;
                 }

@@ -37,15 +37,34 @@ public static partial class FineTuningData
 
   // ──── JSONL readers ──────────────────────────────────────────────
 
-  /// <summary>Read an SFT JSONL file; blank and unparsable lines are skipped.</summary>
-  public static FSharpList<SftExample> parseSftJsonl(string path) =>
-    ListModule.OfSeq(File.ReadLines(path).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => tryParseLine(l)).Where(e => e != null).Select(e => e.Value));
+  /// <summary>
+  /// Read a JSONL file with parse: blank lines are skipped silently; a line that does not parse
+  /// is reported (file name and line number) and skipped.
+  /// </summary>
+  internal static FSharpList<T> parseJsonlWith<T>(string path, System.Func<string, FSharpOption<T>> parse, string kind)
+  {
+    var items = new System.Collections.Generic.List<T>();
+    int lineNumber = 0;
+    foreach (string line in File.ReadLines(path))
+    {
+      lineNumber++;
+      if (string.IsNullOrWhiteSpace(line))
+        continue;
+      FSharpOption<T> parsed = parse(line);
+      if (parsed == null)
+        System.Console.WriteLine($"Warning: {Path.GetFileName(path)}:{lineNumber}: not a valid {kind} line, skipped");
+      else
+        items.Add(parsed.Value);
+    }
+    return ListModule.OfSeq(items);
+  }
 
-  /// <summary>Read a DPO JSONL file ({prompt, chosen, rejected}); blank and unparsable lines are skipped.</summary>
-  public static FSharpList<DpoExample> parseDpoJsonl(string path) =>
-    ListModule.OfSeq(File.ReadLines(path).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => tryParseDpoLine(l)).Where(e => e != null).Select(e => e.Value));
+  /// <summary>Read an SFT JSONL file ({"messages": [...]}); blank lines are skipped, unparsable ones reported and skipped.</summary>
+  public static FSharpList<SftExample> parseSftJsonl(string path) => parseJsonlWith(path, l => tryParseLine(l), "SFT");
 
-  /// <summary>Read an RL JSONL file ({question, answer}); blank and unparsable lines are skipped.</summary>
-  public static FSharpList<RlExample> parseRlJsonl(string path) =>
-    ListModule.OfSeq(File.ReadLines(path).Where(l => !string.IsNullOrWhiteSpace(l)).Select(l => tryParseRlLine(l)).Where(e => e != null).Select(e => e.Value));
+  /// <summary>Read a DPO JSONL file ({prompt, chosen, rejected}); blank lines are skipped, unparsable ones reported and skipped.</summary>
+  public static FSharpList<DpoExample> parseDpoJsonl(string path) => parseJsonlWith(path, tryParseDpoLine, "DPO");
+
+  /// <summary>Read an RL JSONL file ({question, answer}); blank lines are skipped, unparsable ones reported and skipped.</summary>
+  public static FSharpList<RlExample> parseRlJsonl(string path) => parseJsonlWith(path, tryParseRlLine, "RL");
 }

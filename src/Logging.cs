@@ -7,25 +7,20 @@ namespace Cyvivex
 {
     public static class Logging
     {
-        private static readonly ActivitySource activitySource = new ActivitySource("Cyvivex");
-        private static readonly Meter meter = new Meter("Cyvivex.InferenceLoop");
-
         /// <summary>
-        /// All four tracers are one ActivitySource, so a listener on "Cyvivex" receives spans from
-        /// every area.
+        /// One ActivitySource per area, under the names Observability.configureProviders traces.
         /// </summary>
-        public static ActivitySource inferenceTracer { get; } = activitySource;
-        public static ActivitySource trainingTracer { get; } = activitySource;
-        public static ActivitySource serverTracer { get; } = activitySource;
-        public static ActivitySource orchestrationTracer { get; } = activitySource;
+        public static ActivitySource inferenceTracer { get; } = new ActivitySource("Cyvivex.Inference");
+        public static ActivitySource trainingTracer { get; } = new ActivitySource("Cyvivex.Training");
+        public static ActivitySource serverTracer { get; } = new ActivitySource("Cyvivex.Server");
+        public static ActivitySource orchestrationTracer { get; } = new ActivitySource("Cyvivex.Orchestration");
         /// <summary>
-        /// All four meters share one Meter, so every area's instruments appear under
-        /// "Cyvivex.InferenceLoop".
+        /// One Meter per area, under the names Observability.configureProviders collects.
         /// </summary>
-        public static Meter inferenceMeter { get; } = meter;
-        public static Meter trainingMeter { get; } = meter;
-        public static Meter orchestrationMeter { get; } = meter;
-        public static Meter driftDetectionMeter { get; } = meter;
+        public static Meter inferenceMeter { get; } = new Meter("Cyvivex.Inference");
+        public static Meter trainingMeter { get; } = new Meter("Cyvivex.Training");
+        public static Meter orchestrationMeter { get; } = new Meter("Cyvivex.Orchestration");
+        public static Meter driftDetectionMeter { get; } = new Meter("Cyvivex.DriftDetection");
 
         /// <summary>
         /// No providers are added, so logs go nowhere until initialize swaps it.

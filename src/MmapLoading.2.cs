@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
 using System.Linq;
 using TorchSharp;
 
@@ -41,6 +43,33 @@ namespace Cyvivex
             }
             using torch.Tensor asFloat = torch.tensor(widened);
             return asFloat.to_type(dtype);
+        }
+
+        /// Maps a safetensors file read-only and parses its header: an 8-byte little-endian header
+        /// length, then the JSON header whose data_offsets count from the end of the header. The
+        /// view covers the whole file, so each DataOffset is made absolute (8 + header length +
+        /// start). Unknown dtypes and the "__metadata__" entry are skipped.
+        public static MmapModelHandle openMmapModel(string filePath)
+        {
+            var mappedFile = MemoryMappedFile.CreateFromFile(filePath, FileMode.Open, null, 0L, MemoryMappedFileAccess.Read);
+            var accessor = mappedFile.CreateViewAccessor(0L, 0L, MemoryMappedFileAccess.Read);
+            long headerSize = accessor.ReadInt64(0L);
+            var headerBytes = new byte[headerSize];
+            accessor.ReadArray(8L, headerBytes, 0, (int)headerSize);
+            using var doc = System.Text.Json.JsonDocument.Parse(headerBytes);
+            var tensors = new System.Collections.Generic.List<TensorMeta>();
+            foreach (var entry in doc.RootElement.EnumerateObject())
+            {
+                if (entry.Name == "__metadata__")
+                    continue;
+                var dtype = parseDType(entry.Value.GetProperty("dtype").GetString());
+                if (dtype == null)
+                    continue;
+                long[] shape = entry.Value.GetProperty("shape").EnumerateArray().Select(d => d.GetInt64()).ToArray();
+                long[] offsets = entry.Value.GetProperty("data_offsets").EnumerateArray().Select(d => d.GetInt64()).ToArray();
+                tensors.Add(new TensorMeta(entry.Name, dtype.Value, shape, 8L + headerSize + offsets[0], offsets[1] - offsets[0]));
+            }
+            return new MmapModelHandle(mappedFile, accessor, new SafetensorsHeader(headerSize, tensors.ToArray()), filePath);
         }
     }
 }

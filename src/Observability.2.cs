@@ -7,6 +7,12 @@ namespace Cyvivex
   public static partial class Observability
   {
     /// <summary>
+    /// The config initializeObservability installed last (defaultConfig before that): the
+    /// commands read whether observation is on, step tracing and the metrics file from it.
+    /// </summary>
+    internal static ObservabilityConfig activeConfig { get; private set; } = defaultConfig;
+
+    /// <summary>
     /// The --observe flag turns observation on over whatever the environment gave; without the
     /// flag the config is returned unchanged.
     /// </summary>

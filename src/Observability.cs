@@ -642,6 +642,7 @@ namespace Cyvivex
         global::Serilog.SerilogLoggingBuilderExtensions.AddSerilog(builder, serilogLogger, false);
       });
       global::Cyvivex.Logging.initialize(loggerFactory);
+      activeConfig = cfg;
       IDisposable providerCleanup = global::Cyvivex.Observability.configureProviders(cfg);
       return new global::Cyvivex.Observability.ObservabilityCleanup(serilogLogger, providerCleanup);
     }

@@ -257,5 +257,26 @@ namespace Cyvivex
                 Console.WriteLine($"Error: {ex.Message}"); return 3;
             }
         }
+
+        /// Print the counts of a loaded WordNet database: synsets, lemmas, synsets per part of
+        /// speech, Finnish lemmas when `--fi` is given, and vocabulary coverage when `--tokenizer` is.
+        internal static int printWordnetStats(FSharpOption<string> fiPath, FSharpOption<string> tokenizerPath, FSharpFunc<string, FSharpList<string>> readLines, FSharpResult<Types.WordNetDb, string> db)
+        {
+            var wordnet = db.ResultValue;
+            if (fiPath != null)
+                wordnet = SemanticKnowledge.loadMultiLingualLemmas(readLines, "fi", fiPath.Value, wordnet);
+            Console.WriteLine($"Synsets: {wordnet.SynsetCount}");
+            Console.WriteLine($"Lemmas: {wordnet.LemmaCount}");
+            foreach (var (pos, label) in SemanticKnowledge.posLabels)
+                Console.WriteLine($"  {label}: {wordnet.Synsets.Count(kvp => kvp.Key.Pos.Equals(pos))}");
+            if (fiPath != null)
+                Console.WriteLine($"Finnish lemmas: {wordnet.MultiLingualIndex.Count(kvp => kvp.Key.Item1 == "fi")}");
+            if (tokenizerPath != null)
+            {
+                string[] vocabulary = Tokenizer.load(tokenizerPath.Value).Vocabulary.OrderBy(kvp => kvp.Value).Select(kvp => kvp.Key).ToArray();
+                Console.WriteLine(SemanticKnowledge.formatCoverageStats(SemanticKnowledge.computeCoverageStats(wordnet, vocabulary)));
+            }
+            return 0;
+        }
     }
 }

@@ -8,6 +8,38 @@ using TorchSharp;
 
 namespace Cyvivex {
     public static partial class Program {
+        internal static int runInfer(FSharpList<string> args)
+        {
+            if (hasHelp(args)) { printInferHelp(); return 0; }
+            var (rcheckpoint, c0) = tryExtractArg("--checkpoint", args);
+            var (rtokenizer, c1) = tryExtractArg("--tokenizer", c0);
+            var (rprompt, c2) = tryExtractArg("--prompt", c1);
+            var (rmaxTokens, c3) = tryExtractArg("--max-tokens", c2);
+            var (rtemperature, c4) = tryExtractArg("--temperature", c3);
+            var (rtopK, c5) = tryExtractArg("--top-k", c4);
+            var (rtopP, c6) = tryExtractArg("--top-p", c5);
+            var (rmode, c7) = tryExtractArg("--mode", c6);
+            var (rprefix, c8) = tryExtractArg("--prefix", c7);
+            var (rsuffix, c9) = tryExtractArg("--suffix", c8);
+            var (routput, c10) = tryExtractArg("--output", c9);
+            var (rconfidence, c11) = tryExtractFlag("--confidence", c10);
+            var (rsentiment, c12) = tryExtractFlag("--sentiment", c11);
+            var (rinteractive, c13) = tryExtractFlag("--interactive", c12);
+            var (rthinking, c14) = tryExtractFlag("--thinking", c13);
+            var (rverify, c15) = tryExtractFlag("--verify", c14);
+            var (rverifyPasses, c16) = tryExtractArg("--verify-passes", c15);
+            var (rverifyThreshold, c17) = tryExtractArg("--verify-threshold", c16);
+            var (roffload, c18) = tryExtractArg("--offload", c17);
+            var (rgpuLayers, c19) = tryExtractArg("--gpu-layers", c18);
+            var (rbackend, c20) = tryExtractArg("--backend", c19);
+            var (ronnxModel, c21) = tryExtractArg("--onnx-model", c20);
+            var (rbenchmark, c22) = tryExtractFlag("--benchmark", c21);
+            var (rsearch, c23) = tryExtractFlag("--search", c22);
+            var (rmmap, c24) = tryExtractFlag("--mmap", c23);
+            var (rmaxSearches, _) = tryExtractArg("--max-searches", c24);
+            return inferCommand(rcheckpoint, rtokenizer, rprompt, rmaxTokens, rtemperature, rtopK, rtopP, rmode, rprefix, rsuffix, routput, rconfidence, rsentiment, rinteractive, rthinking, rverify, rverifyPasses, rverifyThreshold, roffload, rgpuLayers, rbackend, ronnxModel, rbenchmark, rsearch, rmmap, rmaxSearches);
+        }
+
         internal static int inferCommand(FSharpOption<string> checkpointOpt, FSharpOption<string> tokenizerOpt, FSharpOption<string> promptOpt, FSharpOption<string> maxTokensOpt, FSharpOption<string> temperatureOpt, FSharpOption<string> topKOpt, FSharpOption<string> topPOpt, FSharpOption<string> modeOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt, bool showConfidence, bool showSentiment, bool interactive, bool thinking, bool verifyFlag, FSharpOption<string> verifyPassesOpt, FSharpOption<string> verifyThresholdOpt, FSharpOption<string> offloadOpt, FSharpOption<string> gpuLayersOpt, FSharpOption<string> backendOpt, FSharpOption<string> onnxModelOpt, bool benchmarkFlag, bool searchFlag, bool mmapFlag, FSharpOption<string> maxSearchesOpt) {
             // Exit codes: 1 for missing or bad arguments (help is printed), 2 for a path that does
             // not exist, and the later run decides the rest.

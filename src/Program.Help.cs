@@ -241,12 +241,12 @@ namespace Cyvivex
 
         internal static void printTransferHelp()
         {
-            Console.WriteLine("Usage: cyvivex transfer --donor path --checkpoint dir [--mapping name] [--filter pattern] [--model-config path]");
+            Console.WriteLine("Usage: cyvivex transfer --donor path --checkpoint dir [--mapping name] [--filter prefixes] [--model-config path]");
             Console.WriteLine();
             Console.WriteLine("  --donor path      Donor safetensors file or sharded folder (required)");
             Console.WriteLine("  --checkpoint dir  Checkpoint that receives the weights (required)");
             Console.WriteLine("  --mapping name    Donor key mapping: llama3, phi3, deepseek-v3");
-            Console.WriteLine("  --filter pattern  Only transfer keys matching the pattern");
+            Console.WriteLine("  --filter prefixes Only transfer keys starting with these comma-separated prefixes");
             Console.WriteLine("  --model-config path  Model config JSON");
         }
 
@@ -270,9 +270,9 @@ namespace Cyvivex
             Console.WriteLine("Usage: cyvivex fisher --checkpoint dir --data path --output path [--samples N] [--model-config path]");
             Console.WriteLine();
             Console.WriteLine("  --checkpoint dir  Checkpoint (required)");
-            Console.WriteLine("  --data path       Data to estimate on (required)");
+            Console.WriteLine("  --data path       FUGE corpus to estimate on (required)");
             Console.WriteLine("  --output path     Fisher information file (required)");
-            Console.WriteLine("  --samples N       Number of samples");
+            Console.WriteLine("  --samples N       Number of samples (default: 100)");
             Console.WriteLine("  --model-config path  Model config JSON");
         }
 
@@ -292,7 +292,7 @@ namespace Cyvivex
             Console.WriteLine();
             Console.WriteLine("  --checkpoint path Checkpoint to export (required)");
             Console.WriteLine("  --output path     Export folder (required)");
-            Console.WriteLine("  --config path     Distributed config JSON");
+            Console.WriteLine("  --config path     Training config JSON");
         }
 
         internal static void printDistributedImportHelp()
@@ -310,7 +310,7 @@ namespace Cyvivex
             Console.WriteLine();
             Console.WriteLine("  --checkpoint path Checkpoint (required)");
             Console.WriteLine("  --output path     Script to write (required)");
-            Console.WriteLine("  --config path     Distributed config JSON");
+            Console.WriteLine("  --config path     Training config JSON");
         }
 
         internal static void printDistributedValidateHelp()
@@ -355,8 +355,8 @@ namespace Cyvivex
             Console.WriteLine("  --lora               Recover with LoRA");
             Console.WriteLine("  --lora-rank N        LoRA rank");
             Console.WriteLine("  --quantize           Quantize after pruning");
-            Console.WriteLine("  --quant-type name    Quantization type");
-            Console.WriteLine("  --block-size N       Quantization block size");
+            Console.WriteLine("  --quant-type name    nf4 or fp4 (default: nf4)");
+            Console.WriteLine("  --block-size N       Quantization block size (default: 64)");
             Console.WriteLine("  --double-quant       Quantize the quantization constants");
             Console.WriteLine("  --model-config path  Model config JSON");
             Console.WriteLine("  --benchmark          Benchmark before and after");
@@ -372,12 +372,12 @@ namespace Cyvivex
             Console.WriteLine("  --few-shot N      Few-shot examples");
             Console.WriteLine("  --batch-size N    Batch size");
             Console.WriteLine("  --samples N       Number of items");
-            Console.WriteLine("  --output path     Results file");
+            Console.WriteLine("  --output dir      Results folder");
             Console.WriteLine("  --cache-dir dir   Benchmark data cache");
             Console.WriteLine("  --split name      Data split");
             Console.WriteLine("  --perplexity      Also compute perplexity");
             Console.WriteLine("  --compare a,b     Checkpoints to compare side by side");
-            Console.WriteLine("  --report path     Report file");
+            Console.WriteLine("  --report fmt      Write the reports: json, html or both");
         }
 
         internal static void printEvalQualityHelp()
@@ -391,7 +391,7 @@ namespace Cyvivex
             Console.WriteLine("  --endpoint url    OpenAI-compatible endpoint");
             Console.WriteLine("  --api-key key     API key");
             Console.WriteLine("  --model name      Model name");
-            Console.WriteLine("  --report dir      Report folder");
+            Console.WriteLine("  --report fmt      Reports written: json, html or both (default both)");
             Console.WriteLine("  --gate X          Quality gate threshold");
         }
 
@@ -419,7 +419,7 @@ namespace Cyvivex
             Console.WriteLine("  --verify-threshold X   Verification threshold");
             Console.WriteLine("  --offload mode         Offload layers (cpu)");
             Console.WriteLine("  --gpu-layers N         Layers kept on the GPU when offloading");
-            Console.WriteLine("  --backend name         torch or onnx");
+            Console.WriteLine("  --backend name         onnx (omit for TorchSharp)");
             Console.WriteLine("  --onnx-model path      ONNX model (with --backend onnx)");
             Console.WriteLine("  --benchmark            Print generation speed");
             Console.WriteLine("  --search               Allow web search through MCP");
@@ -450,7 +450,7 @@ namespace Cyvivex
             Console.WriteLine("  --tokenizer dir      Tokenizer folder (required)");
             Console.WriteLine("  --output dir         Package folder (required)");
             Console.WriteLine("  --include-optimizer  Include the optimizer state");
-            Console.WriteLine("  --onnx mode          Also export an ONNX model");
+            Console.WriteLine("  --onnx mode          Also export an ONNX model (float32, float16 or int8)");
         }
     }
 }

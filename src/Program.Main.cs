@@ -73,8 +73,10 @@ namespace Cyvivex
                     case "orchestrate": return runOrchestrate(rest);
                     case "prune": return runPrune(rest);
                     case "eval": return runEval(rest);
+                    case "eval-quality": return runEvalQuality(rest);
                     case "agent": return runAgent(rest);
                     case "export-package": return runExportPackage(rest);
+                    case "infer": return runInfer(rest);
                     default:
                         Console.WriteLine($"Error: unknown command: {args.Head}");
                         printUsage();

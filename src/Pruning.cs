@@ -327,8 +327,12 @@ public static partial class Pruning
         internal object __DebugDisplay() => ExtraTopLevelOperators.PrintFormatToString(
             new PrintfFormat<FSharpFunc<PruningCriterion, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
 
-        public override string ToString() => ExtraTopLevelOperators.PrintFormatToString(
-            new PrintfFormat<FSharpFunc<PruningCriterion, string>, Unit, string, string, PruningCriterion>("%+A")).Invoke(this);
+        public override string ToString() => this switch
+        {
+            FisherImportance f => $"FisherImportance \"{f._fisherPath}\"",
+            ActivationBased a => $"ActivationBased \"{a._calibrationData}\"",
+            _ => "Magnitude",
+        };
 
         /// <summary>
         /// Different cases compare by tag alone. Two criteria of the same case compare their
@@ -460,8 +464,7 @@ public static partial class Pruning
         internal object __DebugDisplay() => ExtraTopLevelOperators.PrintFormatToString(
             new PrintfFormat<FSharpFunc<PruningTarget, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
 
-        public override string ToString() => ExtraTopLevelOperators.PrintFormatToString(
-            new PrintfFormat<FSharpFunc<PruningTarget, string>, Unit, string, string, PruningTarget>("%+A")).Invoke(this);
+        public override string ToString() => this is Heads h ? $"Heads {h._headsToRemove}" : $"Layers {((Layers)this)._layersToRemove}";
 
         public int CompareTo(PruningTarget obj) => this switch
         {

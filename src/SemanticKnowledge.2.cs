@@ -9,6 +9,9 @@ namespace Cyvivex
 {
     public static partial class SemanticKnowledge
     {
+        /// <summary>Display labels of the parts of speech: (POS, label).</summary>
+        internal static FSharpList<Tuple<Types.WordNetPos, string>> posLabels => StartupCode.SemanticKnowledge.posLabels;
+
         /// <summary>
         /// Lowercase a vocabulary token or WordNet word for lookup: surrounding whitespace and a
         /// leading BPE space marker ('Ġ' or '▁') are dropped.

@@ -67,8 +67,8 @@ namespace Cyvivex
         internal static FSharpList<Tuple<Types.WordNetPos, string>> posFileSuffixes { get; } =
             ListModule.OfArray(new[]
             {
-                Tuple.Create(Types.WordNetPos.Noun, "n"),
-                Tuple.Create(Types.WordNetPos.Verb, "v"),
+                Tuple.Create(Types.WordNetPos.Noun, "noun"),
+                Tuple.Create(Types.WordNetPos.Verb, "verb"),
                 Tuple.Create(Types.WordNetPos.Adjective, "adj"),
                 Tuple.Create(Types.WordNetPos.Adverb, "adv")
             });
@@ -279,7 +279,10 @@ namespace Cyvivex
                     Types.Synset synset = kvp.Value;
                     return synset.Pointers
                         .Where(p => p.Relation.Equals(Types.WordNetRelation.Hypernym))
-                        .SelectMany(_ => synset.Words.Select(w => Tuple.Create(normalizeToken(w), w)));
+                        .Select(p => MapModule.TryFind(p.Target, db.Synsets))
+                        .Where(hypernym => hypernym != null)
+                        .SelectMany(hypernym => synset.Words.SelectMany(w =>
+                            hypernym.Value.Words.Select(h => Tuple.Create(normalizeToken(w), normalizeToken(h)))));
                 }));
         }
 

@@ -14,7 +14,8 @@ namespace Cyvivex
 {
     public static partial class Training
     {
-        internal static readonly ILogger log = Logging.getLogger("Training");
+        // Taken from the installed factory at each use, so a run started after initializeLogging logs through it.
+        internal static ILogger log => Logging.getLogger("Training");
 
         // ═══════════════════════════════════════════════════════════════════════
         // Section 1: Pure Training Utilities

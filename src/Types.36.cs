@@ -534,6 +534,9 @@ namespace Cyvivex
       /// <summary>Every n optimizer steps.</summary>
       public static TrainInterval NewEveryNSteps(int n) => new ByStep(n);
 
+      /// <summary>The case constructor by its case name, as F# reflection (JSON) looks it up.</summary>
+      public static TrainInterval NewByStep(int n) => new ByStep(n);
+
       public static TrainInterval NewByTime(TimeSpan t) => new ByTime(t);
 
       public bool IsByStep => _tag == Tags.ByStep;

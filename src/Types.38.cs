@@ -413,7 +413,6 @@ public static partial class Types
     /// <summary>Elastic weight consolidation settings: Fisher matrix file, strength and the
     /// normalized-Fisher saturation threshold.</summary>
     [Serializable]
-    [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed record MergeEwcConfig(string FisherPath, float Lambda, float FisherThreshold)
     {
         internal string fisherPath => FisherPath;

@@ -294,8 +294,10 @@ namespace Cyvivex
         [Serializable]
         public sealed record Gsm8kItem(string Question, string NumericAnswer);
 
+        /// <summary>A HumanEval task: the prompt to complete, and the test code with the name of the
+        /// function that its check(...) is called on.</summary>
         [Serializable]
-        public sealed record HumanEvalItem(string heTaskName, string hePrompt);
+        public sealed record HumanEvalItem(string heTaskName, string hePrompt, string heTest, string heEntryPoint);
 
         // ── Quality / judge evaluation types ────────────────────────────────
 

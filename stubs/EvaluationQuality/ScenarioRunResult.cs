@@ -15,5 +15,8 @@ namespace Microsoft.Extensions.AI.Evaluation.Reporting
         public string ScenarioName { get; set; }
 
         public string ExecutionName { get; set; }
+
+        /// <summary>How a result shows in a printed report.</summary>
+        public override string ToString() => $"{ScenarioName} ({ExecutionName})";
     }
 }
