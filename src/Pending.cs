@@ -26,29 +26,3 @@ namespace Cyvivex
     }
 
 }
-
-namespace Cyvivex
-{
-    public static partial class WeightTransfer
-    {
-        // job 13 `transfer` (WECHSEL): initialize target embeddings from the aligned donor embeddings.
-        internal static FSharpResult<torch.Tensor, Types.CyvivexError> cou(
-            WechselConfig config,
-            torch.Tensor donorEmbeddings,
-            string[] cyvivexVocab,
-            torch.Device device,
-            FastTextModel targetFt,
-            FastTextModel sourceFt,
-            FSharpResult<torch.Tensor, Types.CyvivexError> alignment,
-            Unit unitVar) =>
-            throw new NotImplementedException("WeightTransfer.cou: not available yet");
-
-        // job 14 `distill`: build the teacher model from its loaded weights.
-        internal static FSharpResult<Model.CyvivexModel, Types.CyvivexError> coy(
-            DistillationConfig config,
-            FSharpResult<TensorMap, Types.CyvivexError> donor,
-            Unit unitVar) =>
-            throw new NotImplementedException("WeightTransfer.coy: not available yet");
-    }
-
-}
