@@ -166,21 +166,7 @@ namespace Cyvivex
     /// </summary>
     internal static torch.Tensor responseLogProbs(Model.CyvivexModel model, int[][] rows, int[] promptLengths, torch.Device device)
     {
-      torch.Tensor input = padRows(rows, 0L, device);
-      long width = input.shape[1];
-      var maskData = new float[rows.Length * (width - 1)];
-      for (int i = 0; i < rows.Length; i++)
-      {
-        // Position t predicts token t + 1, so response token j (j >= promptLength) is scored at j - 1.
-        for (int j = Math.Max(1, promptLengths[i]); j < rows[i].Length; j++)
-        {
-          maskData[i * (width - 1) + (j - 1)] = 1f;
-        }
-      }
-      torch.Tensor mask = torch.tensor(maskData, new long[] { rows.Length, width - 1 }, torch.float32, device);
-      torch.Tensor logits = model.forward(input).narrow(1, 0, width - 1);
-      torch.Tensor targets = input.narrow(1, 1, width - 1);
-      torch.Tensor logProbs = torch.nn.functional.log_softmax(logits.to(torch.float32), -1).gather(-1, targets.unsqueeze(-1)).squeeze(-1);
+      var (logProbs, mask) = completionTokenLogProbs(model, rows, promptLengths, device);
       return (logProbs * mask).sum(1);
     }
 
@@ -301,6 +287,7 @@ namespace Cyvivex
       var maskData = new float[rows.Length * (width - 1)];
       for (int i = 0; i < rows.Length; i++)
       {
+        // Position t predicts token t + 1, so response token j (j >= promptLength) is scored at j - 1.
         for (int j = Math.Max(1, promptLengths[i]); j < rows[i].Length; j++)
         {
           maskData[i * (width - 1) + (j - 1)] = 1f;

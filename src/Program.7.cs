@@ -229,6 +229,22 @@ namespace Cyvivex {
                     break;
             }
 
+            var mapping = parseDonorKeyMapping(mappingOpt);
+
+            // The printed mode is the raw option text, not the resolved mode, so an unknown value
+            // is shown as typed even though sequence-level is used.
+            Console.Out.WriteLine(string.Format("Distillation config: T={0}, α={1}, mode={2}", temperature, alpha, modeOpt != null ? modeOpt.Value : "sequence"));
+            Console.Out.WriteLine(string.Format("Teacher: {0}", teacherPath));
+            Console.Out.WriteLine(string.Format("Student: {0}", checkpointDir));
+            Console.Out.WriteLine("Note: Full distillation training loop integration is available via the training pipeline.");
+            Console.Out.WriteLine("Distillation configuration validated successfully.");
+
+            return 0;
+        }
+
+        /// The donor key mapping named by --mapping: phi3 (or phi), deepseek-v3 (or deepseek), and
+        /// LLaMA3 for anything else or none.
+        internal static WeightTransfer.DonorKeyMapping parseDonorKeyMapping(FSharpOption<string> mappingOpt) {
             var mappingName = mappingOpt != null ? mappingOpt.Value.ToLowerInvariant() : null;
             WeightTransfer.DonorKeyMapping mapping;
             // Unrecognised or absent mapping names fall back to the LLaMA3 key mapping.
@@ -245,16 +261,7 @@ namespace Cyvivex {
                     mapping = WeightTransfer.DonorKeyMapping.LLaMA3Mapping;
                     break;
             }
-
-            // The printed mode is the raw option text, not the resolved mode, so an unknown value
-            // is shown as typed even though sequence-level is used.
-            Console.Out.WriteLine(string.Format("Distillation config: T={0}, α={1}, mode={2}", temperature, alpha, modeOpt != null ? modeOpt.Value : "sequence"));
-            Console.Out.WriteLine(string.Format("Teacher: {0}", teacherPath));
-            Console.Out.WriteLine(string.Format("Student: {0}", checkpointDir));
-            Console.Out.WriteLine("Note: Full distillation training loop integration is available via the training pipeline.");
-            Console.Out.WriteLine("Distillation configuration validated successfully.");
-
-            return 0;
+            return mapping;
         }
     }
 }

@@ -189,50 +189,20 @@ namespace Cyvivex
                 switch (benchmark.Tag)
                 {
                     case Types.BenchmarkType.Tags.HellaSwag:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parseHellaSwagRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatHellaSwagPrompt(d), Eval.mcqChoiceLabels(d.Endings.Length), d.Label)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluateHellaSwag(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(Eval.formatHellaSwagPrompt).ToArray());
-                    }
+                        return ScoreMultipleChoice<HellaSwagItem>(rows, fewShot, Eval.parseHellaSwagRow, Eval.formatHellaSwagPrompt,
+                            d => Eval.mcqChoiceLabels(d.Endings.Length), d => d.Label, Eval.evaluateHellaSwag, modelConfig, step);
                     case Types.BenchmarkType.Tags.ARC_Challenge:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parseArcRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatArcPrompt(d), d.ChoiceLabels, d.AnswerIndex)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluateArc(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(Eval.formatArcPrompt).ToArray());
-                    }
+                        return ScoreMultipleChoice<ArcItem>(rows, fewShot, Eval.parseArcRow, Eval.formatArcPrompt,
+                            d => d.ChoiceLabels, d => d.AnswerIndex, Eval.evaluateArc, modelConfig, step);
                     case Types.BenchmarkType.Tags.WinoGrande:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parseWinoGrandeRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatWinoGrandePrompt(d), Eval.mcqChoiceLabels(2), d.Answer)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluateWinoGrande(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(Eval.formatWinoGrandePrompt).ToArray());
-                    }
+                        return ScoreMultipleChoice<WinoGrandeItem>(rows, fewShot, Eval.parseWinoGrandeRow, Eval.formatWinoGrandePrompt,
+                            d => Eval.mcqChoiceLabels(2), d => d.Answer, Eval.evaluateWinoGrande, modelConfig, step);
                     case Types.BenchmarkType.Tags.PIQA:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parsePiqaRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatPiqaPrompt(d), Eval.mcqChoiceLabels(2), d.Correct)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluatePiqa(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(Eval.formatPiqaPrompt).ToArray());
-                    }
+                        return ScoreMultipleChoice<PiqaItem>(rows, fewShot, Eval.parsePiqaRow, Eval.formatPiqaPrompt,
+                            d => Eval.mcqChoiceLabels(2), d => d.Correct, Eval.evaluatePiqa, modelConfig, step);
                     case Types.BenchmarkType.Tags.TruthfulQA:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parseTruthfulQaRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatTruthfulQaPrompt(d), Eval.mcqChoiceLabels(d.Choices.Length), d.Answer)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluateTruthfulQa(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(Eval.formatTruthfulQaPrompt).ToArray());
-                    }
+                        return ScoreMultipleChoice<TruthfulQaItem>(rows, fewShot, Eval.parseTruthfulQaRow, Eval.formatTruthfulQaPrompt,
+                            d => Eval.mcqChoiceLabels(d.Choices.Length), d => d.Answer, Eval.evaluateTruthfulQa, modelConfig, step);
                     case Types.BenchmarkType.Tags.GSM8K:
                     {
                         var items = Eval.parseBenchmarkRows(rows, Eval.parseGsm8kRow);
@@ -250,15 +220,24 @@ namespace Cyvivex
                             items.Select(item => item.hePrompt).ToArray());
                     }
                     default:
-                    {
-                        var items = Eval.parseBenchmarkRows(rows, Eval.parseMmluRow);
-                        string prefix = string.Concat(items.Take(fewShot).Select(d =>
-                            Eval.mcqDemonstration(Eval.formatMmluPrompt(fewShot, d), Eval.mcqChoiceLabels(d.Choices.Length), d.Answer)));
-                        var scored = items.Skip(fewShot).ToArray();
-                        return Tuple.Create(Eval.evaluateMmlu(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored),
-                            scored.Select(item => Eval.formatMmluPrompt(fewShot, item)).ToArray());
-                    }
+                        return ScoreMultipleChoice<MmluItem>(rows, fewShot, Eval.parseMmluRow, d => Eval.formatMmluPrompt(fewShot, d),
+                            d => Eval.mcqChoiceLabels(d.Choices.Length), d => d.Answer, Eval.evaluateMmlu, modelConfig, step);
                 }
+            }
+
+            /// <summary>
+            /// A multiple-choice benchmark: the first fewShot items become solved examples before
+            /// each prompt, the rest are scored by log-likelihood of their choices.
+            /// </summary>
+            private Tuple<Types.BenchmarkResult, string[]> ScoreMultipleChoice<T>(string[] rows, int fewShot,
+                Func<System.Text.Json.JsonElement, T> parse, Func<T, string> format, Func<T, string[]> labels, Func<T, int> answer,
+                Func<FSharpFunc<string, int[]>, FSharpFunc<int[], torch.Tensor>, Types.ModelConfig, int, int, T[], Types.BenchmarkResult> evaluate,
+                Types.ModelConfig modelConfig, int step) where T : class
+            {
+                var items = Eval.parseBenchmarkRows(rows, parse);
+                string prefix = string.Concat(items.Take(fewShot).Select(d => Eval.mcqDemonstration(format(d), labels(d), answer(d))));
+                var scored = items.Skip(fewShot).ToArray();
+                return Tuple.Create(evaluate(Tokenize, ForwardAfter(prefix), modelConfig, fewShot, step, scored), scored.Select(format).ToArray());
             }
         }
 

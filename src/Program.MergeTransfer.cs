@@ -71,22 +71,7 @@ namespace Cyvivex
         internal static int runTransfer(FSharpOption<string> mappingPath, FSharpOption<string> filterModel, string donorPath, string checkpointDir, FSharpResult<Types.ModelConfig, Types.CyvivexError> modelConfig, Unit unitVar)
         {
             var device = torch.cuda_is_available() ? torch.CUDA : torch.CPU;
-            var mappingName = mappingPath != null ? mappingPath.Value.ToLowerInvariant() : null;
-            WeightTransfer.DonorKeyMapping mapping;
-            switch (mappingName)
-            {
-                case "phi3":
-                case "phi":
-                    mapping = WeightTransfer.DonorKeyMapping.Phi3Mapping;
-                    break;
-                case "deepseek":
-                case "deepseek-v3":
-                    mapping = WeightTransfer.DonorKeyMapping.DeepSeekV3DenseMapping;
-                    break;
-                default:
-                    mapping = WeightTransfer.DonorKeyMapping.LLaMA3Mapping;
-                    break;
-            }
+            var mapping = parseDonorKeyMapping(mappingPath);
             var filter = filterModel != null
                 ? Types.LayerFilter.NewCustom(ListModule.OfSeq(filterModel.Value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)))
                 : Types.LayerFilter.AllLayers;
