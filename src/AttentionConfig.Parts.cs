@@ -21,25 +21,7 @@ namespace Cyvivex
         }
 
         /// <summary>True when a CUDA device is present and can run a BFloat16 matmul.</summary>
-        public static bool hasBFloat()
-        {
-            if (!torch.cuda.is_available())
-            {
-                return false;
-            }
-            try
-            {
-                using (torch.Tensor t = torch.ones(new long[] { 2L, 2L }, torch.bfloat16, torch.CUDA))
-                using (torch.Tensor product = t.matmul(t))
-                {
-                    return true;
-                }
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
+        public static bool hasBFloat() => torch.cuda.is_available() && Training.supportsBFloat16Compute(torch.CUDA);
 
         private static int compareBool(bool a, bool b) => (a ? 1 : 0) - (b ? 1 : 0);
 

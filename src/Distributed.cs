@@ -21,15 +21,9 @@ namespace Cyvivex
     /// </summary>
     internal static int runExport(FSharpOption<string> configOpt, string outputDir, string checkpointDir, string checkpointPath)
     {
-      var trainingResult = Config.loadTrainingConfig(configOpt);
-      if (trainingResult.IsError)
+      var trainingConfig = loadTrainingConfigReported(configOpt);
+      if (trainingConfig == null)
       {
-        if (trainingResult.ErrorValue is Types.CyvivexError.InvalidConfig invalid)
-        {
-          Console.WriteLine($"Error: invalid training config ({invalid.@field}): {invalid.reason}");
-          return 1;
-        }
-        Console.WriteLine("Error: unexpected config loading error");
         return 1;
       }
 
@@ -40,7 +34,7 @@ namespace Cyvivex
         Directory.CreateDirectory(outputDir);
         model.save_safetensors(Path.Combine(outputDir, DistributedTraining.WeightsFileName));
         File.WriteAllText(Path.Combine(outputDir, DistributedTraining.ModelConfigFileName), JsonSerializer.Serialize(metadata.ModelConfig, Config.jsonOptions));
-        File.WriteAllText(Path.Combine(outputDir, DistributedTraining.TrainingConfigFileName), JsonSerializer.Serialize(trainingResult.ResultValue, Config.jsonOptions));
+        File.WriteAllText(Path.Combine(outputDir, DistributedTraining.TrainingConfigFileName), JsonSerializer.Serialize(trainingConfig.Value, Config.jsonOptions));
         var tensors = model.state_dict();
         long parameters = 0L;
         foreach (var entry in tensors)
@@ -53,6 +47,24 @@ namespace Cyvivex
         Console.WriteLine($"  {DistributedTraining.TrainingConfigFileName}");
       }
       return 0;
+    }
+
+    /// <summary>
+    /// The training config of --config, or the default one. An error is printed and gives None:
+    /// every training-config error is a usage error (exit 1), including ones that are not
+    /// InvalidConfig.
+    /// </summary>
+    internal static FSharpOption<Types.TrainingConfig> loadTrainingConfigReported(FSharpOption<string> configOpt)
+    {
+      var trainingResult = Config.loadTrainingConfig(configOpt);
+      if (trainingResult.IsOk)
+      {
+        return FSharpOption<Types.TrainingConfig>.Some(trainingResult.ResultValue);
+      }
+      Console.WriteLine(trainingResult.ErrorValue is Types.CyvivexError.InvalidConfig invalid
+        ? $"Error: invalid training config ({invalid.@field}): {invalid.reason}"
+        : "Error: unexpected config loading error");
+      return null;
     }
   }
 }

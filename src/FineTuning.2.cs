@@ -55,17 +55,22 @@ namespace Cyvivex
     }
 
     /// <summary>
-    /// Runs a forward and backward pass; with the straight-through estimator (as in train) the
-    /// pass sees INT8-rounded weights and the full-precision weights are restored afterwards.
+    /// Runs a forward and backward pass in its own dispose scope, the loss divided by parts (the
+    /// batches whose gradients one optimizer step gathers); with the straight-through estimator
+    /// (as in train) the pass sees INT8-rounded weights and the full-precision weights are
+    /// restored afterwards. Returns the undivided loss.
     /// </summary>
-    internal static float lossAndBackward(Model.CyvivexModel model, Types.TrainingConfig config, Func<torch.Tensor> loss)
+    internal static float lossAndBackward(Model.CyvivexModel model, Types.TrainingConfig config, int parts, Func<torch.Tensor> loss)
     {
       var steWeights = config.Ste.Estimator ? Training.applySteQuantization(model) : null;
       try
       {
-        torch.Tensor value = loss();
-        value.backward();
-        return value.item<float>();
+        using (var scope = torch.NewDisposeScope())
+        {
+          torch.Tensor value = loss();
+          (value / (double)parts).backward();
+          return value.item<float>();
+        }
       }
       finally
       {
@@ -74,6 +79,47 @@ namespace Cyvivex
           Training.restoreSteWeights(steWeights);
         }
       }
+    }
+
+    /// <summary>
+    /// The loop of the three methods: config.Epochs passes over the items, shuffled, in batches of
+    /// BatchSize. Each group of GradientAccumulationSteps batches (the last of an epoch may be
+    /// shorter) is prepared once and then takes `iterations` optimizer steps, each over the summed
+    /// gradients of the group's batches, as train accumulates. Prepared batches that hold tensors
+    /// are disposed after their group. Returns the last step's loss.
+    /// </summary>
+    internal static float trainInGroups<T, TBatch>(Model.CyvivexModel model, T[] items, Types.TrainingConfig config, int iterations,
+      Func<T[], TBatch> prepare, Func<TBatch, torch.Tensor> batchLoss, Func<TBatch, long> batchTokens, FSharpFunc<FineTuningStepInfo, Unit> onStep)
+    {
+      int accumulation = Math.Max(1, config.GradientAccumulationSteps);
+      int batchesPerEpoch = (items.Length + config.BatchSize - 1) / config.BatchSize;
+      int totalSteps = Math.Max(1, (batchesPerEpoch + accumulation - 1) / accumulation * config.Epochs * iterations);
+      AdamW optimizer = createLoraOptimizer(model, config);
+      var rng = new Random(config.Seed);
+      var watch = Stopwatch.StartNew();
+      long tokens = 0;
+      int step = 0;
+      float lastLoss = float.NaN;
+      for (int epoch = 0; epoch < config.Epochs; epoch++)
+      {
+        foreach (T[][] group in chunk(chunk(items.OrderBy(_ => rng.Next()).ToArray(), config.BatchSize), accumulation))
+        {
+          TBatch[] batches = group.Select(prepare).ToArray();
+          for (int it = 0; it < iterations; it++)
+          {
+            lastLoss = batches.Select(b => lossAndBackward(model, config, batches.Length, () => batchLoss(b))).Average();
+            tokens += batches.Sum(batchTokens);
+            float lr = optimizerStep(optimizer, model, config, step, totalSteps);
+            step++;
+            onStep.Invoke(new FineTuningStepInfo(step, totalSteps, lastLoss, lr, tokens, watch.Elapsed));
+          }
+          foreach (TBatch batch in batches)
+          {
+            (batch as IDisposable)?.Dispose();
+          }
+        }
+      }
+      return lastLoss;
     }
 
     /// <summary>Batches in order, batchSize items each (the last one may be shorter).</summary>
@@ -112,33 +158,12 @@ namespace Cyvivex
       FSharpFunc<FineTuningStepInfo, Unit> onStep)
     {
       int vocabSize = model.Config.VocabSize;
-      var rng = new Random(config.Seed);
-      int batchesPerEpoch = (examples.Length + config.BatchSize - 1) / config.BatchSize;
-      int totalSteps = Math.Max(1, batchesPerEpoch * config.Epochs);
-      AdamW optimizer = createLoraOptimizer(model, config);
-      var watch = Stopwatch.StartNew();
-      long tokens = 0;
-      int step = 0;
-      float lastLoss = float.NaN;
       model.train();
-      for (int epoch = 0; epoch < config.Epochs; epoch++)
-      {
-        var order = examples.OrderBy(_ => rng.Next()).ToArray();
-        foreach (var batch in chunk(order, config.BatchSize))
-        {
-          using (var scope = torch.NewDisposeScope())
-          {
-            torch.Tensor input = padRows(batch.Select(e => e.InputIds).ToArray(), 0L, device);
-            torch.Tensor labels = padRows(batch.Select(e => e.Labels).ToArray(), -100L, device);
-            lastLoss = lossAndBackward(model, config, () => Training.computeLoss(model.forward(input), labels, vocabSize));
-            tokens += batch.Sum(e => (long)e.SequenceLength);
-            float lr = optimizerStep(optimizer, model, config, step, totalSteps);
-            step++;
-            onStep.Invoke(new FineTuningStepInfo(step, totalSteps, lastLoss, lr, tokens, watch.Elapsed));
-          }
-        }
-      }
-      return lastLoss;
+      return trainInGroups(model, examples, config, 1, batch => batch,
+        batch => Training.computeLoss(
+          model.forward(padRows(batch.Select(e => e.InputIds).ToArray(), 0L, device)),
+          padRows(batch.Select(e => e.Labels).ToArray(), -100L, device), vocabSize),
+        batch => batch.Sum(e => (long)e.SequenceLength), onStep);
     }
 
     // ──── DPO ────────────────────────────────────────────────────────
@@ -184,43 +209,27 @@ namespace Cyvivex
       torch.Device device,
       FSharpFunc<FineTuningStepInfo, Unit> onStep)
     {
-      var rng = new Random(config.Seed);
-      int batchesPerEpoch = (examples.Length + config.BatchSize - 1) / config.BatchSize;
-      int totalSteps = Math.Max(1, batchesPerEpoch * config.Epochs);
-      AdamW optimizer = createLoraOptimizer(policy, config);
-      var watch = Stopwatch.StartNew();
-      long tokens = 0;
-      int step = 0;
-      float lastLoss = float.NaN;
       policy.train();
       reference.eval();
-      for (int epoch = 0; epoch < config.Epochs; epoch++)
-      {
-        var order = examples.OrderBy(_ => rng.Next()).ToArray();
-        foreach (var batch in chunk(order, config.BatchSize))
+      return trainInGroups(policy, examples, config, 1,
+        batch => Tuple.Create(
+          batch.Select(e => e.PromptIds.Concat(e.ChosenIds).ToArray()).ToArray(),
+          batch.Select(e => e.PromptIds.Concat(e.RejectedIds).ToArray()).ToArray(),
+          batch.Select(e => e.PromptLength).ToArray()),
+        pairs =>
         {
-          using (var scope = torch.NewDisposeScope())
+          var (chosen, rejected, promptLengths) = pairs;
+          torch.Tensor refChosen, refRejected;
+          using (torch.no_grad())
           {
-            int[][] chosen = batch.Select(e => e.PromptIds.Concat(e.ChosenIds).ToArray()).ToArray();
-            int[][] rejected = batch.Select(e => e.PromptIds.Concat(e.RejectedIds).ToArray()).ToArray();
-            int[] promptLengths = batch.Select(e => e.PromptLength).ToArray();
-            torch.Tensor refChosen, refRejected;
-            using (torch.no_grad())
-            {
-              refChosen = responseLogProbs(reference, chosen, promptLengths, device);
-              refRejected = responseLogProbs(reference, rejected, promptLengths, device);
-            }
-            lastLoss = lossAndBackward(policy, config, () => computeDpoLoss(
-              responseLogProbs(policy, chosen, promptLengths, device), responseLogProbs(policy, rejected, promptLengths, device),
-              refChosen, refRejected, beta, labelSmoothing));
-            tokens += chosen.Sum(r => (long)r.Length) + rejected.Sum(r => (long)r.Length);
-            float lr = optimizerStep(optimizer, policy, config, step, totalSteps);
-            step++;
-            onStep.Invoke(new FineTuningStepInfo(step, totalSteps, lastLoss, lr, tokens, watch.Elapsed));
+            refChosen = responseLogProbs(reference, chosen, promptLengths, device);
+            refRejected = responseLogProbs(reference, rejected, promptLengths, device);
           }
-        }
-      }
-      return lastLoss;
+          return computeDpoLoss(
+            responseLogProbs(policy, chosen, promptLengths, device), responseLogProbs(policy, rejected, promptLengths, device),
+            refChosen, refRejected, beta, labelSmoothing);
+        },
+        pairs => pairs.Item1.Sum(r => (long)r.Length) + pairs.Item2.Sum(r => (long)r.Length), onStep);
     }
 
     // ──── RL ─────────────────────────────────────────────────────────
@@ -303,7 +312,8 @@ namespace Cyvivex
     /// <summary>
     /// RL with verifiable rewards: for each batch of prompts, GroupSize completions per prompt
     /// are sampled, scored with the composite of the rewards against the reference answer, and
-    /// turned into advantages (groupAdvantages); then MiniBatchIterations updates maximize the
+    /// turned into advantages (groupAdvantages); then MiniBatchIterations updates of each group of
+    /// batches (trainInGroups) maximize the
     /// clipped surrogate min(ρ·A, clip(ρ, 1 ± ClipEpsilon)·A) per completion token, ρ the ratio
     /// to the sampling policy, less KlCoefficient times the k3 estimate of the KL divergence to
     /// the frozen reference. onReward gets each batch's mean reward before its updates are
@@ -321,37 +331,25 @@ namespace Cyvivex
       FSharpFunc<int, FSharpFunc<float, Unit>> onReward,
       FSharpFunc<FineTuningStepInfo, Unit> onStep)
     {
-      Types.TrainingConfig training = config.TrainingConfig;
       var composite = RewardFunctions.compositeReward(rewards);
-      var rng = new Random(training.Seed);
-      int batchesPerEpoch = (prompts.Length + training.BatchSize - 1) / training.BatchSize;
-      int iterations = Math.Max(1, config.MiniBatchIterations);
-      int totalSteps = Math.Max(1, batchesPerEpoch * training.Epochs * iterations);
-      AdamW optimizer = createLoraOptimizer(policy, training);
-      var watch = Stopwatch.StartNew();
-      long tokens = 0;
-      int step = 0;
       int batchIndex = 0;
-      float lastReward = 0f;
-      float lastLoss = float.NaN;
       // Dropout stays off in RL, so the ratio to the sampling policy starts at exactly 1.
       policy.eval();
       reference.eval();
-      for (int epoch = 0; epoch < training.Epochs; epoch++)
-      {
-        var order = prompts.OrderBy(_ => rng.Next()).ToArray();
-        foreach (var batch in chunk(order, training.BatchSize))
+      return trainInGroups(policy, prompts, config.TrainingConfig, Math.Max(1, config.MiniBatchIterations),
+        batch =>
         {
-          var rows = new List<int[]>();
           var promptLengths = new List<int>();
           var advantages = new List<float>();
           var allRewards = new List<float>();
+          var rows = new List<int[]>();
           foreach (var prompt in batch)
           {
             int[][] completions = sampleCompletions(policy, prompt.PromptIds, config.GroupSize, config.MaxCompletionLength, config.Temperature, endToken, device);
             string promptText = Tokenizer.decode(tokenizer, prompt.PromptIds);
+            // The end token closes the answer and is no part of what the rewards read.
             float[] scores = completions
-              .Select(c => FSharpFunc<string, string>.InvokeFast(composite, promptText, Tokenizer.decode(tokenizer, c), prompt.GroundTruthAnswer))
+              .Select(c => FSharpFunc<string, string>.InvokeFast(composite, promptText, Tokenizer.decode(tokenizer, c.TakeWhile(t => t != endToken).ToArray()), prompt.GroundTruthAnswer))
               .ToArray();
             allRewards.AddRange(scores);
             advantages.AddRange(groupAdvantages(config.Algorithm, scores));
@@ -368,46 +366,49 @@ namespace Cyvivex
             float std = (float)Math.Sqrt(adv.Select(a => (a - mean) * (a - mean)).Average());
             adv = adv.Select(a => (a - mean) / (std + 1e-4f)).ToArray();
           }
-          lastReward = allRewards.Average();
           batchIndex++;
-          FSharpFunc<int, float>.InvokeFast(onReward, batchIndex, lastReward);
-          int[][] rowArray = rows.ToArray();
-          int[] lengths = promptLengths.ToArray();
-          torch.Tensor oldLogProbs, refLogProbs;
+          FSharpFunc<int, float>.InvokeFast(onReward, batchIndex, allRewards.Average());
+          var rollout = new Rollout { Rows = rows.ToArray(), PromptLengths = promptLengths.ToArray() };
           using (var rolloutScope = torch.NewDisposeScope())
           using (torch.no_grad())
           {
-            oldLogProbs = completionTokenLogProbs(policy, rowArray, lengths, device).Item1.detach().MoveToOuterDisposeScope();
-            refLogProbs = completionTokenLogProbs(reference, rowArray, lengths, device).Item1.detach().MoveToOuterDisposeScope();
+            rollout.OldLogProbs = completionTokenLogProbs(policy, rollout.Rows, rollout.PromptLengths, device).Item1.detach().MoveToOuterDisposeScope();
+            rollout.RefLogProbs = completionTokenLogProbs(reference, rollout.Rows, rollout.PromptLengths, device).Item1.detach().MoveToOuterDisposeScope();
           }
-          torch.Tensor advTensor = torch.tensor(adv, torch.float32, device).unsqueeze(1);
-          for (int it = 0; it < iterations; it++)
-          {
-            using (var scope = torch.NewDisposeScope())
-            {
-              float lossValue = lossAndBackward(policy, training, () =>
-              {
-                var (logProbs, mask) = completionTokenLogProbs(policy, rowArray, lengths, device);
-                torch.Tensor ratio = (logProbs - oldLogProbs).exp();
-                torch.Tensor surrogate = torch.minimum(ratio * advTensor, ratio.clamp(1.0 - config.ClipEpsilon, 1.0 + config.ClipEpsilon) * advTensor);
-                torch.Tensor logRatioRef = refLogProbs - logProbs;
-                torch.Tensor kl = logRatioRef.exp() - logRatioRef - 1.0;
-                torch.Tensor perToken = -(surrogate - kl * (double)config.KlCoefficient);
-                return (perToken * mask).sum() / mask.sum().clamp_min(1.0);
-              });
-              lastLoss = lossValue;
-              tokens += rowArray.Sum(r => (long)r.Length);
-              float lr = optimizerStep(optimizer, policy, training, step, totalSteps);
-              step++;
-              onStep.Invoke(new FineTuningStepInfo(step, totalSteps, lossValue, lr, tokens, watch.Elapsed));
-            }
-          }
-          oldLogProbs.Dispose();
-          refLogProbs.Dispose();
-          advTensor.Dispose();
-        }
+          rollout.Advantages = torch.tensor(adv, torch.float32, device).unsqueeze(1);
+          return rollout;
+        },
+        rollout =>
+        {
+          var (logProbs, mask) = completionTokenLogProbs(policy, rollout.Rows, rollout.PromptLengths, device);
+          torch.Tensor ratio = (logProbs - rollout.OldLogProbs).exp();
+          torch.Tensor surrogate = torch.minimum(ratio * rollout.Advantages, ratio.clamp(1.0 - config.ClipEpsilon, 1.0 + config.ClipEpsilon) * rollout.Advantages);
+          torch.Tensor logRatioRef = rollout.RefLogProbs - logProbs;
+          torch.Tensor kl = logRatioRef.exp() - logRatioRef - 1.0;
+          torch.Tensor perToken = -(surrogate - kl * (double)config.KlCoefficient);
+          return (perToken * mask).sum() / mask.sum().clamp_min(1.0);
+        },
+        rollout => rollout.Rows.Sum(r => (long)r.Length), onStep);
+    }
+
+    /// <summary>
+    /// One RL rollout batch: prompt + completion rows with their prompt lengths, the advantages
+    /// [rows, 1], and the sampling policy's and the reference's completion-token log-probabilities.
+    /// </summary>
+    internal sealed class Rollout : IDisposable
+    {
+      internal int[][] Rows;
+      internal int[] PromptLengths;
+      internal torch.Tensor Advantages;
+      internal torch.Tensor OldLogProbs;
+      internal torch.Tensor RefLogProbs;
+
+      public void Dispose()
+      {
+        Advantages.Dispose();
+        OldLogProbs.Dispose();
+        RefLogProbs.Dispose();
       }
-      return lastLoss;
     }
   }
 }

@@ -106,6 +106,40 @@ namespace Cyvivex
                 FSharpList<Types.CitedSource>.Empty);
         }
 
+        /// Samples the next token from logits [vocab] under the step's config (effectiveConfig) and
+        /// records the step's confidence signals. Returns the token and the step's entropy.
+        internal static Tuple<int, float> sampleToken(Types.GenerationConfig config, int codeBlockDepth, List<int> context, torch.Tensor logits,
+            List<float> entropies, List<float> topProbs, List<float> spills)
+        {
+            Types.GenerationConfig stepConfig = effectiveConfig(codeBlockDepth, config);
+            var signals = stepSignals(stepConfig.TopK, logits);
+            entropies.Add(signals.Item1);
+            topProbs.Add(signals.Item2);
+            spills.Add(signals.Item3);
+            using torch.Tensor sampled = applySamplingPipeline(stepConfig, context, logits);
+            return Tuple.Create((int)sampled.to_type(torch.ScalarType.Int64).item<long>(), signals.Item1);
+        }
+
+        /// Keeps a sampled token. The end-of-text token ends generation instead (false, with stop
+        /// reason EndOfTextToken); any other token joins the context and the generated tokens,
+        /// goes to onToken, and updates the code-fence depth and the stop-sequence check.
+        internal static bool keepToken(BpeTokenizer tokenizer, Types.GenerationConfig config, int? eos, int token, List<int> context, List<int> generated,
+            FSharpOption<FSharpFunc<int, Unit>> onToken, ref int codeBlockDepth, ref FSharpOption<Types.StopReason> stopReason)
+        {
+            if (eos.HasValue && token == eos.Value)
+            {
+                stopReason = FSharpOption<Types.StopReason>.Some(Types.StopReason.EndOfTextToken);
+                return false;
+            }
+            context.Add(token);
+            generated.Add(token);
+            if (onToken != null)
+                onToken.Value.Invoke(token);
+            codeBlockDepth = codeFenceDepth(decodeVisible(tokenizer, generated));
+            stopReason = checkStopSequenceTail(tokenizer, generated, config.StopSequences);
+            return true;
+        }
+
         /// The decode loop shared by the plain and cached paths. nextLogits is handed the tokens
         /// not yet seen by the model (first the whole prompt, then one token per step) and returns
         /// the next-token logits [vocab], or null when the context is full. afterToken, when
@@ -142,27 +176,10 @@ namespace Cyvivex
                         break;
                     int token;
                     using (logits)
-                    {
-                        Types.GenerationConfig stepConfig = effectiveConfig(codeBlockDepth, config);
-                        var signals = stepSignals(stepConfig.TopK, logits);
-                        entropies.Add(signals.Item1);
-                        topProbs.Add(signals.Item2);
-                        spills.Add(signals.Item3);
-                        using torch.Tensor sampled = applySamplingPipeline(stepConfig, context, logits);
-                        token = (int)sampled.to_type(torch.ScalarType.Int64).item<long>();
-                    }
+                        token = sampleToken(config, codeBlockDepth, context, logits, entropies, topProbs, spills).Item1;
                     step++;
-                    if (eos.HasValue && token == eos.Value)
-                    {
-                        stopReason = FSharpOption<Types.StopReason>.Some(Types.StopReason.EndOfTextToken);
+                    if (!keepToken(tokenizer, config, eos, token, context, generated, onToken, ref codeBlockDepth, ref stopReason))
                         break;
-                    }
-                    context.Add(token);
-                    generated.Add(token);
-                    if (onToken != null)
-                        onToken.Value.Invoke(token);
-                    codeBlockDepth = codeFenceDepth(decodeVisible(tokenizer, generated));
-                    stopReason = checkStopSequenceTail(tokenizer, generated, config.StopSequences);
                     if (stopReason == null && afterToken != null)
                         stopReason = afterToken(token);
                     pending = new[] { token };
@@ -410,29 +427,15 @@ namespace Cyvivex
                         using (torch.Tensor row = verifyLogits[0L, basePos + i])
                         using (torch.Tensor logits = row.to_type(torch.ScalarType.Float32))
                         {
-                            Types.GenerationConfig stepConfig = effectiveConfig(codeBlockDepth, config);
-                            var signals = stepSignals(stepConfig.TopK, logits);
-                            entropies.Add(signals.Item1);
-                            topProbs.Add(signals.Item2);
-                            spills.Add(signals.Item3);
-                            lastEntropy = (float)(signals.Item1 / Math.Log(Math.Max(2L, logits.shape[0])));
-                            using torch.Tensor sampled = applySamplingPipeline(stepConfig, context, logits);
-                            token = (int)sampled.to_type(torch.ScalarType.Int64).item<long>();
+                            var sampled = sampleToken(config, codeBlockDepth, context, logits, entropies, topProbs, spills);
+                            token = sampled.Item1;
+                            lastEntropy = (float)(sampled.Item2 / Math.Log(Math.Max(2L, logits.shape[0])));
                         }
                         bool accepted = i < drafts.Count && drafts[i] == token;
                         if (accepted)
                             totalAccepted++;
-                        if (eos.HasValue && token == eos.Value)
-                        {
-                            stopReason = FSharpOption<Types.StopReason>.Some(Types.StopReason.EndOfTextToken);
+                        if (!keepToken(tokenizer, config, eos, token, context, generated, onToken, ref codeBlockDepth, ref stopReason))
                             break;
-                        }
-                        context.Add(token);
-                        generated.Add(token);
-                        if (onToken != null)
-                            onToken.Value.Invoke(token);
-                        codeBlockDepth = codeFenceDepth(decodeVisible(tokenizer, generated));
-                        stopReason = checkStopSequenceTail(tokenizer, generated, config.StopSequences);
                         finished = !accepted
                             || !shouldContinueGeneration(generated.Count, config.MaxTokens, codeBlockDepth, graceLimit, stopReason);
                     }

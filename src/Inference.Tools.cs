@@ -20,7 +20,8 @@ namespace Cyvivex
         /// call runs; a call that runs goes to the MCP tool of that name with timeoutSeconds to
         /// answer. The tool's text (or the reason it did not run) is appended to the context and
         /// generation continues from there, within config.MaxTokens generated tokens in all. The
-        /// result is the last round's answer with the calls that ran.
+        /// result is the last round's answer with the calls that ran and, as its cited sources,
+        /// their replies (tool name, arguments, reply text).
         /// </summary>
         public static async Task<Types.GenerationResult> generateWithToolsUsingPolicy(
             Model.CyvivexModel model, BpeTokenizer tokenizer, Types.GenerationConfig config, Types.InferenceInput input,
@@ -31,6 +32,7 @@ namespace Cyvivex
             var decode = FuncConvert.FromFunc<int[], string>(ids => Tokenizer.decode(tokenizer, ids));
             var state = new Types.ToolCallState(Types.ToolCallPhase.NoToolCall, new List<int>(), FSharpList<Types.ToolCallInfo>.Empty, 0, config.MaxToolCalls);
             var invoked = new List<Types.ToolCallInfo>();
+            var sources = new List<Types.CitedSource>();
             int remaining = config.MaxTokens;
             Types.GenerationResult result;
             while (true)
@@ -83,6 +85,7 @@ namespace Cyvivex
                             observation = $"Error: tool '{call.Name}' timed out after {timeoutSeconds}s";
                         }
                         invoked.Add(call);
+                        sources.Add(new Types.CitedSource(sources.Count + 1, call.Name, call.Arguments, observation));
                     }
                 }
                 context.AddRange(Tokenizer.encode(tokenizer, observation));
@@ -90,7 +93,7 @@ namespace Cyvivex
             return new Types.GenerationResult(
                 result.Text, result.ThinkingText, result.TokenIds, result.Confidence, result.StopReason,
                 result.CalibratedConfidence, ListModule.OfSeq(invoked), result.UserSentiment, result.SpeculationMetrics,
-                result.Citations);
+                ListModule.OfSeq(sources));
         }
     }
 }

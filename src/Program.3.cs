@@ -237,6 +237,14 @@ namespace Cyvivex
             {
                 Console.WriteLine($"Error: WordNet data directory not found: {dir}"); return 2;
             }
+            if (fiPath != null && !File.Exists(fiPath.Value))
+            {
+                Console.WriteLine($"Error: Finnish lemma file not found: {fiPath.Value}"); return 2;
+            }
+            if (tokenizerPath != null && !Directory.Exists(tokenizerPath.Value))
+            {
+                Console.WriteLine($"Error: tokenizer directory not found: {tokenizerPath.Value}"); return 2;
+            }
             try
             {
                 // The file-system access is passed in as functions so the loader itself does no

@@ -72,7 +72,17 @@ namespace Cyvivex
                 // agent loop config is built.
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("[search] Web search enabled (max %d iterations)")).Invoke(searchConfig is null ? 3 : searchConfig.Value.fbp);
             }
-            var verification = generateWithOptionalVerification(learnedVerifierResources, model, tokenizer, genConfig, device, verificationOptions, inferenceInput);
+            // Under --observe the generation is a span of the inference tracer, and its speed goes
+            // to the tokens/s gauge, as train reports its own steps.
+            Tuple<Types.GenerationResult, FSharpOption<Verifier.VerificationDecision>> verification;
+            using (var activity = Logging.inferenceTracer.StartActivity("infer"))
+            {
+                var genSw = Stopwatch.StartNew();
+                verification = generateWithOptionalVerification(learnedVerifierResources, model, tokenizer, genConfig, device, verificationOptions, inferenceInput);
+                int generated = verification.Item1.TokenIds.Length;
+                Observability.setInferenceTokensSec(generated / Math.Max(genSw.Elapsed.TotalSeconds, 1e-6));
+                activity?.SetTag("infer.tokens", generated);
+            }
             var verificationDecision = verification.Item2;
             var result = verification.Item1;
             // The stopwatch stops before the mood analysis, so that work is not counted in the

@@ -123,22 +123,13 @@ public static partial class Program
             }
 
             var modelConfig = Checkpoint.loadMetadata(metadataPath).ModelConfig;
-            var trainingResult = Config.loadTrainingConfig(configOpt);
-            if (trainingResult.IsError)
+            var trainingResult = Distributed.loadTrainingConfigReported(configOpt);
+            if (trainingResult == null)
             {
-                // Every training-config error exits with 1 here, including ones that are not
-                // InvalidConfig.
-                if (trainingResult.ErrorValue is Types.CyvivexError.InvalidConfig invalid)
-                {
-                    Console.WriteLine($"Error: invalid training config ({invalid.@field}): {invalid.reason}");
-                    return 1;
-                }
-
-                Console.WriteLine("Error: unexpected config loading error");
                 return 1;
             }
 
-            var trainingConfig = trainingResult.ResultValue;
+            var trainingConfig = trainingResult.Value;
             // GetDirectoryName returns an empty string for a bare file name such as "train.py", so
             // nothing is created in that case.
             var outputDir = Path.GetDirectoryName(outputPath);

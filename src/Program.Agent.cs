@@ -354,18 +354,16 @@ namespace Cyvivex
             }
             catch (Exception ex)
             {
-                string failure = ex is NotImplementedException
-                    ? $"the local model's tool-calling path is not available yet ({ex.Message})"
-                    : $"local model failed: {ex.Message}";
+                string failure = $"local model failed: {ex.Message}";
                 Console.WriteLine($"Error: {failure}");
                 saveSession();
                 recordExperience(AgentAnswerStep, Types.AttemptOutcome.Failure, failure);
                 return 3;
             }
-            foreach (var call in result.ToolCalls)
+            foreach (var (call, reply) in result.ToolCalls.Zip(result.Citations))
             {
                 string step = AgentSearchStepPrefix + call.Arguments;
-                session = AgentSession.completeStep(step, "(results given to the local model)", session);
+                session = AgentSession.completeStep(step, reply.UsedSnippet, session);
                 recordExperience(step, Types.AttemptOutcome.Success, "search made by the local model");
             }
             return finishAgent(result.Text.Trim(), searches.Count + result.ToolCalls.Length, ref session, saveSession, recordExperience);

@@ -19,6 +19,7 @@ namespace Cyvivex
             Console.WriteLine("  decompress      Decompress a .fuge.zst corpus");
             Console.WriteLine("  train           Train a model from a corpus");
             Console.WriteLine("  info            Show what a checkpoint holds");
+            Console.WriteLine("  infer           Generate text from a checkpoint");
             Console.WriteLine("  sft             Supervised fine-tuning with LoRA");
             Console.WriteLine("  dpo             Direct preference optimization with LoRA");
             Console.WriteLine("  rl              Reinforcement learning with verifiable rewards");
@@ -29,6 +30,7 @@ namespace Cyvivex
             Console.WriteLine("  fisher          Estimate diagonal Fisher information");
             Console.WriteLine("  prune           Prune heads or layers, recover and quantize");
             Console.WriteLine("  eval            Run a benchmark against a checkpoint");
+            Console.WriteLine("  eval-quality    Score answers with NLP metrics, a judge and quality evaluators");
             Console.WriteLine("  export-package  Package a checkpoint and tokenizer for deployment");
             Console.WriteLine("  distributed     Export, import, script and validate distributed training");
             Console.WriteLine("  orchestrate     Split a task into subtasks and aggregate the answers");
@@ -123,7 +125,7 @@ namespace Cyvivex
             Console.WriteLine("  --output dir               Where adapters and metrics go (required)");
             Console.WriteLine("  --lora-rank N              LoRA rank");
             Console.WriteLine("  --lora-alpha X             LoRA alpha");
-            Console.WriteLine("  --lora-targets list        Comma-separated LoRA targets (default: query, key, value)");
+            Console.WriteLine("  --lora-targets set         qv, qkv, qkvo or all (default: qkv)");
             Console.WriteLine("  --lr X                     Learning rate");
             Console.WriteLine("  --batch-size N             Batch size");
             Console.WriteLine("  --epochs N                 Epochs");

@@ -67,7 +67,7 @@ namespace Cyvivex
         /// starting with one of the comma-separated --filter prefixes, into the checkpoint's model
         /// (a larger donor tensor is cut to the target shape), and saves the checkpoint. A folder
         /// without checkpoint.json receives a new checkpoint of the model config. Tensors that
-        /// cannot be fitted are listed and give exit code 3.
+        /// cannot be fitted are listed and give exit code 3, and then nothing is saved.
         internal static int runTransfer(FSharpOption<string> mappingPath, FSharpOption<string> filterModel, string donorPath, string checkpointDir, FSharpResult<Types.ModelConfig, Types.CyvivexError> modelConfig, Unit unitVar)
         {
             var device = torch.cuda_is_available() ? torch.CUDA : torch.CPU;
@@ -92,11 +92,11 @@ namespace Cyvivex
                 }
                 var stats = result.ResultValue;
                 Console.WriteLine($"Transferred: {stats.transferred}, skipped: {stats.skipped}, shape mismatches: {stats.shapeMismatches.Length}");
+                if (!stats.shapeMismatches.IsEmpty)
+                    return reportShapeMismatches(result);
                 var meta = metadata != null ? metadata.Value : freshMetadata(model.Config);
                 Checkpoint.saveCheckpoint(checkpointDir, model, null, meta);
                 Console.WriteLine($"Checkpoint written to {checkpointDir}");
-                if (!stats.shapeMismatches.IsEmpty)
-                    return reportShapeMismatches(result);
                 return 0;
             }
         }

@@ -25,11 +25,13 @@ namespace Cyvivex
         /// directory, the same default as ingest.
         internal const string DefaultTokenizerDir = "tokenizer";
 
-        internal static torch.Device fineTuneDevice()
+        /// Loads the base checkpoint on the fine-tuning device (CUDA when there is one).
+        internal static Tuple<Model.CyvivexModel, Types.CheckpointMetadata> loadFineTuneCheckpoint(string ckptPath, out torch.Device device)
         {
-            torch.Device device = torch.cuda_is_available() ? torch.CUDA : torch.CPU;
+            device = torch.cuda_is_available() ? torch.CUDA : torch.CPU;
             Console.WriteLine($"Using device: {device.type}");
-            return device;
+            Console.WriteLine($"Loading checkpoint: {ckptPath}");
+            return Checkpoint.load(ckptPath, device);
         }
 
         internal static float parseFloatArg(FSharpOption<string> s, float def) =>
@@ -55,12 +57,15 @@ namespace Cyvivex
             }
         }
 
-        /// The preset's training config with the command line's rate, batch size, epochs and
-        /// memory options (the same parsing as train: parseMemoryStrategy).
+        /// The preset's training config with the command line's rate, batch size and epochs (each
+        /// the preset's when not given) and memory options (the same parsing as train: parseMemoryStrategy).
         internal static Types.TrainingConfig fineTuneTrainingConfig(
-            Types.TrainingConfig c, float lr, int batchSize, int epochs, FSharpOption<string> momentQuantArg,
-            bool ste, bool gradOffload, bool flushEachParam, FSharpOption<string> vramGuardGb)
+            Types.TrainingConfig c, FSharpOption<string> lrArg, FSharpOption<string> batchSizeArg, FSharpOption<string> epochsArg,
+            FSharpOption<string> momentQuantArg, bool ste, bool gradOffload, bool flushEachParam, FSharpOption<string> vramGuardGb)
         {
+            float lr = parseFloatArg(lrArg, c.LearningRate);
+            int batchSize = parseIntOrDefault(batchSizeArg, c.BatchSize);
+            int epochs = parseIntOrDefault(epochsArg, c.Epochs);
             if (lr <= 0f || batchSize < 1 || epochs < 1)
             {
                 throw new FormatException("--lr must be positive, --batch-size and --epochs at least 1");
@@ -75,6 +80,29 @@ namespace Cyvivex
         /// The built-in JSONL files for a prefix (sft, dpo, rl), leaving out the user's own file.
         internal static FSharpList<string> builtinDataFiles(string prefix, string dataPath) =>
             FineTuningData.discoverBuiltinDataFrom(BuiltinDataDir, prefix, FSharpOption<string>.Some(dataPath));
+
+        /// The examples parsed from dataPath, with those of the built-in files of prefix unless
+        /// noBuiltin, and then, when augment is given, the extra examples it makes of them.
+        internal static FSharpList<T> gatherFineTuneData<T>(FSharpList<T> parsed, string noun, string prefix, string dataPath, bool noBuiltin,
+            FSharpFunc<string, FSharpList<T>> loadBuiltin, Func<FSharpList<T>, FSharpList<T>> augment)
+        {
+            Console.WriteLine($"Loaded {parsed.Length} {noun} from {Path.GetFileName(dataPath)}");
+            FSharpList<T> examples = parsed;
+            if (!noBuiltin)
+            {
+                foreach (string file in builtinDataFiles(prefix, dataPath))
+                {
+                    examples = ListModule.Append(examples, loadBuiltin.Invoke(file));
+                }
+            }
+            if (augment != null)
+            {
+                FSharpList<T> extra = augment(examples);
+                examples = ListModule.Append(examples, extra);
+                Console.WriteLine($"  + {extra.Length} augmented {noun}");
+            }
+            return examples;
+        }
 
         internal static Microsoft.ML.Tokenizers.BpeTokenizer loadFineTuneTokenizer(string tokenizerDir)
         {
@@ -166,30 +194,14 @@ namespace Cyvivex
                 {
                     throw new FormatException("--lora-rank must be at least 1 and --max-seq-len at least 2");
                 }
-                Types.TrainingConfig config = fineTuneTrainingConfig(preset.TrainingConfig,
-                    parseFloatArg(lrArg, preset.TrainingConfig.LearningRate), parseIntOrDefault(batchSizeArg, preset.TrainingConfig.BatchSize),
-                    parseIntOrDefault(epochsArg, preset.TrainingConfig.Epochs), momentQuantArg, ste, gradOffload, flushEachParam, vramGuardGb);
+                Types.TrainingConfig config = fineTuneTrainingConfig(preset.TrainingConfig, lrArg, batchSizeArg, epochsArg,
+                    momentQuantArg, ste, gradOffload, flushEachParam, vramGuardGb);
 
                 var tokenizer = loadFineTuneTokenizer(DefaultTokenizerDir);
-                FSharpList<Types.SftExample> examples = FineTuningData.parseSftJsonl(dataPath);
-                Console.WriteLine($"Loaded {examples.Length} examples from {Path.GetFileName(dataPath)}");
-                if (!noBuiltin)
-                {
-                    foreach (string file in builtinDataFiles("sft", dataPath))
-                    {
-                        examples = ListModule.Append(examples, LoadBuiltinSftExamples.Instance.Invoke(file));
-                    }
-                }
-                if (augment)
-                {
-                    FSharpList<Types.SftExample> extra = DataAugmentation.augmentSftWithParaphrase(new Random(config.Seed), examples);
-                    examples = ListModule.Append(examples, extra);
-                    Console.WriteLine($"  + {extra.Length} augmented examples");
-                }
+                FSharpList<Types.SftExample> examples = gatherFineTuneData(FineTuningData.parseSftJsonl(dataPath), "examples", "sft", dataPath, noBuiltin,
+                    LoadBuiltinSftExamples.Instance, augment ? e => DataAugmentation.augmentSftWithParaphrase(new Random(config.Seed), e) : null);
 
-                torch.Device device = fineTuneDevice();
-                Console.WriteLine($"Loading checkpoint: {ckptPath}");
-                var (model, baseMeta) = Checkpoint.load(ckptPath, device);
+                var (model, baseMeta) = loadFineTuneCheckpoint(ckptPath, out torch.Device device);
                 int seqLen = Math.Min(maxSeqLen, model.Config.ContextLength);
                 Types.TokenizedSftExample[] tokenized = examples
                     .Select(e => FineTuningData.tokenizeSftExample(tokenizer, seqLen, preset.MaskPromptTokens, e))
@@ -230,30 +242,14 @@ namespace Cyvivex
                 {
                     throw new FormatException("--lora-rank must be at least 1, --max-seq-len at least 2 and --beta positive");
                 }
-                Types.TrainingConfig config = fineTuneTrainingConfig(preset.TrainingConfig,
-                    parseFloatArg(lrArg, preset.TrainingConfig.LearningRate), parseIntOrDefault(batchSizeArg, preset.TrainingConfig.BatchSize),
-                    parseIntOrDefault(epochsArg, preset.TrainingConfig.Epochs), momentQuantArg, ste, gradOffload, flushEachParam, vramGuardGb);
+                Types.TrainingConfig config = fineTuneTrainingConfig(preset.TrainingConfig, lrArg, batchSizeArg, epochsArg,
+                    momentQuantArg, ste, gradOffload, flushEachParam, vramGuardGb);
 
                 var tokenizer = loadFineTuneTokenizer(DefaultTokenizerDir);
-                FSharpList<Types.DpoExample> examples = FineTuningData.parseDpoJsonl(dataPath);
-                Console.WriteLine($"Loaded {examples.Length} pairs from {Path.GetFileName(dataPath)}");
-                if (!noBuiltin)
-                {
-                    foreach (string file in builtinDataFiles("dpo", dataPath))
-                    {
-                        examples = ListModule.Append(examples, LoadBuiltinDpoPairs.Instance.Invoke(file));
-                    }
-                }
-                if (augment)
-                {
-                    FSharpList<Types.DpoExample> extra = DataAugmentation.augmentDpoWithParaphrase(new Random(config.Seed), examples);
-                    examples = ListModule.Append(examples, extra);
-                    Console.WriteLine($"  + {extra.Length} augmented pairs");
-                }
+                FSharpList<Types.DpoExample> examples = gatherFineTuneData(FineTuningData.parseDpoJsonl(dataPath), "pairs", "dpo", dataPath, noBuiltin,
+                    LoadBuiltinDpoPairs.Instance, augment ? e => DataAugmentation.augmentDpoWithParaphrase(new Random(config.Seed), e) : null);
 
-                torch.Device device = fineTuneDevice();
-                Console.WriteLine($"Loading checkpoint: {ckptPath}");
-                var (policy, baseMeta) = Checkpoint.load(ckptPath, device);
+                var (policy, baseMeta) = loadFineTuneCheckpoint(ckptPath, out torch.Device device);
                 var tokenize = new TokenizeDpoExample(Math.Min(maxSeqLen, policy.Config.ContextLength), tokenizer);
                 var tokenized = new System.Collections.Generic.List<Types.TokenizedDpoExample>();
                 foreach (Types.DpoExample example in examples)
@@ -355,27 +351,17 @@ namespace Cyvivex
                 {
                     throw new FormatException("--group-size, --lora-rank, --max-seq-len and --max-completion must be at least 1; --clip-epsilon, --kl-coeff and --temperature not negative");
                 }
-                Types.TrainingConfig training = fineTuneTrainingConfig(preset.TrainingConfig,
-                    parseFloatArg(lrStr, preset.TrainingConfig.LearningRate), preset.TrainingConfig.BatchSize,
-                    parseIntOrDefault(epochsStr, preset.TrainingConfig.Epochs), momentQuant, useSte, gradOffload, flushEach, vramGuardStr);
+                Types.TrainingConfig training = fineTuneTrainingConfig(preset.TrainingConfig, lrStr, null, epochsStr,
+                    momentQuant, useSte, gradOffload, flushEach, vramGuardStr);
                 var loraConfig = new Types.LoraConfig(rank, 2f * rank, preset.LoraConfig.Dropout, preset.LoraConfig.TargetModules);
                 var config = new Types.RlConfig(loraConfig, training, algorithm.Value, groupSize, clipEpsilon, klCoeff, maxCompletion,
                     temperature, preset.MiniBatchIterations, maxSeqLen, preset.ReferenceModelPath, RewardFunctions.defaultMathRewards);
 
                 var tokenizer = loadFineTuneTokenizer(tokenizerPath != null ? tokenizerPath.Value : DefaultTokenizerDir);
-                FSharpList<Types.RlExample> examples = FineTuningData.parseRlJsonl(dataPath);
-                Console.WriteLine($"Loaded {examples.Length} examples from {Path.GetFileName(dataPath)}");
-                if (!noBuiltin)
-                {
-                    foreach (string file in builtinDataFiles("rl", dataPath))
-                    {
-                        examples = ListModule.Append(examples, LoadBuiltinRlExamples.Instance.Invoke(file));
-                    }
-                }
+                FSharpList<Types.RlExample> examples = gatherFineTuneData(FineTuningData.parseRlJsonl(dataPath), "examples", "rl", dataPath, noBuiltin,
+                    LoadBuiltinRlExamples.Instance, null);
 
-                torch.Device device = fineTuneDevice();
-                Console.WriteLine($"Loading checkpoint: {cpPath}");
-                var (policy, baseMeta) = Checkpoint.load(cpPath, device);
+                var (policy, baseMeta) = loadFineTuneCheckpoint(cpPath, out torch.Device device);
                 // The prompt leaves room for the completion within the model's context.
                 int promptLen = Math.Min(maxSeqLen, policy.Config.ContextLength - maxCompletion);
                 if (promptLen < 1)

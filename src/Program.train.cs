@@ -316,10 +316,11 @@ namespace Cyvivex
                     double stepMs = (stepEnd - lastStepEnd).TotalMilliseconds;
                     double tokensSec = stepMs > 0.0 ? stepTokens * 1000.0 / stepMs : 0.0;
                     float stepLr = Training.computeLearningRate(step - 1, totalSteps, config);
-                    Observability.setTrainingMetrics(loss, stepLr, tokensSec, 0.0);
+                    double gradNorm = Observability.trainingGradNormValue;
+                    Observability.setTrainingMetrics(loss, stepLr, tokensSec, gradNorm);
                     if (metricsWriter != null)
                         Observability.writeTrainingMetric(metricsWriter,
-                            new Observability.TrainingMetricEntry(step, (step - 1) / stepsPerEpoch, loss, stepLr, 0.0, stepMs, tokensSec, 0.0, stepEnd));
+                            new Observability.TrainingMetricEntry(step, (step - 1) / stepsPerEpoch, loss, stepLr, gradNorm, stepMs, tokensSec, 0.0, stepEnd));
                     if (observability.traceSteps)
                         Logging.trainingTracer.StartActivity("train.step", ActivityKind.Internal, default(ActivityContext), null, null, lastStepEnd)
                             ?.SetTag("train.step", step).SetTag("train.loss", loss).Dispose();

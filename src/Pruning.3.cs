@@ -63,29 +63,6 @@ public static partial class Pruning
         return ListModule.OfSeq(scores.OrderByDescending(h => h.Score));
     }
 
-    /// <summary>
-    /// The importance of each transformer block, most important first: the L2 norm of all its
-    /// parameters, or, with Fisher values, their summed Fisher information.
-    /// </summary>
-    public static FSharpList<LayerImportance> computeLayerImportance(TensorMap stateDict, ModelConfig config, FSharpOption<TensorMap> fisher)
-    {
-        TensorMap source = fisher != null ? fisher.Value : stateDict;
-        var sums = new double[config.NumLayers];
-        using (torch.no_grad())
-        {
-            foreach (var kv in source)
-            {
-                int layer = blockIndexOf(kv.Key);
-                if (layer < 0 || layer >= config.NumLayers || !kv.Value.is_floating_point())
-                    continue;
-                using var t = kv.Value.to(torch.float64);
-                sums[layer] += fisher != null ? t.sum().item<double>() : t.square().sum().item<double>();
-            }
-        }
-        var scores = sums.Select((s, i) => new LayerImportance(i, (float)(fisher != null ? s : Math.Sqrt(s))));
-        return ListModule.OfSeq(scores.OrderByDescending(l => l.Score));
-    }
-
     /// <summary>The model config with another layer count.</summary>
     internal static ModelConfig withNumLayers(ModelConfig c, int numLayers) =>
         new ModelConfig(c.VocabSize, c.ContextLength, c.EmbDim, c.NumHeads, c.NumKvHeads, numLayers, c.DropRate, c.QkvBias,

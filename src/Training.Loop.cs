@@ -297,8 +297,9 @@ namespace Cyvivex
                     writeWeights(model, weights);
                 }
 
+                // The norm before clipping goes to the grad-norm gauge, which the step callback reads.
                 if (config.GradClip > 0.0f)
-                    torch.nn.utils.clip_grad_norm_(model.parameters(), config.GradClip);
+                    Observability.trainingGradNormValue = torch.nn.utils.clip_grad_norm_(model.parameters(), config.GradClip);
 
                 if (offload.CpuOptimizerState != null && offload.CpuAdamConfig != null)
                     cpuAdamStep(model, offload.CpuOptimizerState.Value, offload.CpuAdamConfig.Value, lr, step + 1, memory.AggressiveFlush);

@@ -26,12 +26,12 @@ namespace Cyvivex
                 logits.reshape(-1L, (long)vocabSize), targets.reshape(-1L), null, -100L);
         }
 
-        /// True when the runtime can run a BFloat16 matmul on the default device.
-        internal static bool supportsBFloat16Compute()
+        /// True when the runtime can run a BFloat16 matmul on the device (the default device when none is given).
+        internal static bool supportsBFloat16Compute(torch.Device device = null)
         {
             try
             {
-                using (var t = torch.ones(new long[] { 2L, 2L }, torch.bfloat16))
+                using (var t = torch.ones(new long[] { 2L, 2L }, torch.bfloat16, device))
                 using (var product = t.matmul(t))
                 {
                     return true;

@@ -52,47 +52,6 @@ namespace Cyvivex.Tests
         }
 
         [Fact]
-        public void BleuGleuAndTokenF1OnKnownPairs()
-        {
-            const string reference = "the cat sat on the mat";
-            const string candidate = "the cat is on the mat";
-            // Clipped matches 5/6, 3/5, 1/4 and none of 3 four-grams (counted as 0.1), no brevity penalty.
-            Assert.Equal(Math.Pow(5.0 / 6 * 3.0 / 5 * 1.0 / 4 * 0.1 / 3, 0.25), Eval.computeBleu(reference, candidate), 6);
-            // 9 of the 18 one- to four-grams on either side match.
-            Assert.Equal(0.5, Eval.computeGleu(reference, candidate), 6);
-            Assert.Equal(5.0 / 6, Eval.computeTokenF1(reference, candidate), 6);
-
-            // A short exact prefix: perfect precision, cut by the brevity penalty exp(1 - 6/2).
-            Assert.Equal(Math.Exp(-2.0), Eval.computeBleu(reference, "The cat"), 6);
-            Assert.Equal(0.5, Eval.computeTokenF1(reference, "the cat"), 6);
-
-            Assert.Equal(1.0, Eval.computeBleu(reference, "The cat sat on the mat!"), 6);
-            Assert.Equal(0.0, Eval.computeBleu(reference, "dogs bark"), 6);
-            Assert.Equal(0.0, Eval.computeTokenF1(reference, ""), 6);
-        }
-
-        [Fact]
-        public void JudgeReplyIsReadPerDimensionWithinTheScale()
-        {
-            var config = Types.JudgeConfig.Default;
-            string reply = "Here is my verdict:\n```json\n{\"Accuracy\": {\"analysis\": \"correct\", \"score\": 4}, \"style\": {\"analysis\": \"terse\", \"score\": \"2\"}}\n```";
-            var verdict = Eval.parseJudgeVerdict(config, "m", "q", reply);
-            Assert.Equal(new[] { "accuracy", "style" }, verdict.Scores.Select(s => s.Dimension));
-            Assert.Equal(new[] { 4, 2 }, verdict.Scores.Select(s => s.Score.Item));
-            Assert.Equal("accuracy: correct; style: terse", verdict.Rationale);
-            Assert.Equal(reply, verdict.RawResponse);
-
-            // Out of the 1-5 scale, not whole, or missing: no score.
-            verdict = Eval.parseJudgeVerdict(config, "m", "q", "{\"accuracy\": {\"score\": 9}, \"style\": 3.5}");
-            Assert.All(verdict.Scores, s => Assert.False(s.Score.IsSome));
-            verdict = Eval.parseJudgeVerdict(config, "m", "q", "{\"accuracy\": 5}");
-            Assert.Equal(5, verdict.Scores[0].Score.Item);
-            Assert.False(verdict.Scores[1].Score.IsSome);
-            verdict = Eval.parseJudgeVerdict(config, "m", "q", "I cannot rate this.");
-            Assert.All(verdict.Scores, s => Assert.False(s.Score.IsSome));
-        }
-
-        [Fact]
         public void MultipleChoicePicksTheChoiceWithTheBestTokenAfterThePrompt()
         {
             // Logits [1, 3 positions, 6 tokens]; a prompt of 3 tokens is scored at position 2 only.

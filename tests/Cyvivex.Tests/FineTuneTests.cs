@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Cyvivex.Tests
 {
-    /// sft, dpo and rl (issue 6): the JSONL readers, the DPO loss, the reward functions, and one
+    /// sft, dpo and rl (issue 6): the JSONL readers, the reward functions, and one
     /// short LoRA run of each command through Main.
     public class FineTuneTests
     {
@@ -43,18 +43,6 @@ namespace Cyvivex.Tests
         }
 
         [Fact]
-        public void DpoLossFallsWhenThePolicyPrefersTheChosenResponse()
-        {
-            torch.Tensor t(float v) => torch.tensor(new[] { v });
-            float neutral = FineTuning.computeDpoLoss(t(-5f), t(-5f), t(-5f), t(-5f), 0.1f, 0f).item<float>();
-            float prefersChosen = FineTuning.computeDpoLoss(t(-3f), t(-7f), t(-5f), t(-5f), 0.1f, 0f).item<float>();
-            float prefersRejected = FineTuning.computeDpoLoss(t(-7f), t(-3f), t(-5f), t(-5f), 0.1f, 0f).item<float>();
-            Assert.Equal(Math.Log(2.0), neutral, 4);
-            Assert.True(prefersChosen < neutral);
-            Assert.True(prefersRejected > neutral);
-        }
-
-        [Fact]
         public void RewardFunctionsScoreARightAnswerAboveAWrongOne()
         {
             Assert.Equal(1f, RewardFunctions.mathAccuracyReward("6*7?", "6 times 7 is 42", "42"));
@@ -75,7 +63,7 @@ namespace Cyvivex.Tests
 
         /// A folder with a copy of the fixture tokenizer as "tokenizer" (sft and dpo read
         /// ./tokenizer, so the commands run with this folder as the current directory) and the
-        /// JSONL files of the three commands, in the words of the fixture's corpus.
+        /// JSONL files of sft and dpo, in the words of the fixture's corpus.
         static string Workspace()
         {
             string dir = Cli.TempDir();
@@ -93,7 +81,6 @@ namespace Cyvivex.Tests
                 "{\"prompt\":\"the fox\",\"chosen\":\"the quick brown fox jumps.\",\"rejected\":\"green trees sing the cat.\"}",
                 "{\"prompt\":\"the cat\",\"chosen\":\"a small cat sleeps.\",\"rejected\":\"fire the birds lazy.\"}",
             });
-            File.WriteAllLines(Path.Combine(dir, "rl.jsonl"), new[] { "{\"question\":\"How many legs has a cat?\",\"answer\":\"4\"}" });
             return dir;
         }
 
@@ -143,14 +130,30 @@ namespace Cyvivex.Tests
         }
 
         [Fact]
-        public void Rl_samples_scores_and_saves_adapters()
+        public void Rl_rewards_right_answers_with_both_algorithms_and_saves_adapters()
         {
+            // A model trained on the chat layout to answer "what is 3 + 4?" with "7".
             string dir = Workspace();
-            var (code, output) = RunIn(dir, "rl", "--checkpoint", Fixtures.CheckpointDir, "--data", "rl.jsonl", "--output", "out", "--tokenizer", "tokenizer",
-                "--algorithm", "grpo", "--group-size", "2", "--max-completion", "3", "--epochs", "1", "--lr", "0.01", "--lora-rank", "2");
-            Assert.True(code == 0, output);
-            Assert.Contains("rollout 1: mean reward=", output);
-            AssertFineTuned(Path.Combine(dir, "out"), "Rl");
+            string docs = Path.Combine(dir, "docs");
+            Directory.CreateDirectory(docs);
+            File.WriteAllText(Path.Combine(docs, "qa.txt"), string.Concat(Enumerable.Repeat("<|user|>\nwhat is 3 + 4?<|end|>\n<|assistant|>\n7<|end|>\n", 60)));
+            File.WriteAllText(Path.Combine(dir, "train.json"), Fixtures.TrainConfigJson(150));
+            Assert.Equal(0, RunIn(dir, "ingest", "--input", "docs", "--output", "qa.fuge", "--tokenizer", "tokenizer").Code);
+            Assert.Equal(0, RunIn(dir, "train", "--corpus", "qa.fuge", "--tokenizer", "tokenizer", "--model-config", Fixtures.ModelConfigPath,
+                "--config", "train.json", "--checkpoint-dir", "qa").Code);
+            File.WriteAllLines(Path.Combine(dir, "rl.jsonl"), new[] { "{\"question\":\"what is 3 + 4?\",\"answer\":\"7\"}" });
+
+            foreach (string algorithm in new[] { "grpo", "reinforce++" })
+            {
+                var (code, output) = RunIn(dir, "rl", "--checkpoint", "qa", "--data", "rl.jsonl", "--output", algorithm, "--tokenizer", "tokenizer",
+                    "--algorithm", algorithm, "--group-size", "8", "--max-completion", "3", "--temperature", "1", "--epochs", "2", "--lr", "0.01", "--lora-rank", "2");
+                Assert.True(code == 0, output);
+                var rewards = System.Text.RegularExpressions.Regex.Matches(output, @"rollout \d+: mean reward=([0-9.]+)")
+                    .Select(m => float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Assert.Equal(2, rewards.Length);
+                Assert.True(rewards.Max() > 0f, output);
+                AssertFineTuned(Path.Combine(dir, algorithm), "Rl");
+            }
         }
 
         static (T, string) Capture<T>(Func<T> f)

@@ -124,12 +124,23 @@ namespace Cyvivex.Tests
 
                 var lines = File.ReadAllLines(Path.Combine(on.Folder, "metrics.jsonl"));
                 Assert.Equal(new[] { 1, 2, 3 }, lines.Select(l => int.Parse(Regex.Match(l, "\"step\":(\\d+)").Groups[1].Value)));
+                Assert.All(lines, l => Assert.True(double.Parse(Regex.Match(l, "\"gradNorm\":([0-9.Ee+-]+)").Groups[1].Value, CultureInfo.InvariantCulture) > 0.0, l));
                 var printed = Regex.Matches(on.Output, @"^step \d+/3\s+loss ([0-9.]+)", RegexOptions.Multiline)
                     .Select(m => double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
                 var written = lines.Select(l => double.Parse(Regex.Match(l, "\"loss\":([0-9.]+)").Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
                 Assert.Equal(3, printed.Length);
                 for (int i = 0; i < 3; i++)
                     Assert.True(Math.Abs(printed[i] - written[i]) < 1e-3, lines[i]);
+
+                // infer under --observe sends a span of its own.
+                long spans = collector.Totals.Spans;
+                var infer = Cli.Run("--observe", "infer", "--checkpoint", Fixtures.CheckpointDir, "--tokenizer", Fixtures.TokenizerDir,
+                    "--prompt", "the cat", "--max-tokens", "3");
+                Assert.True(infer.Code == 0, infer.Output);
+                deadline = DateTime.UtcNow.AddSeconds(20);
+                while (DateTime.UtcNow < deadline && collector.Totals.Spans <= spans)
+                    Thread.Sleep(100);
+                Assert.True(collector.Totals.Spans > spans, $"received {collector.Totals}");
             }
             finally
             {

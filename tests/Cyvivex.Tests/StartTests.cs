@@ -13,16 +13,9 @@ namespace Cyvivex.Tests
                 Assert.Equal(0, code);
                 Assert.Contains("tokenize", output);
                 Assert.Contains("export-package", output);
+                Assert.Contains("  infer ", output);
+                Assert.Contains("  eval-quality ", output);
             }
-        }
-
-        [Fact]
-        public void A_command_help_lists_its_options()
-        {
-            var (code, output) = Cli.Run("decompress", "--help");
-            Assert.Equal(0, code);
-            Assert.Contains("--input", output);
-            Assert.Contains("--output", output);
         }
 
         [Fact]
@@ -40,6 +33,7 @@ namespace Cyvivex.Tests
             var (code, output) = Cli.Run("--observe", "decompress", "--help");
             Assert.Equal(0, code);
             Assert.Contains("--input", output);
+            Assert.Contains("--output", output);
         }
     }
 }

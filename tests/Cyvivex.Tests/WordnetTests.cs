@@ -67,6 +67,14 @@ namespace Cyvivex.Tests
             Assert.Contains("  verb: 2", output);
             Assert.Contains("  adj: 2", output);
             Assert.Contains("  adv: 0", output);
+
+            // A missing --fi file or --tokenizer folder is a missing path, found before any statistics.
+            foreach (var option in new[] { "--fi", "--tokenizer" })
+            {
+                (code, output) = Cli.Run("wordnet", "stats", "--data", WriteWndb(), option, "missing");
+                Assert.Equal(2, code);
+                Assert.DoesNotContain("Synsets:", output);
+            }
         }
 
         [Fact]
