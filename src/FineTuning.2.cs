@@ -62,21 +62,21 @@ namespace Cyvivex
     /// </summary>
     internal static float lossAndBackward(Model.CyvivexModel model, Types.TrainingConfig config, int parts, Func<torch.Tensor> loss)
     {
-      var steWeights = config.Ste.Estimator ? Training.applySteQuantization(model) : null;
-      try
+      using (var scope = torch.NewDisposeScope())
       {
-        using (var scope = torch.NewDisposeScope())
+        var steWeights = config.Ste.Estimator ? Training.applySteQuantization(model) : null;
+        try
         {
           torch.Tensor value = loss();
           (value / (double)parts).backward();
           return value.item<float>();
         }
-      }
-      finally
-      {
-        if (steWeights != null)
+        finally
         {
-          Training.restoreSteWeights(steWeights);
+          if (steWeights != null)
+          {
+            Training.restoreSteWeights(steWeights);
+          }
         }
       }
     }
@@ -313,8 +313,8 @@ namespace Cyvivex
     /// RL with verifiable rewards: for each batch of prompts, GroupSize completions per prompt
     /// are sampled, scored with the composite of the rewards against the reference answer, and
     /// turned into advantages (groupAdvantages); then MiniBatchIterations updates of each group of
-    /// batches (trainInGroups) maximize the
-    /// clipped surrogate min(ρ·A, clip(ρ, 1 ± ClipEpsilon)·A) per completion token, ρ the ratio
+    /// batches (trainInGroups) maximize the clipped surrogate min(ρ·A, clip(ρ, 1 ± ClipEpsilon)·A)
+    /// per completion token, ρ the ratio
     /// to the sampling policy, less KlCoefficient times the k3 estimate of the KL divergence to
     /// the frozen reference. onReward gets each batch's mean reward before its updates are
     /// reported. Returns the last step's loss.
@@ -339,10 +339,10 @@ namespace Cyvivex
       return trainInGroups(policy, prompts, config.TrainingConfig, Math.Max(1, config.MiniBatchIterations),
         batch =>
         {
+          var rows = new List<int[]>();
           var promptLengths = new List<int>();
           var advantages = new List<float>();
           var allRewards = new List<float>();
-          var rows = new List<int[]>();
           foreach (var prompt in batch)
           {
             int[][] completions = sampleCompletions(policy, prompt.PromptIds, config.GroupSize, config.MaxCompletionLength, config.Temperature, endToken, device);
