@@ -46,8 +46,10 @@ namespace Cyvivex
                     config.TreeConfig, config.CodeSampling);
                 result = generateKvCached(model, tokenizer, roundConfig, context.ToArray(), device, null, token =>
                 {
+                    // The state stays complete after a call; only a block that closes now pauses.
+                    bool answered = McpClient.shouldPauseForToolCall(state);
                     state = McpClient.accumulateToken(state, token, decode, null);
-                    return McpClient.shouldPauseForToolCall(state)
+                    return !answered && McpClient.shouldPauseForToolCall(state)
                         ? FSharpOption<Types.StopReason>.Some(Types.StopReason.ToolCallRequested)
                         : null;
                 });

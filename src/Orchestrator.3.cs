@@ -6,6 +6,7 @@ using System.Net.Http;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using TorchSharp;
 
 namespace Cyvivex
 {
@@ -16,7 +17,7 @@ namespace Cyvivex
         /// through the backend and prints the aggregated answer. With a state folder the progress
         /// is saved after every finished subtask, and --resume skips the subtasks already done.
         /// Exit codes: 0 when every subtask completed, 1 for bad options, 2 for a missing
-        /// checkpoint, 3 when the backend could not be reached or a subtask failed.
+        /// checkpoint or ./tokenizer, 3 when the backend could not be reached or a subtask failed.
         /// </summary>
         internal static int runOrchestrate(FSharpOption<string> checkpointOpt, FSharpOption<string> endpointOpt, FSharpOption<string> apiKeyOpt,
             FSharpOption<string> modelOpt, FSharpOption<string> maxTokensOpt, bool dryRun, FSharpOption<string> stateDirOpt, bool resume,
@@ -40,6 +41,12 @@ namespace Cyvivex
             if (local && !Directory.Exists(checkpointOpt.Value))
             {
                 Console.WriteLine($"Error: checkpoint directory not found: {checkpointOpt.Value}");
+                return 2;
+            }
+            // The local model reads its tokenizer from ./tokenizer, as sft and dpo do.
+            if (local && !Directory.Exists(Program.DefaultTokenizerDir))
+            {
+                Console.WriteLine($"Error: tokenizer directory not found: {Program.DefaultTokenizerDir}");
                 return 2;
             }
 
@@ -98,8 +105,9 @@ namespace Cyvivex
                 }
 
                 var usageBag = new ConcurrentBag<BackendClient.TokenUsage>();
+                var localModel = local ? loadLocalModel(checkpointOpt.Value, maxTokens) : null;
                 var runner = FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>>.FromConverter(
-                    sub => new Program.SubAgentTaskRun(sub.agent.description, maxTokens, httpClient, usageBag, sub).Invoke(null));
+                    sub => new Program.SubAgentTaskRun(sub.agent.description, maxTokens, httpClient, usageBag, sub) { localModel = localModel }.Invoke(null));
                 var plan = new Types.OrchestrationPlan(task, subs, aggregation);
                 var run = checkpointPath != null
                     ? FanOutOrchestration.executeResumablePlan(runner, checkpointPath, null, plan)
@@ -129,9 +137,37 @@ namespace Cyvivex
             catch (Exception ex)
             {
                 var inner = ex is AggregateException agg && agg.InnerException != null ? agg.InnerException : ex;
-                Console.WriteLine($"Error: backend request to {endpoint} failed: {inner.Message}");
+                Console.WriteLine($"Error: backend request to {(local ? checkpointOpt.Value : endpoint)} failed: {inner.Message}");
                 return 3;
             }
+        }
+
+        /// <summary>
+        /// The local backend: the checkpoint's model, loaded once, with the tokenizer of
+        /// ./tokenizer, answers each subtask within maxTokens, one at a time since subtasks may run
+        /// in parallel; the usage counts the prompt and the generated tokens.
+        /// </summary>
+        private static FSharpFunc<string, BackendClient.BackendTextResponse> loadLocalModel(string checkpointDir, int maxTokens)
+        {
+            var device = torch.cuda_is_available() ? torch.CUDA : torch.CPU;
+            var model = Checkpoint.load(checkpointDir, device).Item1;
+            model.eval();
+            var tokenizer = Tokenizer.load(Program.DefaultTokenizerDir);
+            var genConfig = new Types.GenerationConfig(maxTokens, 0.8f, 50, 0.95f, 1.1f, FSharpList<string>.Empty, Types.InferenceMode.Completion, null,
+                false, false, false, 0, GpuOffloading.parseOffloadArgs(null, null), false, false, false, 4, 0.5f,
+                Types.DraftSource.EarlyExit, FSharpValueOption<Types.TreeConfig>.ValueNone, FSharpValueOption<Types.CodeSamplingConfig>.ValueNone);
+            return FuncConvert.FromFunc<string, BackendClient.BackendTextResponse>(prompt =>
+            {
+                var input = new Types.InferenceInput(prompt, null, null);
+                Types.GenerationResult result;
+                lock (model)
+                {
+                    result = Inference.generateWithKvCache(model, tokenizer, genConfig, input, device);
+                }
+                int promptTokens = Inference.formatPromptTokens(tokenizer, genConfig, input).Length;
+                return new BackendClient.BackendTextResponse(result.Text, null, FSharpValueOption<float>.ValueNone, FSharpValueOption<bool>.ValueNone, null,
+                    new BackendClient.TokenUsage(promptTokens, result.TokenIds.Length, promptTokens + result.TokenIds.Length));
+            });
         }
 
         private static Types.ModelBackend makeBackend(bool local, FSharpOption<string> checkpointOpt, string endpoint, FSharpOption<string> apiKeyOpt, string model)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -19,6 +20,28 @@ public static partial class Program
     private static FSharpAsync<FSharpOption<ServerTools>> startMcpServer(McpServerConfig server) =>
         ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
             FuncConvert.FromFunc<Unit, FSharpAsync<FSharpOption<ServerTools>>>(_ => startMcpServerCore(server)));
+
+    /// <summary>
+    /// Starts the servers and chooses the search tool among their tools (see collectSearchTool),
+    /// with the timeout of its server, 30 s when none was chosen. The caller disconnects the
+    /// clients (disconnectMcpClients) when it is done.
+    /// </summary>
+    private static Tuple<ToolBinding, int, FSharpList<ModelContextProtocol.Client.McpClient>> startSearchTool(FSharpList<McpServerConfig> servers)
+    {
+        var discovered = FSharpAsync.RunSynchronously(FSharpAsync.Parallel(servers.Select(startMcpServer)), null, null);
+        var selection = FSharpAsync.RunSynchronously(collectSearchTool(discovered), null, null);
+        ToolBinding searchTool = selection.Item1 == null ? null : selection.Item1.Value;
+        int toolTimeout = searchTool == null ? 30 : servers.First(s => s.Name == searchTool.Item1.ServerName).TimeoutSeconds;
+        return Tuple.Create(searchTool, toolTimeout, selection.Item2);
+    }
+
+    private static void disconnectMcpClients(FSharpList<ModelContextProtocol.Client.McpClient> clients)
+    {
+        foreach (var client in clients)
+        {
+            try { McpClient.disconnectAsync(client).Wait(); } catch (Exception) { }
+        }
+    }
 
     private static FSharpAsync<SearchSelection> collectSearchTool(FSharpOption<ServerTools>[] discovered)
     {

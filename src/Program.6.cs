@@ -60,7 +60,7 @@ namespace Cyvivex
         /// Runs generation on an already loaded TorchSharp model. If an output option is given, the
         /// result goes to that handler instead of the console printer.
         /// </summary>
-        internal static int beu(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt, bool showConfidence, bool showSentiment, bool benchmarkFlag, bool searchFlag, FSharpOption<VerificationOptions> verificationOptions, Types.GenerationConfig genConfig, FSharpOption<Types.AgentLoopConfig> searchConfig, torch.Device device, Model.CyvivexModel model, FSharpOption<VerifierRuntime.LearnedVerifierResources> learnedVerifierResources, Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, Unit unitVar)
+        internal static int beu(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt, bool showConfidence, bool showSentiment, bool benchmarkFlag, bool searchFlag, FSharpOption<VerificationOptions> verificationOptions, Types.GenerationConfig genConfig, FSharpOption<Types.AgentLoopConfig> searchConfig, torch.Device device, Model.CyvivexModel model, FSharpOption<VerifierRuntime.LearnedVerifierResources> learnedVerifierResources, Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClientTool> tools, int toolTimeout, Unit unitVar)
         {
             var inferenceInput = new Types.InferenceInput(promptOpt.Value, prefixOpt, suffixOpt);
             // The stopwatch starts before the search notice and generation, so the measured time
@@ -78,7 +78,7 @@ namespace Cyvivex
             using (var activity = Logging.inferenceTracer.StartActivity("infer"))
             {
                 var genSw = Stopwatch.StartNew();
-                verification = generateWithOptionalVerification(learnedVerifierResources, model, tokenizer, genConfig, device, verificationOptions, inferenceInput);
+                verification = generateWithOptionalVerification(learnedVerifierResources, model, tokenizer, genConfig, device, verificationOptions, inferenceInput, tools, toolTimeout);
                 int generated = verification.Item1.TokenIds.Length;
                 Observability.setInferenceTokensSec(generated / Math.Max(genSw.Elapsed.TotalSeconds, 1e-6));
                 activity?.SetTag("infer.tokens", generated);

@@ -191,12 +191,7 @@ namespace Cyvivex
                 Console.WriteLine($"Error: {servers.ErrorValue}");
                 return 3;
             }
-            var discovered = FSharpAsync.RunSynchronously(
-                FSharpAsync.Parallel(servers.ResultValue.Select(startMcpServer)), null, null);
-            var selection = FSharpAsync.RunSynchronously(collectSearchTool(discovered), null, null);
-            ToolBinding searchTool = selection.Item1 == null ? null : selection.Item1.Value;
-            int toolTimeout = searchTool == null ? 30
-                : servers.ResultValue.First(s => s.Name == searchTool.Item1.ServerName).TimeoutSeconds;
+            var (searchTool, toolTimeout, clients) = startSearchTool(servers.ResultValue);
             try
             {
                 int code = local
@@ -210,10 +205,7 @@ namespace Cyvivex
             }
             finally
             {
-                foreach (var client in selection.Item2)
-                {
-                    try { McpClient.disconnectAsync(client).Wait(); } catch (Exception) { }
-                }
+                disconnectMcpClients(clients);
             }
         }
 

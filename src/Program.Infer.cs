@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
+using ModelContextProtocol.Client;
 using TorchSharp;
 
 namespace Cyvivex
@@ -46,28 +49,46 @@ namespace Cyvivex
             }
             model.eval();
 
-            if (!interactive)
-                return beu(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, null);
-
-            int code = 0;
-            while (true)
+            // With --search the servers of ./mcp.json are started and their search tool is handed
+            // to generation, as agent does; with no search tool generation stays plain.
+            var servers = searchFlag ? Config.loadMcpServers("mcp.json") : FSharpResult<FSharpList<Types.McpServerConfig>, string>.NewOk(FSharpList<Types.McpServerConfig>.Empty);
+            if (servers.IsError)
             {
-                if (!Console.IsInputRedirected)
-                    Console.Write("> ");
-                string line = Console.In.ReadLine();
-                if (line == null)
-                    break;
-                if (string.IsNullOrWhiteSpace(line))
-                    continue;
-                int answer = beu(FSharpOption<string>.Some(line), prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, null);
-                if (answer != 0)
-                    code = answer;
+                Console.WriteLine($"Error: {servers.ErrorValue}");
+                return 3;
             }
-            return code;
+            var (searchTool, toolTimeout, clients) = startSearchTool(servers.ResultValue);
+            var tools = searchTool == null ? FSharpList<McpClientTool>.Empty : FSharpList<McpClientTool>.Cons(searchTool.Item2, FSharpList<McpClientTool>.Empty);
+            try
+            {
+                if (!interactive)
+                    return beu(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
+
+                int code = 0;
+                while (true)
+                {
+                    if (!Console.IsInputRedirected)
+                        Console.Write("> ");
+                    string line = Console.In.ReadLine();
+                    if (line == null)
+                        break;
+                    if (string.IsNullOrWhiteSpace(line))
+                        continue;
+                    int answer = beu(FSharpOption<string>.Some(line), prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
+                    if (answer != 0)
+                        code = answer;
+                }
+                return code;
+            }
+            finally
+            {
+                disconnectMcpClients(clients);
+            }
         }
 
         /// <summary>
-        /// Generates the answer (KV-cached). With verification options, up to MaxPasses answers are
+        /// Generates the answer (KV-cached, through the tool loop when a search tool is given,
+        /// with the tool's server timeout). With verification options, up to MaxPasses answers are
         /// generated and each is scored by the verifier (the learned one when given, else a
         /// prompt-based verifier that asks the same model) under a policy whose acceptance
         /// threshold is the option's; the first answer that passes is kept, otherwise the best
@@ -76,10 +97,13 @@ namespace Cyvivex
         internal static Tuple<Types.GenerationResult, FSharpOption<Verifier.VerificationDecision>> generateWithOptionalVerification(
             FSharpOption<VerifierRuntime.LearnedVerifierResources> learnedVerifierResources, Model.CyvivexModel model,
             Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, Types.GenerationConfig genConfig, torch.Device device,
-            FSharpOption<VerificationOptions> verificationOptions, Types.InferenceInput inferenceInput)
+            FSharpOption<VerificationOptions> verificationOptions, Types.InferenceInput inferenceInput, FSharpList<McpClientTool> tools, int toolTimeout)
         {
+            Func<Types.GenerationResult> generate = () => tools.IsEmpty
+                ? Inference.generateWithKvCache(model, tokenizer, genConfig, inferenceInput, device)
+                : Inference.generateWithTools(model, tokenizer, genConfig, inferenceInput, device, tools, toolTimeout, CancellationToken.None).GetAwaiter().GetResult();
             if (verificationOptions == null)
-                return Tuple.Create(Inference.generateWithKvCache(model, tokenizer, genConfig, inferenceInput, device), (FSharpOption<Verifier.VerificationDecision>)null);
+                return Tuple.Create(generate(), (FSharpOption<Verifier.VerificationDecision>)null);
 
             var options = verificationOptions.Value;
             Types.IVerifier verifier;
@@ -100,7 +124,7 @@ namespace Cyvivex
             Tuple<Types.GenerationResult, Verifier.VerificationDecision> best = null;
             for (int pass = 0; pass < options.MaxPasses; pass++)
             {
-                var result = Inference.generateWithKvCache(model, tokenizer, genConfig, inferenceInput, device);
+                var result = generate();
                 var decision = Verifier.verifyResult(policy, verifier, inferenceInput.UserMessage, result);
                 if (best == null
                     || (decision.Passed && !best.Item2.Passed)

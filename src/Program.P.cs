@@ -244,10 +244,13 @@ namespace Cyvivex
 
         /// <summary>
         /// Sends the sub-agent's task to its backend when the async runs and turns the reply into
-        /// the task result; the stopwatch covers the request only.
+        /// the task result; the stopwatch covers the request only. A local backend is not reached
+        /// over HTTP: localModel, when set, answers the task instead.
         /// </summary>
         internal sealed partial class SubAgentTaskRun
         {
+            public FSharpFunc<string, BackendClient.BackendTextResponse> localModel;
+
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar)
             {
                 var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
@@ -255,9 +258,11 @@ namespace Cyvivex
                 {
                     var sw = Stopwatch.StartNew();
                     return builder.Bind(
-                        BackendClient.dispatchBackendAsync(
-                            httpClient, sub.backend.Provider, sub.backend.model, taskDesc, maxTokens,
-                            false, false, FSharpValueOption<int>.ValueNone, FSharpValueOption<float>.ValueNone),
+                        localModel != null
+                            ? builder.Return(FSharpResult<BackendClient.BackendTextResponse, string>.NewOk(localModel.Invoke(taskDesc)))
+                            : BackendClient.dispatchBackendAsync(
+                                httpClient, sub.backend.Provider, sub.backend.model, taskDesc, maxTokens,
+                                false, false, FSharpValueOption<int>.ValueNone, FSharpValueOption<float>.ValueNone),
                         new BackendResultToTaskResult(usageBag, sub, sw));
                 }));
             }

@@ -36,8 +36,9 @@ namespace Cyvivex
         /// Special tokens at the ids the rest of the program uses: the chat template
         /// (FineTuningData, Inference's structured-think layout 521 message 523 522), the code
         /// markup (Ingest, isMarkupControlToken), the language markers (KnownNaturalLanguages),
-        /// fill-in-the-middle (Ingest.applyFimTransform, Inference's channel layout 570/571/572)
-        /// and thinking (isThinkingControlToken 573/574).
+        /// fill-in-the-middle (Ingest.applyFimTransform, Inference's channel layout 570/571/572),
+        /// thinking (isThinkingControlToken 573/574) and the tool-call block
+        /// (McpClient.accumulateToken 530/531).
         internal static FSharpList<Tuple<string, int>> specialTokenIds()
         {
             var fixedTokens = new List<Tuple<string, int>>
@@ -46,6 +47,8 @@ namespace Cyvivex
                 Tuple.Create("<|user|>", 521),
                 Tuple.Create("<|assistant|>", 522),
                 Tuple.Create("<|end|>", 523),
+                Tuple.Create("<|tool_call_start|>", 530),
+                Tuple.Create("<|tool_call_end|>", 531),
                 Tuple.Create("<|code_start|>", 550),
                 Tuple.Create("<|code_end|>", 551),
                 Tuple.Create("<|code_lang|>", 552),

@@ -164,6 +164,45 @@ namespace Cyvivex.Tests
         }
 
         [Fact]
+        public void Infer_search_lets_the_model_call_the_search_tool_of_mcp_json()
+        {
+            // A model trained on the chat layout to answer "zorblax?" with a web_search call.
+            string dir = Cli.TempDir(), docs = Path.Combine(dir, "docs");
+            Directory.CreateDirectory(docs);
+            File.WriteAllText(Path.Combine(docs, "qa.txt"), string.Concat(Enumerable.Repeat("<|user|>zorblax?<|end|><|assistant|>" +
+                "<|tool_call_start|>{\"name\":\"web_search\",\"arguments\":{\"query\":\"zorblax\"}}<|tool_call_end|><|end|>\n", 60)));
+            File.WriteAllText(Path.Combine(dir, "model.json"), Fixtures.ModelConfigJson(Fixtures.VocabSize).Replace("\"contextLength\":32", "\"contextLength\":64"));
+            File.WriteAllText(Path.Combine(dir, "train.json"), Fixtures.TrainConfigJson(150));
+            File.Copy(McpConfig(), Path.Combine(dir, "mcp.json"));
+            Assert.Equal(0, FineTuneTests.RunIn(dir, "tokenize", "--input", "docs", "--output", "tok", "--vocab-size", "400").Code);
+            Assert.Equal(0, FineTuneTests.RunIn(dir, "ingest", "--input", "docs", "--output", "qa.fuge", "--tokenizer", "tok").Code);
+            Assert.Equal(0, FineTuneTests.RunIn(dir, "train", "--corpus", "qa.fuge", "--tokenizer", "tok", "--model-config", "model.json",
+                "--config", "train.json", "--checkpoint-dir", "ck").Code);
+
+            var (code, output) = FineTuneTests.RunIn(dir, "infer", "--checkpoint", "ck", "--tokenizer", "tok", "--search",
+                "--prompt", "<|user|>zorblax?<|end|><|assistant|>", "--max-tokens", "30", "--temperature", "0");
+            Assert.True(code == 0, output);
+            Assert.Contains("[sources]\n  [1] web_search — {\"query\":\"zorblax\"}\n", output);
+            Assert.DoesNotContain("[2]", output);
+        }
+
+        [Fact]
+        public void Orchestrate_answers_with_the_local_model_and_its_tokenizer_folder()
+        {
+            const string task = "describe the quick fox then explain the lazy dog";
+            var (code, output) = FineTuneTests.RunIn(Cli.TempDir(), "orchestrate", "--task", task, "--checkpoint", Fixtures.CheckpointDir);
+            Assert.Equal(2, code);
+            Assert.Contains("Error: tokenizer directory not found: tokenizer", output);
+
+            (code, output) = FineTuneTests.RunIn(FineTuneTests.Workspace(), "orchestrate", "--task", task, "--checkpoint", Fixtures.CheckpointDir,
+                "--max-tokens", "4", "--strategy", "summarize");
+            Assert.True(code == 0, output);
+            Assert.Contains("sub-1: Completed", output);
+            Assert.Contains("sub-2: Completed", output);
+            Assert.Contains("Summary: 2 subtask(s) completed, 0 failed.", output);
+        }
+
+        [Fact]
         public void Orchestrate_refuses_an_unknown_strategy_and_reports_a_stopped_backend()
         {
             var (code, output) = Cli.Run("orchestrate", "--task", Task, "--strategy", "bogus");

@@ -64,7 +64,7 @@ namespace Cyvivex.Tests
         /// A folder with a copy of the fixture tokenizer as "tokenizer" (sft and dpo read
         /// ./tokenizer, so the commands run with this folder as the current directory) and the
         /// JSONL files of sft and dpo, in the words of the fixture's corpus.
-        static string Workspace()
+        internal static string Workspace()
         {
             string dir = Cli.TempDir();
             string tokenizer = Path.Combine(dir, "tokenizer");
@@ -84,7 +84,7 @@ namespace Cyvivex.Tests
             return dir;
         }
 
-        static (int Code, string Output) RunIn(string dir, params string[] args)
+        internal static (int Code, string Output) RunIn(string dir, params string[] args)
         {
             string previous = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(dir);

@@ -143,7 +143,7 @@ namespace Cyvivex.Tests
             })
                 Assert.Equal(text, Tokenizer.decode(tokenizer, Tokenizer.encode(tokenizer, text)));
 
-            Assert.Equal(new[] { 521, 523, 522 }, Tokenizer.encode(tokenizer, "<|user|><|end|><|assistant|>"));
+            Assert.Equal(new[] { 521, 523, 522, 530, 531 }, Tokenizer.encode(tokenizer, "<|user|><|end|><|assistant|><|tool_call_start|><|tool_call_end|>"));
             Assert.Equal(new[] { 560, 561, 562 }, Tokenizer.encode(tokenizer, "<|lang_en|><|lang_fi|><|lang_es|>"));
             Assert.Equal(new[] { 570, 571, 572, 573, 574 },
                 Tokenizer.encode(tokenizer, "<|fim_prefix|><|fim_suffix|><|fim_middle|><|think_start|><|think_end|>"));
