@@ -133,6 +133,7 @@ public static partial class PagedAttention
             var currentTokens = state.TokenCount;
             CyvivexError? appendErr = null;
             var tokensWritten = 0;
+            var initialBlockCount = logicalToPhysical.Count;
             // Each pass writes at most to the end of the current block. With block size 16, 13
             // stored and 10 new, the first pass writes 3 tokens into slots 13..16 and the second
             // allocates a fresh block for the other 7.
@@ -193,6 +194,12 @@ public static partial class PagedAttention
             }
             if (appendErr is not null)
             {
+                // Blocks added by this call are released so a failed append leaves the table as it was.
+                for (var bi = logicalToPhysical.Count - 1; bi >= initialBlockCount; bi--)
+                {
+                    freeBlock(logicalToPhysical[bi], cache);
+                    logicalToPhysical.RemoveAt(bi);
+                }
                 return FSharpResult<PagedKvCache, CyvivexError>.NewError(appendErr);
             }
             // TokenCount advances only when every chunk was written. The same cache instance is
