@@ -58,6 +58,8 @@ namespace Cyvivex
             string lang =
                 string.IsNullOrWhiteSpace(languageCode) ? "en"
                 : languageCode.Trim().ToLowerInvariant();
+            if (!validLangCodeRegex.IsMatch(lang))
+                lang = "en";
             // Spaces become underscores before escaping, so "New York" yields "/wiki/New_York"
             // instead of "New%20York". The query must not be null, since Trim is called on it.
             return "https://" + lang + ".wikipedia.org/wiki/" + Uri.EscapeDataString(query.Trim().Replace(' ', '_'));
@@ -69,6 +71,8 @@ namespace Cyvivex
             string lang =
                 string.IsNullOrWhiteSpace(languageCode) ? "en"
                 : languageCode.Trim().ToLowerInvariant();
+            if (!validLangCodeRegex.IsMatch(lang))
+                lang = "en";
             // Spaces are kept here and escaped as %20, because srsearch takes a free-text search
             // term, not an article title.
             string escapedQuery = Uri.EscapeDataString(query.Trim());
