@@ -31,7 +31,7 @@ public static partial class FanOutOrchestration
         else
         {
             var withErrorValues =
-                results.Where(r => r.status.Equals(AgentTaskStatus.Completed) && r.submitted == "").ToList();
+                results.Where(r => r.status.Equals(AgentTaskStatus.Completed) && r.submitted != "").ToList();
             parallelismRate = (double)withErrorValues.Count / totalSubs;
         }
         var totalTokens =
