@@ -257,15 +257,14 @@ public static partial class FineTuningData
       throw new Exception("DPO rejected response tokenized to empty sequence");
     }
 
-    // The prompt is cut to at most maxLen tokens, which leaves room for the response only when it
-    // is shorter. A prompt of maxLen tokens or more gives a budget of 0, and both responses become
-    // empty.
-    int[] array4 = ((array.Length < maxLen - 1)
+    // The prompt is cut to at most maxLen - 1 tokens, which always leaves room for at least one
+    // response token.
+    int[] array4 = ((array.Length < maxLen)
         ? array
         : ArrayModule.GetSubArray<int>(
           array,
           0,
-          (Math.Min(maxLen - 1, (array.Length - 1))) - 0 + 1
+          Math.Max(0, (Math.Min(maxLen - 2, (array.Length - 1))) - 0 + 1)
         )
     );
 

@@ -127,6 +127,13 @@ namespace Cyvivex.Tests
             Assert.True(code == 0, output);
             Assert.Contains("step 1/2  loss=0.6931", output);
             AssertFineTuned(Path.Combine(dir, "out"), "Dpo");
+
+            // A prompt longer than the context still leaves the responses a token to score.
+            string prompt = string.Join(" ", Enumerable.Repeat("the quick brown fox jumps over the lazy dog.", 6));
+            File.WriteAllText(Path.Combine(dir, "long.jsonl"), $"{{\"prompt\":\"{prompt}\",\"chosen\":\"the cat.\",\"rejected\":\"fire birds.\"}}\n");
+            (code, output) = RunIn(dir, "dpo", "--checkpoint", Fixtures.CheckpointDir, "--data", "long.jsonl", "--output", "long",
+                "--epochs", "2", "--batch-size", "1", "--lr", "0.05", "--beta", "0.5", "--lora-rank", "2");
+            Assert.True(code == 0, output);
         }
 
         [Fact]
