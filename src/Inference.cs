@@ -948,7 +948,8 @@ namespace Cyvivex
                     int cacheIdx = heavyHitterIdx[i];
                     if (protectedPositions.Contains(cacheIdx))
                     {
-                        long targetCompactIdx = sinkCount + i;
+                        bool compacted = seqPos > sinkCount + h2oConfig.HeavyHitterCount + windowSize;
+                        long targetCompactIdx = compacted ? sinkCount + i : cacheIdx;
                         // The score is copied from the original scores tensor, not from
                         // protectedScores, so a protected heavy hitter leaves eviction with its
                         // own score and not the adjusted one. The write goes into evictedScores in
