@@ -122,6 +122,18 @@ namespace Cyvivex.Tests
             foreach (var key in wa.Keys)
                 Assert.True(merged[key].allclose((wa[key] + wb[key]) / 2, 1e-6, 1e-6), key);
             Assert.True(File.Exists(Path.Combine(output, "checkpoint.json")));
+
+            // DARE draws its masks from the merge's fixed seed, so the same config merges alike twice.
+            string soups = File.ReadAllText(config);
+            var dare = new[] { "dare1", "dare2" }.Select(name =>
+            {
+                string path = Path.Combine(Cli.TempDir(), name);
+                File.WriteAllText(config, soups.Replace("{\"Case\":\"ModelSoups\"}", "{\"Case\":\"Dare\",\"Fields\":[0.5]}").Replace(output, path));
+                var (dareCode, dareText) = Cli.Run("merge-models", "--config", config);
+                Assert.True(dareCode == 0, dareText);
+                return Weights(path);
+            }).ToArray();
+            Assert.True(dare[0]["block0.attn.wQ.weight"].equal(dare[1]["block0.attn.wQ.weight"]).all().item<bool>());
         }
 
         [Fact]
