@@ -129,7 +129,7 @@ namespace Cyvivex
                     // An empty system prompt becomes None, so a None that the writer stored as ""
                     // reads back as None. The null test checks the option itself, since None is
                     // null at runtime.
-                    FSharpOption<string> system = systems[i] != null && systems[i].Value != "" ? systems[i] : FSharpOption<string>.None;
+                    FSharpOption<string> system = systems[i] != null && !string.IsNullOrEmpty(systems[i].Value) ? systems[i] : FSharpOption<string>.None;
                     examples.Add(new Types.SftExample(system, users[i], assistants[i]));
                 }
                 return ListModule.OfSeq(examples);
@@ -195,7 +195,7 @@ namespace Cyvivex
                 {
                     // Same rule as the supervised reader: both "" and a missing system column give
                     // None.
-                    FSharpOption<string> system = systems[i] != null && systems[i].Value != "" ? systems[i] : FSharpOption<string>.None;
+                    FSharpOption<string> system = systems[i] != null && !string.IsNullOrEmpty(systems[i].Value) ? systems[i] : FSharpOption<string>.None;
                     examples.Add(new Types.DpoExample(system, prompts[i], chosen[i], rejected[i]));
                 }
                 return ListModule.OfSeq(examples);
