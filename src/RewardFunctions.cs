@@ -483,7 +483,7 @@ namespace Cyvivex
             string extractedCode = unwrapFirstFencedBlock(str);
             FSharpList<Tuple<string, string>> testCases = parseTestCases(referenceAnswer);
 
-            if (testCases.IsEmpty)
+            if (testCases.IsEmpty && string.IsNullOrWhiteSpace(referenceAnswer))
                 return 1.0f;
 
             Types.ExecutionTarget target = detectExecutionTarget(prompt, extractedCode, referenceAnswer);
@@ -659,13 +659,17 @@ namespace Cyvivex
                 if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
                 {
                     string alias = identifierMap.First(m => m.Item1 == name).Item2;
-                    bindings.Add("let " + alias + " = " + number.ToString("R", CultureInfo.InvariantCulture));
+                    string literal = number.ToString("R", CultureInfo.InvariantCulture);
+                    if (literal.IndexOfAny(new[] { '.', 'E', 'e' }) < 0)
+                        literal += ".0";
+                    bindings.Add("let " + alias + " = " + literal);
                 }
             }
             if (bindings.Count != assignments.Length)
                 return Tuple.Create(false, false);
 
-            string mappedExpression = applyIdentifierMap(expression, identifierMap);
+            // Whole-number literals become floats like the bindings, so "x * 2" type-checks.
+            string mappedExpression = Regex.Replace(applyIdentifierMap(expression, identifierMap), @"(?<![\w.])\d+(?![\w.])", "$0.0");
             string script = string.Join("\n", bindings) + "\n" + "let result = (" + mappedExpression + ")\nprintfn \"%A\" result\n";
             var (exitCode, stdout, _) = executeFsiScript(script);
             if (exitCode != 0)
