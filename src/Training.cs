@@ -338,7 +338,7 @@ namespace Cyvivex
                 lastHidden.Dispose();
                 return torch.tensor(0.0f, requires_grad: true);
             }
-            using (torch.no_grad())
+            using (torch.enable_grad(torch.is_grad_enabled()))
             {
                 return ModelParallelism.computeMultiTokenPredictionLoss(model, targets, vocabSize, lastHidden, null);
             }
@@ -371,7 +371,7 @@ namespace Cyvivex
                 return mainLoss;
             }
             float lambda = getMtpLambda(mtpConfig, tokensProcessed, totalTokens);
-            using (torch.no_grad())
+            using (torch.enable_grad(torch.is_grad_enabled()))
             {
                 var mtpLoss = ModelParallelism.computeMultiTokenPredictionLoss(model, targets, vocabSize, lastHidden, null);
                 var weightedMtp = lambda * mtpLoss;
