@@ -351,9 +351,9 @@ namespace Cyvivex
                                                           {
                                                             SteConfig ste = Ste;
                                                             SteConfig other3 = other.Ste;
-                                                            // Ste counts as equal when its Estimator matches. No
-                                                            // other SteConfig member is read here.
-                                                            if (ste.Estimator == other3.Estimator)
+                                                            // Ste is compared whole through comp, matching the
+                                                            // hash and the ordering.
+                                                            if (ste.Equals(other3, comp))
                                                             {
                                                               // MemoryStrategy is the last field checked. Its
                                                               // result is the result of the whole comparison.
@@ -619,7 +619,7 @@ namespace Cyvivex
                                                           {
                                                             SteConfig ste = Ste;
                                                             SteConfig other3 = other.Ste;
-                                                            if (ste.Estimator == other3.Estimator)
+                                                            if (ste.Equals(other3))
                                                             {
                                                               // As in the comparer overload, the result of the
                                                               // MemoryStrategy check is the result of the whole
