@@ -310,6 +310,7 @@ namespace Cyvivex
             // the result is a view of the donor. The clone gives the caller a tensor with its own
             // storage that outlives the donor.
             var result = contiguousSliced.clone();
+            if (!ReferenceEquals(contiguousSliced, sliced) && !ReferenceEquals(contiguousSliced, donor)) contiguousSliced.Dispose();
             if (slicedAllocated) sliced.Dispose();
             return FSharpResult<torch.Tensor, Types.CyvivexError>.NewOk(result);
         }
