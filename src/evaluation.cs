@@ -82,7 +82,7 @@ namespace Cyvivex
                     // only the vocabulary scores at that one position, and a token id indexes
                     // straight into them. The row is the same for every choice; only the token ids
                     // looked up in it differ.
-                    var row = logits[torch.TensorIndex.Single(0), torch.TensorIndex.Slice(lastPos, lastPos + 1)];
+                    using var row = logits[torch.TensorIndex.Single(0), torch.TensorIndex.Slice(lastPos, lastPos + 1)];
                     var data = row.data<float>();
                     // A choice is scored by its single best token, not a sum or mean over its
                     // tokens, so a longer choice is not penalised. A choice that tokenizes to
