@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Cyvivex.Tests
 {
-    /// eval and eval-quality (issue 10): a benchmark scored from a cache file through Main, the
+    /// eval and eval-quality: a benchmark scored from a cache file through Main, the
     /// quality evaluation of JSONL samples through Main, and the rules behind them: BLEU, GLEU and
     /// token F1, the reading of the judge's reply, and the multiple-choice pick.
     public class EvalTests

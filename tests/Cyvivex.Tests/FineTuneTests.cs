@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Cyvivex.Tests
 {
-    /// sft, dpo and rl (issue 6): the JSONL readers, the reward functions, and one
+    /// sft, dpo and rl: the JSONL readers, the reward functions, and one
     /// short LoRA run of each command through Main.
     public class FineTuneTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Cyvivex.Tests
 {
-    /// merge, merge-models, transfer, distill, fisher and prune (issue 7) on tiny checkpoints,
+    /// merge, merge-models, transfer, distill, fisher and prune on tiny checkpoints,
     /// plus the rules: LoRA merge arithmetic, weighted merge and donor key maps.
     public class MergeTransferPruneTests
     {
