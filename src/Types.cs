@@ -129,7 +129,7 @@ public static partial class Types
         public IReadOnlyList<string> ScenarioNames { get; set; } = [];
     }
 
-#if REPEATED_COPY // these repeat fuller classes in Types.10.cs, which are the ones built
+#if REPEATED_COPY // these repeat fuller classes in Types.10.QualityEval.cs, which are the ones built
     /// Quality evaluation result
     public sealed record QualityEvalResult
     {
@@ -189,7 +189,9 @@ public static partial class Types
     // Combined Pipeline Result
     // ============================================================================
 
-#if REPEATED_COPY // these repeat fuller classes in Types.10/11/18/19/20.cs, which are the ones built
+// These repeat fuller classes in Types.10.QualityEval.cs, Types.11.EvalPipeline.cs, Types.18.ConfidenceSignals.cs,
+// Types.19.ConversationSignals.cs and Types.20.GenerationResult.cs, which are the ones built.
+#if REPEATED_COPY
     /// Combined result from the evaluation pipeline
     public sealed record EvalQualityPipelineResult
     {

@@ -1992,7 +1992,7 @@ namespace Cyvivex
                 return CompareTo((CyvivexError)obj, LanguagePrimitives.GenericComparer);
             }
 
-            // Debugger views of the cases declared in Types.16.cs.
+            // Debugger views of the cases declared in Types.16.ErrorEquality.cs.
             internal class CorpusFileMissingDebugTypeProxy
             {
                 internal CorpusFileMissing _obj;
@@ -2041,7 +2041,7 @@ namespace Cyvivex
 
         public partial class PromptInit
         {
-            // Debugger views of the cases declared in Types.30.cs.
+            // Debugger views of the cases declared in Types.30.Nf4PromptInit.cs.
             internal class RandomNormalDebugTypeProxy
             {
                 internal _RandomNormal _obj;
@@ -2065,7 +2065,7 @@ namespace Cyvivex
 
         public partial class McpTransport
         {
-            /// <summary>Debugger view of the Stdio case (Types.23.cs): its command and arguments.</summary>
+            /// <summary>Debugger view of the Stdio case (Types.23.Orchestration.cs): its command and arguments.</summary>
             internal class bdp
             {
                 internal Stdio _obj;
@@ -3010,7 +3010,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, ordering, equality and hashing of NormType (cases in Types.2.cs).
+        /// Tag, ordering, equality and hashing of NormType (cases in Types.2.ComparisonHelpers.cs).
         /// </summary>
         public partial struct NormType
         {
@@ -3078,7 +3078,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, the Float16 case, ordering, equality and hashing of MixedPrecisionMode (Types.4.cs).
+        /// Tag, the Float16 case, ordering, equality and hashing of MixedPrecisionMode (Types.4.ModelConfigEquality.cs).
         /// </summary>
         [CompilationMapping(SourceConstructFlags.SumType)]
         public partial struct MixedPrecisionMode
@@ -3172,7 +3172,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, the remaining projection cases, ordering, equality and hashing of LoraTarget (Types.25.cs).
+        /// Tag, the remaining projection cases, ordering, equality and hashing of LoraTarget (Types.25.AgentLoop.cs).
         /// </summary>
         public partial struct LoraTarget
         {
@@ -3329,7 +3329,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, ordering, equality and hashing of TaskCategory (Types.22.cs).
+        /// Tag, ordering, equality and hashing of TaskCategory (Types.22.AgentCard.cs).
         /// </summary>
         public partial struct TaskCategory
         {
@@ -3403,7 +3403,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, the Abandoned case, ordering, equality and hashing of SessionPhase (Types.32.cs).
+        /// Tag, the Abandoned case, ordering, equality and hashing of SessionPhase (Types.32.ExperienceEntry.cs).
         /// </summary>
         public partial struct SessionPhase
         {
@@ -3498,7 +3498,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, ordering, equality and hashing of FineTuningStage (Types.9.cs).
+        /// Tag, ordering, equality and hashing of FineTuningStage (Types.9.TrainingConfigEquality.cs).
         /// </summary>
         public partial struct FineTuningStage
         {
@@ -3575,7 +3575,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Equality of CurriculumStage over StartStep, EndStep and SourceWeights (Types.5.cs).
+        /// Equality of CurriculumStage over StartStep, EndStep and SourceWeights (Types.5.DataMixConfigs.cs).
         /// </summary>
         public sealed partial class CurriculumStage
         {
@@ -3603,7 +3603,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Equality of Document over Source and Text (Types.12.cs).
+        /// Equality of Document over Source and Text (Types.12.CheckpointMetadata.cs).
         /// </summary>
         public sealed partial class Document
         {
@@ -3624,7 +3624,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Equality of SemanticCoverageStats (Types.28.cs).
+        /// Equality of SemanticCoverageStats (Types.28.WordNetDb.cs).
         /// </summary>
         public sealed partial class SemanticCoverageStats
         {
@@ -3645,7 +3645,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Hashing and equality of DonorSpec over its four fields (Types.7.cs).
+        /// Hashing and equality of DonorSpec over its four fields (Types.7.DonorSpec.cs).
         /// </summary>
         public sealed partial class DonorSpec
         {
@@ -3690,7 +3690,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Equality of GenerationResult over all its fields (Types.20.cs).
+        /// Equality of GenerationResult over all its fields (Types.20.GenerationResult.cs).
         /// </summary>
         public sealed partial class GenerationResult
         {
@@ -3720,7 +3720,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Hashing and equality of NlpEvalResult over its scores and texts (Types.10.cs).
+        /// Hashing and equality of NlpEvalResult over its scores and texts (Types.10.QualityEval.cs).
         /// </summary>
         public sealed partial class NlpEvalResult
         {
@@ -3766,7 +3766,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Constructor, ordering, hashing and equality of DpoExample over System, User, Chosen and Rejected (Types.26.cs).
+        /// Constructor, ordering, hashing and equality of DpoExample over System, User, Chosen and Rejected (Types.26.SftDpoExamples.cs).
         /// </summary>
         public sealed partial class DpoExample
         {
@@ -3849,7 +3849,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Ordering of MixStrategy through its comparer overload (types.6.cs).
+        /// Ordering of MixStrategy through its comparer overload (Types.6.DataMixture.cs).
         /// </summary>
         [CompilationMapping(SourceConstructFlags.SumType)]
         public partial class MixStrategy
@@ -3866,7 +3866,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Ordering of TrainingConfig through its comparer overload (Types.9.cs).
+        /// Ordering of TrainingConfig through its comparer overload (Types.9.TrainingConfigEquality.cs).
         /// </summary>
         public sealed partial class TrainingConfig
         {
@@ -3882,7 +3882,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Equality of LookaheadParams through its comparer overload (Types.8.cs).
+        /// Equality of LookaheadParams through its comparer overload (Types.8.OptimizerParams.cs).
         /// </summary>
         public partial struct LookaheadParams
         {
@@ -3893,7 +3893,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// One search hit: title, address, snippet and relevance score. Ordering goes through eix/eiy (Types.2.cs).
+        /// One search hit: title, address, snippet and relevance score. Ordering goes through eix/eiy (Types.2.ComparisonHelpers.cs).
         /// </summary>
         [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed partial class SearchResult
@@ -4056,7 +4056,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// The cases, tag, ordering, equality and hashing of StopReason (Types.18.cs): tags 0 MaxTokensReached,
+        /// The cases, tag, ordering, equality and hashing of StopReason (Types.18.ConfidenceSignals.cs): tags 0 MaxTokensReached,
         /// 1 EndOfTextToken, 2 StopSequenceMatched with the matched text, 3 ToolCallRequested.
         /// </summary>
         public partial class StopReason
@@ -4179,7 +4179,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// The cases, equality and hashing of McpToolResult (Types.24.cs): ToolSuccess carries the tool's content, ToolError its message.
+        /// The cases, equality and hashing of McpToolResult (Types.24.McpServerTools.cs): ToolSuccess carries the tool's content, ToolError its message.
         /// </summary>
         public abstract partial class McpToolResult
         {
@@ -4260,7 +4260,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// The cases and equality of VisionBridgeConfig (Types.29.cs): each case carries its bridge settings.
+        /// The cases and equality of VisionBridgeConfig (Types.29.VisionBridgeConfig.cs): each case carries its bridge settings.
         /// </summary>
         public abstract partial class VisionBridgeConfig
         {
@@ -4343,7 +4343,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// The cases, ordering, equality and hashing of PeftMethod (Types.31.cs): tags 0 Lora, 1 PromptTuning, 2 PrefixTuning.
+        /// The cases, ordering, equality and hashing of PeftMethod (Types.31.PeftConfigs.cs): tags 0 Lora, 1 PromptTuning, 2 PrefixTuning.
         /// </summary>
         public abstract partial class PeftMethod
         {
@@ -4467,7 +4467,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// The cases, tag, ordering and hashing of AttentionType (Types.3.cs): tag 0 GQA, tag 1 MLA with its MlaConfig.
+        /// The cases, tag, ordering and hashing of AttentionType (Types.3.ModelConfig.cs): tag 0 GQA, tag 1 MLA with its MlaConfig.
         /// </summary>
         [CompilationMapping(SourceConstructFlags.SumType)]
         public partial struct AttentionType
@@ -4551,7 +4551,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag and cases of Nf4DataType (Types.30.cs): tag 0 NF4 (normal-float 4-bit), tag 1 FP4.
+        /// Tag and cases of Nf4DataType (Types.30.Nf4PromptInit.cs): tag 0 NF4 (normal-float 4-bit), tag 1 FP4.
         /// </summary>
         [CompilationMapping(SourceConstructFlags.SumType)]
         public partial struct Nf4DataType
@@ -4935,7 +4935,7 @@ namespace Cyvivex
             }
         }
 
-        // Values of KnownNaturalLanguages (Types.33.cs), held by the start-up class.
+        // Values of KnownNaturalLanguages (Types.33.NaturalLanguages.cs), held by the start-up class.
         internal static FSharpList<KnownNaturalLanguages.NaturalLanguageEntry> Languages => global::Cyvivex.StartupCode.Types.languages;
         internal static FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> CodeEntryPairs => global::Cyvivex.StartupCode.Types.byCodePairs;
         internal static FSharpList<Tuple<string, KnownNaturalLanguages.NaturalLanguageEntry>> CodeEntryList => global::Cyvivex.StartupCode.Types.byCodeSource;
@@ -4954,7 +4954,7 @@ namespace Cyvivex
         internal static FSharpSet<string> AllTokenTags => global::Cyvivex.StartupCode.Types.codes;
 
         /// <summary>
-        /// Fields, constructor and printing of TrainingConfig (its ordering and equality are in Types.9.cs). The second
+        /// Fields, constructor and printing of TrainingConfig (its ordering and equality are in Types.9.TrainingConfigEquality.cs). The second
         /// group of properties gives the names some callers read the same fields under.
         /// </summary>
         public sealed partial class TrainingConfig
@@ -5633,7 +5633,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of GenerationConfig that its equality and ordering (Types.13.cs, Types.14.cs) read.
+        /// Compiled field names of GenerationConfig that its equality and ordering (Types.13.GenerationConfig.cs, Types.14.ErrorFactories.cs) read.
         /// </summary>
         public sealed partial class GenerationConfig
         {
@@ -5661,7 +5661,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of CyvivexAgentCard read by eio/eip/eiq (Types.2.cs).
+        /// Compiled field names of CyvivexAgentCard read by eio/eip/eiq (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class CyvivexAgentCard
         {
@@ -5675,7 +5675,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of AgentLoopResult read by eiz/eja (Types.2.cs).
+        /// Compiled field names of AgentLoopResult read by eiz/eja (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class AgentLoopResult
         {
@@ -5686,7 +5686,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of PerceiverConfig read by eke (Types.2.cs).
+        /// Compiled field names of PerceiverConfig read by eke (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class PerceiverConfig
         {
@@ -5701,7 +5701,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of ExperienceEntry read by ekt/eku (Types.2.cs).
+        /// Compiled field names of ExperienceEntry read by ekt/eku (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class ExperienceEntry
         {
@@ -5712,7 +5712,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of SpeculationMetrics read by its ordering and equality (Types.20.cs).
+        /// Compiled field names of SpeculationMetrics read by its ordering and equality (Types.20.GenerationResult.cs).
         /// </summary>
         public partial struct SpeculationMetrics
         {
@@ -5724,7 +5724,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of ModelRef read by Types.7.cs.
+        /// Compiled field names of ModelRef read by Types.7.DonorSpec.cs.
         /// </summary>
         public sealed partial class ModelRef
         {
@@ -5733,7 +5733,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Fields of QFormerConfig (its constructor and the other properties are in Types.29.cs).
+        /// Fields of QFormerConfig (its constructor and the other properties are in Types.29.VisionBridgeConfig.cs).
         /// </summary>
         public sealed partial class QFormerConfig
         {
@@ -5784,8 +5784,8 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Storage of CheckpointMetadata under its compiled field names; the constructor (Types.12.cs) sets them and the
-        /// properties (Types.11.cs, Types.12.cs) read them.
+        /// Storage of CheckpointMetadata under its compiled field names; the constructor (Types.12.CheckpointMetadata.cs) sets them and the
+        /// properties (Types.11.EvalPipeline.cs, Types.12.CheckpointMetadata.cs) read them.
         /// </summary>
         public sealed partial class CheckpointMetadata
         {
@@ -5839,7 +5839,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Fields and properties of DataSource (constructor in Types.5.cs): path, domain, mixture weight, format and optional token budget.
+        /// Fields and properties of DataSource (constructor in Types.5.DataMixConfigs.cs): path, domain, mixture weight, format and optional token budget.
         /// </summary>
         public sealed partial class DataSource
         {
@@ -5896,7 +5896,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Fields and properties of AgentTaskResult (constructor in Types.21.cs).
+        /// Fields and properties of AgentTaskResult (constructor in Types.21.AuthRequirement.cs).
         /// </summary>
         public sealed partial class AgentTaskResult
         {
@@ -5963,7 +5963,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Storage of ToolCallInfo: the tool name and its JSON arguments (constructor and properties in Types.19.cs).
+        /// Storage of ToolCallInfo: the tool name and its JSON arguments (constructor and properties in Types.19.ConversationSignals.cs).
         /// </summary>
         public sealed partial class ToolCallInfo
         {
@@ -6326,7 +6326,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Tag, the Static case and the factories of MixStrategy (the data cases are in types.6.cs): tag 0 Static,
+        /// Tag, the Static case and the factories of MixStrategy (the data cases are in Types.6.DataMixture.cs): tag 0 Static,
         /// 1 DoReMi, 2 Curriculum, 3 SelfPaced.
         /// </summary>
         public partial class MixStrategy

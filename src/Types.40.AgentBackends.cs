@@ -252,7 +252,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Where a backend runs. Tags follow the order the comparison helpers in Types.2.cs use:
+        /// Where a backend runs. Tags follow the order the comparison helpers in Types.2.ComparisonHelpers.cs use:
         /// Local 0, OpenAICompatible 1, Anthropic 2, Custom 3.
         /// </summary>
         [Serializable]
