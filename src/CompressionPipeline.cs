@@ -11,10 +11,10 @@ namespace Cyvivex;
 /// </summary>
 public static partial class CompressionPipeline
 {
-    /// <summary>Options the start-up holder o.ad.CompressionPipeline configures with the F# converters.</summary>
+    /// <summary>Options the start-up holder Cyvivex.StartupCode.CompressionPipeline configures with the F# converters.</summary>
     internal static readonly JsonSerializerOptions fnq = new JsonSerializerOptions();
 
-    /// <summary>Options the start-up holder o.ad.CompressionPipeline makes indented.</summary>
+    /// <summary>Options the start-up holder Cyvivex.StartupCode.CompressionPipeline makes indented.</summary>
     internal static readonly JsonSerializerOptions fnr = new JsonSerializerOptions();
 
     /// <summary>Recovery fine-tuning after pruning.</summary>

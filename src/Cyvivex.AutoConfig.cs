@@ -10,7 +10,7 @@ namespace Cyvivex
         internal static Lazy<AttentionConfig.HardwareCapability> hw { get; } =
             new Lazy<AttentionConfig.HardwareCapability>(() => AttentionConfig.detectHardware());
 
-        /// Closure behind the start-up holder's lazy detection (o/ad/AutoConfig.cs): unit -> detectHardware ().
+        /// Closure behind the start-up holder's lazy detection (StartupCode/AutoConfig.cs): unit -> detectHardware ().
         [Serializable]
         internal sealed class arj : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, AttentionConfig.HardwareCapability>
         {

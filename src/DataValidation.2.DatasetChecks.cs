@@ -48,17 +48,17 @@ namespace Cyvivex
             }
         }
         
-        internal static string[] correctionKeywords => global::o.ad.DataValidation.correctionKeywords;
+        internal static string[] correctionKeywords => global::Cyvivex.StartupCode.DataValidation.correctionKeywords;
         
-        internal static string[] uncertaintyKeywords => global::o.ad.DataValidation.uncertaintyKeywords;
+        internal static string[] uncertaintyKeywords => global::Cyvivex.StartupCode.DataValidation.uncertaintyKeywords;
         
-        internal static string[] noPraiseKeywords => global::o.ad.DataValidation.critiqueKeywords;
+        internal static string[] noPraiseKeywords => global::Cyvivex.StartupCode.DataValidation.critiqueKeywords;
         
-        internal static string[] hedgingKeywords => global::o.ad.DataValidation.hedgingKeywords;
+        internal static string[] hedgingKeywords => global::Cyvivex.StartupCode.DataValidation.hedgingKeywords;
         
-        internal static string[] confidenceKeywords => global::o.ad.DataValidation.confidenceKeywords;
+        internal static string[] confidenceKeywords => global::Cyvivex.StartupCode.DataValidation.confidenceKeywords;
         
-        internal static string[] directKeywords => global::o.ad.DataValidation.pushbackKeywords;
+        internal static string[] directKeywords => global::Cyvivex.StartupCode.DataValidation.pushbackKeywords;
         
         /// <summary>
         /// Uses a case-sensitive substring test and stops at the first keyword found. Callers
@@ -101,29 +101,29 @@ namespace Cyvivex
         /// matches. Each user list pairs with the assistant list of the same category in the
         /// classifiers.
         /// </summary>
-        internal static string[] frustrationUserKeywords => global::o.ad.DataValidation.frustrationUserKeywords;
+        internal static string[] frustrationUserKeywords => global::Cyvivex.StartupCode.DataValidation.frustrationUserKeywords;
         
-        internal static string[] frustrationAssistantKeywords => global::o.ad.DataValidation.frustrationResponseKeywords;
+        internal static string[] frustrationAssistantKeywords => global::Cyvivex.StartupCode.DataValidation.frustrationResponseKeywords;
         
-        internal static string[] confusionUserKeywords => global::o.ad.DataValidation.confusionUserKeywords;
+        internal static string[] confusionUserKeywords => global::Cyvivex.StartupCode.DataValidation.confusionUserKeywords;
         
-        internal static string[] confusionAssistantKeywords => global::o.ad.DataValidation.confusionResponseKeywords;
+        internal static string[] confusionAssistantKeywords => global::Cyvivex.StartupCode.DataValidation.confusionResponseKeywords;
         
-        internal static string[] positiveUserKeywords => global::o.ad.DataValidation.positiveUserKeywords;
+        internal static string[] positiveUserKeywords => global::Cyvivex.StartupCode.DataValidation.positiveUserKeywords;
         
-        internal static string[] positiveAssistantKeywords => global::o.ad.DataValidation.positiveResponseKeywords;
+        internal static string[] positiveAssistantKeywords => global::Cyvivex.StartupCode.DataValidation.positiveResponseKeywords;
         
-        internal static string[] angerUserKeywords => global::o.ad.DataValidation.angerUserKeywords;
+        internal static string[] angerUserKeywords => global::Cyvivex.StartupCode.DataValidation.angerUserKeywords;
         
-        internal static string[] angerAssistantKeywords => global::o.ad.DataValidation.angerResponseKeywords;
+        internal static string[] angerAssistantKeywords => global::Cyvivex.StartupCode.DataValidation.angerResponseKeywords;
         
-        internal static string[] remorseUserKeywords => global::o.ad.DataValidation.remorseUserKeywords;
+        internal static string[] remorseUserKeywords => global::Cyvivex.StartupCode.DataValidation.remorseUserKeywords;
         
-        internal static string[] remorseAssistantKeywords => global::o.ad.DataValidation.remorseResponseKeywords;
+        internal static string[] remorseAssistantKeywords => global::Cyvivex.StartupCode.DataValidation.remorseResponseKeywords;
         
-        internal static string[] dismissiveKeywords => global::o.ad.DataValidation.dismissiveKeywords;
+        internal static string[] dismissiveKeywords => global::Cyvivex.StartupCode.DataValidation.dismissiveKeywords;
         
-        internal static string[] sycophancyKeywords => global::o.ad.DataValidation.overEmpatheticKeywords;
+        internal static string[] sycophancyKeywords => global::Cyvivex.StartupCode.DataValidation.overEmpatheticKeywords;
         
         /// <summary>
         /// Scores five categories: user-side hits count double, assistant-side hits count once. One
@@ -154,7 +154,7 @@ namespace Cyvivex
             return best.Item2 >= 2 ? best.Item1 : "unclassified";
         }
         
-        internal static string[] allEmpathyUserKeywords => global::o.ad.DataValidation.allEmotionalUserKeywords;
+        internal static string[] allEmpathyUserKeywords => global::Cyvivex.StartupCode.DataValidation.allEmotionalUserKeywords;
         
         public static DatasetStats validateSftDataset(string[] lines) {
             int total = lines.Length;

@@ -9,7 +9,7 @@ namespace Cyvivex
 {
     public static partial class Inference
     {
-        // Word arrays the o.ad.Inference start-up holder turns into sets (same words as its lists).
+        // Word arrays the Cyvivex.StartupCode.Inference start-up holder turns into sets (same words as its lists).
         internal static readonly string[] fng =
             { "perhaps", "might", "possibly", "think", "unclear", "sure", "approximately", "likely", "probably", "maybe" };
 

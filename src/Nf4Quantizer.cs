@@ -6,12 +6,12 @@ namespace Cyvivex
 {
     /// <summary>
     /// NF4 block-wise quantizer: the configurations of its timing benchmark and accuracy check.
-    /// The case data stands in the start-up holder o.ad.Nf4Quantizer.
+    /// The case data stands in the start-up holder Cyvivex.StartupCode.Nf4Quantizer.
     /// </summary>
     public static partial class Nf4Quantizer
     {
         /// <summary>Block sizes checked by the benchmark, in the order written (64 … 1024).</summary>
-        internal static FSharpList<int> fnu => o.ad.Nf4Quantizer.csw;
+        internal static FSharpList<int> fnu => Cyvivex.StartupCode.Nf4Quantizer.csw;
 
         /// <summary>Distribution the accuracy check samples its values from.</summary>
         [Serializable]

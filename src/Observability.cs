@@ -31,7 +31,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eeo;
+        return global::Cyvivex.StartupCode.Observability.eeo;
       }
     }
 
@@ -205,11 +205,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.eep = value;
+        global::Cyvivex.StartupCode.Observability.eep = value;
       }
       get
       {
-        return global::o.ad.Observability.eep;
+        return global::Cyvivex.StartupCode.Observability.eep;
       }
     }
 
@@ -218,11 +218,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.eeq = value;
+        global::Cyvivex.StartupCode.Observability.eeq = value;
       }
       get
       {
-        return global::o.ad.Observability.eeq;
+        return global::Cyvivex.StartupCode.Observability.eeq;
       }
     }
 
@@ -231,11 +231,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.eer = value;
+        global::Cyvivex.StartupCode.Observability.eer = value;
       }
       get
       {
-        return global::o.ad.Observability.eer;
+        return global::Cyvivex.StartupCode.Observability.eer;
       }
     }
 
@@ -244,11 +244,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.ees = value;
+        global::Cyvivex.StartupCode.Observability.ees = value;
       }
       get
       {
-        return global::o.ad.Observability.ees;
+        return global::Cyvivex.StartupCode.Observability.ees;
       }
     }
 
@@ -257,7 +257,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eet;
+        return global::Cyvivex.StartupCode.Observability.eet;
       }
     }
 
@@ -266,7 +266,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eeu;
+        return global::Cyvivex.StartupCode.Observability.eeu;
       }
     }
 
@@ -275,7 +275,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eev;
+        return global::Cyvivex.StartupCode.Observability.eev;
       }
     }
 
@@ -284,7 +284,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eew;
+        return global::Cyvivex.StartupCode.Observability.eew;
       }
     }
 
@@ -294,10 +294,10 @@ namespace Cyvivex
       // Each field is published on its own. A gauge collected between these four writes can report
       // the new loss next to the previous lr, token rate and grad norm. Nothing here makes the
       // four values change together.
-      Volatile.Write(ref global::o.ad.Observability.eep, loss);
-      Volatile.Write(ref global::o.ad.Observability.eeq, lr);
-      Volatile.Write(ref global::o.ad.Observability.eer, tokensSec);
-      Volatile.Write(ref global::o.ad.Observability.ees, gradNorm);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eep, loss);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eeq, lr);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eer, tokensSec);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.ees, gradNorm);
     }
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
@@ -305,11 +305,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.eex = value;
+        global::Cyvivex.StartupCode.Observability.eex = value;
       }
       get
       {
-        return global::o.ad.Observability.eex;
+        return global::Cyvivex.StartupCode.Observability.eex;
       }
     }
 
@@ -318,14 +318,14 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eey;
+        return global::Cyvivex.StartupCode.Observability.eey;
       }
     }
 
     public static void setInferenceTokensSec(double v)
     {
       // A single-field publication, read back by InferenceTokensSecReader.
-      Volatile.Write(ref global::o.ad.Observability.eex, v);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eex, v);
     }
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
@@ -333,7 +333,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eez;
+        return global::Cyvivex.StartupCode.Observability.eez;
       }
     }
 
@@ -342,7 +342,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efa;
+        return global::Cyvivex.StartupCode.Observability.efa;
       }
     }
 
@@ -351,7 +351,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efb;
+        return global::Cyvivex.StartupCode.Observability.efb;
       }
     }
 
@@ -360,11 +360,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efc = value;
+        global::Cyvivex.StartupCode.Observability.efc = value;
       }
       get
       {
-        return global::o.ad.Observability.efc;
+        return global::Cyvivex.StartupCode.Observability.efc;
       }
     }
 
@@ -373,11 +373,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efd = value;
+        global::Cyvivex.StartupCode.Observability.efd = value;
       }
       get
       {
-        return global::o.ad.Observability.efd;
+        return global::Cyvivex.StartupCode.Observability.efd;
       }
     }
 
@@ -386,11 +386,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efe = value;
+        global::Cyvivex.StartupCode.Observability.efe = value;
       }
       get
       {
-        return global::o.ad.Observability.efe;
+        return global::Cyvivex.StartupCode.Observability.efe;
       }
     }
 
@@ -399,7 +399,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eff;
+        return global::Cyvivex.StartupCode.Observability.eff;
       }
     }
 
@@ -408,7 +408,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efg;
+        return global::Cyvivex.StartupCode.Observability.efg;
       }
     }
 
@@ -417,7 +417,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efh;
+        return global::Cyvivex.StartupCode.Observability.efh;
       }
     }
 
@@ -426,7 +426,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efi;
+        return global::Cyvivex.StartupCode.Observability.efi;
       }
     }
 
@@ -435,7 +435,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efj;
+        return global::Cyvivex.StartupCode.Observability.efj;
       }
     }
 
@@ -444,9 +444,9 @@ namespace Cyvivex
     {
       // Each rate field is written on its own, so a collection can see a mix of the new and
       // previous rates.
-      Volatile.Write(ref global::o.ad.Observability.efc, parallelismRate);
-      Volatile.Write(ref global::o.ad.Observability.efd, completionRate);
-      Volatile.Write(ref global::o.ad.Observability.efe, criticalPathMs);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efc, parallelismRate);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efd, completionRate);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efe, criticalPathMs);
       // Unlike the three rates above, which keep only the latest value, the two counts go into
       // histograms, so every call adds a sample. Calling this twice with the same figures records
       // them twice. The int counts widen to long without loss.
@@ -459,11 +459,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efk = value;
+        global::Cyvivex.StartupCode.Observability.efk = value;
       }
       get
       {
-        return global::o.ad.Observability.efk;
+        return global::Cyvivex.StartupCode.Observability.efk;
       }
     }
 
@@ -472,11 +472,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efl = value;
+        global::Cyvivex.StartupCode.Observability.efl = value;
       }
       get
       {
-        return global::o.ad.Observability.efl;
+        return global::Cyvivex.StartupCode.Observability.efl;
       }
     }
 
@@ -485,11 +485,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efm = value;
+        global::Cyvivex.StartupCode.Observability.efm = value;
       }
       get
       {
-        return global::o.ad.Observability.efm;
+        return global::Cyvivex.StartupCode.Observability.efm;
       }
     }
 
@@ -498,11 +498,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efn = value;
+        global::Cyvivex.StartupCode.Observability.efn = value;
       }
       get
       {
-        return global::o.ad.Observability.efn;
+        return global::Cyvivex.StartupCode.Observability.efn;
       }
     }
 
@@ -511,11 +511,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efo = value;
+        global::Cyvivex.StartupCode.Observability.efo = value;
       }
       get
       {
-        return global::o.ad.Observability.efo;
+        return global::Cyvivex.StartupCode.Observability.efo;
       }
     }
 
@@ -524,7 +524,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efp;
+        return global::Cyvivex.StartupCode.Observability.efp;
       }
     }
 
@@ -533,7 +533,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efq;
+        return global::Cyvivex.StartupCode.Observability.efq;
       }
     }
 
@@ -542,7 +542,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efr;
+        return global::Cyvivex.StartupCode.Observability.efr;
       }
     }
 
@@ -551,7 +551,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efs;
+        return global::Cyvivex.StartupCode.Observability.efs;
       }
     }
 
@@ -560,7 +560,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.eft;
+        return global::Cyvivex.StartupCode.Observability.eft;
       }
     }
 
@@ -569,11 +569,11 @@ namespace Cyvivex
     {
       // Five independent writes, as in setTrainingMetrics. negativeCount and turnCount travel as
       // doubles, which hold whole numbers exactly up to 2^53.
-      Volatile.Write(ref global::o.ad.Observability.efk, capsRatio);
-      Volatile.Write(ref global::o.ad.Observability.efl, punctDensity);
-      Volatile.Write(ref global::o.ad.Observability.efm, negativeCount);
-      Volatile.Write(ref global::o.ad.Observability.efn, repetitionScore);
-      Volatile.Write(ref global::o.ad.Observability.efo, turnCount);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efk, capsRatio);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efl, punctDensity);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efm, negativeCount);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efn, repetitionScore);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efo, turnCount);
     }
 
     public static global::Cyvivex.Observability.MetricsWriter createMetricsWriter(string path)
@@ -597,7 +597,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::o.ad.Observability.efu;
+        return global::Cyvivex.StartupCode.Observability.efu;
       }
     }
 
@@ -606,11 +606,11 @@ namespace Cyvivex
     {
       set
       {
-        global::o.ad.Observability.efv = value;
+        global::Cyvivex.StartupCode.Observability.efv = value;
       }
       get
       {
-        return global::o.ad.Observability.efv;
+        return global::Cyvivex.StartupCode.Observability.efv;
       }
     }
 
@@ -962,7 +962,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.eep);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eep);
       }
     }
 
@@ -972,7 +972,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.eeq);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eeq);
       }
     }
 
@@ -982,7 +982,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.eer);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eer);
       }
     }
 
@@ -992,7 +992,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.ees);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.ees);
       }
     }
 
@@ -1002,7 +1002,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.eex);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eex);
       }
     }
 
@@ -1012,7 +1012,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efc);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efc);
       }
     }
 
@@ -1022,7 +1022,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efd);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efd);
       }
     }
 
@@ -1032,7 +1032,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efe);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efe);
       }
     }
 
@@ -1042,7 +1042,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efk);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efk);
       }
     }
 
@@ -1052,7 +1052,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efl);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efl);
       }
     }
 
@@ -1062,7 +1062,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efm);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efm);
       }
     }
 
@@ -1072,7 +1072,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efn);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efn);
       }
     }
 
@@ -1082,7 +1082,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::o.ad.Observability.efo);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efo);
       }
     }
 

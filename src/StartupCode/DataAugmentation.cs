@@ -2,7 +2,7 @@ using System;
 using Microsoft.FSharp.Collections;
 using ParaphraseStrategy = Cyvivex.DataAugmentation.ParaphraseStrategy;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     /// <summary>
     /// Default settings for data augmentation: synonym replacement, random token noise,

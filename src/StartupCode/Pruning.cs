@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     internal static class Pruning
     {

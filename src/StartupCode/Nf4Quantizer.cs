@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Collections;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     /// <summary>
     /// Static data for the NF4 block-wise quantizer benchmark and accuracy check:

@@ -1,4 +1,4 @@
-namespace o.ad {
+namespace Cyvivex.StartupCode {
     /// <summary>
     /// Static constructor runs once, before first access to any member, so logger and
     /// emptyOffloadState are set exactly once and shared by all callers.

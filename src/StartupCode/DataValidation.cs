@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     /// <summary>
     /// Holds fixed, read-only phrase lists grouped by category: corrections, uncertainty, critique,

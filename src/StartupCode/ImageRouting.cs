@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Cyvivex;
 using static Cyvivex.Types;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     /// <summary>
     /// Recognises image generation requests and describes the local

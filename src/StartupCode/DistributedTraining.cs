@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     /// <summary>
     /// Shared serializer options for the whole process. Both readonly instances are built once in

@@ -1,4 +1,4 @@
-namespace o.ad;
+namespace Cyvivex.StartupCode;
 
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -2,7 +2,7 @@ using static Cyvivex.Orchestrator;
 using static Cyvivex.Types;
 using Microsoft.FSharp.Collections;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
    internal static class Orchestrator
    {

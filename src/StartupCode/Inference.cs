@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.FSharp.Collections;
 using Cyvivex;
 
-namespace o.ad
+namespace Cyvivex.StartupCode
 {
     internal static class Inference
     {
