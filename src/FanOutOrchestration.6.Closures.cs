@@ -149,72 +149,72 @@ namespace Cyvivex
 
         // --- Aggregation closures ---
 
-        internal sealed class ov : FSharpFunc<Types.AgentTaskResult, FSharpOption<string>>
+        internal sealed class CompletedOutput : FSharpFunc<Types.AgentTaskResult, FSharpOption<string>>
         {
             public override FSharpOption<string> Invoke(Types.AgentTaskResult r) =>
                 r.ezd.IsCompleted ? FSharpOption<string>.Some(r.eze) : null;
 
-            internal static readonly ov bqm = new ov();
+            internal static readonly CompletedOutput Instance = new CompletedOutput();
         }
 
-        internal sealed class ow : FSharpFunc<Types.AgentTaskResult, bool>
+        internal sealed class IsCompletedResult : FSharpFunc<Types.AgentTaskResult, bool>
         {
             public override bool Invoke(Types.AgentTaskResult r) => r.ezd.IsCompleted;
 
-            internal static readonly ow bqn = new ow();
+            internal static readonly IsCompletedResult Instance = new IsCompletedResult();
         }
 
-        internal sealed class ox : FSharpFunc<Types.AgentTaskResult, bool>
+        internal sealed class CountsAsFailed : FSharpFunc<Types.AgentTaskResult, bool>
         {
             public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r.ezd);
 
-            internal static readonly ox bqo = new ox();
+            internal static readonly CountsAsFailed Instance = new CountsAsFailed();
         }
 
         /// <summary>Longer outputs sort first, so SelectBest takes the most complete answer.</summary>
-        internal sealed class oy : OptimizedClosures.FSharpFunc<string, string, int>
+        internal sealed class LongerFirst : OptimizedClosures.FSharpFunc<string, string, int>
         {
             public override int Invoke(string a, string b) => b.Length.CompareTo(a.Length);
 
-            internal static readonly oy bqp = new oy();
+            internal static readonly LongerFirst Instance = new LongerFirst();
         }
 
         /// <summary>Numbers the summarized outputs from 1.</summary>
-        internal sealed class oz : OptimizedClosures.FSharpFunc<int, string, string>
+        internal sealed class NumberedOutput : OptimizedClosures.FSharpFunc<int, string, string>
         {
             public override string Invoke(int i, string output) => $"{i + 1}. {output}";
 
-            internal static readonly oz bqq = new oz();
+            internal static readonly NumberedOutput Instance = new NumberedOutput();
         }
 
         /// <summary>Larger groups sort first.</summary>
-        internal sealed class pa : OptimizedClosures.FSharpFunc<Tuple<string, int>, Tuple<string, int>, int>
+        internal sealed class LargerGroupFirst : OptimizedClosures.FSharpFunc<Tuple<string, int>, Tuple<string, int>, int>
         {
             public override int Invoke(Tuple<string, int> a, Tuple<string, int> b) => b.Item2.CompareTo(a.Item2);
 
-            internal static readonly pa bqr = new pa();
+            internal static readonly LargerGroupFirst Instance = new LargerGroupFirst();
         }
 
         /// <summary>Outputs that differ only in case or surrounding space vote together.</summary>
-        internal sealed class pb : FSharpFunc<string, string>
+        internal sealed class VoteKey : FSharpFunc<string, string>
         {
             public override string Invoke(string output) => output.Trim().ToLowerInvariant();
 
-            internal static readonly pb bqs = new pb();
+            internal static readonly VoteKey Instance = new VoteKey();
         }
 
-        internal sealed class pd : FSharpFunc<Tuple<string, int>, string>
+        internal sealed class DissentLine : FSharpFunc<Tuple<string, int>, string>
         {
             public override string Invoke(Tuple<string, int> group) => $"- ({group.Item2}x): {group.Item1}";
 
-            internal static readonly pd bqt = new pd();
+            internal static readonly DissentLine Instance = new DissentLine();
         }
 
-        internal sealed class pe : FSharpFunc<Tuple<string, int>, bool>
+        internal sealed class IsDissenting : FSharpFunc<Tuple<string, int>, bool>
         {
             public string top;
 
-            internal pe(string top)
+            internal IsDissenting(string top)
             {
                 this.top = top;
             }

@@ -16,12 +16,12 @@ namespace Cyvivex
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
         internal static global::System.Lazy<global::Cyvivex.Observability.ObservabilityConfig> observabilityConfig => ObsConfig;
         
-        internal static global::Microsoft.FSharp.Collections.FSharpList<string> completedOutputs(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results) => global::Microsoft.FSharp.Collections.ListModule.Choose<global::Cyvivex.Types.AgentTaskResult, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, global::Microsoft.FSharp.Core.FSharpOption<string>>)FanOutOrchestration.ov.bqm, results);
+        internal static global::Microsoft.FSharp.Collections.FSharpList<string> completedOutputs(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results) => global::Microsoft.FSharp.Collections.ListModule.Choose<global::Cyvivex.Types.AgentTaskResult, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, global::Microsoft.FSharp.Core.FSharpOption<string>>)FanOutOrchestration.CompletedOutput.Instance, results);
         
         internal static global::System.Tuple<int, int> statusCounts(global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult> results)
         {
-            int count = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ow.bqn, results).Length;
-            int failed = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ox.bqo, results).Length;
+            int count = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.IsCompletedResult.Instance, results).Length;
+            int failed = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.CountsAsFailed.Instance, results).Length;
             // The order is (count, failed), and aggregate reads the values back in that order.
             return new global::System.Tuple<int, int>(count, failed);
         }
@@ -45,7 +45,7 @@ namespace Cyvivex
                         int failed = counts.Item2;
                         int count = counts.Item1;
                         string header = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::System.Tuple<int, int>>("Summary: %P() subtask(s) completed, %P() failed.", new object[]{ count, failed }, (global::System.Type[])null));
-                        string outputs = global::Microsoft.FSharp.Core.StringModule.Concat("\n", (global::System.Collections.Generic.IEnumerable<string>)global::Microsoft.FSharp.Collections.ListModule.MapIndexed<string, string>((global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<string, string>>)FanOutOrchestration.oz.bqq, completed));
+                        string outputs = global::Microsoft.FSharp.Core.StringModule.Concat("\n", (global::System.Collections.Generic.IEnumerable<string>)global::Microsoft.FSharp.Collections.ListModule.MapIndexed<string, string>((global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<string, string>>)FanOutOrchestration.NumberedOutput.Instance, completed));
                         // When there are no outputs, only the header line is returned.
                         if (string.Equals(outputs, ""))
                         {
@@ -57,11 +57,11 @@ namespace Cyvivex
                         }
                     }
 
-                // The outputs are sorted with oy.bqp and the first one is taken. If there are
+                // The outputs are sorted with LongerFirst.Instance and the first one is taken. If there are
                 // none, the result is an empty string.
                 case 2:
                     {
-                        global::Microsoft.FSharp.Core.FSharpOption<string> best = global::Microsoft.FSharp.Collections.ListModule.TryHead<string>(global::Microsoft.FSharp.Collections.ListModule.SortWith<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpFunc<string, int>>)FanOutOrchestration.oy.bqp, completed));
+                        global::Microsoft.FSharp.Core.FSharpOption<string> best = global::Microsoft.FSharp.Collections.ListModule.TryHead<string>(global::Microsoft.FSharp.Collections.ListModule.SortWith<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpFunc<string, int>>)FanOutOrchestration.LongerFirst.Instance, completed));
                         if (best != null)
                         {
                             return best.Value;
@@ -88,8 +88,8 @@ namespace Cyvivex
                             }
                             else
                             {
-                                global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, int>> ranked = global::Microsoft.FSharp.Collections.ListModule.SortWith<global::System.Tuple<string, int>>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, int>>)FanOutOrchestration.pa.bqr, global::Microsoft.FSharp.Collections.ListModule.CountBy<string, string>((global::Microsoft.FSharp.Core.FSharpFunc<string, string>)FanOutOrchestration.pb.bqs, completed));
-                                // The top entry is the key that pb.bqs produced for the group,
+                                global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, int>> ranked = global::Microsoft.FSharp.Collections.ListModule.SortWith<global::System.Tuple<string, int>>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, int>>)FanOutOrchestration.LargerGroupFirst.Instance, global::Microsoft.FSharp.Collections.ListModule.CountBy<string, string>((global::Microsoft.FSharp.Core.FSharpFunc<string, string>)FanOutOrchestration.VoteKey.Instance, completed));
+                                // The top entry is the key that VoteKey.Instance produced for the group,
                                 // which is not necessarily one of the original output strings. Its
                                 // count is the size of the majority.
                                 string top = global::Microsoft.FSharp.Collections.ListModule.Head<global::System.Tuple<string, int>>(ranked).Item1;
@@ -98,8 +98,8 @@ namespace Cyvivex
                                 // that lists the other groups.
                                 if (ranked.Length > 1)
                                 {
-                                    global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, int>> dissenting = global::Microsoft.FSharp.Collections.ListModule.Filter<global::System.Tuple<string, int>>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, bool>)new FanOutOrchestration.pe(top), ranked);
-                                    string dissentingText = global::Microsoft.FSharp.Core.StringModule.Concat("\n", (global::System.Collections.Generic.IEnumerable<string>)global::Microsoft.FSharp.Collections.ListModule.Map<global::System.Tuple<string, int>, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, string>)FanOutOrchestration.pd.bqt, dissenting));
+                                    global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, int>> dissenting = global::Microsoft.FSharp.Collections.ListModule.Filter<global::System.Tuple<string, int>>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, bool>)new FanOutOrchestration.IsDissenting(top), ranked);
+                                    string dissentingText = global::Microsoft.FSharp.Core.StringModule.Concat("\n", (global::System.Collections.Generic.IEnumerable<string>)global::Microsoft.FSharp.Collections.ListModule.Map<global::System.Tuple<string, int>, string>((global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<string, int>, string>)FanOutOrchestration.DissentLine.Instance, dissenting));
                                     return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::System.Tuple<string, int, string, string>>("%P()\n\n[conflict detected]\nMajority (%P()x): %P()\nDissenting:\n%P()", new object[]{ top, global::Microsoft.FSharp.Collections.ListModule.Head<global::System.Tuple<string, int>>(ranked).Item2, top, dissentingText }, (global::System.Type[])null));
                                 }
                                 else
