@@ -224,11 +224,11 @@ namespace Cyvivex
 
         // --- Isolation closures ---
 
-        internal sealed class pp : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
+        internal sealed class ReturnTimedOutResult : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
         {
             public Types.AgentTaskResult timedOutResult;
 
-            internal pp(Types.AgentTaskResult timedOutResult)
+            internal ReturnTimedOutResult(Types.AgentTaskResult timedOutResult)
             {
                 this.timedOutResult = timedOutResult;
             }
@@ -236,11 +236,11 @@ namespace Cyvivex
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar) => Builder.Return(timedOutResult);
         }
 
-        internal sealed class pq : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
+        internal sealed class TimeoutContinuation : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
         {
             public FSharpAsync<Types.AgentTaskResult> ret;
 
-            internal pq(FSharpAsync<Types.AgentTaskResult> ret)
+            internal TimeoutContinuation(FSharpAsync<Types.AgentTaskResult> ret)
             {
                 this.ret = ret;
             }
@@ -248,12 +248,12 @@ namespace Cyvivex
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar) => ret;
         }
 
-        internal sealed class pr : FSharpFunc<AsyncActivation<Types.AgentTaskResult>, AsyncReturn>
+        internal sealed class BindTimeoutReport : FSharpFunc<AsyncActivation<Types.AgentTaskResult>, AsyncReturn>
         {
             public FSharpAsync<Unit> computation;
             public FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder;
 
-            internal pr(FSharpAsync<Unit> computation, FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder)
+            internal BindTimeoutReport(FSharpAsync<Unit> computation, FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder)
             {
                 this.computation = computation;
                 this.binder = binder;
@@ -264,26 +264,26 @@ namespace Cyvivex
         }
 
         /// <summary>A failed run keeps the exception message as its status.</summary>
-        internal sealed class py : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
+        internal sealed class ReturnFailedResult : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
         {
             public Types.SubInstance sub;
-            public Exception ex;
+            public Exception error;
 
-            internal py(Types.SubInstance sub, Exception ex)
+            internal ReturnFailedResult(Types.SubInstance sub, Exception error)
             {
                 this.sub = sub;
-                this.ex = ex;
+                this.error = error;
             }
 
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar) =>
-                Builder.Return(new Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, Types.AgentTaskStatus.NewFailed(ex.Message), "", FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
+                Builder.Return(new Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, Types.AgentTaskStatus.NewFailed(error.Message), "", FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
         }
 
-        internal sealed class pz : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
+        internal sealed class FailureContinuation : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
         {
             public FSharpAsync<Types.AgentTaskResult> ret;
 
-            internal pz(FSharpAsync<Types.AgentTaskResult> ret)
+            internal FailureContinuation(FSharpAsync<Types.AgentTaskResult> ret)
             {
                 this.ret = ret;
             }
@@ -291,12 +291,12 @@ namespace Cyvivex
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar) => ret;
         }
 
-        internal sealed class qa : FSharpFunc<AsyncActivation<Types.AgentTaskResult>, AsyncReturn>
+        internal sealed class BindFailureReport : FSharpFunc<AsyncActivation<Types.AgentTaskResult>, AsyncReturn>
         {
             public FSharpAsync<Unit> computation;
             public FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder;
 
-            internal qa(FSharpAsync<Unit> computation, FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder)
+            internal BindFailureReport(FSharpAsync<Unit> computation, FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>> binder)
             {
                 this.computation = computation;
                 this.binder = binder;
@@ -308,17 +308,17 @@ namespace Cyvivex
 
         /// <summary>
         /// Runs one sub-instance as a child with the time limit. A timeout becomes the prepared
-        /// timed-out result (bpx); any other failure becomes a Failed result (bpy). The trace span,
+        /// timed-out result (handleTimeout); any other failure becomes a Failed result (handleFailure). The trace span,
         /// when one was started, ends with the run.
         /// </summary>
-        internal sealed class qg : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
+        internal sealed class RunIsolated : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
         {
             public FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner;
             public Types.SubInstance sub;
             public int timeoutMs;
             public Types.AgentTaskResult timedOutResult;
 
-            internal qg(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, Types.SubInstance sub, int timeoutMs, Types.AgentTaskResult timedOutResult)
+            internal RunIsolated(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, Types.SubInstance sub, int timeoutMs, Types.AgentTaskResult timedOutResult)
             {
                 this.runner = runner;
                 this.sub = sub;
@@ -345,9 +345,9 @@ namespace Cyvivex
                     FSharpAsync.StartChild(runner.Invoke(s), FSharpOption<int>.Some(timeoutMs)),
                     FSharpFunc<FSharpAsync<Types.AgentTaskResult>, FSharpAsync<Types.AgentTaskResult>>.FromConverter(child => child));
                 FSharpAsync<Types.AgentTaskResult> withTimeout = Builder.TryWith(timed,
-                    FSharpFunc<Exception, FSharpAsync<Types.AgentTaskResult>>.FromConverter(ex => bpx(timedOut, activity, ex)));
+                    FSharpFunc<Exception, FSharpAsync<Types.AgentTaskResult>>.FromConverter(error => handleTimeout(timedOut, activity, error)));
                 FSharpAsync<Types.AgentTaskResult> guarded = Builder.TryWith(withTimeout,
-                    FSharpFunc<Exception, FSharpAsync<Types.AgentTaskResult>>.FromConverter(ex => bpy(s, activity, ex)));
+                    FSharpFunc<Exception, FSharpAsync<Types.AgentTaskResult>>.FromConverter(error => handleFailure(s, activity, error)));
                 return Builder.TryFinally(guarded, FSharpFunc<Unit, Unit>.FromConverter(_ =>
                 {
                     if (activity != null && activity.Value != null)
@@ -360,12 +360,12 @@ namespace Cyvivex
         }
 
         /// <summary>Starts every sub-instance at once and keeps the results in input order.</summary>
-        internal sealed class ql : FSharpFunc<Unit, FSharpAsync<FSharpList<Types.AgentTaskResult>>>
+        internal sealed class SpawnAll : FSharpFunc<Unit, FSharpAsync<FSharpList<Types.AgentTaskResult>>>
         {
             public FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner;
             public FSharpList<Types.SubInstance> subs;
 
-            internal ql(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, FSharpList<Types.SubInstance> subs)
+            internal SpawnAll(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, FSharpList<Types.SubInstance> subs)
             {
                 this.runner = runner;
                 this.subs = subs;

@@ -134,7 +134,7 @@ namespace Cyvivex
             global::Cyvivex.Types.AgentTaskResult timedOutResult = new global::Cyvivex.Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, global::Cyvivex.Types.AgentTaskStatus.TimedOut, "", global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.Artifact>.Empty, global::System.TimeSpan.FromMilliseconds((double)timeoutMs));
             // Delay defers the work, so nothing runs and no timer starts until the returned async
             // is started. Each start runs the work again.
-            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.qg(runner, sub, timeoutMs, timedOutResult));
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.RunIsolated(runner, sub, timeoutMs, timedOutResult));
         }
         
         /// <summary>
@@ -142,7 +142,7 @@ namespace Cyvivex
         /// and they are spawned again on each run.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>> spawnSubInstances(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.SubInstance> subs) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>>)new FanOutOrchestration.ql(runner, subs));
+        public static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>> spawnSubInstances(global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.SubInstance, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> runner, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.SubInstance> subs) => global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.AgentTaskResult>>>)new FanOutOrchestration.SpawnAll(runner, subs));
 
         [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
         internal static global::Microsoft.FSharp.Collections.FSharpList<string> conditionalKeywords => PlanIndicators;
@@ -496,7 +496,7 @@ namespace Cyvivex
         /// <summary>
         /// Turns a timeout into the prepared timed-out result and marks the trace span as an error.
         /// </summary>
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> bpx(global::Cyvivex.Types.AgentTaskResult timedOutResult, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception error)
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> handleTimeout(global::Cyvivex.Types.AgentTaskResult timedOutResult, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception error)
         {
             global::System.TimeoutException ex = error as global::System.TimeoutException;
             if (ex != null)
@@ -522,9 +522,9 @@ namespace Cyvivex
                 {
                     reportTimeout = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
-                global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.pp(timedOutResult));
-                global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.pq(ret);
-                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.pr(reportTimeout, continuation));
+                global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.ReturnTimedOutResult(timedOutResult));
+                global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.TimeoutContinuation(ret);
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.BindTimeoutReport(reportTimeout, continuation));
             }
             // Only a TimeoutException turns into the prepared timed-out result. Any other
             // exception is rethrown through ExceptionDispatchInfo, which keeps its original stack
@@ -538,12 +538,12 @@ namespace Cyvivex
         /// Turns any failure into a result for the subinstance, tagging the trace span when one is
         /// present.
         /// </summary>
-        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> bpy(global::Cyvivex.Types.SubInstance sub, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception ex)
+        internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> handleFailure(global::Cyvivex.Types.SubInstance sub, global::Microsoft.FSharp.Core.FSharpOption<global::System.Diagnostics.Activity> activity, global::System.Exception ex)
         {
             global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> reportFailure;
             // Every exception that reaches this method is reported as Failed, with the exception
             // message as the status description. A missing or null Activity only skips the
-            // tagging; the result from py is still produced.
+            // tagging; the result from ReturnFailedResult is still produced.
             if (activity != null)
             {
                 global::System.Diagnostics.Activity act = activity.Value;
@@ -562,9 +562,9 @@ namespace Cyvivex
             {
                 reportFailure = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
-            global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.py(sub, ex));
-            global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.pz(ret);
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.qa(reportFailure, continuation));
+            global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult> ret = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.ReturnFailedResult(sub, ex));
+            global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>> continuation = new FanOutOrchestration.FailureContinuation(ret);
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Cyvivex.Types.AgentTaskResult>, global::Microsoft.FSharp.Control.AsyncReturn>)new FanOutOrchestration.BindFailureReport(reportFailure, continuation));
         }
     }
 }
