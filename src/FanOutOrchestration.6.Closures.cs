@@ -28,15 +28,15 @@ namespace Cyvivex
         public static SubtaskPattern classifyPattern(string description)
         {
             string lower = description.ToLowerInvariant();
-            if (ListModule.Exists(new qp(lower), conditionalKeywords))
+            if (ListModule.Exists(new ContainsKeyword(lower), conditionalKeywords))
             {
                 return SubtaskPattern.ConditionalPattern;
             }
-            if (ListModule.Exists(new qp(lower), thenKeywords))
+            if (ListModule.Exists(new ContainsKeyword(lower), thenKeywords))
             {
                 return SubtaskPattern.SequentialPattern;
             }
-            if (ListModule.Exists(new qp(lower), andKeywords))
+            if (ListModule.Exists(new ContainsKeyword(lower), andKeywords))
             {
                 return SubtaskPattern.ParallelPattern;
             }
@@ -51,7 +51,7 @@ namespace Cyvivex
         {
             string lower = description.ToLowerInvariant();
             double lengthPart = Math.Min(1.0, description.Length / 400.0) * 0.6;
-            int markers = ListModule.Filter(new qp(lower), Operators.op_Append(conditionalKeywords, Operators.op_Append(thenKeywords, andKeywords))).Length;
+            int markers = ListModule.Filter(new ContainsKeyword(lower), Operators.op_Append(conditionalKeywords, Operators.op_Append(thenKeywords, andKeywords))).Length;
             double structurePart = Math.Min(0.4, markers * 0.1);
             return Math.Min(1.0, lengthPart + structurePart);
         }
@@ -382,11 +382,11 @@ namespace Cyvivex
 
         // --- Splitting closures ---
 
-        internal sealed class qp : FSharpFunc<string, bool>
+        internal sealed class ContainsKeyword : FSharpFunc<string, bool>
         {
             public string lower;
 
-            internal qp(string lower)
+            internal ContainsKeyword(string lower)
             {
                 this.lower = lower;
             }
@@ -394,11 +394,11 @@ namespace Cyvivex
             public override bool Invoke(string delimiter) => lower.Contains(delimiter);
         }
 
-        internal sealed class qq : FSharpFunc<string, bool>
+        internal sealed class IsNonEmptyPart : FSharpFunc<string, bool>
         {
             public override bool Invoke(string part) => part.Length > 0;
 
-            internal static readonly qq bqv = new qq();
+            internal static readonly IsNonEmptyPart Instance = new IsNonEmptyPart();
         }
 
         // --- Routing closures ---

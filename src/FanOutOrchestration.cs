@@ -165,16 +165,16 @@ namespace Cyvivex
             // casing unchanged.
             string lower = description.ToLowerInvariant();
             global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpList<string>> split;
-            // TryFind returns the first delimiter in list order that qp accepts. The text is then
+            // TryFind returns the first delimiter in list order that ContainsKeyword accepts. The text is then
             // split only on that one delimiter, at every place it occurs.
-            global::Microsoft.FSharp.Core.FSharpOption<string> option = global::Microsoft.FSharp.Collections.ListModule.TryFind<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, bool>)new FanOutOrchestration.qp(lower), delimiters);
+            global::Microsoft.FSharp.Core.FSharpOption<string> option = global::Microsoft.FSharp.Collections.ListModule.TryFind<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, bool>)new FanOutOrchestration.ContainsKeyword(lower), delimiters);
             global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpList<string>> parts;
             if (option != null)
             {
                 global::Microsoft.FSharp.Core.FSharpOption<string> matchValue = option;
                 string found = matchValue.Value;
                 string[] trimmed = global::System.Array.ConvertAll(lower.Split(found, global::System.StringSplitOptions.RemoveEmptyEntries), part => part.Trim());
-                parts = global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpList<string>>.Some(global::Microsoft.FSharp.Collections.ArrayModule.ToList<string>(global::Microsoft.FSharp.Collections.ArrayModule.Filter<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, bool>)FanOutOrchestration.qq.bqv, trimmed)));
+                parts = global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpList<string>>.Some(global::Microsoft.FSharp.Collections.ArrayModule.ToList<string>(global::Microsoft.FSharp.Collections.ArrayModule.Filter<string>((global::Microsoft.FSharp.Core.FSharpFunc<string, bool>)FanOutOrchestration.IsNonEmptyPart.Instance, trimmed)));
             }
             else
             {
