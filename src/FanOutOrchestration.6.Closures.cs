@@ -99,7 +99,7 @@ namespace Cyvivex
         /// <summary>
         /// The backend with the given id, if the list holds one.
         /// </summary>
-        internal static FSharpOption<Types.ModelBackend> bpz(FSharpList<Types.ModelBackend> backends, string backendId)
+        internal static FSharpOption<Types.ModelBackend> tryFindBackend(FSharpList<Types.ModelBackend> backends, string backendId)
         {
             return ListModule.TryFind(FSharpFunc<Types.ModelBackend, bool>.FromConverter(b => string.Equals(b.Id, backendId)), backends);
         }
@@ -107,7 +107,7 @@ namespace Cyvivex
         /// <summary>
         /// The default choice: the first available backend, else the first backend of the list.
         /// </summary>
-        internal static Types.ModelBackend bqa(FSharpList<Types.ModelBackend> backends, Unit unitVar)
+        internal static Types.ModelBackend defaultBackend(FSharpList<Types.ModelBackend> backends, Unit unitVar)
         {
             var available = ListModule.TryFind(FSharpFunc<Types.ModelBackend, bool>.FromConverter(b => b.Status.IsAvailable), backends);
             return available != null ? available.Value : ListModule.Head(backends);
@@ -403,27 +403,27 @@ namespace Cyvivex
 
         // --- Routing closures ---
 
-        internal sealed class rb : OptimizedClosures.FSharpFunc<Orchestrator.BackendRegistry, Types.ModelBackend, Orchestrator.BackendRegistry>
+        internal sealed class RegisterBackend : OptimizedClosures.FSharpFunc<Orchestrator.BackendRegistry, Types.ModelBackend, Orchestrator.BackendRegistry>
         {
             public override Orchestrator.BackendRegistry Invoke(Orchestrator.BackendRegistry registry, Types.ModelBackend backend) =>
                 Orchestrator.registerBackend(backend, registry);
 
-            internal static readonly rb bqy = new rb();
+            internal static readonly RegisterBackend Instance = new RegisterBackend();
         }
 
-        internal sealed class rc : OptimizedClosures.FSharpFunc<Orchestrator.BackendRegistry, Types.ModelBackend, Orchestrator.BackendRegistry>
+        internal sealed class RegisterChainedBackend : OptimizedClosures.FSharpFunc<Orchestrator.BackendRegistry, Types.ModelBackend, Orchestrator.BackendRegistry>
         {
             public override Orchestrator.BackendRegistry Invoke(Orchestrator.BackendRegistry registry, Types.ModelBackend backend) =>
                 Orchestrator.registerBackend(backend, registry);
 
-            internal static readonly rc bqz = new rc();
+            internal static readonly RegisterChainedBackend Instance = new RegisterChainedBackend();
         }
 
-        internal sealed class rd : FSharpFunc<string, FSharpOption<Types.ModelBackend>>
+        internal sealed class FindRegisteredBackend : FSharpFunc<string, FSharpOption<Types.ModelBackend>>
         {
             public Orchestrator.BackendRegistry registry;
 
-            internal rd(Orchestrator.BackendRegistry registry)
+            internal FindRegisteredBackend(Orchestrator.BackendRegistry registry)
             {
                 this.registry = registry;
             }

@@ -273,7 +273,7 @@ namespace Cyvivex
         
         /// <summary>
         /// Picks one backend for a subtask according to the routing tag. It always returns a
-        /// backend, using bqa when no other choice applies.
+        /// backend, using defaultBackend when no other choice applies.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1, 1 })]
         public static global::Cyvivex.Types.ModelBackend selectBackendForSubtask(global::Cyvivex.Types.RoutingStrategy routing, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.ModelBackend> backends, string subtaskDescription)
@@ -284,16 +284,16 @@ namespace Cyvivex
                     {
                         global::Cyvivex.Types.RoutingStrategy.Fixed fixed_ = (global::Cyvivex.Types.RoutingStrategy.Fixed)routing;
                         string backendId = fixed_._backendId;
-                        global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> option = bpz(backends, backendId);
+                        global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> option = tryFindBackend(backends, backendId);
                         if (option != null)
                         {
                             return option.Value;
                         }
                         else
                         {
-                            // A fixed backend id that bpz does not resolve is never an error;
-                            // selection falls through to bqa over all backends.
-                            return bqa(backends, null);
+                            // A fixed backend id that tryFindBackend does not resolve is never an error;
+                            // selection falls through to defaultBackend over all backends.
+                            return defaultBackend(backends, null);
                         }
                     }
 
@@ -307,11 +307,11 @@ namespace Cyvivex
                         // The cut-off is 1 minus the confidence threshold. For a threshold of 0.7,
                         // any complexity above about 0.3 tries the fallback id first and then the
                         // preferred id. Lower complexity uses the reverse order. When neither id
-                        // resolves, bqa picks from the whole list.
+                        // resolves, defaultBackend picks from the whole list.
                         if (complexity > 1.0 - (double)confidenceThreshold)
                         {
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = bpz(backends, fallback);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = bpz(backends, preferred);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = tryFindBackend(backends, fallback);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = tryFindBackend(backends, preferred);
                             global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> chosen;
                             if (first != null)
                             {
@@ -327,13 +327,13 @@ namespace Cyvivex
                             }
                             else
                             {
-                                return bqa(backends, null);
+                                return defaultBackend(backends, null);
                             }
                         }
                         else
                         {
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = bpz(backends, preferred);
-                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = bpz(backends, fallback);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> first = tryFindBackend(backends, preferred);
+                            global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> second = tryFindBackend(backends, fallback);
                             global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend> chosen;
                             if (first != null)
                             {
@@ -349,15 +349,15 @@ namespace Cyvivex
                             }
                             else
                             {
-                                return bqa(backends, null);
+                                return defaultBackend(backends, null);
                             }
                         }
                     }
 
-                // Every routing tag other than 0 and 2 goes straight to bqa and ignores the
+                // Every routing tag other than 0 and 2 goes straight to defaultBackend and ignores the
                 // subtask description.
                 default:
-                    return bqa(backends, null);
+                    return defaultBackend(backends, null);
             }
         }
         
@@ -379,7 +379,7 @@ namespace Cyvivex
                     global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig cfg = profile_1.Value;
                     string preferred = costCascade._preferred;
                     string fallback = costCascade._fallback;
-                    global::Cyvivex.Orchestrator.BackendRegistry registry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rb.bqy, global::Cyvivex.Orchestrator.emptyRegistry, backends);
+                    global::Cyvivex.Orchestrator.BackendRegistry registry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.RegisterBackend.Instance, global::Cyvivex.Orchestrator.emptyRegistry, backends);
                     double complexity = estimateComplexity(subtaskDescription);
                     global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.TaskCategory> category = inferTaskCategory(subtaskDescription);
                     global::Cyvivex.Types.ConfidenceSignals signals = confidenceFromComplexity(complexity);
@@ -391,10 +391,10 @@ namespace Cyvivex
                     int outputTokens = global::Microsoft.FSharp.Core.Operators.Max<int>(16, (int)(96.0 * complexity) + 16);
                     global::Cyvivex.Orchestrator.RoutingContext context = new global::Cyvivex.Orchestrator.RoutingContext(category, signals, null, inputTokens, outputTokens);
                     // Distinct keeps a preferred id that equals the fallback id from being
-                    // registered twice. Ids that rd cannot resolve from the full registry are
+                    // registered twice. Ids that FindRegisteredBackend cannot resolve from the full registry are
                     // dropped, so the selection sees at most these two backends, in this order.
                     global::Microsoft.FSharp.Collections.FSharpList<string> preferredChain = global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(preferred, global::Microsoft.FSharp.Collections.FSharpList<string>.Cons(fallback, global::Microsoft.FSharp.Collections.FSharpList<string>.Empty));
-                    global::Cyvivex.Orchestrator.BackendRegistry orderedRegistry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.rc.bqz, global::Cyvivex.Orchestrator.emptyRegistry, global::Microsoft.FSharp.Collections.ListModule.Choose<string, global::Cyvivex.Types.ModelBackend>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend>>)new FanOutOrchestration.rd(registry), global::Microsoft.FSharp.Collections.ListModule.Distinct<string>(preferredChain)));
+                    global::Cyvivex.Orchestrator.BackendRegistry orderedRegistry = global::Microsoft.FSharp.Collections.ListModule.Fold<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Orchestrator.BackendRegistry, global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.ModelBackend, global::Cyvivex.Orchestrator.BackendRegistry>>)FanOutOrchestration.RegisterChainedBackend.Instance, global::Cyvivex.Orchestrator.emptyRegistry, global::Microsoft.FSharp.Collections.ListModule.Choose<string, global::Cyvivex.Types.ModelBackend>((global::Microsoft.FSharp.Core.FSharpFunc<string, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.ModelBackend>>)new FanOutOrchestration.FindRegisteredBackend(registry), global::Microsoft.FSharp.Collections.ListModule.Distinct<string>(preferredChain)));
                     // An empty history map is passed, so past outcomes never affect this choice.
                     global::Microsoft.FSharp.Core.FSharpResult<global::Cyvivex.Types.ModelBackend, string> selection = global::Cyvivex.Orchestrator.selectBackendWithHistoryAndProfile(orderedRegistry, global::Microsoft.FSharp.Collections.MapModule.Empty<string, global::Cyvivex.Orchestrator.BackendOutcomeStats>(), global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.CompressionPipeline.CompressionCoDesignConfig>.Some(cfg), context);
                     // If profile-based selection returns an error, the plain cost cascade decides
