@@ -433,25 +433,25 @@ namespace Cyvivex
 
         // --- Metrics closures ---
 
-        internal sealed class ri : FSharpFunc<Types.AgentTaskResult, bool>
+        internal sealed class IsSucceeded : FSharpFunc<Types.AgentTaskResult, bool>
         {
             public override bool Invoke(Types.AgentTaskResult r) => r.ezd.IsCompleted;
 
-            internal static readonly ri brb = new ri();
+            internal static readonly IsSucceeded Instance = new IsSucceeded();
         }
 
-        internal sealed class rj : FSharpFunc<Types.AgentTaskResult, double>
+        internal sealed class LatencyMs : FSharpFunc<Types.AgentTaskResult, double>
         {
             public override double Invoke(Types.AgentTaskResult r) => r.ezg.TotalMilliseconds;
 
-            internal static readonly rj brc = new rj();
+            internal static readonly LatencyMs Instance = new LatencyMs();
         }
 
-        internal sealed class rk : FSharpFunc<Types.AgentTaskResult, bool>
+        internal sealed class IsFailedTask : FSharpFunc<Types.AgentTaskResult, bool>
         {
             public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r.ezd);
 
-            internal static readonly rk brd = new rk();
+            internal static readonly IsFailedTask Instance = new IsFailedTask();
         }
 
         // --- Plan execution closures ---

@@ -445,17 +445,17 @@ namespace Cyvivex
                 // Parallelism is a 0/1 flag, not a ratio: 0 for a single spawn and 1 for two or
                 // more.
                 double parallelism = spawnedCount == 1 ? 0.0 : 1.0;
-                int succeeded = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.ri.brb, results).Length;
+                int succeeded = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.IsSucceeded.Instance, results).Length;
                 // The success rate divides by the number spawned, not by the number of results.
                 // For example, 3 spawned and 2 succeeded gives about 0.667, and a missing result
                 // counts as a non-success.
                 double successRate = (double)succeeded / (double)spawnedCount;
                 // Wall clock is the largest per-result value, because the subtasks run
                 // concurrently. With no results it is 0.
-                double wallClock = !results.IsEmpty ? global::Microsoft.FSharp.Collections.ListModule.Max<double>(global::Microsoft.FSharp.Collections.ListModule.Map<global::Cyvivex.Types.AgentTaskResult, double>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, double>)FanOutOrchestration.rj.brc, results)) : 0.0;
+                double wallClock = !results.IsEmpty ? global::Microsoft.FSharp.Collections.ListModule.Max<double>(global::Microsoft.FSharp.Collections.ListModule.Map<global::Cyvivex.Types.AgentTaskResult, double>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, double>)FanOutOrchestration.LatencyMs.Instance, results)) : 0.0;
                 // A fallback is counted only when exactly one instance was spawned.
                 int sequentialFallbacks = spawnedCount == 1 ? 1 : 0;
-                int failedTasks = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.rk.brd, results).Length;
+                int failedTasks = global::Microsoft.FSharp.Collections.ListModule.Filter<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Types.AgentTaskResult, bool>)FanOutOrchestration.IsFailedTask.Instance, results).Length;
                 return new global::Cyvivex.Types.OrchestrationMetrics(parallelism, successRate, wallClock, sequentialFallbacks, failedTasks);
             }
         }
