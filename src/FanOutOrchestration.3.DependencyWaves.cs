@@ -9,7 +9,7 @@ namespace Cyvivex
 {
     public static partial class FanOutOrchestration
     {
-        internal sealed partial class rw : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<OrchestrationResult>, Microsoft.FSharp.Control.AsyncReturn>
+        internal sealed partial class TryFinallyPlanRun : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Control.AsyncActivation<OrchestrationResult>, Microsoft.FSharp.Control.AsyncReturn>
         {
             public override Microsoft.FSharp.Control.AsyncReturn Invoke(Microsoft.FSharp.Control.AsyncActivation<OrchestrationResult> ctxt)
             {
@@ -19,7 +19,7 @@ namespace Cyvivex
             }
         }
 
-        internal sealed class rx : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult>>
+        internal sealed class TracedPlanRun : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult>>
         {
             public Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner;
 
@@ -28,7 +28,7 @@ namespace Cyvivex
             public Types.OrchestrationPlan plan;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal rx(Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner, Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan)
+            internal TracedPlanRun(Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner, Microsoft.FSharp.Core.FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan)
             {
                 this.runner = runner;
                 this.telemetryPath = telemetryPath;
@@ -70,15 +70,15 @@ namespace Cyvivex
 
                 blockActivity = maybeActivity;
 
-                Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult> innerBody = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<OrchestrationResult>(new ru(runner, telemetryPath, plan, blockActivity));
+                Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult> innerBody = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<OrchestrationResult>(new PlanRunBody(runner, telemetryPath, plan, blockActivity));
 
-                // rv gets the same option that was passed to ru, so it sees the activity this
+                // EndBlockActivity gets the same option that was passed to PlanRunBody, so it sees the activity this
                 // block started.
-                global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> finallyFn = new rv(blockActivity);
+                global::Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> finallyFn = new EndBlockActivity(blockActivity);
 
-                // rw runs the body under try/finally, so rv runs after the body even when it
+                // TryFinallyPlanRun runs the body under try/finally, so EndBlockActivity runs after the body even when it
                 // throws or is cancelled.
-                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<OrchestrationResult>(new rw(innerBody, finallyFn));
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<OrchestrationResult>(new TryFinallyPlanRun(innerBody, finallyFn));
             }
         }
 

@@ -460,14 +460,14 @@ namespace Cyvivex
         /// Body of executePlanWithTelemetry: spawns every sub-instance of the plan, aggregates,
         /// tags the block span and appends the telemetry line when a path is given.
         /// </summary>
-        internal sealed class ru : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
+        internal sealed class PlanRunBody : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
         {
             public FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner;
             public FSharpOption<string> telemetryPath;
             public Types.OrchestrationPlan plan;
             public FSharpOption<Activity> blockActivity;
 
-            internal ru(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan, FSharpOption<Activity> blockActivity)
+            internal PlanRunBody(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan, FSharpOption<Activity> blockActivity)
             {
                 this.runner = runner;
                 this.telemetryPath = telemetryPath;
@@ -501,11 +501,11 @@ namespace Cyvivex
         }
 
         /// <summary>Ends the block span, if one was started.</summary>
-        internal sealed class rv : FSharpFunc<Unit, Unit>
+        internal sealed class EndBlockActivity : FSharpFunc<Unit, Unit>
         {
             public FSharpOption<Activity> blockActivity;
 
-            internal rv(FSharpOption<Activity> blockActivity)
+            internal EndBlockActivity(FSharpOption<Activity> blockActivity)
             {
                 this.blockActivity = blockActivity;
             }
@@ -520,12 +520,12 @@ namespace Cyvivex
             }
         }
 
-        internal sealed partial class rw
+        internal sealed partial class TryFinallyPlanRun
         {
             public FSharpAsync<OrchestrationResult> computation;
             public FSharpFunc<Unit, Unit> compensation;
 
-            internal rw(FSharpAsync<OrchestrationResult> computation, FSharpFunc<Unit, Unit> compensation)
+            internal TryFinallyPlanRun(FSharpAsync<OrchestrationResult> computation, FSharpFunc<Unit, Unit> compensation)
             {
                 this.computation = computation;
                 this.compensation = compensation;
