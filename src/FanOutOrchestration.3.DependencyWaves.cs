@@ -82,10 +82,10 @@ namespace Cyvivex
             }
         }
 
-        internal sealed class ry : Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Tuple<string, Types.SubInstance>>
+        internal sealed class KeyByDescription : Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Tuple<string, Types.SubInstance>>
         {
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal ry()
+            internal KeyByDescription()
             {
             }
 
@@ -96,7 +96,7 @@ namespace Cyvivex
                 return new Tuple<string, Types.SubInstance>(s.fao.eyt, s);
             }
 
-            internal static readonly ry @bre = new ry();
+            internal static readonly KeyByDescription @bre = new KeyByDescription();
         }
 
         internal sealed class DependentsOf : Microsoft.FSharp.Core.FSharpFunc<Tuple<string, string>, FSharpOption<string>>
@@ -123,12 +123,12 @@ namespace Cyvivex
             }
         }
 
-        internal sealed class sa : FSharpFunc<string, Tuple<string, FSharpList<string>>>
+        internal sealed class PairWithDependents : FSharpFunc<string, Tuple<string, FSharpList<string>>>
         {
             public DependencyGraph graph;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal sa(DependencyGraph graph)
+            internal PairWithDependents(DependencyGraph graph)
             {
                 this.graph = graph;
             }
@@ -140,14 +140,14 @@ namespace Cyvivex
             }
         }
 
-        internal sealed class sc : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, bool>
+        internal sealed class KeepRunningWaves : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, bool>
         {
             public Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining;
 
             public Microsoft.FSharp.Core.FSharpRef<bool> keepGoing;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal sc(Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Core.FSharpRef<bool> keepGoing)
+            internal KeepRunningWaves(Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Core.FSharpRef<bool> keepGoing)
             {
                 this.remaining = remaining;
                 this.keepGoing = keepGoing;
@@ -370,7 +370,7 @@ namespace Cyvivex
             }
         }
 
-        internal sealed partial class sq : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<Types.AgentTaskResult>, Microsoft.FSharp.Control.FSharpAsync<Unit>>
+        internal sealed partial class RecordWaveResults : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<Types.AgentTaskResult>, Microsoft.FSharp.Control.FSharpAsync<Unit>>
         {
             public HashSet<string> completed;
             public Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining;
@@ -378,7 +378,7 @@ namespace Cyvivex
             public Microsoft.FSharp.Collections.FSharpList<Types.SubInstance> waveSubs;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal sq(List<Types.AgentTaskResult> allResults, HashSet<string> completed, Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Collections.FSharpList<string> wave, Microsoft.FSharp.Collections.FSharpList<Types.SubInstance> waveSubs)
+            internal RecordWaveResults(List<Types.AgentTaskResult> allResults, HashSet<string> completed, Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Collections.FSharpList<string> wave, Microsoft.FSharp.Collections.FSharpList<Types.SubInstance> waveSubs)
             {
                 this.allResults = allResults;
                 this.completed = completed;
@@ -424,7 +424,7 @@ namespace Cyvivex
             }
         }
 
-        internal sealed partial class ss : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Unit>>
+        internal sealed partial class RunNextWave : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Unit>>
         {
             public Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner;
 
@@ -439,7 +439,7 @@ namespace Cyvivex
             public Microsoft.FSharp.Core.FSharpRef<bool> keepGoing;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal ss(Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner, DependencyGraph graph, FSharpMap<string, Types.SubInstance> subByDesc, List<Types.AgentTaskResult> allResults, HashSet<string> completed, Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Core.FSharpRef<bool> keepGoing)
+            internal RunNextWave(Microsoft.FSharp.Core.FSharpFunc<Types.SubInstance, Microsoft.FSharp.Control.FSharpAsync<Types.AgentTaskResult>> runner, DependencyGraph graph, FSharpMap<string, Types.SubInstance> subByDesc, List<Types.AgentTaskResult> allResults, HashSet<string> completed, Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Collections.FSharpSet<string>> remaining, Microsoft.FSharp.Core.FSharpRef<bool> keepGoing)
             {
                 this.runner = runner;
                 this.graph = graph;
@@ -474,7 +474,7 @@ namespace Cyvivex
                 Microsoft.FSharp.Collections.FSharpList<Types.SubInstance> waveSubs = global::Microsoft.FSharp.Collections.ListModule.Choose<string, Types.SubInstance>(new FindSubInstance(subByDesc), wave);
                 Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Collections.FSharpList<Types.AgentTaskResult>> computation = spawnSubInstances(runner, waveSubs);
 
-                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<Types.AgentTaskResult>, Microsoft.FSharp.Control.FSharpAsync<Unit>> binder = new sq(allResults, completed, remaining, wave, waveSubs);
+                Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Collections.FSharpList<Types.AgentTaskResult>, Microsoft.FSharp.Control.FSharpAsync<Unit>> binder = new RecordWaveResults(allResults, completed, remaining, wave, waveSubs);
                 return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Unit>(new BindWaveResults(computation, binder));
             }
         }
@@ -496,7 +496,7 @@ namespace Cyvivex
             }
         }
 
-        internal sealed partial class su : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult>>
+        internal sealed partial class FinishOrderedRun : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<OrchestrationResult>>
         {
             public Types.AggregationStrategy aggregation;
 
@@ -505,7 +505,7 @@ namespace Cyvivex
             public Stopwatch sw;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal su(Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, Stopwatch sw, List<Types.AgentTaskResult> allResults)
+            internal FinishOrderedRun(Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, Stopwatch sw, List<Types.AgentTaskResult> allResults)
             {
                 this.aggregation = aggregation;
                 this.subs = subs;

@@ -532,17 +532,17 @@ namespace Cyvivex
             }
         }
 
-        internal sealed partial class sq
+        internal sealed partial class RecordWaveResults
         {
             public List<Types.AgentTaskResult> allResults;
         }
 
-        internal sealed partial class ss
+        internal sealed partial class RunNextWave
         {
             public List<Types.AgentTaskResult> allResults;
         }
 
-        internal sealed partial class su
+        internal sealed partial class FinishOrderedRun
         {
             public List<Types.AgentTaskResult> allResults;
         }
@@ -551,14 +551,14 @@ namespace Cyvivex
         /// Body of executeOrderedPlan: runs the graph in waves of ready nodes until none is left
         /// or none is ready, then aggregates what ran.
         /// </summary>
-        internal sealed class sy : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
+        internal sealed class OrderedPlanRun : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
         {
             public FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner;
             public Types.AggregationStrategy aggregation;
             public FSharpList<Types.SubInstance> subs;
             public DependencyGraph graph;
 
-            internal sy(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, DependencyGraph graph)
+            internal OrderedPlanRun(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, DependencyGraph graph)
             {
                 this.runner = runner;
                 this.aggregation = aggregation;
@@ -569,15 +569,15 @@ namespace Cyvivex
             public override FSharpAsync<OrchestrationResult> Invoke(Unit unitVar)
             {
                 var sw = Stopwatch.StartNew();
-                FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(ry.bre, subs));
+                FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(KeyByDescription.bre, subs));
                 var allResults = new List<Types.AgentTaskResult>();
                 var completed = new HashSet<string>();
                 var remaining = new FSharpRef<FSharpSet<string>>(SetModule.OfList(graph.bqf));
                 var keepGoing = new FSharpRef<bool>(true);
                 FSharpAsync<Unit> waves = Builder.While(
-                    new sc(remaining, keepGoing),
-                    Builder.Delay(new ss(runner, graph, subByDesc, allResults, completed, remaining, keepGoing)));
-                return Builder.Combine(waves, Builder.Delay(new su(aggregation, subs, sw, allResults)));
+                    new KeepRunningWaves(remaining, keepGoing),
+                    Builder.Delay(new RunNextWave(runner, graph, subByDesc, allResults, completed, remaining, keepGoing)));
+                return Builder.Combine(waves, Builder.Delay(new FinishOrderedRun(aggregation, subs, sw, allResults)));
             }
         }
 
