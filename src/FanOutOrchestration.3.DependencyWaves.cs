@@ -502,14 +502,14 @@ namespace Cyvivex
 
             public Microsoft.FSharp.Collections.FSharpList<Types.SubInstance> subs;
 
-            public Stopwatch sw;
+            public Stopwatch stopwatch;
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-            internal FinishOrderedRun(Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, Stopwatch sw, List<Types.AgentTaskResult> allResults)
+            internal FinishOrderedRun(Types.AggregationStrategy aggregation, FSharpList<Types.SubInstance> subs, Stopwatch stopwatch, List<Types.AgentTaskResult> allResults)
             {
                 this.aggregation = aggregation;
                 this.subs = subs;
-                this.sw = sw;
+                this.stopwatch = stopwatch;
                 this.allResults = allResults;
             }
 
@@ -517,7 +517,7 @@ namespace Cyvivex
             {
                 // The stopwatch stops before aggregation, so the elapsed time covers the waves and
                 // not the merging.
-                sw.Stop();
+                stopwatch.Stop();
                 // The mutable list is copied into an immutable F# list. The result and metrics
                 // then hold a fixed snapshot.
                 FSharpList<Types.AgentTaskResult> finalResults = SeqModule.ToList<Types.AgentTaskResult>(allResults);
@@ -527,7 +527,7 @@ namespace Cyvivex
                 Types.OrchestrationMetrics metrics = computeMetrics(subs.Length, finalResults);
                 // The same metrics sent to Observability are also stored in the returned result.
                 global::Cyvivex.Observability.setOrchestrationMetrics(metrics.fau, metrics.fav, metrics.faw, metrics.fax, metrics.fay);
-                OrchestrationResult result = new OrchestrationResult(aggregatedResult, finalResults, 0.0, sw.Elapsed, metrics);
+                OrchestrationResult result = new OrchestrationResult(aggregatedResult, finalResults, 0.0, stopwatch.Elapsed, metrics);
                 return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<OrchestrationResult>(new ReturnResult(result));
             }
         }

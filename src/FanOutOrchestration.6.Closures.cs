@@ -477,14 +477,14 @@ namespace Cyvivex
 
             public override FSharpAsync<OrchestrationResult> Invoke(Unit unitVar)
             {
-                var sw = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 var p = plan;
                 var path = telemetryPath;
                 var block = blockActivity;
                 return Builder.Bind(spawnSubInstances(runner, p.fas), FSharpFunc<FSharpList<Types.AgentTaskResult>, FSharpAsync<OrchestrationResult>>.FromConverter(results =>
                 {
-                    sw.Stop();
-                    OrchestrationResult result = finishRun(p.fat, p.fas.Length, results, sw.Elapsed);
+                    stopwatch.Stop();
+                    OrchestrationResult result = finishRun(p.fat, p.fas.Length, results, stopwatch.Elapsed);
                     if (block != null && block.Value != null)
                     {
                         block.Value.SetTag("metrics.parallelism_rate", result.Metrics.ParallelismRate);
@@ -493,7 +493,7 @@ namespace Cyvivex
                     }
                     if (path != null)
                     {
-                        writeTelemetryLine(path.Value, shortId(), p.far, result.Metrics, sw.Elapsed.TotalMilliseconds);
+                        writeTelemetryLine(path.Value, shortId(), p.far, result.Metrics, stopwatch.Elapsed.TotalMilliseconds);
                     }
                     return Builder.Return(result);
                 }));
@@ -568,7 +568,7 @@ namespace Cyvivex
 
             public override FSharpAsync<OrchestrationResult> Invoke(Unit unitVar)
             {
-                var sw = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(KeyByDescription.bre, subs));
                 var allResults = new List<Types.AgentTaskResult>();
                 var completed = new HashSet<string>();
@@ -577,7 +577,7 @@ namespace Cyvivex
                 FSharpAsync<Unit> waves = Builder.While(
                     new KeepRunningWaves(remaining, keepGoing),
                     Builder.Delay(new RunNextWave(runner, graph, subByDesc, allResults, completed, remaining, keepGoing)));
-                return Builder.Combine(waves, Builder.Delay(new FinishOrderedRun(aggregation, subs, sw, allResults)));
+                return Builder.Combine(waves, Builder.Delay(new FinishOrderedRun(aggregation, subs, stopwatch, allResults)));
             }
         }
 
