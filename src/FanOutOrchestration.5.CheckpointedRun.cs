@@ -114,22 +114,22 @@ namespace Cyvivex
                 // Both lists are built from the same checkpoint map, which is read once at the
                 // start of the run.
                 var pending = ListModule.Filter<Types.SubInstance>(
-                    new FanOutOrchestration.sz(completedOutputs), plan.fas);
+                    new FanOutOrchestration.IsPendingSubtask(completedOutputs), plan.fas);
                 var restored = ListModule.Choose<Types.SubInstance, Types.AgentTaskResult>(
-                    new FanOutOrchestration.ta(completedOutputs), plan.fas);
+                    new FanOutOrchestration.RestoreResult(completedOutputs), plan.fas);
 
                 var results = new List<Types.AgentTaskResult>();
-                // This shared cell starts from the restored outputs and is handed to tg for the
+                // This shared cell starts from the restored outputs and is handed to RunPendingAndCheckpoint for the
                 // pending runs.
                 var outputs = new FSharpRef<FSharpMap<string, string>>(completedOutputs);
 
                 // Async For runs the pending sub-tasks one after another, not in parallel.
                 var runPending = ExtraTopLevelOperators.DefaultAsyncBuilder.For<Types.SubInstance>(
                     pending,
-                    new FanOutOrchestration.tg(runner, checkpointPath, plan, runId, results, outputs));
+                    new FanOutOrchestration.RunPendingAndCheckpoint(runner, checkpointPath, plan, runId, results, outputs));
 
                 var summarize = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FanOutOrchestration.OrchestrationResult>(
-                    new FanOutOrchestration.tl(telemetryPath, plan, stopwatch, runId, restored, results));
+                    new FanOutOrchestration.SummarizeResumableRun(telemetryPath, plan, stopwatch, runId, restored, results));
 
                 // The summary runs only after every pending sub-task finishes, so the stopwatch
                 // covers them. If a sub-task throws, the summary does not run.

@@ -584,11 +584,11 @@ namespace Cyvivex
         // --- Resumable plan closures ---
 
         /// <summary>A sub-task is pending when the checkpoint holds no output for it.</summary>
-        internal sealed class sz : FSharpFunc<Types.SubInstance, bool>
+        internal sealed class IsPendingSubtask : FSharpFunc<Types.SubInstance, bool>
         {
             public FSharpMap<string, string> completedOutputs;
 
-            internal sz(FSharpMap<string, string> completedOutputs)
+            internal IsPendingSubtask(FSharpMap<string, string> completedOutputs)
             {
                 this.completedOutputs = completedOutputs;
             }
@@ -597,11 +597,11 @@ namespace Cyvivex
         }
 
         /// <summary>A checkpointed output comes back as a Completed result with zero duration.</summary>
-        internal sealed class ta : FSharpFunc<Types.SubInstance, FSharpOption<Types.AgentTaskResult>>
+        internal sealed class RestoreResult : FSharpFunc<Types.SubInstance, FSharpOption<Types.AgentTaskResult>>
         {
             public FSharpMap<string, string> completedOutputs;
 
-            internal ta(FSharpMap<string, string> completedOutputs)
+            internal RestoreResult(FSharpMap<string, string> completedOutputs)
             {
                 this.completedOutputs = completedOutputs;
             }
@@ -619,7 +619,7 @@ namespace Cyvivex
         /// Runs one pending sub-task. A completed one adds its output to the shared map, and the
         /// checkpoint is saved at once so a later resume skips it.
         /// </summary>
-        internal sealed class tg : FSharpFunc<Types.SubInstance, FSharpAsync<Unit>>
+        internal sealed class RunPendingAndCheckpoint : FSharpFunc<Types.SubInstance, FSharpAsync<Unit>>
         {
             public FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner;
             public string checkpointPath;
@@ -628,7 +628,7 @@ namespace Cyvivex
             public List<Types.AgentTaskResult> results;
             public FSharpRef<FSharpMap<string, string>> outputs;
 
-            internal tg(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, string checkpointPath, Types.OrchestrationPlan plan, string runId, List<Types.AgentTaskResult> results, FSharpRef<FSharpMap<string, string>> outputs)
+            internal RunPendingAndCheckpoint(FSharpFunc<Types.SubInstance, FSharpAsync<Types.AgentTaskResult>> runner, string checkpointPath, Types.OrchestrationPlan plan, string runId, List<Types.AgentTaskResult> results, FSharpRef<FSharpMap<string, string>> outputs)
             {
                 this.runner = runner;
                 this.checkpointPath = checkpointPath;
@@ -659,7 +659,7 @@ namespace Cyvivex
         /// <summary>
         /// Sums up a resumable run: restored results first, then the new ones.
         /// </summary>
-        internal sealed class tl : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
+        internal sealed class SummarizeResumableRun : FSharpFunc<Unit, FSharpAsync<OrchestrationResult>>
         {
             public FSharpOption<string> telemetryPath;
             public Types.OrchestrationPlan plan;
@@ -668,7 +668,7 @@ namespace Cyvivex
             public FSharpList<Types.AgentTaskResult> restored;
             public List<Types.AgentTaskResult> results;
 
-            internal tl(FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan, Stopwatch stopwatch, string runId, FSharpList<Types.AgentTaskResult> restored, List<Types.AgentTaskResult> results)
+            internal SummarizeResumableRun(FSharpOption<string> telemetryPath, Types.OrchestrationPlan plan, Stopwatch stopwatch, string runId, FSharpList<Types.AgentTaskResult> restored, List<Types.AgentTaskResult> results)
             {
                 this.telemetryPath = telemetryPath;
                 this.plan = plan;
