@@ -15,57 +15,57 @@ namespace Cyvivex
         // ========================================================================
 
         /// <summary>Source texts of the reasoning patterns.</summary>
-        internal static string[] fnv => Startup.RewardFunctions.reasoningPatterns;
+        internal static string[] reasoningPatternSources => Startup.RewardFunctions.reasoningPatterns;
 
-        /// <summary>Pattern texts the holder compiles into fnx, index for index.</summary>
-        internal static string[] fnw => Startup.RewardFunctions.reasoningPatterns;
+        /// <summary>Pattern texts the holder compiles into reasoningRegexes, index for index.</summary>
+        internal static string[] reasoningPatternTexts => Startup.RewardFunctions.reasoningPatterns;
 
-        private static Regex[] _fnx;
+        private static Regex[] _reasoningRegexes;
 
-        /// <summary>Compiled reasoning regexes, filled by the holder; same length as fnw. Made on
+        /// <summary>Compiled reasoning regexes, filled by the holder; same length as reasoningPatternTexts. Made on
         /// first use, so this module's own start-up never waits on the holder's.</summary>
-        internal static Regex[] fnx => _fnx ??= new Regex[fnw.Length];
+        internal static Regex[] reasoningRegexes => _reasoningRegexes ??= new Regex[reasoningPatternTexts.Length];
 
         [Serializable]
-        internal sealed class aka : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class ReasoningAccuracyReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => mathAccuracyReward(prompt, completion, referenceAnswer);
-            internal static readonly aka cuz = new aka();
+            internal static readonly ReasoningAccuracyReward Instance = new ReasoningAccuracyReward();
         }
 
         [Serializable]
-        internal sealed class akb : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class ReasoningFormatReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => formatComplianceReward(prompt, completion, referenceAnswer);
-            internal static readonly akb cva = new akb();
+            internal static readonly ReasoningFormatReward Instance = new ReasoningFormatReward();
         }
 
         [Serializable]
-        internal sealed class akc : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class ReasoningCotQualityReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => cotQualityReward(prompt, completion, referenceAnswer);
-            internal static readonly akc cvb = new akc();
+            internal static readonly ReasoningCotQualityReward Instance = new ReasoningCotQualityReward();
         }
 
         [Serializable]
-        internal sealed class akd : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class AccuracyReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => mathAccuracyReward(prompt, completion, referenceAnswer);
-            internal static readonly akd cvc = new akd();
+            internal static readonly AccuracyReward Instance = new AccuracyReward();
         }
 
         [Serializable]
-        internal sealed class ake : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class CodeExecutionReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => codeExecutionReward(prompt, completion, referenceAnswer);
-            internal static readonly ake cvd = new ake();
+            internal static readonly CodeExecutionReward Instance = new CodeExecutionReward();
         }
 
         [Serializable]
-        internal sealed class akf : OptimizedClosures.FSharpFunc<string, string, string, float>
+        internal sealed class CodeFormatReward : OptimizedClosures.FSharpFunc<string, string, string, float>
         {
             public override float Invoke(string prompt, string completion, string referenceAnswer) => formatComplianceReward(prompt, completion, referenceAnswer);
-            internal static readonly akf cve = new akf();
+            internal static readonly CodeFormatReward Instance = new CodeFormatReward();
         }
 
         // ========================================================================

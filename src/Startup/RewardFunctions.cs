@@ -32,25 +32,25 @@ static class RewardFunctions
 
     static RewardFunctions()
     {
-        RewardFunctions.reasoningPatternSource = Cyvivex.RewardFunctions.fnv;
-        if (Cyvivex.RewardFunctions.fnw == null)
+        RewardFunctions.reasoningPatternSource = Cyvivex.RewardFunctions.reasoningPatternSources;
+        if (Cyvivex.RewardFunctions.reasoningPatternTexts == null)
         {
             throw new ArgumentNullException("array");
         }
-        // The buffer is sized from fnw, while the fill loop runs over fnx, so the two arrays must
-        // stay the same length or indexing fnw fails.
-        RewardFunctions.reasoningRegexBuffer = new Regex[Cyvivex.RewardFunctions.fnw.Length];
-        for (int i = 0; i < Cyvivex.RewardFunctions.fnx.Length; i++)
+        // The buffer is sized from reasoningPatternTexts, while the fill loop runs over reasoningRegexes, so the two arrays must
+        // stay the same length or indexing reasoningPatternTexts fails.
+        RewardFunctions.reasoningRegexBuffer = new Regex[Cyvivex.RewardFunctions.reasoningPatternTexts.Length];
+        for (int i = 0; i < Cyvivex.RewardFunctions.reasoningRegexes.Length; i++)
         {
             // Every reasoning pattern is case-insensitive, so "Therefore" and "STEP 2" match the
             // same as lowercase text.
-            Cyvivex.RewardFunctions.fnx[i] = new Regex(Cyvivex.RewardFunctions.fnw[i], RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            Cyvivex.RewardFunctions.reasoningRegexes[i] = new Regex(Cyvivex.RewardFunctions.reasoningPatternTexts[i], RegexOptions.Compiled | RegexOptions.IgnoreCase);
         }
-        RewardFunctions.reasoningRegexes = Cyvivex.RewardFunctions.fnx;
+        RewardFunctions.reasoningRegexes = Cyvivex.RewardFunctions.reasoningRegexes;
         // The weights are relative: accuracy at 1 dominates, with format at 0.1 and cot_quality at
         // 0.2 adding small bonuses.
-        RewardFunctions.reasoningRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("accuracy", 1f, Cyvivex.RewardFunctions.aka.cuz), FSharpList<WeightedReward>.Cons(new WeightedReward("format", 0.1f, Cyvivex.RewardFunctions.akb.cva), FSharpList<WeightedReward>.Cons(new WeightedReward("cot_quality", 0.2f, Cyvivex.RewardFunctions.akc.cvb), FSharpList<WeightedReward>.Empty)));
-        RewardFunctions.accuracyRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("accuracy", 1f, Cyvivex.RewardFunctions.akd.cvc), FSharpList<WeightedReward>.Empty);
-        RewardFunctions.codeRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("code_execution", 1f, Cyvivex.RewardFunctions.ake.cvd), FSharpList<WeightedReward>.Cons(new WeightedReward("format", 0.1f, Cyvivex.RewardFunctions.akf.cve), FSharpList<WeightedReward>.Empty));
+        RewardFunctions.reasoningRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("accuracy", 1f, Cyvivex.RewardFunctions.ReasoningAccuracyReward.Instance), FSharpList<WeightedReward>.Cons(new WeightedReward("format", 0.1f, Cyvivex.RewardFunctions.ReasoningFormatReward.Instance), FSharpList<WeightedReward>.Cons(new WeightedReward("cot_quality", 0.2f, Cyvivex.RewardFunctions.ReasoningCotQualityReward.Instance), FSharpList<WeightedReward>.Empty)));
+        RewardFunctions.accuracyRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("accuracy", 1f, Cyvivex.RewardFunctions.AccuracyReward.Instance), FSharpList<WeightedReward>.Empty);
+        RewardFunctions.codeRewards = FSharpList<WeightedReward>.Cons(new WeightedReward("code_execution", 1f, Cyvivex.RewardFunctions.CodeExecutionReward.Instance), FSharpList<WeightedReward>.Cons(new WeightedReward("format", 0.1f, Cyvivex.RewardFunctions.CodeFormatReward.Instance), FSharpList<WeightedReward>.Empty));
     }
 }
