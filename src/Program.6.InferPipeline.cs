@@ -17,7 +17,7 @@ namespace Cyvivex
         /// order: answer, confidence, verification note, mood, sources, timing. Each optional line
         /// is skipped when its option is None (null).
         /// </summary>
-        internal static int bet(bool showConfidence, FSharpOption<Stopwatch> benchSw, FSharpOption<Verifier.VerificationDecision> verificationDecision, Types.GenerationResult result, FSharpOption<Types.UserSentimentSignals> sentimentSignals, Unit unitVar)
+        internal static int inferPrintAnswer(bool showConfidence, FSharpOption<Stopwatch> benchSw, FSharpOption<Verifier.VerificationDecision> verificationDecision, Types.GenerationResult result, FSharpOption<Types.UserSentimentSignals> sentimentSignals, Unit unitVar)
         {
             printWithThinking(result);
             if (showConfidence)
@@ -60,7 +60,7 @@ namespace Cyvivex
         /// Runs generation on an already loaded TorchSharp model. If an output option is given, the
         /// result goes to that handler instead of the console printer.
         /// </summary>
-        internal static int beu(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt, bool showConfidence, bool showSentiment, bool benchmarkFlag, bool searchFlag, FSharpOption<VerificationOptions> verificationOptions, Types.GenerationConfig genConfig, FSharpOption<Types.AgentLoopConfig> searchConfig, torch.Device device, Model.CyvivexModel model, FSharpOption<VerifierRuntime.LearnedVerifierResources> learnedVerifierResources, Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClientTool> tools, int toolTimeout, Unit unitVar)
+        internal static int inferAnswerPrompt(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt, bool showConfidence, bool showSentiment, bool benchmarkFlag, bool searchFlag, FSharpOption<VerificationOptions> verificationOptions, Types.GenerationConfig genConfig, FSharpOption<Types.AgentLoopConfig> searchConfig, torch.Device device, Model.CyvivexModel model, FSharpOption<VerifierRuntime.LearnedVerifierResources> learnedVerifierResources, Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, Microsoft.FSharp.Collections.FSharpList<ModelContextProtocol.Client.McpClientTool> tools, int toolTimeout, Unit unitVar)
         {
             var inferenceInput = new Types.InferenceInput(promptOpt.Value, prefixOpt, suffixOpt);
             // The stopwatch starts before the search notice and generation, so the measured time
@@ -90,7 +90,7 @@ namespace Cyvivex
             if (benchSw is not null)
                 benchSw.Value.Stop();
             var sentimentSignals = showSentiment ? FSharpOption<Types.UserSentimentSignals>.Some(Inference.computeUserSentimentSignals(promptOpt.Value, null, null)) : null;
-            return (outputOpt is null) ? bet(showConfidence, benchSw, verificationDecision, result, sentimentSignals, null) : bes(outputOpt, showConfidence, benchSw, verificationDecision, result, sentimentSignals, null);
+            return (outputOpt is null) ? inferPrintAnswer(showConfidence, benchSw, verificationDecision, result, sentimentSignals, null) : inferWriteAnswer(outputOpt, showConfidence, benchSw, verificationDecision, result, sentimentSignals, null);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Cyvivex
         /// options, 2 for a missing model or checkpoint file, otherwise whatever the backend step
         /// returns.
         /// </summary>
-        internal static int bew(
+        internal static int inferSelectBackend(
             FSharpOption<string> promptOpt,
             FSharpOption<string> prefixOpt,
             FSharpOption<string> suffixOpt,
@@ -169,7 +169,7 @@ namespace Cyvivex
                 }
                 // The ONNX path never reads checkpoint.json and never selects a Torch device. Only
                 // the prompt, tokenizer, checkpoint folder and token limit are passed on.
-                return ber(promptOpt, benchmarkFlag, tokenizerDir, checkpointDir, maxTokens, onnxPath, null);
+                return inferOnnx(promptOpt, benchmarkFlag, tokenizerDir, checkpointDir, maxTokens, onnxPath, null);
             }
             if (backendOpt is not null)
             {
@@ -186,14 +186,14 @@ namespace Cyvivex
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<Unit, TextWriter, Unit, Unit, string>("Error: checkpoint.json not found in %P()", new object[] { checkpointDir }, null));
                 return 2;
             }
-            return bev(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, benchmarkFlag, searchFlag, mmapFlag, tokenizerDir, checkpointDir, verificationOptions, genConfig, searchConfig, device, checkpointPath, null);
+            return inferTorchModel(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, benchmarkFlag, searchFlag, mmapFlag, tokenizerDir, checkpointDir, verificationOptions, genConfig, searchConfig, device, checkpointPath, null);
         }
 
         /// <summary>
         /// Entry point for argument parsing. It turns text options into typed settings, and it maps
         /// every exception to an exit code: 1 for bad values, 3 for anything else.
         /// </summary>
-        internal static int bex(
+        internal static int inferParseSettings(
             FSharpOption<string> promptOpt,
             FSharpOption<string> maxTokensOpt,
             FSharpOption<string> temperatureOpt,
@@ -272,7 +272,7 @@ namespace Cyvivex
                 }
                 else
                 {
-                    code = bew(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerDir, checkpointDir, maxTokens, temperature, topK, topP, verificationOptions, mode, null);
+                    code = inferSelectBackend(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerDir, checkpointDir, maxTokens, temperature, topK, topP, verificationOptions, mode, null);
                 }
             }
             catch (Exception ex)

@@ -78,7 +78,7 @@ namespace Cyvivex {
                 return 1;
             }
 
-            return bex(promptOpt, maxTokensOpt, temperatureOpt, topKOpt, topPOpt, modeOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, verifyFlag, verifyPassesOpt, verifyThresholdOpt, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerPath, checkpointDir, null);
+            return inferParseSettings(promptOpt, maxTokensOpt, temperatureOpt, topKOpt, topPOpt, modeOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, interactive, thinking, verifyFlag, verifyPassesOpt, verifyThresholdOpt, offloadOpt, gpuLayersOpt, backendOpt, onnxModelOpt, benchmarkFlag, searchFlag, mmapFlag, maxSearchesOpt, tokenizerPath, checkpointDir, null);
         }
 
         internal static Types.AgentSessionState loadOrCreateAgentSession(string taskText, string sessionPath, int maxIterations) {

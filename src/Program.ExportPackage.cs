@@ -113,7 +113,7 @@ public static partial class Program
     /// step feeds the whole sequence, cut to the model's context length. Prints the generated
     /// text, and with --benchmark the time taken.
     /// </summary>
-    internal static int ber(FSharpOption<string> promptOpt, bool benchmarkFlag, string tokenizerDir, string checkpointDir, int maxTokens, string onnxPath, Unit unitVar)
+    internal static int inferOnnx(FSharpOption<string> promptOpt, bool benchmarkFlag, string tokenizerDir, string checkpointDir, int maxTokens, string onnxPath, Unit unitVar)
     {
         if (promptOpt == null)
         {

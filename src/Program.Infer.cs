@@ -18,7 +18,7 @@ namespace Cyvivex
         /// answers the prompt, or with --interactive every non-empty line of standard input until
         /// it ends. Returns the last non-zero code of an answer, else 0.
         /// </summary>
-        internal static int bev(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt,
+        internal static int inferTorchModel(FSharpOption<string> promptOpt, FSharpOption<string> prefixOpt, FSharpOption<string> suffixOpt, FSharpOption<string> outputOpt,
             bool showConfidence, bool showSentiment, bool interactive, bool benchmarkFlag, bool searchFlag, bool mmapFlag, string tokenizerDir,
             string checkpointDir, FSharpOption<VerificationOptions> verificationOptions, Types.GenerationConfig genConfig,
             FSharpOption<Types.AgentLoopConfig> searchConfig, torch.Device device, string checkpointPath, Unit unitVar)
@@ -62,7 +62,7 @@ namespace Cyvivex
             try
             {
                 if (!interactive)
-                    return beu(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
+                    return inferAnswerPrompt(promptOpt, prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
 
                 int code = 0;
                 while (true)
@@ -74,7 +74,7 @@ namespace Cyvivex
                         break;
                     if (string.IsNullOrWhiteSpace(line))
                         continue;
-                    int answer = beu(FSharpOption<string>.Some(line), prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
+                    int answer = inferAnswerPrompt(FSharpOption<string>.Some(line), prefixOpt, suffixOpt, outputOpt, showConfidence, showSentiment, benchmarkFlag, searchFlag, verificationOptions, genConfig, searchConfig, device, model, null, tokenizer, tools, toolTimeout, null);
                     if (answer != 0)
                         code = answer;
                 }

@@ -81,7 +81,7 @@ namespace Cyvivex
         /// then the optional confidence, verification and sentiment blocks. The timing line still
         /// goes to the console. Always returns 0.
         /// </summary>
-        internal static int bes(FSharpOption<string> outputOpt, bool showConfidence, FSharpOption<Stopwatch> benchSw, FSharpOption<Verifier.VerificationDecision> verificationDecision, Types.GenerationResult result, FSharpOption<Types.UserSentimentSignals> sentimentSignals, Unit unitVar)
+        internal static int inferWriteAnswer(FSharpOption<string> outputOpt, bool showConfidence, FSharpOption<Stopwatch> benchSw, FSharpOption<Verifier.VerificationDecision> verificationDecision, Types.GenerationResult result, FSharpOption<Types.UserSentimentSignals> sentimentSignals, Unit unitVar)
         {
             var lines = new System.Collections.Generic.List<string> { result.Text };
             if (showConfidence)
