@@ -53,7 +53,7 @@ namespace Cyvivex
 
             if (results.Any(HasSubScores))
             {
-                bgm(results, null);
+                printSubScoreBreakdown(results, null);
             }
         }
 

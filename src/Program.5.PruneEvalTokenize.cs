@@ -101,7 +101,7 @@ namespace Cyvivex
                 default:
                     // All three required options are non-null by this point, so reading Value on
                     // each does not hit a missing option.
-                    return bgk(
+                    return pruneCheckTargets(
                         criterion, fisher, epochs, lr, data, tokenizer, batchSize, maxSeqLen, hasLora, loraRank,
                         hasQuantize, quantType, blockSize, hasDoubleQuant, modelConfig, hasBenchmark,
                         targets.Value, output.Value, checkpoint.Value, null);

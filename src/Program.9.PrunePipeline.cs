@@ -15,7 +15,7 @@ public static partial class Program
     /// Runs the pipeline and maps its outcome to an exit code: 0 on success, 3 on pipeline failure.
     /// The option summary is printed before the run starts.
     /// </summary>
-    internal static int bgh(bool quantizeFlag, string targetsSpec, Pruning.PruningCriterion criterion, int epochs, float lr, CompressionPipeline.CompressionPipelineConfig pipelineConfig, TorchSharp.torch.Device device, Model.CyvivexModel model, Microsoft.FSharp.Core.Unit unitVar)
+    internal static int pruneRunPipeline(bool quantizeFlag, string targetsSpec, Pruning.PruningCriterion criterion, int epochs, float lr, CompressionPipeline.CompressionPipelineConfig pipelineConfig, TorchSharp.torch.Device device, Model.CyvivexModel model, Microsoft.FSharp.Core.Unit unitVar)
     {
         Console.WriteLine("Running compression pipeline...");
         Console.WriteLine($"  Targets: {targetsSpec}");
@@ -52,9 +52,9 @@ public static partial class Program
         }
     }
 
-    internal static int bgj(Microsoft.FSharp.Core.FSharpOption<string> epochsOpt, Microsoft.FSharp.Core.FSharpOption<string> lrOpt, Microsoft.FSharp.Core.FSharpOption<string> dataOpt, Microsoft.FSharp.Core.FSharpOption<string> tokenizerOpt, Microsoft.FSharp.Core.FSharpOption<string> batchSizeOpt, Microsoft.FSharp.Core.FSharpOption<string> maxSeqLenOpt, bool loraFlag, Microsoft.FSharp.Core.FSharpOption<string> loraRankOpt, bool quantizeFlag, Microsoft.FSharp.Core.FSharpOption<string> quantTypeOpt, Microsoft.FSharp.Core.FSharpOption<string> blockSizeOpt, bool doubleQuantFlag, Microsoft.FSharp.Core.FSharpOption<string> modelConfigOpt, bool benchmarkFlag, string targetsSpec, string outputDir, string checkpointDir, Microsoft.FSharp.Collections.FSharpList<Pruning.PruningTarget> targets, Microsoft.FSharp.Core.FSharpResult<Pruning.PruningCriterion, string> criterionResult, Microsoft.FSharp.Core.Unit unitVar)
+    internal static int pruneParseRecovery(Microsoft.FSharp.Core.FSharpOption<string> epochsOpt, Microsoft.FSharp.Core.FSharpOption<string> lrOpt, Microsoft.FSharp.Core.FSharpOption<string> dataOpt, Microsoft.FSharp.Core.FSharpOption<string> tokenizerOpt, Microsoft.FSharp.Core.FSharpOption<string> batchSizeOpt, Microsoft.FSharp.Core.FSharpOption<string> maxSeqLenOpt, bool loraFlag, Microsoft.FSharp.Core.FSharpOption<string> loraRankOpt, bool quantizeFlag, Microsoft.FSharp.Core.FSharpOption<string> quantTypeOpt, Microsoft.FSharp.Core.FSharpOption<string> blockSizeOpt, bool doubleQuantFlag, Microsoft.FSharp.Core.FSharpOption<string> modelConfigOpt, bool benchmarkFlag, string targetsSpec, string outputDir, string checkpointDir, Microsoft.FSharp.Collections.FSharpList<Pruning.PruningTarget> targets, Microsoft.FSharp.Core.FSharpResult<Pruning.PruningCriterion, string> criterionResult, Microsoft.FSharp.Core.Unit unitVar)
     {
-        // Reading ResultValue assumes the caller has already rejected an Error result. bgk returns
+        // Reading ResultValue assumes the caller has already rejected an Error result. pruneCheckTargets returns
         // before calling here in that case.
         Pruning.PruningCriterion criterion = criterionResult.ResultValue;
         // Any option value that is not a valid integer throws here, rather than producing a usage
@@ -94,14 +94,14 @@ public static partial class Program
         if (epochs > 0 && recoveryConfig is null) {
             return 1;
         }
-        return bgi(quantizeFlag, quantTypeOpt, blockSizeOpt, doubleQuantFlag, modelConfigOpt, benchmarkFlag, targetsSpec, outputDir, checkpointDir, targets, criterion, epochs, lr, recoveryConfig, null);
+        return pruneLoadAndRun(quantizeFlag, quantTypeOpt, blockSizeOpt, doubleQuantFlag, modelConfigOpt, benchmarkFlag, targetsSpec, outputDir, checkpointDir, targets, criterion, epochs, lr, recoveryConfig, null);
     }
 
     /// <summary>
     /// The checks run in a fixed order: target spec first (exit 1), then checkpoint directory (exit
     /// 2), then criterion (exit 1). The first failure decides the exit code.
     /// </summary>
-    internal static int bgk(Microsoft.FSharp.Core.FSharpOption<string> criterionOpt, Microsoft.FSharp.Core.FSharpOption<string> fisherOpt, Microsoft.FSharp.Core.FSharpOption<string> epochsOpt, Microsoft.FSharp.Core.FSharpOption<string> lrOpt, Microsoft.FSharp.Core.FSharpOption<string> dataOpt, Microsoft.FSharp.Core.FSharpOption<string> tokenizerOpt, Microsoft.FSharp.Core.FSharpOption<string> batchSizeOpt, Microsoft.FSharp.Core.FSharpOption<string> maxSeqLenOpt, bool loraFlag, Microsoft.FSharp.Core.FSharpOption<string> loraRankOpt, bool quantizeFlag, Microsoft.FSharp.Core.FSharpOption<string> quantTypeOpt, Microsoft.FSharp.Core.FSharpOption<string> blockSizeOpt, bool doubleQuantFlag, Microsoft.FSharp.Core.FSharpOption<string> modelConfigOpt, bool benchmarkFlag, string targetsSpec, string outputDir, string checkpointDir, Microsoft.FSharp.Core.Unit unitVar)
+    internal static int pruneCheckTargets(Microsoft.FSharp.Core.FSharpOption<string> criterionOpt, Microsoft.FSharp.Core.FSharpOption<string> fisherOpt, Microsoft.FSharp.Core.FSharpOption<string> epochsOpt, Microsoft.FSharp.Core.FSharpOption<string> lrOpt, Microsoft.FSharp.Core.FSharpOption<string> dataOpt, Microsoft.FSharp.Core.FSharpOption<string> tokenizerOpt, Microsoft.FSharp.Core.FSharpOption<string> batchSizeOpt, Microsoft.FSharp.Core.FSharpOption<string> maxSeqLenOpt, bool loraFlag, Microsoft.FSharp.Core.FSharpOption<string> loraRankOpt, bool quantizeFlag, Microsoft.FSharp.Core.FSharpOption<string> quantTypeOpt, Microsoft.FSharp.Core.FSharpOption<string> blockSizeOpt, bool doubleQuantFlag, Microsoft.FSharp.Core.FSharpOption<string> modelConfigOpt, bool benchmarkFlag, string targetsSpec, string outputDir, string checkpointDir, Microsoft.FSharp.Core.Unit unitVar)
     {
         FSharpResult<FSharpList<Pruning.PruningTarget>, string> targetsResult = parsePruningTargets(targetsSpec);
         if (targetsResult.IsError) {
@@ -139,14 +139,14 @@ public static partial class Program
             return 1;
         }
 
-        return bgj(epochsOpt, lrOpt, dataOpt, tokenizerOpt, batchSizeOpt, maxSeqLenOpt, loraFlag, loraRankOpt, quantizeFlag, quantTypeOpt, blockSizeOpt, doubleQuantFlag, modelConfigOpt, benchmarkFlag, targetsSpec, outputDir, checkpointDir, targets, criterionResult, null);
+        return pruneParseRecovery(epochsOpt, lrOpt, dataOpt, tokenizerOpt, batchSizeOpt, maxSeqLenOpt, loraFlag, loraRankOpt, quantizeFlag, quantTypeOpt, blockSizeOpt, doubleQuantFlag, modelConfigOpt, benchmarkFlag, targetsSpec, outputDir, checkpointDir, targets, criterionResult, null);
     }
 
     /// <summary>
     /// Prints one row per category and one column per benchmark run. The header and cells come from
     /// the per-run formatters.
     /// </summary>
-    internal static void bgm(FSharpList<Tuple<string, int, Types.BenchmarkResult>> results, Microsoft.FSharp.Core.Unit unitVar)
+    internal static void printSubScoreBreakdown(FSharpList<Tuple<string, int, Types.BenchmarkResult>> results, Microsoft.FSharp.Core.Unit unitVar)
     {
         // Categories from all runs are merged, duplicates removed and sorted, so every row appears
         // once in a stable order no matter which run reported it.

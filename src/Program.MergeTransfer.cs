@@ -13,7 +13,7 @@ using TorchSharp.PyBridge;
 namespace Cyvivex
 {
     /// Workers of merge, transfer, fisher and prune (the parsers are runMerge, runTransfer,
-    /// runFisher and runPrune → bgk → bgj).
+    /// runFisher and runPrune → pruneCheckTargets → pruneParseRecovery).
     public static partial class Program
     {
         /// merge: folds the LoRA adapters of a fine-tuned checkpoint (checkpoint.json,
@@ -184,7 +184,7 @@ namespace Cyvivex
         /// --double-quant when --quantize) and runs the compression pipeline into outputDir. The
         /// written checkpoint.json keeps the source checkpoint's metadata with the pruned model
         /// config and the source as its base checkpoint.
-        internal static int bgi(bool quantizeFlag, FSharpOption<string> quantTypeOpt, FSharpOption<string> blockSizeOpt, bool doubleQuantFlag,
+        internal static int pruneLoadAndRun(bool quantizeFlag, FSharpOption<string> quantTypeOpt, FSharpOption<string> blockSizeOpt, bool doubleQuantFlag,
             FSharpOption<string> modelConfigOpt, bool benchmarkFlag, string targetsSpec, string outputDir, string checkpointDir,
             FSharpList<Pruning.PruningTarget> targets, Pruning.PruningCriterion criterion, int epochs, float lr,
             FSharpOption<CompressionPipeline.RecoveryFineTuneConfig> recoveryConfig, Unit unitVar)
@@ -239,7 +239,7 @@ namespace Cyvivex
             using (model)
             {
                 var pipelineConfig = new CompressionPipeline.CompressionPipelineConfig(pruningConfig, recoveryConfig, quantization, outputDir, benchmarkFlag);
-                code = bgh(quantizeFlag, targetsSpec, criterion, epochs, lr, pipelineConfig, device, model, null);
+                code = pruneRunPipeline(quantizeFlag, targetsSpec, criterion, epochs, lr, pipelineConfig, device, model, null);
             }
             if (code == 0)
             {
