@@ -27,7 +27,7 @@ public static partial class Program
     public override FSharpFunc<int, Unit> Invoke(int arg20)
     {
       FSharpFunc<int, Unit> func = this.clo2.Invoke(arg20);
-      return new Program.cv(func);
+      return new Program.IntUnitCurry(func);
     }
   }
 

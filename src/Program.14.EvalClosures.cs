@@ -33,7 +33,7 @@ public static partial class Program
         {
             // Messages are mapped one by one and joined with newlines into a single prompt string,
             // so the backend sees one flat text rather than separate chat turns.
-            var prompt = string.Join("\n", ListModule.Map(Program.fq.bii, messages));
+            var prompt = string.Join("\n", ListModule.Map(Program.ChatMessageText.Instance, messages));
             var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             // Delay defers the backend call until the async is run, so building the function value
             // sends no request.
@@ -44,7 +44,7 @@ public static partial class Program
                         2048, false, false,
                         FSharpValueOption<int>.ValueNone,
                         FSharpValueOption<float>.ValueNone),
-                    Program.ft.bij)));
+                    Program.BackendReplyText.Instance)));
         }
     }
 

@@ -29,7 +29,7 @@ public static partial class Program
         // The stopwatch is started before the pipeline runs and is handed to the progress
         // callback.
         var sw = Stopwatch.StartNew();
-        FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> progressCallback = new Program.ez(sw);
+        FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>> progressCallback = new Program.CompressionProgressPrinter(sw);
         FSharpResult<CompressionPipeline.CompressionResult, string> compressionResult = CompressionPipeline.runPipelineWithCallback(model, pipelineConfig, device, progressCallback);
         if (compressionResult.IsOk) {
             var result = compressionResult.ResultValue;
@@ -150,7 +150,7 @@ public static partial class Program
     {
         // Categories from all runs are merged, duplicates removed and sorted, so every row appears
         // once in a stable order no matter which run reported it.
-        var categoryOrder = ListModule.Sort(ListModule.Distinct(ListModule.Collect(fk.bie, results)));
+        var categoryOrder = ListModule.Sort(ListModule.Distinct(ListModule.Collect(BenchmarkSubScoreCategories.Instance, results)));
         Console.WriteLine("\n  Sub-score breakdown:");
         {
             int categoryWidth;
@@ -159,7 +159,7 @@ public static partial class Program
                 // Taking the maximum by hand means an empty category list throws
                 // ArgumentException, so results whose combined category lists are empty stop the
                 // table here after the title line has been printed.
-                for (var source = ListModule.Map(fl.bif, categoryOrder);;) {
+                for (var source = ListModule.Map(CategoryLength.Instance, categoryOrder);;) {
                     if (source.IsEmpty) {
                         throw new System.ArgumentException(LanguagePrimitives.ErrorStrings.InputSequenceEmptyString, "list");
                     } else {
@@ -179,11 +179,11 @@ public static partial class Program
                     break;
                 }
             }
-            var header = StringModule.Concat("", ListModule.MapIndexed(fm.big, results));
+            var header = StringModule.Concat("", ListModule.MapIndexed(SubScoreColumnHeader.Instance, results));
             Console.WriteLine($"  {"Category".PadRight(categoryWidth)}{header}");
             for (var e = categoryOrder; !e.IsEmpty; e = e.TailOrNull) {
                 string cat = e.HeadOrDefault;
-                var scoreStr = StringModule.Concat("", ListModule.Map(new fn(cat), results));
+                var scoreStr = StringModule.Concat("", ListModule.Map(new SubScoreCell(cat), results));
                 Console.WriteLine($"  {cat.PadRight(categoryWidth)}{scoreStr}");
             }
         }

@@ -121,9 +121,9 @@ namespace Cyvivex
         /// The sub-score categories of one benchmark run.
         /// </summary>
         [Serializable]
-        internal sealed class fk : FSharpFunc<Tuple<string, int, Types.BenchmarkResult>, FSharpList<string>>
+        internal sealed class BenchmarkSubScoreCategories : FSharpFunc<Tuple<string, int, Types.BenchmarkResult>, FSharpList<string>>
         {
-            internal static readonly fk bie = new fk();
+            internal static readonly BenchmarkSubScoreCategories Instance = new BenchmarkSubScoreCategories();
 
             public override FSharpList<string> Invoke(Tuple<string, int, Types.BenchmarkResult> entry)
             {
@@ -132,9 +132,9 @@ namespace Cyvivex
         }
 
         [Serializable]
-        internal sealed class fl : FSharpFunc<string, int>
+        internal sealed class CategoryLength : FSharpFunc<string, int>
         {
-            internal static readonly fl bif = new fl();
+            internal static readonly CategoryLength Instance = new CategoryLength();
 
             public override int Invoke(string category)
             {
@@ -147,9 +147,9 @@ namespace Cyvivex
         /// checkpoint step as cpN.
         /// </summary>
         [Serializable]
-        internal sealed class fm : OptimizedClosures.FSharpFunc<int, Tuple<string, int, Types.BenchmarkResult>, string>
+        internal sealed class SubScoreColumnHeader : OptimizedClosures.FSharpFunc<int, Tuple<string, int, Types.BenchmarkResult>, string>
         {
-            internal static readonly fm big = new fm();
+            internal static readonly SubScoreColumnHeader Instance = new SubScoreColumnHeader();
 
             public override string Invoke(int index, Tuple<string, int, Types.BenchmarkResult> entry)
             {
@@ -162,11 +162,11 @@ namespace Cyvivex
         /// One run's cell in the row of category cat: its sub-score, or "-" when that run has none.
         /// </summary>
         [Serializable]
-        internal sealed class fn : FSharpFunc<Tuple<string, int, Types.BenchmarkResult>, string>
+        internal sealed class SubScoreCell : FSharpFunc<Tuple<string, int, Types.BenchmarkResult>, string>
         {
             public string cat;
 
-            internal fn(string cat)
+            internal SubScoreCell(string cat)
             {
                 this.cat = cat;
             }
@@ -272,9 +272,9 @@ namespace Cyvivex
         /// A chat message as prompt text: its text content.
         /// </summary>
         [Serializable]
-        internal sealed class fq : FSharpFunc<ChatMessage, string>
+        internal sealed class ChatMessageText : FSharpFunc<ChatMessage, string>
         {
-            internal static readonly fq bii = new fq();
+            internal static readonly ChatMessageText Instance = new ChatMessageText();
 
             public override string Invoke(ChatMessage message)
             {
@@ -286,9 +286,9 @@ namespace Cyvivex
         /// The reply text of a backend call; a failed call raises its error so the caller sees it.
         /// </summary>
         [Serializable]
-        internal sealed class ft : FSharpFunc<FSharpResult<BackendClient.BackendTextResponse, string>, FSharpAsync<string>>
+        internal sealed class BackendReplyText : FSharpFunc<FSharpResult<BackendClient.BackendTextResponse, string>, FSharpAsync<string>>
         {
-            internal static readonly ft bij = new ft();
+            internal static readonly BackendReplyText Instance = new BackendReplyText();
 
             public override FSharpAsync<string> Invoke(FSharpResult<BackendClient.BackendTextResponse, string> result)
             {
@@ -304,11 +304,11 @@ namespace Cyvivex
         /// The last step of a curried int function: applies the stored function.
         /// </summary>
         [Serializable]
-        internal sealed class cv : FSharpFunc<int, Unit>
+        internal sealed class IntUnitCurry : FSharpFunc<int, Unit>
         {
             public FSharpFunc<int, Unit> clo3;
 
-            internal cv(FSharpFunc<int, Unit> clo3)
+            internal IntUnitCurry(FSharpFunc<int, Unit> clo3)
             {
                 this.clo3 = clo3;
             }
@@ -323,11 +323,11 @@ namespace Cyvivex
         /// Compression pipeline progress: one line per stage with elapsed and remaining time.
         /// </summary>
         [Serializable]
-        internal sealed class ez : OptimizedClosures.FSharpFunc<int, int, string, Unit>
+        internal sealed class CompressionProgressPrinter : OptimizedClosures.FSharpFunc<int, int, string, Unit>
         {
             public Stopwatch sw;
 
-            internal ez(Stopwatch sw)
+            internal CompressionProgressPrinter(Stopwatch sw)
             {
                 this.sw = sw;
             }
