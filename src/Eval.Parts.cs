@@ -116,7 +116,7 @@ namespace Cyvivex
             JsonSerializer.Deserialize<CompressionPipeline.CompressionCoDesignConfig>(json, evalJsonOptions);
 
         /// <summary>"json", "html" or "both" (any case, trimmed); None for anything else.</summary>
-        internal static FSharpOption<Types.EvalOutputFormat> bjb(string input, Unit unitVar)
+        internal static FSharpOption<Types.EvalOutputFormat> parseEvalOutputFormatName(string input, Unit unitVar)
         {
             switch (input.Trim().ToLowerInvariant())
             {

@@ -494,11 +494,11 @@ namespace Cyvivex
         {
             if (string.IsNullOrWhiteSpace(input))
             {
-                // Blank input returns None and never reaches bjb.
+                // Blank input returns None and never reaches parseEvalOutputFormatName.
                 return null;
             }
 
-            return bjb(input, null);
+            return parseEvalOutputFormatName(input, null);
         }
 
         /// All quality dimensions
