@@ -8,7 +8,7 @@ namespace Cyvivex
             internal static int syncTimeout;
 
             /// Start-up flag of the queue module (set to 1 at start-up).
-            internal static int bzx;
+            internal static int moduleInitialized;
         }
     }
 }

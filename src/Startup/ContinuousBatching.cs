@@ -10,7 +10,7 @@ namespace Cyvivex.Startup
         static ContinuousBatching()
         {
             global::Cyvivex.ContinuousBatching.RequestQueue.syncTimeout = 30000;
-            global::Cyvivex.ContinuousBatching.RequestQueue.bzx = 1;
+            global::Cyvivex.ContinuousBatching.RequestQueue.moduleInitialized = 1;
         }
     }
 }
