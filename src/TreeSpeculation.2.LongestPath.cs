@@ -8,13 +8,13 @@ namespace Cyvivex
     public static partial class TreeSpeculation
     {
         /// Rest of TreeNode ordering after tokenId: depth, flatIndex, parentFlatIndex, then children.
-        internal static int cbm(TreeNode @this, TreeNode obj, Unit unitVar)
+        internal static int compareTreeNodeRest(TreeNode @this, TreeNode obj, Unit unitVar)
         {
-            return cbn(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+            return compareTreeNodeRestWith(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
         }
 
-        /// Same as cbm, with the children compared through comp.
-        internal static int cbn(IComparer comp, TreeNode @this, TreeNode obj, Unit unitVar)
+        /// Same as compareTreeNodeRest, with the children compared through comp.
+        internal static int compareTreeNodeRestWith(IComparer comp, TreeNode @this, TreeNode obj, Unit unitVar)
         {
             int c = (@this.depth > obj.depth ? 1 : 0) - (@this.depth < obj.depth ? 1 : 0);
             if (c != 0) return c;

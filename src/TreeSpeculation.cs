@@ -49,7 +49,7 @@ namespace Cyvivex
             public override string ToString() { return Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<Microsoft.FSharp.Core.FSharpFunc<TreeNode, string>>((Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<TreeNode, string>, Microsoft.FSharp.Core.Unit, string, string>)new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<TreeNode, string>, Microsoft.FSharp.Core.Unit, string, string, TreeNode>("%+A")).Invoke(this); }
 
             /// <summary>
-            /// A null argument sorts below any node. Ties on tokenId are passed on to cbm.
+            /// A null argument sorts below any node. Ties on tokenId are passed on to compareTreeNodeRest.
             /// </summary>
             public int CompareTo(TreeNode obj)
             {
@@ -64,7 +64,7 @@ namespace Cyvivex
                 {
                     return result;
                 }
-                return TreeSpeculation.cbm(this, obj, null);
+                return TreeSpeculation.compareTreeNodeRest(this, obj, null);
             }
 
             /// <summary>
@@ -84,7 +84,7 @@ namespace Cyvivex
                 {
                     return result;
                 }
-                return TreeSpeculation.cbn(comp, this, other, null);
+                return TreeSpeculation.compareTreeNodeRestWith(comp, this, other, null);
             }
 
             /// <summary>
