@@ -63,7 +63,7 @@ public static partial class A2AClient
     {
         if (response.Task != null)
         {
-            return cbv(agentId, taskId, duration, response, null);
+            return mapTaskResponse(agentId, taskId, duration, response, null);
         }
         if (response.Message is A2A.Message msg)
         {
@@ -81,7 +81,7 @@ public static partial class A2AClient
 
     // Map a task reply: the status comes from the task state, each artifact keeps the text of its
     // parts, and the output is the artifact texts joined (or the status message when there are none).
-    internal static Types.AgentTaskResult cbv(string agentId, string taskId, TimeSpan duration, A2A.SendMessageResponse response, Microsoft.FSharp.Core.Unit unitVar)
+    internal static Types.AgentTaskResult mapTaskResponse(string agentId, string taskId, TimeSpan duration, A2A.SendMessageResponse response, Microsoft.FSharp.Core.Unit unitVar)
     {
         A2A.AgentTask task = response.Task;
         Types.AgentTaskStatus status = mapTaskState(task.Status.State);
