@@ -75,7 +75,7 @@ namespace Cyvivex
 
                 // A non-empty request whose keys are all absent from the index reaches here with
                 // an empty shard map.
-                return coh(dirPath, device, shardToKeys, null);
+                return loadRequestedShardTensors(dirPath, device, shardToKeys, null);
             }
             catch (Exception ex)
             {
@@ -112,11 +112,11 @@ namespace Cyvivex
         public static FSharpResult<TensorMap, Types.CyvivexError> loadDonorWeights(string donorPath, torch.Device device)
         {
             // Either a file or a directory passes this check. Which loading path applies is left
-            // to coi.
+            // to loadDonorPath.
             var loaded =
                 !File.Exists(donorPath) && !Directory.Exists(donorPath)
                     ? FSharpResult<TensorMap, Types.CyvivexError>.NewError(Types.CyvivexError.NewDonorLoadFailed(donorPath, "Path does not exist"))
-                    : coi(donorPath, device, null);
+                    : loadDonorPath(donorPath, device, null);
 
             if (loaded.IsError)
                 return FSharpResult<TensorMap, Types.CyvivexError>.NewError(loaded.ErrorValue);
@@ -205,7 +205,7 @@ namespace Cyvivex
                     Types.CyvivexError.NewFastTextLoadFailed("unknown", "File not found: " + path));
             }
 
-            return coo(path, null);
+            return parseFastTextFile(path, null);
         }
 
         // =========================================================================
@@ -310,8 +310,8 @@ namespace Cyvivex
                 if (targetChoice.IsOk)
                 {
                     var loadedTarget = targetChoice.ResultValue;
-                    loadedTarget.cqg.Dispose();
-                    loadedTarget.cqh.Dispose();
+                    loadedTarget.vectorTensor.Dispose();
+                    loadedTarget.normalizedVectorTensor.Dispose();
                 }
 
                 return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(
@@ -321,8 +321,8 @@ namespace Cyvivex
             if (targetChoice.IsError)
             {
                 var loadedSource = sourceChoice.ResultValue;
-                loadedSource.cqg.Dispose();
-                loadedSource.cqh.Dispose();
+                loadedSource.vectorTensor.Dispose();
+                loadedSource.normalizedVectorTensor.Dispose();
 
                 return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(
                     Types.CyvivexError.NewWechselAlignmentFailed("Failed to load target FastText from " + config.cps));
@@ -332,7 +332,7 @@ namespace Cyvivex
             var targetFt = targetChoice.ResultValue;
 
             // This finally block disposes all four FastText tensors on every path, including an
-            // alignment error and a successful return. The tensor returned by cou therefore must
+            // alignment error and a successful return. The tensor returned by wechselInitEmbeddings therefore must
             // not be any of them.
             try
             {
@@ -366,14 +366,14 @@ namespace Cyvivex
                     return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(alignment.ErrorValue);
 
                 // 3. Initialize input embeddings using the donor model and alignment matrix
-                return cou(config, donorEmbeddings, cyvivexVocab, device, targetFt, sourceFt, alignment, null);
+                return wechselInitEmbeddings(config, donorEmbeddings, cyvivexVocab, device, targetFt, sourceFt, alignment, null);
             }
             finally
             {
-                sourceFt.cqg.Dispose();
-                sourceFt.cqh.Dispose();
-                targetFt.cqg.Dispose();
-                targetFt.cqh.Dispose();
+                sourceFt.vectorTensor.Dispose();
+                sourceFt.normalizedVectorTensor.Dispose();
+                targetFt.vectorTensor.Dispose();
+                targetFt.normalizedVectorTensor.Dispose();
             }
         }
 
@@ -406,7 +406,7 @@ namespace Cyvivex
                         Types.CyvivexError.NewDistillationFailed($"Failed to load teacher weights: {donor.ErrorValue}"));
                 }
 
-                return coy(config, donor, null);
+                return buildTeacherModel(config, donor, null);
             }
             catch (Exception ex)
             {

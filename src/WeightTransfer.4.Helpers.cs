@@ -56,9 +56,9 @@ namespace Cyvivex
 
             public Dictionary<string, int> WordIndex { get; }
 
-            internal torch.Tensor cqg => Vectors;
+            internal torch.Tensor vectorTensor => Vectors;
 
-            internal torch.Tensor cqh => NormalizedVectors;
+            internal torch.Tensor normalizedVectorTensor => NormalizedVectors;
 
             public override string ToString() =>
                 "{ Words = [|" + string.Join("; ", Words ?? Array.Empty<string>()) + "|]" + Environment.NewLine +

@@ -174,7 +174,7 @@ namespace Cyvivex
 
         /// Load the requested keys of each shard file (shard name → keys) and move them to the device.
         /// Tensors of a shard that were not requested are disposed at once.
-        internal static FSharpResult<TensorMap, Types.CyvivexError> coh(
+        internal static FSharpResult<TensorMap, Types.CyvivexError> loadRequestedShardTensors(
             string dirPath,
             torch.Device device,
             FSharpMap<string, FSharpList<string>> shardToKeys,
@@ -202,7 +202,7 @@ namespace Cyvivex
         /// Load donor weights from a file or a directory. A directory with
         /// model.safetensors.index.json is loaded shard by shard; otherwise every .safetensors
         /// file in it is loaded (a key repeated in a later file replaces the earlier one).
-        internal static FSharpResult<TensorMap, Types.CyvivexError> coi(string donorPath, torch.Device device, Unit unitVar)
+        internal static FSharpResult<TensorMap, Types.CyvivexError> loadDonorPath(string donorPath, torch.Device device, Unit unitVar)
         {
             try
             {
@@ -336,7 +336,7 @@ namespace Cyvivex
 
         /// Parse a FastText .vec file: a header line "count dim", then "word v1 … vdim" per line.
         /// Lines of the wrong width are skipped; a repeated word keeps its first vector.
-        internal static FSharpResult<FastTextModel, Types.CyvivexError> coo(string path, Unit unitVar)
+        internal static FSharpResult<FastTextModel, Types.CyvivexError> parseFastTextFile(string path, Unit unitVar)
         {
             try
             {

@@ -20,7 +20,7 @@ namespace Cyvivex
         /// normal distribution with the per-dimension mean and std of the donor embeddings.
         /// Returns a new [vocab, embDim] tensor on the device, in the donor embeddings' dtype; the
         /// alignment matrix is disposed here, the FastText tensors are left to the caller.
-        internal static FSharpResult<torch.Tensor, Types.CyvivexError> cou(
+        internal static FSharpResult<torch.Tensor, Types.CyvivexError> wechselInitEmbeddings(
             WechselConfig config,
             torch.Tensor donorEmbeddings,
             string[] cyvivexVocab,
@@ -138,7 +138,7 @@ namespace Cyvivex
         /// config, filled from the donor weights renamed by the config's key mapping (every layer,
         /// no filter) as the transfer path does (com), on the donor tensors' device, in eval
         /// mode. Weights that do not fit the config, or a mapping that fills nothing, fail.
-        internal static FSharpResult<Model.CyvivexModel, Types.CyvivexError> coy(
+        internal static FSharpResult<Model.CyvivexModel, Types.CyvivexError> buildTeacherModel(
             DistillationConfig config,
             FSharpResult<TensorMap, Types.CyvivexError> donor,
             Unit unitVar)
