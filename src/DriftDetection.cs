@@ -65,10 +65,10 @@ namespace Cyvivex
             FSharpList<string> SignalNames);
 
         /// Options of compactJsonOptions, before the holder turns indentation off.
-        internal static readonly JsonSerializerOptions fou = new JsonSerializerOptions();
+        internal static readonly JsonSerializerOptions compactJsonOptionsBase = new JsonSerializerOptions();
 
         /// Options of fsharpJsonOptions, before the holder adds the F# converter.
-        internal static readonly JsonSerializerOptions fot = new JsonSerializerOptions();
+        internal static readonly JsonSerializerOptions fsharpJsonOptionsBase = new JsonSerializerOptions();
 
         /// The ten confidence-signal feature names, in the holder's order.
         internal static FSharpList<string> signalNames =>

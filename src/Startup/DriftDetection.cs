@@ -18,12 +18,12 @@ namespace Cyvivex.Startup
             defaultJsonOptions = new System.Text.Json.JsonSerializerOptions();
             // Options must be changed before their first serialize call, because System.Text.Json
             // locks an options instance once used and throws on later edits.
-            Cyvivex.DriftDetection.fou.WriteIndented = false;
-            compactJsonOptions = Cyvivex.DriftDetection.fou;
+            Cyvivex.DriftDetection.compactJsonOptionsBase.WriteIndented = false;
+            compactJsonOptions = Cyvivex.DriftDetection.compactJsonOptionsBase;
             // The F# converter lets this instance read and write F# types such as unions, options
             // and records; it is added here, before any use, for the same locking reason.
-            Cyvivex.DriftDetection.fot.Converters.Add(new System.Text.Json.Serialization.JsonFSharpConverter());
-            fsharpJsonOptions = Cyvivex.DriftDetection.fot;
+            Cyvivex.DriftDetection.fsharpJsonOptionsBase.Converters.Add(new System.Text.Json.Serialization.JsonFSharpConverter());
+            fsharpJsonOptions = Cyvivex.DriftDetection.fsharpJsonOptionsBase;
             // Readonly fixes only the reference; callers can still overwrite entries of this
             // shared ten-element array.
             signalFeatureNames = new System.String[10]
