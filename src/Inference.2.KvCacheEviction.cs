@@ -10,16 +10,16 @@ namespace Cyvivex
     public static partial class Inference
     {
         // Word arrays the Cyvivex.StartupCode.Inference start-up holder turns into sets (same words as its lists).
-        internal static readonly string[] fng =
+        internal static readonly string[] hedgeWordArray =
             { "perhaps", "might", "possibly", "think", "unclear", "sure", "approximately", "likely", "probably", "maybe" };
 
-        internal static readonly string[] fnh =
+        internal static readonly string[] uncertaintyWordArray =
             { "maybe", "perhaps", "think", "sure", "possibly", "might", "could", "not sure", "probably", "likely" };
 
-        internal static readonly string[] fni =
+        internal static readonly string[] frustrationWordArray =
             { "broken", "wrong", "stuck", "hate", "fail", "error", "bug", "crash", "terrible", "awful" };
 
-        internal static readonly string[] fnj =
+        internal static readonly string[] technicalTermArray =
         {
             "api", "http", "tcp", "dns", "ssl", "tls", "oauth", "token", "endpoint", "header", "payload", "json", "xml",
             "database", "query", "index", "cache", "proxy", "server", "deployment", "container", "kubernetes", "docker",
