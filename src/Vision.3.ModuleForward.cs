@@ -131,7 +131,7 @@ namespace Cyvivex
 
         /// Copies the CLIP vision-tower tensors (Hugging Face key layout) into the encoder's
         /// parameters. Counts the copied tensors; an Error only when nothing could be copied.
-        internal static FSharpResult<int, string> dnx(VisionEncoder encoder, string safetensorsPath, Types.VisionConfig config, Unit unitVar)
+        internal static FSharpResult<int, string> copyClipWeights(VisionEncoder encoder, string safetensorsPath, Types.VisionConfig config, Unit unitVar)
         {
             Dictionary<string, torch.Tensor> stateDict;
             try

@@ -25,7 +25,7 @@ namespace Cyvivex
             // The missing-file case is reported as an Error result instead of an exception.
             if (!File.Exists(safetensorsPath))
                 return FSharpResult<int, string>.NewError("Safetensors file not found: " + safetensorsPath);
-            return dnx(encoder, safetensorsPath, config, null);
+            return copyClipWeights(encoder, safetensorsPath, config, null);
         }
 
         // Find the matching parameter by suffix
