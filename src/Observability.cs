@@ -31,7 +31,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eeo;
+        return global::Cyvivex.StartupCode.Observability.defaultConfig;
       }
     }
 
@@ -205,11 +205,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.eep = value;
+        global::Cyvivex.StartupCode.Observability.trainingLossValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eep;
+        return global::Cyvivex.StartupCode.Observability.trainingLossValue;
       }
     }
 
@@ -218,11 +218,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.eeq = value;
+        global::Cyvivex.StartupCode.Observability.trainingLrValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eeq;
+        return global::Cyvivex.StartupCode.Observability.trainingLrValue;
       }
     }
 
@@ -231,11 +231,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.eer = value;
+        global::Cyvivex.StartupCode.Observability.trainingTokensSecValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eer;
+        return global::Cyvivex.StartupCode.Observability.trainingTokensSecValue;
       }
     }
 
@@ -244,11 +244,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.ees = value;
+        global::Cyvivex.StartupCode.Observability.trainingGradNormValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.ees;
+        return global::Cyvivex.StartupCode.Observability.trainingGradNormValue;
       }
     }
 
@@ -257,7 +257,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eet;
+        return global::Cyvivex.StartupCode.Observability.trainingLossGauge;
       }
     }
 
@@ -266,7 +266,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eeu;
+        return global::Cyvivex.StartupCode.Observability.trainingLrGauge;
       }
     }
 
@@ -275,7 +275,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eev;
+        return global::Cyvivex.StartupCode.Observability.trainingTokensSecGauge;
       }
     }
 
@@ -284,7 +284,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eew;
+        return global::Cyvivex.StartupCode.Observability.trainingGradNormGauge;
       }
     }
 
@@ -294,10 +294,10 @@ namespace Cyvivex
       // Each field is published on its own. A gauge collected between these four writes can report
       // the new loss next to the previous lr, token rate and grad norm. Nothing here makes the
       // four values change together.
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eep, loss);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eeq, lr);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eer, tokensSec);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.ees, gradNorm);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.trainingLossValue, loss);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.trainingLrValue, lr);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.trainingTokensSecValue, tokensSec);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.trainingGradNormValue, gradNorm);
     }
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
@@ -305,11 +305,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.eex = value;
+        global::Cyvivex.StartupCode.Observability.inferenceTokensSecValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eex;
+        return global::Cyvivex.StartupCode.Observability.inferenceTokensSecValue;
       }
     }
 
@@ -318,14 +318,14 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eey;
+        return global::Cyvivex.StartupCode.Observability.inferenceTokensSecGauge;
       }
     }
 
     public static void setInferenceTokensSec(double v)
     {
       // A single-field publication, read back by InferenceTokensSecReader.
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.eex, v);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.inferenceTokensSecValue, v);
     }
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
@@ -333,7 +333,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eez;
+        return global::Cyvivex.StartupCode.Observability.inferenceLatencyHisto;
       }
     }
 
@@ -342,7 +342,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efa;
+        return global::Cyvivex.StartupCode.Observability.inferencePromptTokens;
       }
     }
 
@@ -351,7 +351,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efb;
+        return global::Cyvivex.StartupCode.Observability.inferenceCompletionTokens;
       }
     }
 
@@ -360,11 +360,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efc = value;
+        global::Cyvivex.StartupCode.Observability.orchParallelismRateValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efc;
+        return global::Cyvivex.StartupCode.Observability.orchParallelismRateValue;
       }
     }
 
@@ -373,11 +373,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efd = value;
+        global::Cyvivex.StartupCode.Observability.orchCompletionRateValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efd;
+        return global::Cyvivex.StartupCode.Observability.orchCompletionRateValue;
       }
     }
 
@@ -386,11 +386,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efe = value;
+        global::Cyvivex.StartupCode.Observability.orchCriticalPathMsValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efe;
+        return global::Cyvivex.StartupCode.Observability.orchCriticalPathMsValue;
       }
     }
 
@@ -399,7 +399,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eff;
+        return global::Cyvivex.StartupCode.Observability.orchParallelismRateGauge;
       }
     }
 
@@ -408,7 +408,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efg;
+        return global::Cyvivex.StartupCode.Observability.orchCompletionRateGauge;
       }
     }
 
@@ -417,7 +417,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efh;
+        return global::Cyvivex.StartupCode.Observability.orchCriticalPathMsGauge;
       }
     }
 
@@ -426,7 +426,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efi;
+        return global::Cyvivex.StartupCode.Observability.orchSerialCollapseHisto;
       }
     }
 
@@ -435,7 +435,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efj;
+        return global::Cyvivex.StartupCode.Observability.orchSpuriousSpawnHisto;
       }
     }
 
@@ -444,9 +444,9 @@ namespace Cyvivex
     {
       // Each rate field is written on its own, so a collection can see a mix of the new and
       // previous rates.
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efc, parallelismRate);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efd, completionRate);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efe, criticalPathMs);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.orchParallelismRateValue, parallelismRate);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.orchCompletionRateValue, completionRate);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.orchCriticalPathMsValue, criticalPathMs);
       // Unlike the three rates above, which keep only the latest value, the two counts go into
       // histograms, so every call adds a sample. Calling this twice with the same figures records
       // them twice. The int counts widen to long without loss.
@@ -459,11 +459,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efk = value;
+        global::Cyvivex.StartupCode.Observability.sentimentCapsRatioValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efk;
+        return global::Cyvivex.StartupCode.Observability.sentimentCapsRatioValue;
       }
     }
 
@@ -472,11 +472,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efl = value;
+        global::Cyvivex.StartupCode.Observability.sentimentPunctuationDensityValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efl;
+        return global::Cyvivex.StartupCode.Observability.sentimentPunctuationDensityValue;
       }
     }
 
@@ -485,11 +485,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efm = value;
+        global::Cyvivex.StartupCode.Observability.sentimentNegativeCountValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efm;
+        return global::Cyvivex.StartupCode.Observability.sentimentNegativeCountValue;
       }
     }
 
@@ -498,11 +498,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efn = value;
+        global::Cyvivex.StartupCode.Observability.sentimentRepetitionScoreValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efn;
+        return global::Cyvivex.StartupCode.Observability.sentimentRepetitionScoreValue;
       }
     }
 
@@ -511,11 +511,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efo = value;
+        global::Cyvivex.StartupCode.Observability.sentimentTurnCountValue = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efo;
+        return global::Cyvivex.StartupCode.Observability.sentimentTurnCountValue;
       }
     }
 
@@ -524,7 +524,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efp;
+        return global::Cyvivex.StartupCode.Observability.sentimentCapsRatioGauge;
       }
     }
 
@@ -533,7 +533,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efq;
+        return global::Cyvivex.StartupCode.Observability.sentimentPunctuationDensityGauge;
       }
     }
 
@@ -542,7 +542,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efr;
+        return global::Cyvivex.StartupCode.Observability.sentimentNegativeCountGauge;
       }
     }
 
@@ -551,7 +551,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efs;
+        return global::Cyvivex.StartupCode.Observability.sentimentRepetitionScoreGauge;
       }
     }
 
@@ -560,7 +560,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.eft;
+        return global::Cyvivex.StartupCode.Observability.sentimentTurnCountGauge;
       }
     }
 
@@ -569,11 +569,11 @@ namespace Cyvivex
     {
       // Five independent writes, as in setTrainingMetrics. negativeCount and turnCount travel as
       // doubles, which hold whole numbers exactly up to 2^53.
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efk, capsRatio);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efl, punctDensity);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efm, negativeCount);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efn, repetitionScore);
-      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.efo, turnCount);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.sentimentCapsRatioValue, capsRatio);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.sentimentPunctuationDensityValue, punctDensity);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.sentimentNegativeCountValue, negativeCount);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.sentimentRepetitionScoreValue, repetitionScore);
+      Volatile.Write(ref global::Cyvivex.StartupCode.Observability.sentimentTurnCountValue, turnCount);
     }
 
     public static global::Cyvivex.Observability.MetricsWriter createMetricsWriter(string path)
@@ -597,7 +597,7 @@ namespace Cyvivex
     {
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efu;
+        return global::Cyvivex.StartupCode.Observability.metricsJsonOptions;
       }
     }
 
@@ -606,11 +606,11 @@ namespace Cyvivex
     {
       set
       {
-        global::Cyvivex.StartupCode.Observability.efv = value;
+        global::Cyvivex.StartupCode.Observability.jsonOptions = value;
       }
       get
       {
-        return global::Cyvivex.StartupCode.Observability.efv;
+        return global::Cyvivex.StartupCode.Observability.jsonOptions;
       }
     }
 
@@ -962,7 +962,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eep);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.trainingLossValue);
       }
     }
 
@@ -972,7 +972,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eeq);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.trainingLrValue);
       }
     }
 
@@ -982,7 +982,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eer);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.trainingTokensSecValue);
       }
     }
 
@@ -992,7 +992,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.ees);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.trainingGradNormValue);
       }
     }
 
@@ -1002,7 +1002,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.eex);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.inferenceTokensSecValue);
       }
     }
 
@@ -1012,7 +1012,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efc);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.orchParallelismRateValue);
       }
     }
 
@@ -1022,7 +1022,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efd);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.orchCompletionRateValue);
       }
     }
 
@@ -1032,7 +1032,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efe);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.orchCriticalPathMsValue);
       }
     }
 
@@ -1042,7 +1042,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efk);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.sentimentCapsRatioValue);
       }
     }
 
@@ -1052,7 +1052,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efl);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.sentimentPunctuationDensityValue);
       }
     }
 
@@ -1062,7 +1062,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efm);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.sentimentNegativeCountValue);
       }
     }
 
@@ -1072,7 +1072,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efn);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.sentimentRepetitionScoreValue);
       }
     }
 
@@ -1082,7 +1082,7 @@ namespace Cyvivex
     {
       internal static double Invoke()
       {
-        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.efo);
+        return Volatile.Read(ref global::Cyvivex.StartupCode.Observability.sentimentTurnCountValue);
       }
     }
 
