@@ -158,12 +158,12 @@ namespace Cyvivex
     /// TrainingMetricEntry ordering after step: epoch, loss, lr, gradNorm, stepMs, tokensSec,
     /// vramMb, timestamp.
     /// </summary>
-    internal static int eda(TrainingMetricEntry @this, TrainingMetricEntry obj, Unit unitVar)
+    internal static int compareTrainingMetricEntryRest(TrainingMetricEntry @this, TrainingMetricEntry obj, Unit unitVar)
     {
-      return edd(LanguagePrimitives.GenericComparer, @this, obj, null);
+      return compareTrainingMetricEntryRestWith(LanguagePrimitives.GenericComparer, @this, obj, null);
     }
 
-    internal static int edd(IComparer comp, TrainingMetricEntry @this, TrainingMetricEntry other, Unit unitVar)
+    internal static int compareTrainingMetricEntryRestWith(IComparer comp, TrainingMetricEntry @this, TrainingMetricEntry other, Unit unitVar)
     {
       int c = (@this.epoch > other.epoch ? 1 : 0) - (@this.epoch < other.epoch ? 1 : 0);
       if (c != 0) return c;
@@ -185,7 +185,7 @@ namespace Cyvivex
     /// <summary>
     /// Field-by-field equality of two entries (floats compared as values, so NaN differs from NaN).
     /// </summary>
-    internal static bool edf(TrainingMetricEntry @this, TrainingMetricEntry obj, IEqualityComparer comp, Unit unitVar)
+    internal static bool equalsTrainingMetricEntryWith(TrainingMetricEntry @this, TrainingMetricEntry obj, IEqualityComparer comp, Unit unitVar)
     {
       return @this.step == obj.step
         && @this.epoch == obj.epoch
@@ -201,7 +201,7 @@ namespace Cyvivex
     /// <summary>
     /// Equality of the fields after lr, with NaN equal to NaN.
     /// </summary>
-    internal static bool edg(TrainingMetricEntry @this, TrainingMetricEntry obj, Unit unitVar)
+    internal static bool equalsTrainingMetricEntryRest(TrainingMetricEntry @this, TrainingMetricEntry obj, Unit unitVar)
     {
       return equalsFloatER(@this.gradNorm, obj.gradNorm)
         && equalsFloatER(@this.stepMs, obj.stepMs)
@@ -213,12 +213,12 @@ namespace Cyvivex
     /// <summary>
     /// ModelInfoDisplay ordering after name: layers, dModel, dFf, vocabSize.
     /// </summary>
-    internal static int edh(ModelInfoDisplay @this, ModelInfoDisplay obj, Unit unitVar)
+    internal static int compareModelInfoDisplayRest(ModelInfoDisplay @this, ModelInfoDisplay obj, Unit unitVar)
     {
-      return edi(@this, obj, null);
+      return compareModelInfoDisplayRestWith(@this, obj, null);
     }
 
-    internal static int edi(ModelInfoDisplay @this, ModelInfoDisplay other, Unit unitVar)
+    internal static int compareModelInfoDisplayRestWith(ModelInfoDisplay @this, ModelInfoDisplay other, Unit unitVar)
     {
       int c = @this.layers.CompareTo(other.layers);
       if (c != 0) return c;
@@ -232,12 +232,12 @@ namespace Cyvivex
     /// <summary>
     /// TrainingStepDisplay ordering: step, epoch, loss, lr, stepMs, tokensSec.
     /// </summary>
-    internal static int edk(TrainingStepDisplay @this, TrainingStepDisplay obj, Unit unitVar)
+    internal static int compareTrainingStepDisplay(TrainingStepDisplay @this, TrainingStepDisplay obj, Unit unitVar)
     {
-      return edm(LanguagePrimitives.GenericComparer, @this, obj, null);
+      return compareTrainingStepDisplayWith(LanguagePrimitives.GenericComparer, @this, obj, null);
     }
 
-    internal static int edm(IComparer comp, TrainingStepDisplay @this, TrainingStepDisplay other, Unit unitVar)
+    internal static int compareTrainingStepDisplayWith(IComparer comp, TrainingStepDisplay @this, TrainingStepDisplay other, Unit unitVar)
     {
       int c = (@this.step > other.step ? 1 : 0) - (@this.step < other.step ? 1 : 0);
       if (c != 0) return c;
@@ -255,7 +255,7 @@ namespace Cyvivex
     /// <summary>
     /// Equality of the fields after epoch, with NaN equal to NaN.
     /// </summary>
-    internal static bool edn(TrainingStepDisplay @this, TrainingStepDisplay obj, Unit unitVar)
+    internal static bool equalsTrainingStepDisplayRest(TrainingStepDisplay @this, TrainingStepDisplay obj, Unit unitVar)
     {
       return equalsFloatER(@this.loss, obj.loss)
         && equalsFloatER(@this.lr, obj.lr)

@@ -1239,11 +1239,11 @@ namespace Cyvivex
           {
             // Uses two comparisons instead of step - obj.step, which could overflow. For example,
             // with step = int.MinValue and obj.step = 1 the difference wraps to int.MaxValue and
-            // would give the wrong sign. When the steps are tied, eda decides.
+            // would give the wrong sign. When the steps are tied, compareTrainingMetricEntryRest decides.
             int result = (step > obj.step ? 1 : 0) - (step < obj.step ? 1 : 0);
             if (result == 0)
             {
-              return global::Cyvivex.Observability.eda(this, obj, null);
+              return global::Cyvivex.Observability.compareTrainingMetricEntryRest(this, obj, null);
             }
             return result;
           }
@@ -1275,7 +1275,7 @@ namespace Cyvivex
             int result = (step > other.step ? 1 : 0) - (step < other.step ? 1 : 0);
             if (result == 0)
             {
-              return global::Cyvivex.Observability.edd(comp, this, other, null);
+              return global::Cyvivex.Observability.compareTrainingMetricEntryRestWith(comp, this, other, null);
             }
             return result;
           }
@@ -1310,7 +1310,7 @@ namespace Cyvivex
         {
           if (obj != null)
           {
-            return global::Cyvivex.Observability.edf(this, obj, comp, null);
+            return global::Cyvivex.Observability.equalsTrainingMetricEntryWith(this, obj, comp, null);
           }
           return false;
         }
@@ -1338,12 +1338,12 @@ namespace Cyvivex
               if (epoch == obj.epoch)
               {
                 // NaN counts as equal to NaN for loss and lr, so an entry whose loss is NaN still
-                // equals itself. The remaining fields go to edg.
+                // equals itself. The remaining fields go to equalsTrainingMetricEntryRest.
                 if ((loss == obj.loss) || (double.IsNaN(loss) && double.IsNaN(obj.loss)))
                 {
                   if ((lr == obj.lr) || (double.IsNaN(lr) && double.IsNaN(obj.lr)))
                   {
-                    return global::Cyvivex.Observability.edg(this, obj, null);
+                    return global::Cyvivex.Observability.equalsTrainingMetricEntryRest(this, obj, null);
                   }
                   return false;
                 }
@@ -1464,11 +1464,11 @@ namespace Cyvivex
           if (obj != null)
           {
             // Names sort by ordinal char code, so "Zeta" comes before "alpha". When the names are
-            // tied, edh decides.
+            // tied, compareModelInfoDisplayRest decides.
             int result = string.CompareOrdinal(name, obj.name);
             if (result == 0)
             {
-              return global::Cyvivex.Observability.edh(this, obj, null);
+              return global::Cyvivex.Observability.compareModelInfoDisplayRest(this, obj, null);
             }
             return result;
           }
@@ -1496,7 +1496,7 @@ namespace Cyvivex
             int result = string.CompareOrdinal(name, other.name);
             if (result == 0)
             {
-              return global::Cyvivex.Observability.edi(this, other, null);
+              return global::Cyvivex.Observability.compareModelInfoDisplayRestWith(this, other, null);
             }
             return result;
           }
@@ -1719,8 +1719,8 @@ namespace Cyvivex
         {
           if (obj != null)
           {
-            // Ordering is decided entirely by edk, with no field checked here first.
-            return global::Cyvivex.Observability.edk(this, obj, null);
+            // Ordering is decided entirely by compareTrainingStepDisplay, with no field checked here first.
+            return global::Cyvivex.Observability.compareTrainingStepDisplay(this, obj, null);
           }
           return 1;
         }
@@ -1743,7 +1743,7 @@ namespace Cyvivex
         {
           if (other != null)
           {
-            return global::Cyvivex.Observability.edm(comp, this, other, null);
+            return global::Cyvivex.Observability.compareTrainingStepDisplayWith(comp, this, other, null);
           }
           return 1;
         }
@@ -1787,7 +1787,7 @@ namespace Cyvivex
               {
                 // This overload compares doubles with ==. A NaN loss, lr, step time or token rate
                 // therefore makes an entry unequal to an identical one, itself included. The
-                // overload without a comparer goes through edn after step and epoch.
+                // overload without a comparer goes through equalsTrainingStepDisplayRest after step and epoch.
                 if (loss == obj.loss)
                 {
                   if (lr == obj.lr)
@@ -1831,7 +1831,7 @@ namespace Cyvivex
             {
               if (epoch == obj.epoch)
               {
-                return global::Cyvivex.Observability.edn(this, obj, null);
+                return global::Cyvivex.Observability.equalsTrainingStepDisplayRest(this, obj, null);
               }
               return false;
             }
