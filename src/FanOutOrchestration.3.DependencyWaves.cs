@@ -45,9 +45,9 @@ namespace Cyvivex
 
                 Microsoft.FSharp.Core.FSharpOption<Activity> maybeActivity;
 
-                // An activity is started only when the edr flag is set. Otherwise the block runs
+                // An activity is started only when the blockTracingEnabled flag is set. Otherwise the block runs
                 // with no activity.
-                if (observabilityConfig.Value.edr)
+                if (observabilityConfig.Value.blockTracingEnabled)
                 {
                     activity = Logging.orchestrationTracer.StartActivity("block:" + plan.far);
                     // StartActivity can return null when nothing listens to the source. The tags

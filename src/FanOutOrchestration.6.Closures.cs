@@ -329,7 +329,7 @@ namespace Cyvivex
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar)
             {
                 FSharpOption<Activity> activity = null;
-                if (observabilityConfig.Value.edr)
+                if (observabilityConfig.Value.blockTracingEnabled)
                 {
                     Activity act = Logging.orchestrationTracer.StartActivity("subtask:" + sub.fao.eys);
                     if (act != null)

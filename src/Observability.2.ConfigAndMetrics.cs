@@ -27,12 +27,12 @@ namespace Cyvivex
 
     public sealed partial class ObservabilityConfig
     {
-      internal string feh => otlpEndpoint;
-      internal global::Microsoft.Extensions.Logging.LogLevel fei => logLevel;
-      internal bool fej => traceBlocks;
-      internal bool fek => traceSteps;
-      internal FSharpOption<string> fel => metricsFilePath;
-      internal bool edr => traceBlocks;
+      internal string otlpEndpointKey => otlpEndpoint;
+      internal global::Microsoft.Extensions.Logging.LogLevel logLevelKey => logLevel;
+      internal bool traceBlocksKey => traceBlocks;
+      internal bool traceStepsKey => traceSteps;
+      internal FSharpOption<string> metricsFilePathKey => metricsFilePath;
+      internal bool blockTracingEnabled => traceBlocks;
 
       /// <summary>
       /// The config the process environment describes (see parseFromEnv).

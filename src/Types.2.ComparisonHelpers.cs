@@ -751,12 +751,12 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders ObservabilityConfig by feh, fei, fej, fek, then the optional string fel.
+    /// Orders ObservabilityConfig by otlpEndpointKey, logLevelKey, traceBlocksKey, traceStepsKey, then the optional string metricsFilePathKey.
     /// </summary>
     internal static int ejm(ObservabilityConfig @this, ObservabilityConfig obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
-        num = string.CompareOrdinal(@this.feh, obj.feh);
+        num = string.CompareOrdinal(@this.otlpEndpointKey, obj.otlpEndpointKey);
         if (num < 0) {
             return num;
         }
@@ -767,9 +767,9 @@ public static partial class Types
             genericComparer = LanguagePrimitives.GenericComparer;
             int num2;
             int num3;
-            // The cast orders fei by its underlying number, not by its name.
-            num2 = (int)@this.fei;
-            num3 = (int)obj.fei;
+            // The cast orders logLevelKey by its underlying number, not by its name.
+            num2 = (int)@this.logLevelKey;
+            num3 = (int)obj.logLevelKey;
             num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
             if (num < 0) {
                 return num;
@@ -781,8 +781,8 @@ public static partial class Types
                 genericComparer = LanguagePrimitives.GenericComparer;
                 bool flag;
                 bool flag2;
-                flag = @this.fej;
-                flag2 = obj.fej;
+                flag = @this.traceBlocksKey;
+                flag2 = obj.traceBlocksKey;
                 num2 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                 if (num2 < 0) {
                     return num2;
@@ -792,8 +792,8 @@ public static partial class Types
                 }
                 else {
                     genericComparer = LanguagePrimitives.GenericComparer;
-                    flag = @this.fek;
-                    flag2 = obj.fek;
+                    flag = @this.traceStepsKey;
+                    flag2 = obj.traceStepsKey;
                     num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                     if (num3 < 0) {
                         return num3;
@@ -803,7 +803,7 @@ public static partial class Types
                     }
                     else {
                         // In F# comparison None sorts before any Some.
-                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.fel, obj.fel);
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.metricsFilePathKey, obj.metricsFilePathKey);
                     }
                 }
             }
@@ -811,10 +811,10 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same order as ejm, with comp used only for the optional fel.
+    /// Same order as ejm, with comp used only for the optional metricsFilePathKey.
     /// </summary>
     internal static int ejn(IComparer comp, ObservabilityConfig @this, ObservabilityConfig objTemp, Unit unitVar) {
-        int num = string.CompareOrdinal(@this.feh, objTemp.feh);
+        int num = string.CompareOrdinal(@this.otlpEndpointKey, objTemp.otlpEndpointKey);
         if (num < 0) {
             return num;
         }
@@ -824,8 +824,8 @@ public static partial class Types
         else {
             int num2;
             int num3;
-            num2 = (int)@this.fei;
-            num3 = (int)objTemp.fei;
+            num2 = (int)@this.logLevelKey;
+            num3 = (int)objTemp.logLevelKey;
             num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
             if (num2 < 0) {
                 return num2;
@@ -836,8 +836,8 @@ public static partial class Types
             else {
                 bool flag;
                 bool flag2;
-                flag = @this.fej;
-                flag2 = objTemp.fej;
+                flag = @this.traceBlocksKey;
+                flag2 = objTemp.traceBlocksKey;
                 num2 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                 if (num2 < 0) {
                     return num2;
@@ -846,8 +846,8 @@ public static partial class Types
                     return num2;
                 }
                 else {
-                    flag = @this.fek;
-                    flag2 = objTemp.fek;
+                    flag = @this.traceStepsKey;
+                    flag2 = objTemp.traceStepsKey;
                     num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                     if (num3 < 0) {
                         return num3;
@@ -856,7 +856,7 @@ public static partial class Types
                         return num3;
                     }
                     else {
-                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fel, objTemp.fel);
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.metricsFilePathKey, objTemp.metricsFilePathKey);
                     }
                 }
             }
