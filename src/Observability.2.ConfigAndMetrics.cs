@@ -112,7 +112,7 @@ namespace Cyvivex
     /// record writeTrainingMetric builds.
     /// </summary>
     [Serializable]
-    internal sealed class bbi<TEpoch, TGradNorm, TLoss, TLr, TStep, TStepMs, TTimestamp, TTokensSec, TVramMb>
+    internal sealed class TrainingMetricLine<TEpoch, TGradNorm, TLoss, TLr, TStep, TStepMs, TTimestamp, TTokensSec, TVramMb>
     {
       public TEpoch epoch { get; }
       public TGradNorm gradNorm { get; }
@@ -124,7 +124,7 @@ namespace Cyvivex
       public TTokensSec tokensSec { get; }
       public TVramMb vramMb { get; }
 
-      public bbi(TEpoch epoch, TGradNorm gradNorm, TLoss loss, TLr lr, TStep step, TStepMs stepMs, TTimestamp timestamp, TTokensSec tokensSec, TVramMb vramMb)
+      public TrainingMetricLine(TEpoch epoch, TGradNorm gradNorm, TLoss loss, TLr lr, TStep step, TStepMs stepMs, TTimestamp timestamp, TTokensSec tokensSec, TVramMb vramMb)
       {
         this.epoch = epoch;
         this.gradNorm = gradNorm;

@@ -622,7 +622,7 @@ namespace Cyvivex
       // constructor, and a swap of two doubles would still compile. The timestamp is written as an
       // "o" round-trip string, which keeps fractional seconds and the UTC offset. Each record must
       // stay on one line, so metricsJsonOptions must not turn on indented output.
-      writer.WriteLine(global::System.Text.Json.JsonSerializer.Serialize<bbi<int, double, double, double, int, double, string, double, double>>(new bbi<int, double, double, double, int, double, string, double, double>(entry.epoch, entry.gradNorm, entry.loss, entry.lr, entry.step, entry.stepMs, entry.timestamp.ToString("o"), entry.tokensSec, entry.vramMb), global::Cyvivex.Observability.metricsJsonOptions));
+      writer.WriteLine(global::System.Text.Json.JsonSerializer.Serialize<TrainingMetricLine<int, double, double, double, int, double, string, double, double>>(new TrainingMetricLine<int, double, double, double, int, double, string, double, double>(entry.epoch, entry.gradNorm, entry.loss, entry.lr, entry.step, entry.stepMs, entry.timestamp.ToString("o"), entry.tokensSec, entry.vramMb), global::Cyvivex.Observability.metricsJsonOptions));
     }
 
     /// <summary>
