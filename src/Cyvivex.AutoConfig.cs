@@ -12,9 +12,9 @@ namespace Cyvivex
 
         /// Closure behind the start-up holder's lazy detection (StartupCode/AutoConfig.cs): unit -> detectHardware ().
         [Serializable]
-        internal sealed class arj : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, AttentionConfig.HardwareCapability>
+        internal sealed class DetectHardware : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, AttentionConfig.HardwareCapability>
         {
-            internal static readonly arj doh = new arj();
+            internal static readonly DetectHardware Instance = new DetectHardware();
 
             public override AttentionConfig.HardwareCapability Invoke(Microsoft.FSharp.Core.Unit unitVar) => AttentionConfig.detectHardware();
         }

@@ -12,7 +12,7 @@ namespace Cyvivex.StartupCode
         /// later reader.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly Lazy<HardwareCapability> detect = LazyExtensions.Create<HardwareCapability>(Cyvivex.AutoConfig.arj.doh);
+        internal static readonly Lazy<HardwareCapability> detect = LazyExtensions.Create<HardwareCapability>(Cyvivex.AutoConfig.DetectHardware.Instance);
 
         /// <summary>
         /// Starts at zero; tracks initialization of this holder.
