@@ -11,7 +11,7 @@ namespace Cyvivex
     public static partial class Nf4Quantizer
     {
         /// <summary>Block sizes checked by the benchmark, in the order written (64 … 1024).</summary>
-        internal static FSharpList<int> fnu => Cyvivex.StartupCode.Nf4Quantizer.csw;
+        internal static FSharpList<int> blockSizes => Cyvivex.StartupCode.Nf4Quantizer.blockSizes;
 
         /// <summary>Distribution the accuracy check samples its values from.</summary>
         [Serializable]

@@ -10,7 +10,7 @@ namespace Cyvivex.StartupCode
     {
         // ---------------- case set ----------------
 
-        internal static readonly FSharpList<int> csw = FSharpList<int>.Cons(
+        internal static readonly FSharpList<int> blockSizes = FSharpList<int>.Cons(
             64,
             FSharpList<int>.Cons(
                 128,
@@ -18,22 +18,22 @@ namespace Cyvivex.StartupCode
         );
 
         /// <summary>
-        /// Built as an ordered set from fnu, so repeated sizes collapse and iteration runs in
+        /// Built as an ordered set from blockSizes, so repeated sizes collapse and iteration runs in
         /// ascending order, unlike the list above which keeps the order written.
         /// </summary>
-        internal static readonly FSharpSet<int> csv = new FSharpSet<int>(global::Cyvivex.Nf4Quantizer.fnu);
+        internal static readonly FSharpSet<int> csv = new FSharpSet<int>(global::Cyvivex.Nf4Quantizer.blockSizes);
 
         /// <summary>
         /// Timing run over 2048 values; the 1 and 3 are repeat counts whose roles follow the
         /// constructor's parameter order.
         /// </summary>
-        internal static readonly global::Cyvivex.Nf4Quantizer.Nf4BenchmarkConfig csx = new global::Cyvivex.Nf4Quantizer.Nf4BenchmarkConfig(2048, 1, 3);
+        internal static readonly global::Cyvivex.Nf4Quantizer.Nf4BenchmarkConfig benchmarkConfig = new global::Cyvivex.Nf4Quantizer.Nf4BenchmarkConfig(2048, 1, 3);
 
         /// <summary>
         /// Accuracy run samples 4096 values from a normal distribution.
         /// </summary>
-        internal static readonly global::Cyvivex.Nf4Quantizer.Nf4AccuracyConfig csy = new global::Cyvivex.Nf4Quantizer.Nf4AccuracyConfig(4096, global::Cyvivex.Nf4Quantizer.TestDistribution.Normal);
+        internal static readonly global::Cyvivex.Nf4Quantizer.Nf4AccuracyConfig accuracyConfig = new global::Cyvivex.Nf4Quantizer.Nf4AccuracyConfig(4096, global::Cyvivex.Nf4Quantizer.TestDistribution.Normal);
 
-        internal static int csz;
+        internal static int init;
     }
 }
