@@ -5,10 +5,10 @@ namespace Cyvivex;
 public static partial class Pruning
 {
     /// <summary>Options the start-up holder Cyvivex.StartupCode.Pruning configures with the F# converters.</summary>
-    internal static readonly JsonSerializerOptions fns = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions fsharpJsonOptions = new JsonSerializerOptions();
 
     /// <summary>Options the start-up holder Cyvivex.StartupCode.Pruning makes indented.</summary>
-    internal static readonly JsonSerializerOptions fnt = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions indentedJsonOptions = new JsonSerializerOptions();
 
     private static JsonSerializerOptions _jsonOptions => global::Cyvivex.StartupCode.Pruning.jsonSerializerOptions;
 
