@@ -12,10 +12,10 @@ namespace Cyvivex;
 public static partial class CompressionPipeline
 {
     /// <summary>Options the start-up holder Cyvivex.StartupCode.CompressionPipeline configures with the F# converters.</summary>
-    internal static readonly JsonSerializerOptions fnq = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions fsharpJsonOptions = new JsonSerializerOptions();
 
     /// <summary>Options the start-up holder Cyvivex.StartupCode.CompressionPipeline makes indented.</summary>
-    internal static readonly JsonSerializerOptions fnr = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions indentedJsonOptions = new JsonSerializerOptions();
 
     /// <summary>Recovery fine-tuning after pruning.</summary>
     [Serializable]

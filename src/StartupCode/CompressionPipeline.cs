@@ -14,14 +14,14 @@ internal static class CompressionPipeline
         DefaultJsonOptions = new System.Text.Json.JsonSerializerOptions();
         // All settings must be made before these options are first used; System.Text.Json rejects
         // later changes.
-        Cyvivex.CompressionPipeline.fnr.WriteIndented = true;
-        IndentedJsonOptions = Cyvivex.CompressionPipeline.fnr;
+        Cyvivex.CompressionPipeline.indentedJsonOptions.WriteIndented = true;
+        IndentedJsonOptions = Cyvivex.CompressionPipeline.indentedJsonOptions;
         // Unions are tagged with "Case" and "Fields"; field-less cases become plain strings,
         // options their value or null, and single-case unions their inner value.
-        Cyvivex.CompressionPipeline.fnq.Converters.Add(new JsonFSharpConverter(JsonUnionEncoding.InternalTag | JsonUnionEncoding.UnwrapFieldlessTags | JsonUnionEncoding.UnwrapOption | JsonUnionEncoding.UnwrapSingleCaseUnions, "Case", "Fields", null, null, false, false, false, (JsonFSharpTypes)4095, false, null));
-        Cyvivex.CompressionPipeline.fnq.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
-        Cyvivex.CompressionPipeline.fnq.PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase;
-        Cyvivex.CompressionPipeline.fnq.UnmappedMemberHandling = JsonUnmappedMemberHandling.Skip;
-        CompressionPipeline.JsonOptions = Cyvivex.CompressionPipeline.fnq;
+        Cyvivex.CompressionPipeline.fsharpJsonOptions.Converters.Add(new JsonFSharpConverter(JsonUnionEncoding.InternalTag | JsonUnionEncoding.UnwrapFieldlessTags | JsonUnionEncoding.UnwrapOption | JsonUnionEncoding.UnwrapSingleCaseUnions, "Case", "Fields", null, null, false, false, false, (JsonFSharpTypes)4095, false, null));
+        Cyvivex.CompressionPipeline.fsharpJsonOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
+        Cyvivex.CompressionPipeline.fsharpJsonOptions.PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase;
+        Cyvivex.CompressionPipeline.fsharpJsonOptions.UnmappedMemberHandling = JsonUnmappedMemberHandling.Skip;
+        CompressionPipeline.JsonOptions = Cyvivex.CompressionPipeline.fsharpJsonOptions;
     }
 }
