@@ -18,10 +18,10 @@ namespace Cyvivex
   public static partial class Checkpoint
   {
     /// <summary>Options for checkpoint.json: F# unions, camelCase names, None left out.</summary>
-    internal static readonly JsonSerializerOptions foc = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions fsharpJsonOptions = new JsonSerializerOptions();
 
     /// <summary>Options for human-readable, indented output.</summary>
-    internal static readonly JsonSerializerOptions fod = new JsonSerializerOptions();
+    internal static readonly JsonSerializerOptions indentedJsonOptions = new JsonSerializerOptions();
 
     /// <summary>Reads checkpoint.json (the metadata written next to the weights).</summary>
     public static Types.CheckpointMetadata loadMetadata(string metadataPath)
@@ -30,7 +30,7 @@ namespace Cyvivex
     }
 
     /// <summary>
-    /// Writes a checkpoint into checkpointDir: checkpoint.json (the metadata, written with foc),
+    /// Writes a checkpoint into checkpointDir: checkpoint.json (the metadata, written with fsharpJsonOptions),
     /// model.safetensors (the model's state_dict) and optimizer.pt (the optimizer state, read back
     /// on --resume). Earlier files of the same names are replaced.
     /// </summary>

@@ -25,13 +25,13 @@ namespace Cyvivex.Startup
         {
             jsonSerializerIndentOptions = new JsonSerializerOptions();
 
-            CheckpointModule.fod.WriteIndented = true;
-            // Same instance as fod, not a copy, so indentation applies to every user of fod.
-            jsonIndentOptions = CheckpointModule.fod;
+            CheckpointModule.indentedJsonOptions.WriteIndented = true;
+            // Same instance as indentedJsonOptions, not a copy, so indentation applies to every user of indentedJsonOptions.
+            jsonIndentOptions = CheckpointModule.indentedJsonOptions;
 
             // Unions become objects tagged "Case" with data under "Fields"; fieldless cases become
             // plain strings.
-            CheckpointModule.foc.Converters.Add(
+            CheckpointModule.fsharpJsonOptions.Converters.Add(
                 new JsonFSharpConverter(
                     JsonUnionEncoding.InternalTag
                         | JsonUnionEncoding.UnwrapFieldlessTags
@@ -40,12 +40,12 @@ namespace Cyvivex.Startup
                     unionTagName: "Case",
                     unionFieldsName: "Fields"));
             // Options unwrap None to null, so None properties are left out.
-            CheckpointModule.foc.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
-            CheckpointModule.foc.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
-            CheckpointModule.foc.UnmappedMemberHandling = JsonUnmappedMemberHandling.Skip;
+            CheckpointModule.fsharpJsonOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
+            CheckpointModule.fsharpJsonOptions.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
+            CheckpointModule.fsharpJsonOptions.UnmappedMemberHandling = JsonUnmappedMemberHandling.Skip;
             // NaN and Infinity are written as strings instead of throwing.
-            CheckpointModule.foc.NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals;
-            jsonSerializerOptions = CheckpointModule.foc;
+            CheckpointModule.fsharpJsonOptions.NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals;
+            jsonSerializerOptions = CheckpointModule.fsharpJsonOptions;
 
             exportPackageConfig = new CheckpointModule.ExportPackageConfig(
                 false,
