@@ -64,7 +64,7 @@ public static partial class Types
     /// Orders CyvivexAgentCard by ezn, ezo, ezp, ezq, then ezr, and returns the first nonzero result.
     /// ezl and ezm are not compared.
     /// </summary>
-    internal static int eio(CyvivexAgentCard @this, CyvivexAgentCard obj, Unit unitVar) {
+    internal static int CompareAgentCardRest(CyvivexAgentCard @this, CyvivexAgentCard obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         // Ordinal and culture-independent; null sorts first.
@@ -120,10 +120,10 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same field order as eio, but the lists and the option use the caller's comparer. Strings
+    /// Same field order as CompareAgentCardRest, but the lists and the option use the caller's comparer. Strings
     /// stay ordinal whatever comp is.
     /// </summary>
-    internal static int eip(IComparer comp, CyvivexAgentCard @this, CyvivexAgentCard objTemp, Unit unitVar) {
+    internal static int CompareAgentCardRestWith(IComparer comp, CyvivexAgentCard @this, CyvivexAgentCard objTemp, Unit unitVar) {
         int num = string.CompareOrdinal(@this.ezn, objTemp.ezn);
         if (num < 0) {
             return num;
@@ -172,11 +172,11 @@ public static partial class Types
     /// <summary>
     /// Hashes a CyvivexAgentCard from all seven fields, last field first: ezr, ezq, ezp, ezo, ezn,
     /// ezm, ezl. Each step is num = -1640531527 + (fieldHash + (num &lt;&lt; 6) + (num &gt;&gt; 2))
-    /// in wrapping int arithmetic, so changing the step order changes every hash. eio and eip never
+    /// in wrapping int arithmetic, so changing the step order changes every hash. CompareAgentCardRest and CompareAgentCardRestWith never
     /// compare ezl or ezm, so two cards that differ only there compare as 0 but usually hash
     /// differently.
     /// </summary>
-    internal static int eiq(IEqualityComparer comp, CyvivexAgentCard @this, Unit unitVar) {
+    internal static int HashAgentCard(IEqualityComparer comp, CyvivexAgentCard @this, Unit unitVar) {
         int num = 0;
         // Worked: num starts at 0, so (0 << 6) + (0 >> 2) is 0 and the first step gives
         // -1640531527 plus the option's hash. The shifts only matter from the second step on.

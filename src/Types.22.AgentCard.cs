@@ -363,7 +363,7 @@ public static partial class Types
         }
 
         /// <summary>
-        /// Compares Name, then Description, ordinally. Ties go to eio, so the ordering of the
+        /// Compares Name, then Description, ordinally. Ties go to CompareAgentCardRest, so the ordering of the
         /// remaining fields is decided there.
         /// </summary>
         public int CompareTo(CyvivexAgentCard obj)
@@ -380,9 +380,9 @@ public static partial class Types
                     if (num2 < 0) return num2;
                     if (num2 > 0) return num2;
 
-                    // eio is passed null as its last argument here, while the IComparer overload
-                    // hands comp to eip.
-                    return eio(this, obj, null);
+                    // CompareAgentCardRest is passed null as its last argument here, while the IComparer overload
+                    // hands comp to CompareAgentCardRestWith.
+                    return CompareAgentCardRest(this, obj, null);
                 }
                 return 1;
             }
@@ -414,7 +414,7 @@ public static partial class Types
                     if (num2 < 0) return num2;
                     if (num2 > 0) return num2;
 
-                    return eip(comp, this, obj2, null);
+                    return CompareAgentCardRestWith(comp, this, obj2, null);
                 }
                 return 1;
             }
@@ -426,9 +426,9 @@ public static partial class Types
         {
             if (this is not null)
             {
-                // The hash comes wholly from eiq, which has to stay consistent with the Equals
+                // The hash comes wholly from HashAgentCard, which has to stay consistent with the Equals
                 // overloads below, since equal cards need equal hashes.
-                return eiq(comp, this, null);
+                return HashAgentCard(comp, this, null);
             }
             return 0;
         }
@@ -491,7 +491,7 @@ public static partial class Types
 
         /// <summary>
         /// Same field order as the comparer overload. Changing the set of fields checked here also
-        /// requires matching changes to the hash in eiq.
+        /// requires matching changes to the hash in HashAgentCard.
         /// </summary>
         public bool Equals(CyvivexAgentCard obj)
         {

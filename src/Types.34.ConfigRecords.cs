@@ -5661,7 +5661,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of CyvivexAgentCard read by eio/eip/eiq (Types.2.ComparisonHelpers.cs).
+        /// Compiled field names of CyvivexAgentCard read by CompareAgentCardRest/CompareAgentCardRestWith/HashAgentCard (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class CyvivexAgentCard
         {
