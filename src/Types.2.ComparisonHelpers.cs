@@ -233,7 +233,7 @@ public static partial class Types
     /// Orders ModelProvider values by tag first, then by the case's own strings, compared
     /// ordinally. For OpenAICompatible the endpoint decides first and the API key breaks ties.
     /// </summary>
-    internal static int eir(ModelProvider @this, ModelProvider obj, Unit unitVar) {
+    internal static int CompareModelProviders(ModelProvider @this, ModelProvider obj, Unit unitVar) {
         int tag = @this.Tag;
         int tag2 = obj.Tag;
         if (tag == tag2) {
@@ -285,10 +285,10 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same ordering as eir. obj is only checked for null and objTemp supplies the fields. No
+    /// Same ordering as CompareModelProviders. obj is only checked for null and objTemp supplies the fields. No
     /// IComparer takes part, and strings always compare ordinally.
     /// </summary>
-    internal static int eis(ModelProvider @this, object obj, ModelProvider objTemp, Unit unitVar) {
+    internal static int CompareModelProviderObject(ModelProvider @this, object obj, ModelProvider objTemp, Unit unitVar) {
         // When the other value is null, this one sorts after it (the method returns 1).
         if ((ModelProvider)obj != null) {
             int tag = @this.Tag;
@@ -336,7 +336,7 @@ public static partial class Types
     /// hash apart. Worked: Custom seeds 3, giving -1640531527 + (h + 192 + 0), since 3 &lt;&lt; 6 =
     /// 192 and 3 &gt;&gt; 2 = 0.
     /// </summary>
-    internal static int eit(ModelProvider @this, Unit unitVar) {
+    internal static int HashModelProvider(ModelProvider @this, Unit unitVar) {
         int num = 0;
         int num2;
         switch (@this.Tag) {
@@ -360,7 +360,7 @@ public static partial class Types
             }
             case 1: {
                 ModelProvider.OpenAICompatible openAICompatible = (ModelProvider.OpenAICompatible)@this;
-                // The API key is mixed in before the endpoint, the reverse of the order eir
+                // The API key is mixed in before the endpoint, the reverse of the order CompareModelProviders
                 // compares them in. The order changes the value here, not which fields count.
                 num = 1;
                 int h = -1640531527;

@@ -320,14 +320,14 @@ namespace Cyvivex
                 Anthropic a => $"Anthropic \"{a._apiKey}\"",
                 _ => $"Custom \"{((Custom)this)._providerId}\"",
             };
-            public int CompareTo(ModelProvider obj) => obj == null ? 1 : eir(this, obj, null);
+            public int CompareTo(ModelProvider obj) => obj == null ? 1 : CompareModelProviders(this, obj, null);
             public int CompareTo(object obj) => CompareTo((ModelProvider)obj);
-            public int CompareTo(object obj, IComparer comp) => eis(this, obj, (ModelProvider)obj, null);
-            public bool Equals(ModelProvider obj) => obj != null && eir(this, obj, null) == 0;
+            public int CompareTo(object obj, IComparer comp) => CompareModelProviderObject(this, obj, (ModelProvider)obj, null);
+            public bool Equals(ModelProvider obj) => obj != null && CompareModelProviders(this, obj, null) == 0;
             public override bool Equals(object obj) => obj is ModelProvider p && Equals(p);
             public bool Equals(object obj, IEqualityComparer comp) => Equals(obj);
-            public override int GetHashCode() => eit(this, null);
-            public int GetHashCode(IEqualityComparer comp) => eit(this, null);
+            public override int GetHashCode() => HashModelProvider(this, null);
+            public int GetHashCode(IEqualityComparer comp) => HashModelProvider(this, null);
         }
 
         /// <summary>
