@@ -425,7 +425,7 @@ public static partial class Types
     /// <summary>
     /// Orders SearchResult by fbl, fbm and fbn ordinally, then by the float fbo.
     /// </summary>
-    internal static int eix(SearchResult @this, SearchResult obj, Unit unitVar) {
+    internal static int CompareSearchResults(SearchResult @this, SearchResult obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         num = string.CompareOrdinal(@this.fbl, obj.fbl);
@@ -480,9 +480,9 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same order as eix. The caller's comparer is used only when fbo is NaN.
+    /// Same order as CompareSearchResults. The caller's comparer is used only when fbo is NaN.
     /// </summary>
-    internal static int eiy(IComparer comp, SearchResult @this, SearchResult objTemp, Unit unitVar) {
+    internal static int CompareSearchResultsWith(IComparer comp, SearchResult @this, SearchResult objTemp, Unit unitVar) {
         int num = string.CompareOrdinal(@this.fbl, objTemp.fbl);
         if (num < 0) {
             return num;
@@ -521,7 +521,7 @@ public static partial class Types
                         return 0;
                     }
                     else {
-                        // Reached only for NaN. Unlike eix, the caller's comparer decides here.
+                        // Reached only for NaN. Unlike CompareSearchResults, the caller's comparer decides here.
                         return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num4, num5);
                     }
                 }

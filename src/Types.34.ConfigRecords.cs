@@ -3893,7 +3893,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// One search hit: title, address, snippet and relevance score. Ordering goes through eix/eiy (Types.2.ComparisonHelpers.cs).
+        /// One search hit: title, address, snippet and relevance score. Ordering goes through CompareSearchResults/CompareSearchResultsWith (Types.2.ComparisonHelpers.cs).
         /// </summary>
         [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed partial class SearchResult
@@ -3938,7 +3938,7 @@ namespace Cyvivex
             public int CompareTo(SearchResult obj)
             {
                 if (obj == null) return 1;
-                return eix(this, obj, null);
+                return CompareSearchResults(this, obj, null);
             }
 
             public int CompareTo(object obj)
@@ -3950,7 +3950,7 @@ namespace Cyvivex
             {
                 SearchResult other = (SearchResult)obj;
                 if (other == null) return 1;
-                return eiy(comp, this, other, null);
+                return CompareSearchResultsWith(comp, this, other, null);
             }
 
             public int GetHashCode(IEqualityComparer comp)
