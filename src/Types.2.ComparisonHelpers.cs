@@ -533,7 +533,7 @@ public static partial class Types
     /// Orders AgentLoopResult by fbx, fby, fbz, then the value option fca through the generic
     /// comparer.
     /// </summary>
-    internal static int eiz(AgentLoopResult @this, AgentLoopResult obj, Unit unitVar) {
+    internal static int CompareAgentLoopResultRest(AgentLoopResult @this, AgentLoopResult obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         int num2;
@@ -588,7 +588,7 @@ public static partial class Types
     /// A positive n is returned unchanged without reading any field. Zero or a negative n is
     /// ignored, and the full comparison runs.
     /// </summary>
-    internal static int eja(IComparer comp, AgentLoopResult @this, AgentLoopResult objTemp, int n, Unit unitVar) {
+    internal static int CompareAgentLoopResultRestWith(IComparer comp, AgentLoopResult @this, AgentLoopResult objTemp, int n, Unit unitVar) {
         if (n > 0) {
             return n;
         }

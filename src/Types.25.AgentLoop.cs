@@ -450,7 +450,7 @@ public sealed partial class AgentLoopResult : IEquatable<Types.AgentLoopResult>,
           if (num2 != 0)
             return num2;
           else
-            return Types.eiz(this, obj, null);
+            return Types.CompareAgentLoopResultRest(this, obj, null);
         }
       }
       else
@@ -476,7 +476,7 @@ public sealed partial class AgentLoopResult : IEquatable<Types.AgentLoopResult>,
           if (num2 < 0)
             return num2;
           else
-            return Types.eja(comp, this, obj2, num2, null);
+            return Types.CompareAgentLoopResultRestWith(comp, this, obj2, num2, null);
         }
       }
       else

@@ -5675,7 +5675,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of AgentLoopResult read by eiz/eja (Types.2.ComparisonHelpers.cs).
+        /// Compiled field names of AgentLoopResult read by CompareAgentLoopResultRest/CompareAgentLoopResultRestWith (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class AgentLoopResult
         {
