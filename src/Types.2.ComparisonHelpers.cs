@@ -638,12 +638,12 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders RewardStats by fdi, fdj, fdk, and leaves any remaining tie to ejh.
+    /// Orders RewardStats by _name, _count, _mean, and leaves any remaining tie to CompareRewardStatsRest.
     /// </summary>
-    internal static int eji(RewardStats @this, RewardStats obj, Unit unitVar) {
+    internal static int CompareRewardStats(RewardStats @this, RewardStats obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
-        num = string.CompareOrdinal(@this.fdi, obj.fdi);
+        num = string.CompareOrdinal(@this._name, obj._name);
         if (num < 0) {
             return num;
         }
@@ -654,8 +654,8 @@ public static partial class Types
             genericComparer = LanguagePrimitives.GenericComparer;
             int num2;
             int num3;
-            num2 = @this.fdj;
-            num3 = obj.fdj;
+            num2 = @this._count;
+            num3 = obj._count;
             num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
             if (num2 < 0) {
                 return num2;
@@ -667,8 +667,8 @@ public static partial class Types
                 genericComparer = LanguagePrimitives.GenericComparer;
                 float num4;
                 float num5;
-                num4 = @this.fdk;
-                num5 = obj.fdk;
+                num4 = @this._mean;
+                num5 = obj._mean;
                 if (num4 < num5) {
                     num2 = -1;
                 }
@@ -679,7 +679,7 @@ public static partial class Types
                     num2 = 0;
                 }
                 else {
-                    // Reached only when fdk is NaN on either side.
+                    // Reached only when _mean is NaN on either side.
                     num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num4, num5);
                 }
                 if (num2 < 0) {
@@ -690,17 +690,17 @@ public static partial class Types
                 }
                 else {
                     // null is passed as F#'s unit argument.
-                    return ejh(@this, obj, null);
+                    return CompareRewardStatsRest(@this, obj, null);
                 }
             }
         }
     }
 
     /// <summary>
-    /// Same order as eji, with the caller's comparer for NaN and for ejj.
+    /// Same order as CompareRewardStats, with the caller's comparer for NaN and for CompareRewardStatsRestWith.
     /// </summary>
-    internal static int ejk(IComparer comp, RewardStats @this, RewardStats objTemp, Unit unitVar) {
-        int num = string.CompareOrdinal(@this.fdi, objTemp.fdi);
+    internal static int CompareRewardStatsWith(IComparer comp, RewardStats @this, RewardStats objTemp, Unit unitVar) {
+        int num = string.CompareOrdinal(@this._name, objTemp._name);
         if (num < 0) {
             return num;
         }
@@ -710,8 +710,8 @@ public static partial class Types
         else {
             int num2;
             int num3;
-            num2 = @this.fdj;
-            num3 = objTemp.fdj;
+            num2 = @this._count;
+            num3 = objTemp._count;
             num2 = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
             if (num2 < 0) {
                 return num2;
@@ -722,8 +722,8 @@ public static partial class Types
             else {
                 float num4;
                 float num5;
-                num4 = @this.fdk;
-                num5 = objTemp.fdk;
+                num4 = @this._mean;
+                num5 = objTemp._mean;
                 if (num4 < num5) {
                     num2 = -1;
                 }
@@ -744,7 +744,7 @@ public static partial class Types
                 }
                 else {
                     // null is the unit argument, and comp is passed on for the remaining fields.
-                    return ejj(comp, @this, objTemp, null);
+                    return CompareRewardStatsRestWith(comp, @this, objTemp, null);
                 }
             }
         }

@@ -164,63 +164,63 @@ public static partial class Types
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class RewardStats : IEquatable<RewardStats>, IStructuralEquatable, IComparable<RewardStats>, IComparable, IStructuralComparable
     {
-        internal string fdi;
-        internal int fdj;
-        internal float fdk;
-        internal float fdl;
-        internal float fdm;
-        internal float fdn;
+        internal string _name;
+        internal int _count;
+        internal float _mean;
+        internal float _stdDev;
+        internal float _min;
+        internal float _max;
 
         public RewardStats(string name, int count, float mean, float stdDev, float min, float max)
         {
-            fdi = name;
-            fdj = count;
-            fdk = mean;
-            fdl = stdDev;
-            fdm = min;
-            fdn = max;
+            _name = name;
+            _count = count;
+            _mean = mean;
+            _stdDev = stdDev;
+            _min = min;
+            _max = max;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string Name => fdi;
+        public string Name => _name;
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public int Count => fdj;
+        public int Count => _count;
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public float Mean => fdk;
+        public float Mean => _mean;
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public float StdDev => fdl;
+        public float StdDev => _stdDev;
         [CompilationMapping(SourceConstructFlags.Field, 4)]
-        public float Min => fdm;
+        public float Min => _min;
         [CompilationMapping(SourceConstructFlags.Field, 5)]
-        public float Max => fdn;
+        public float Max => _max;
 
         public override string ToString() =>
             ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<RewardStats, string>, Unit, string, string, RewardStats>("%+A")).Invoke(this);
 
-        public int CompareTo(RewardStats obj) => obj == null ? 1 : eji(this, obj, null);
+        public int CompareTo(RewardStats obj) => obj == null ? 1 : CompareRewardStats(this, obj, null);
         public int CompareTo(object obj) => CompareTo((RewardStats)obj);
-        public int CompareTo(object obj, IComparer comp) => obj == null ? 1 : ejk(comp, this, (RewardStats)obj, null);
+        public int CompareTo(object obj, IComparer comp) => obj == null ? 1 : CompareRewardStatsWith(comp, this, (RewardStats)obj, null);
 
         public int GetHashCode(IEqualityComparer comp)
         {
             int num = 0;
-            num = -1640531527 + (fdn.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (fdm.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (fdl.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (fdk.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (fdj + ((num << 6) + (num >> 2)));
-            return -1640531527 + ((fdi?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_max.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_min.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_stdDev.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_mean.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_count + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((_name?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
         }
 
         public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
         public bool Equals(RewardStats obj) =>
-            obj != null && string.Equals(fdi, obj.fdi) && fdj == obj.fdj
-            && fdk.Equals(obj.fdk) && fdl.Equals(obj.fdl) && fdm.Equals(obj.fdm) && fdn.Equals(obj.fdn);
+            obj != null && string.Equals(_name, obj._name) && _count == obj._count
+            && _mean.Equals(obj._mean) && _stdDev.Equals(obj._stdDev) && _min.Equals(obj._min) && _max.Equals(obj._max);
 
         public bool Equals(object obj, IEqualityComparer comp) =>
-            obj is RewardStats other && string.Equals(fdi, other.fdi) && fdj == other.fdj
-            && fdk == other.fdk && fdl == other.fdl && fdm == other.fdm && fdn == other.fdn;
+            obj is RewardStats other && string.Equals(_name, other._name) && _count == other._count
+            && _mean == other._mean && _stdDev == other._stdDev && _min == other._min && _max == other._max;
 
         public override bool Equals(object obj) => obj is RewardStats other && Equals(other);
     }
@@ -234,21 +234,21 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders RewardStats on the fields eji leaves: fdl, fdm, then fdn.
+    /// Orders RewardStats on the fields CompareRewardStats leaves: _stdDev, _min, then _max.
     /// </summary>
-    internal static int ejh(RewardStats @this, RewardStats obj, Unit unitVar) =>
-        ejj(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+    internal static int CompareRewardStatsRest(RewardStats @this, RewardStats obj, Unit unitVar) =>
+        CompareRewardStatsRestWith(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
 
     /// <summary>
-    /// Same as ejh, with the caller's comparer for NaN.
+    /// Same as CompareRewardStatsRest, with the caller's comparer for NaN.
     /// </summary>
-    internal static int ejj(IComparer comp, RewardStats @this, RewardStats objTemp, Unit unitVar)
+    internal static int CompareRewardStatsRestWith(IComparer comp, RewardStats @this, RewardStats objTemp, Unit unitVar)
     {
-        int num = compareFloat(comp, @this.fdl, objTemp.fdl);
+        int num = compareFloat(comp, @this._stdDev, objTemp._stdDev);
         if (num != 0) return num;
-        num = compareFloat(comp, @this.fdm, objTemp.fdm);
+        num = compareFloat(comp, @this._min, objTemp._min);
         if (num != 0) return num;
-        return compareFloat(comp, @this.fdn, objTemp.fdn);
+        return compareFloat(comp, @this._max, objTemp._max);
     }
 
     // =========================================================================
