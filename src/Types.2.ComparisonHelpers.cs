@@ -753,7 +753,7 @@ public static partial class Types
     /// <summary>
     /// Orders ObservabilityConfig by otlpEndpointKey, logLevelKey, traceBlocksKey, traceStepsKey, then the optional string metricsFilePathKey.
     /// </summary>
-    internal static int ejm(ObservabilityConfig @this, ObservabilityConfig obj, Unit unitVar) {
+    internal static int CompareObservabilityConfigs(ObservabilityConfig @this, ObservabilityConfig obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         num = string.CompareOrdinal(@this.otlpEndpointKey, obj.otlpEndpointKey);
@@ -811,9 +811,9 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same order as ejm, with comp used only for the optional metricsFilePathKey.
+    /// Same order as CompareObservabilityConfigs, with comp used only for the optional metricsFilePathKey.
     /// </summary>
-    internal static int ejn(IComparer comp, ObservabilityConfig @this, ObservabilityConfig objTemp, Unit unitVar) {
+    internal static int CompareObservabilityConfigsWith(IComparer comp, ObservabilityConfig @this, ObservabilityConfig objTemp, Unit unitVar) {
         int num = string.CompareOrdinal(@this.otlpEndpointKey, objTemp.otlpEndpointKey);
         if (num < 0) {
             return num;
