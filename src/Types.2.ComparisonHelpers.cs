@@ -867,7 +867,7 @@ public static partial class Types
     /// Hashes QFormerConfig: the float fga goes through comp, then the int fields from ffz down to
     /// fft enter as their own values. A field holding 0 adds nothing but the mixing step.
     /// </summary>
-    internal static int ejy(IEqualityComparer comp, QFormerConfig @this, Unit unitVar) {
+    internal static int HashQFormerConfig(IEqualityComparer comp, QFormerConfig @this, Unit unitVar) {
         int num = 0;
         num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fga) + ((num <<6) + (num >> (int)(2u))));
         num = -1640531527 + (@this.ffz + ((num <<6) + (num >> (int)(2u))));
@@ -884,7 +884,7 @@ public static partial class Types
     /// Hashes PerceiverConfig the same way: fgi through comp, then the ints fgh down to fgb as
     /// their own values.
     /// </summary>
-    internal static int eke(IEqualityComparer comp, PerceiverConfig @this, Unit unitVar) {
+    internal static int HashPerceiverConfig(IEqualityComparer comp, PerceiverConfig @this, Unit unitVar) {
         int num = 0;
         num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fgi) + ((num <<6) + (num >> (int)(2u))));
         num = -1640531527 + (@this.fgh + ((num <<6) + (num >> (int)(2u))));
@@ -901,7 +901,7 @@ public static partial class Types
     /// Hashes VisionConfig: the optional fgr goes through comp and fgq enters as 0 or 1. The ints
     /// fgp down to fgj follow as their own values.
     /// </summary>
-    internal static int ekk(IEqualityComparer comp, VisionConfig @this, Unit unitVar) {
+    internal static int HashVisionConfig(IEqualityComparer comp, VisionConfig @this, Unit unitVar) {
         int num = 0;
         num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<VisionBridgeConfig>>(comp, @this.fgr) + ((num <<6) + (num >> (int)(2u))));
         num = -1640531527 + ((@this.fgq ? 1 : 0) + ((num <<6) + (num >> (int)(2u))));

@@ -161,7 +161,7 @@ namespace Cyvivex
             {
                 if (this != null)
                 {
-                    return Types.ejy(comp, this, null);
+                    return Types.HashQFormerConfig(comp, this, null);
                 }
                 return 0;
             }
@@ -477,7 +477,7 @@ namespace Cyvivex
             {
                 if (this != null)
                 {
-                    return Types.eke(comp, this, null);
+                    return Types.HashPerceiverConfig(comp, this, null);
                 }
                 return 0;
             }

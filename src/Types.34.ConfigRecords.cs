@@ -5686,7 +5686,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of PerceiverConfig read by eke (Types.2.ComparisonHelpers.cs).
+        /// Compiled field names of PerceiverConfig read by HashPerceiverConfig (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class PerceiverConfig
         {
