@@ -918,7 +918,7 @@ public static partial class Types
     /// <summary>
     /// Orders ExperienceEntry by fhz, the float fia, the DateTimeOffset fib, then fic.
     /// </summary>
-    internal static int ekt(ExperienceEntry @this, ExperienceEntry obj, Unit unitVar) {
+    internal static int CompareExperienceEntryRest(ExperienceEntry @this, ExperienceEntry obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         num = string.CompareOrdinal(@this.fhz, obj.fhz);
@@ -973,9 +973,9 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same order as ekt, with the caller's comparer for NaN and for fib.
+    /// Same order as CompareExperienceEntryRest, with the caller's comparer for NaN and for fib.
     /// </summary>
-    internal static int eku(IComparer comp, ExperienceEntry @this, ExperienceEntry objTemp, Unit unitVar) {
+    internal static int CompareExperienceEntryRestWith(IComparer comp, ExperienceEntry @this, ExperienceEntry objTemp, Unit unitVar) {
         int num = string.CompareOrdinal(@this.fhz, objTemp.fhz);
         if (num < 0) {
             return num;
@@ -1008,7 +1008,7 @@ public static partial class Types
                 return num2;
             }
             else {
-                // Same instant-based tie as in ekt, but through the caller's comparer.
+                // Same instant-based tie as in CompareExperienceEntryRest, but through the caller's comparer.
                 num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(comp, @this.fib, objTemp.fib);
                 if (num2 < 0) {
                     return num2;

@@ -255,7 +255,7 @@ public static partial class Types
 
     /// <summary>
     /// Orders by attempt id, goal, strategy, outcome and failure reason, in that order, and returns
-    /// at the first difference. When all five tie, the result comes from ekt.
+    /// at the first difference. When all five tie, the result comes from CompareExperienceEntryRest.
     /// </summary>
     public int CompareTo(global::Cyvivex.Types.ExperienceEntry obj)
     {
@@ -296,7 +296,7 @@ public static partial class Types
       {
         return result;
       }
-      return ekt(this, obj, null);
+      return CompareExperienceEntryRest(this, obj, null);
     }
 
     /// <summary>
@@ -343,7 +343,7 @@ public static partial class Types
       {
         return result;
       }
-      return eku(comp, this, other, null);
+      return CompareExperienceEntryRestWith(comp, this, other, null);
     }
 
     /// <summary>

@@ -5701,7 +5701,7 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of ExperienceEntry read by ekt/eku (Types.2.ComparisonHelpers.cs).
+        /// Compiled field names of ExperienceEntry read by CompareExperienceEntryRest/CompareExperienceEntryRestWith (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class ExperienceEntry
         {
