@@ -205,23 +205,23 @@ namespace Cyvivex
         internal static TreeNode buildSubtree(Types.TreeConfig config, FSharpFunc<int, FSharpFunc<int, int[]>> getCandidates, FSharpRef<int> totalNodes, int token, int depth)
         {
             FSharpList<TreeNode> children;
-            if (depth >= config.evl || totalNodes.contents >= config.evm)
+            if (depth >= config.maxDepth || totalNodes.contents >= config.maxNodes)
             {
                 children = FSharpList<TreeNode>.Empty;
             }
             else
             {
-                // Only the first evk candidates are kept, in the order getCandidates returns them.
+                // Only the first branchingFactor candidates are kept, in the order getCandidates returns them.
                 int[] candidates = FSharpFunc<int, int>.InvokeFast<int[]>(getCandidates, token, depth);
-                int count = Math.Min(config.evk, candidates.Length);
+                int count = Math.Min(config.branchingFactor, candidates.Length);
                 FSharpList<TreeNode> built = FSharpList<TreeNode>.Empty;
                 for (int i = 0; i < count; i++)
                 {
                     // Rechecked on each iteration because the previous child's subtree may have
-                    // used up the budget. Example with evk 2, evl 2, evm 3: the first child takes
+                    // used up the budget. Example with branchingFactor 2, maxDepth 2, maxNodes 3: the first child takes
                     // 1, its two children take 2 and 3, and the root's second candidate is
                     // skipped.
-                    if (totalNodes.contents < config.evm)
+                    if (totalNodes.contents < config.maxNodes)
                     {
                         // The count is claimed before recursing, so a child is counted ahead of
                         // its own children.

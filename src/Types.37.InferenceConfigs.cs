@@ -47,9 +47,9 @@ namespace Cyvivex
         /// Draft tree shape for tree speculation: candidates per node, maximum depth, node budget.
         public sealed record TreeConfig(int BranchingFactor, int MaxDepth, int MaxNodes) : IComparable<TreeConfig>, IComparable
         {
-            internal int evk => BranchingFactor;
-            internal int evl => MaxDepth;
-            internal int evm => MaxNodes;
+            internal int branchingFactor => BranchingFactor;
+            internal int maxDepth => MaxDepth;
+            internal int maxNodes => MaxNodes;
 
             public int CompareTo(TreeConfig obj)
             {
