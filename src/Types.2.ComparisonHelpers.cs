@@ -898,20 +898,20 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Hashes VisionConfig: the optional fgr goes through comp and fgq enters as 0 or 1. The ints
-    /// fgp down to fgj follow as their own values.
+    /// Hashes VisionConfig: the optional bridge goes through comp and useClsToken enters as 0 or 1. The ints
+    /// numChannels down to imageSize follow as their own values.
     /// </summary>
     internal static int HashVisionConfig(IEqualityComparer comp, VisionConfig @this, Unit unitVar) {
         int num = 0;
-        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<VisionBridgeConfig>>(comp, @this.fgr) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + ((@this.fgq ? 1 : 0) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgp + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgo + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgn + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgm + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgl + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgk + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgj + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<VisionBridgeConfig>>(comp, @this.bridge) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + ((@this.useClsToken ? 1 : 0) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numChannels + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.mlpDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numLayers + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numHeads + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.hiddenDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.patchSize + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.imageSize + ((num <<6) + (num >> (int)(2u))));
         return num;
     }
 

@@ -118,15 +118,15 @@ namespace Cyvivex
         public sealed record VisionConfig(int ImageSize, int PatchSize, int HiddenDim, int NumHeads, int NumLayers, int MlpDim, int NumChannels, bool UseClsToken, FSharpOption<VisionBridgeConfig> Bridge)
             : IComparable<VisionConfig>, IComparable
         {
-            internal int fgj => ImageSize;
-            internal int fgk => PatchSize;
-            internal int fgl => HiddenDim;
-            internal int fgm => NumHeads;
-            internal int fgn => NumLayers;
-            internal int fgo => MlpDim;
-            internal int fgp => NumChannels;
-            internal bool fgq => UseClsToken;
-            internal FSharpOption<VisionBridgeConfig> fgr => Bridge;
+            internal int imageSize => ImageSize;
+            internal int patchSize => PatchSize;
+            internal int hiddenDim => HiddenDim;
+            internal int numHeads => NumHeads;
+            internal int numLayers => NumLayers;
+            internal int mlpDim => MlpDim;
+            internal int numChannels => NumChannels;
+            internal bool useClsToken => UseClsToken;
+            internal FSharpOption<VisionBridgeConfig> bridge => Bridge;
 
             public int CompareTo(VisionConfig obj)
             {
