@@ -63,13 +63,13 @@ namespace Cyvivex
       /// readonly, a value never changes after construction; a change means building a new one.
       /// </summary>
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int ena;
+      internal readonly int _depth;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly float enb;
+      internal readonly float _lossWeight;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly float enc;
+      internal readonly float _lossWeightDecay;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       internal readonly float end;
@@ -78,21 +78,21 @@ namespace Cyvivex
       public int Depth
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.ena; }
+        get { return this._depth; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
       public float LossWeight
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enb; }
+        get { return this._lossWeight; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
       public float LossWeightDecay
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enc; }
+        get { return this._lossWeightDecay; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
@@ -109,9 +109,9 @@ namespace Cyvivex
       [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Types.MtpConfig))]
       public MtpConfig(int depth, float lossWeight, float lossWeightDecay, float decayAfterTokens)
       {
-        ena = depth;
-        enb = lossWeight;
-        enc = lossWeightDecay;
+        _depth = depth;
+        _lossWeight = lossWeight;
+        _lossWeightDecay = lossWeightDecay;
         end = decayAfterTokens;
       }
 
@@ -157,8 +157,8 @@ namespace Cyvivex
       {
         var num = 0;
         var c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-        var objTemp = this.ena;
-        var objTemp2 = obj.ena;
+        var objTemp = this._depth;
+        var objTemp2 = obj._depth;
         var num2 = (objTemp > objTemp2) ? 1 : 0;
         // This yields -1, 0 or 1 without subtracting, so large depths cannot overflow. For
         // example, Depth 3 against 5 gives -(1 - 0) = -1, and 5 against 3 gives -(0 - 1) = 1.
@@ -174,8 +174,8 @@ namespace Cyvivex
         }
 
         c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-        var objTemp3 = this.enb;
-        var objTemp4 = obj.enb;
+        var objTemp3 = this._lossWeight;
+        var objTemp4 = obj._lossWeight;
         num = CompareFloats(c, objTemp3, objTemp4);
         if (num < 0)
         {
@@ -188,8 +188,8 @@ namespace Cyvivex
         }
 
         c = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-        var objTemp5 = this.enc;
-        var objTemp6 = obj.enc;
+        var objTemp5 = this._lossWeightDecay;
+        var objTemp6 = obj._lossWeightDecay;
         num = CompareFloats(c, objTemp5, objTemp6);
         if (num < 0)
         {
@@ -220,8 +220,8 @@ namespace Cyvivex
         // NaN; Depth is always compared as plain integers.
         var structuralComparisonObj = (global::Cyvivex.Types.MtpConfig)obj;
         var num = 0;
-        var objTemp = this.ena;
-        var objTemp2 = structuralComparisonObj.ena;
+        var objTemp = this._depth;
+        var objTemp2 = structuralComparisonObj._depth;
         var num2 = (objTemp > objTemp2) ? 1 : 0;
         num = -(((objTemp < objTemp2) ? 1 : 0) - num2);
         if (num < 0)
@@ -234,8 +234,8 @@ namespace Cyvivex
           return num;
         }
 
-        var objTemp3 = this.enb;
-        var objTemp4 = structuralComparisonObj.enb;
+        var objTemp3 = this._lossWeight;
+        var objTemp4 = structuralComparisonObj._lossWeight;
         num = CompareFloats(comp, objTemp3, objTemp4);
         if (num < 0)
         {
@@ -247,8 +247,8 @@ namespace Cyvivex
           return num;
         }
 
-        var objTemp5 = this.enc;
-        var objTemp6 = structuralComparisonObj.enc;
+        var objTemp5 = this._lossWeightDecay;
+        var objTemp6 = structuralComparisonObj._lossWeightDecay;
         num = CompareFloats(comp, objTemp5, objTemp6);
         if (num < 0)
         {
@@ -273,9 +273,9 @@ namespace Cyvivex
         // unchecked context. Changing the order, the shifts or the constant changes every hash but
         // not equality.
         num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.end) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.enc) + ((num << 6) + (num >> 2)));
-        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.enb) + ((num << 6) + (num >> 2)));
-        var objTemp = this.ena;
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this._lossWeightDecay) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this._lossWeight) + ((num << 6) + (num >> 2)));
+        var objTemp = this._depth;
         num = -1640531527 + (objTemp + ((num << 6) + (num >> 2)));
         return num;
       }
@@ -294,13 +294,13 @@ namespace Cyvivex
       /// </summary>
       public bool Equals(global::Cyvivex.Types.MtpConfig obj, global::System.Collections.IEqualityComparer comp)
       {
-        if (this.ena == obj.ena)
+        if (this._depth == obj._depth)
         {
           // This comparer overload uses plain IEEE ==, so a NaN in any float field makes the
           // record unequal even to itself, unlike the single-argument Equals below.
-          if (this.enb == obj.enb)
+          if (this._lossWeight == obj._lossWeight)
           {
-            if (this.enc == obj.enc)
+            if (this._lossWeightDecay == obj._lossWeightDecay)
             {
               return this.end == obj.end;
             }
@@ -341,18 +341,18 @@ namespace Cyvivex
       /// </summary>
       public bool Equals(global::Cyvivex.Types.MtpConfig obj)
       {
-        if (this.ena == obj.ena)
+        if (this._depth == obj._depth)
         {
-          var temp = this.enb;
-          var objTemp = obj.enb;
+          var temp = this._lossWeight;
+          var objTemp = obj._lossWeight;
           var flag2 = temp == objTemp;
           // Because NaN is never equal to itself, this test treats two NaN loss weights as equal,
           // while NaN against a number stays unequal. The next two fields follow the same rule,
           // and +0 and -0 count as equal.
           if (((temp != temp) ? (!(objTemp == objTemp)) : flag2))
           {
-            flag2 = this.enc == obj.enc;
-            if (((this.enc != this.enc) ? (!(obj.enc == obj.enc)) : flag2))
+            flag2 = this._lossWeightDecay == obj._lossWeightDecay;
+            if (((this._lossWeightDecay != this._lossWeightDecay) ? (!(obj._lossWeightDecay == obj._lossWeightDecay)) : flag2))
             {
               flag2 = this.end == obj.end;
               if (!((this.end != this.end) ? (!(obj.end == obj.end)) : flag2))
