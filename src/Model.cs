@@ -77,14 +77,14 @@ namespace Cyvivex
     }
 
     /// <summary>
-    /// Checks the quantization settings only when ent is Some and its emf flag is set; otherwise
+    /// Checks the quantization settings only when _quantizationConfig is Some and its emf flag is set; otherwise
     /// any combination passes. When emg has tag 1, both emh and emi must have tag 2. When emg has
     /// tag 0, neither may have tag 2. The messages call these INT4, INT8 and PerGroup. Other emg
     /// tags are not checked, and the first violation throws.
     /// </summary>
     public static void validateQuantizationConfig(global::Cyvivex.Types.ModelConfig config)
     {
-      global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> quantOption = config.ent;
+      global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> quantOption = config._quantizationConfig;
       if (quantOption != null && quantOption.Value.emf)
       {
         global::Cyvivex.Types.QuantizationConfig quantCfg = quantOption.Value;
@@ -130,12 +130,12 @@ namespace Cyvivex
     }
 
     /// <summary>
-    /// enr tag 1 selects a MoE block, and every other tag gives a dense block.
+    /// _moeConfig tag 1 selects a MoE block, and every other tag gives a dense block.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] {1, 1})]
     public static global::Cyvivex.Model.TransformerBlockChoice createTransformerBlock(string name, global::Cyvivex.Types.ModelConfig config)
     {
-      if (config.enr.Tag != 1)
+      if (config._moeConfig.Tag != 1)
       {
         return TransformerBlockChoice.NewDenseBlock(new TransformerBlock(name, config));
       }
@@ -1999,13 +1999,13 @@ namespace Cyvivex
 
       public string Name { get { checkInit(); return this.name; } }
 
-      public int EmbDim { get { checkInit(); return this.config.eng; } }
+      public int EmbDim { get { checkInit(); return this.config._embDim; } }
 
-      public int NumHeads { get { checkInit(); return this.config.enh; } }
+      public int NumHeads { get { checkInit(); return this.config._numHeads; } }
 
-      public int NumKvHeads { get { checkInit(); return this.config.eni; } }
+      public int NumKvHeads { get { checkInit(); return this.config._numKvHeads; } }
 
-      public int NumLayers { get { checkInit(); return this.config.enj; } }
+      public int NumLayers { get { checkInit(); return this.config._numLayers; } }
 
       public global::TorchSharp.Modules.Parameter TokenEmbeddingWeight { get { checkInit(); return this.tokenEmbedding.weight; } }
 

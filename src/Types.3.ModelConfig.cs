@@ -382,47 +382,47 @@ namespace Cyvivex
       /// changing one setting means constructing a new instance with all 22 arguments.
       /// </summary>
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int ene;
+      internal readonly int _vocabSize;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int enf;
+      internal readonly int _contextLength;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int eng;
+      internal readonly int _embDim;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int enh;
+      internal readonly int _numHeads;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int eni;
+      internal readonly int _numKvHeads;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int enj;
+      internal readonly int _numLayers;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly float enk;
+      internal readonly float _dropRate;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly bool enl;
+      internal readonly bool _qkvBias;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly float enm;
+      internal readonly float _ropeBase;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly bool enn;
+      internal readonly bool _weightTying;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly int eno;
+      internal readonly int _ffnHiddenDim;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Cyvivex.Types.NormType enp;
+      internal readonly global::Cyvivex.Types.NormType _normType;
 
       /// <summary>
       /// Any field of a user type shown here takes part in the record's printing, so that type's
       /// own ToString or structure appears nested in the output.
       /// </summary>
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Cyvivex.Types.ActivationType enq;
+      internal readonly global::Cyvivex.Types.ActivationType _activationType;
 
       /// <summary>
       /// FSharpValueOption is a struct and never null. The FSharpOption fields below are
@@ -430,31 +430,31 @@ namespace Cyvivex
       /// null check before use.
       /// </summary>
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> enr;
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> _moeConfig;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> ens;
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> _adaptiveComputeConfig;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> ent;
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> _quantizationConfig;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> enu;
+      internal readonly global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> _evictionConfig;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Cyvivex.Types.AttentionPattern env;
+      internal readonly global::Cyvivex.Types.AttentionPattern _attentionPattern;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> enw;
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> _ropeScaling;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Cyvivex.Types.AttentionType enx;
+      internal readonly global::Cyvivex.Types.AttentionType _attentionType;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> eny;
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> _mtpConfig;
 
       [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> enz;
+      internal readonly global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> _multiResolutionConfig;
 
       /// <summary>
       /// The index in CompilationMapping sets this property's position among the record fields, and
@@ -464,154 +464,154 @@ namespace Cyvivex
       public int VocabSize
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.ene; }
+        get { return this._vocabSize; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
       public int ContextLength
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enf; }
+        get { return this._contextLength; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
       public int EmbDim
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.eng; }
+        get { return this._embDim; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
       public int NumHeads
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enh; }
+        get { return this._numHeads; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
       public int NumKvHeads
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.eni; }
+        get { return this._numKvHeads; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
       public int NumLayers
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enj; }
+        get { return this._numLayers; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
       public float DropRate
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enk; }
+        get { return this._dropRate; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
       public bool QkvBias
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enl; }
+        get { return this._qkvBias; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
       public float RopeBase
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enm; }
+        get { return this._ropeBase; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
       public bool WeightTying
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enn; }
+        get { return this._weightTying; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
       public int FfnHiddenDim
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.eno; }
+        get { return this._ffnHiddenDim; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 11)]
       public global::Cyvivex.Types.NormType NormType
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enp; }
+        get { return this._normType; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 12)]
       public global::Cyvivex.Types.ActivationType ActivationType
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enq; }
+        get { return this._activationType; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 13)]
       public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> MoeConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enr; }
+        get { return this._moeConfig; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 14)]
       public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> AdaptiveComputeConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.ens; }
+        get { return this._adaptiveComputeConfig; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 15)]
       public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> QuantizationConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.ent; }
+        get { return this._quantizationConfig; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 16)]
       public global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> EvictionConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enu; }
+        get { return this._evictionConfig; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 17)]
       public global::Cyvivex.Types.AttentionPattern AttentionPattern
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.env; }
+        get { return this._attentionPattern; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 18)]
       public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> RopeScaling
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enw; }
+        get { return this._ropeScaling; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 19)]
       public global::Cyvivex.Types.AttentionType AttentionType
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enx; }
+        get { return this._attentionType; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 20)]
       public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> MtpConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.eny; }
+        get { return this._mtpConfig; }
       }
 
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 21)]
       public global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> MultiResolutionConfig
       {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        get { return this.enz; }
+        get { return this._multiResolutionConfig; }
       }
 
       /// <summary>
@@ -621,28 +621,28 @@ namespace Cyvivex
       [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Types.ModelConfig))]
       public ModelConfig(int vocabSize, int contextLength, int embDim, int numHeads, int numKvHeads, int numLayers, float dropRate, bool qkvBias, float ropeBase, bool weightTying, int ffnHiddenDim, global::Cyvivex.Types.NormType normType, global::Cyvivex.Types.ActivationType activationType, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MoeConfig> moeConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.AdaptiveComputeConfig> adaptiveComputeConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> quantizationConfig, global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.EvictionConfig> evictionConfig, global::Cyvivex.Types.AttentionPattern attentionPattern, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.RopeScalingType> ropeScaling, global::Cyvivex.Types.AttentionType attentionType, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MtpConfig> mtpConfig, global::Microsoft.FSharp.Core.FSharpValueOption<global::Cyvivex.Types.MultiResolutionConfig> multiResolutionConfig)
       {
-        ene = vocabSize;
-        enf = contextLength;
-        eng = embDim;
-        enh = numHeads;
-        eni = numKvHeads;
-        enj = numLayers;
-        enk = dropRate;
-        enl = qkvBias;
-        enm = ropeBase;
-        enn = weightTying;
-        eno = ffnHiddenDim;
-        enp = normType;
-        enq = activationType;
-        enr = moeConfig;
-        ens = adaptiveComputeConfig;
-        ent = quantizationConfig;
-        enu = evictionConfig;
-        env = attentionPattern;
-        enw = ropeScaling;
-        enx = attentionType;
-        eny = mtpConfig;
-        enz = multiResolutionConfig;
+        _vocabSize = vocabSize;
+        _contextLength = contextLength;
+        _embDim = embDim;
+        _numHeads = numHeads;
+        _numKvHeads = numKvHeads;
+        _numLayers = numLayers;
+        _dropRate = dropRate;
+        _qkvBias = qkvBias;
+        _ropeBase = ropeBase;
+        _weightTying = weightTying;
+        _ffnHiddenDim = ffnHiddenDim;
+        _normType = normType;
+        _activationType = activationType;
+        _moeConfig = moeConfig;
+        _adaptiveComputeConfig = adaptiveComputeConfig;
+        _quantizationConfig = quantizationConfig;
+        _evictionConfig = evictionConfig;
+        _attentionPattern = attentionPattern;
+        _ropeScaling = ropeScaling;
+        _attentionType = attentionType;
+        _mtpConfig = mtpConfig;
+        _multiResolutionConfig = multiResolutionConfig;
       }
 
       /// <summary>

@@ -60,12 +60,12 @@ namespace Cyvivex {
         {
           if (obj != null)
           {
-            // Fields are compared in a fixed order, ene first and enz last, and the first
+            // Fields are compared in a fixed order, _vocabSize first and _multiResolutionConfig last, and the first
             // difference decides the result. Equals, both CompareTo bodies and the hash all cover
             // the same fields. A field added to one must be added to all of them, and moving a
             // field changes how configs sort.
-            int num = ene;
-            int num1 = obj.ene;
+            int num = _vocabSize;
+            int num1 = obj._vocabSize;
             if (num < num1)
             {
               return -1;
@@ -74,8 +74,8 @@ namespace Cyvivex {
             {
               return 1;
             }
-            int num2 = enf;
-            int num3 = obj.enf;
+            int num2 = _contextLength;
+            int num3 = obj._contextLength;
             if (num2 < num3)
             {
               return -1;
@@ -84,8 +84,8 @@ namespace Cyvivex {
             {
               return 1;
             }
-            int num4 = eng;
-            int num5 = obj.eng;
+            int num4 = _embDim;
+            int num5 = obj._embDim;
             if (num4 < num5)
             {
               return -1;
@@ -94,8 +94,8 @@ namespace Cyvivex {
             {
               return 1;
             }
-            int num6 = enh;
-            int num7 = obj.enh;
+            int num6 = _numHeads;
+            int num7 = obj._numHeads;
             if (num6 < num7)
             {
               return -1;
@@ -104,8 +104,8 @@ namespace Cyvivex {
             {
               return 1;
             }
-            int num8 = eni;
-            int num9 = obj.eni;
+            int num8 = _numKvHeads;
+            int num9 = obj._numKvHeads;
             if (num8 < num9)
             {
               return -1;
@@ -114,8 +114,8 @@ namespace Cyvivex {
             {
               return 1;
             }
-            int num10 = enj;
-            int num11 = obj.enj;
+            int num10 = _numLayers;
+            int num11 = obj._numLayers;
             if (num10 < num11)
             {
               return -1;
@@ -124,11 +124,11 @@ namespace Cyvivex {
             {
               return 1;
             }
-            float num12 = enk;
-            float num13 = obj.enk;
+            float num12 = _dropRate;
+            float num13 = obj._dropRate;
             // When none of <, > or == holds, at least one side is NaN, and the ordering is left to
             // GenericComparer. Ordinary numbers never reach that call.
-            int num14 = num12 < num13 ? -1 : num12 > num13 ? 1 : num12 == num13 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, enk, obj.enk);
+            int num14 = num12 < num13 ? -1 : num12 > num13 ? 1 : num12 == num13 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, _dropRate, obj._dropRate);
             if (num14 < 0)
             {
               return -1;
@@ -137,10 +137,10 @@ namespace Cyvivex {
             {
               return 1;
             }
-            bool flag = enl;
+            bool flag = _qkvBias;
             // Booleans compare as 0 and 1, so a config with false sorts before one with true.
             int flag1 = flag ? 1 : 0;
-            bool flag2 = obj.enl;
+            bool flag2 = obj._qkvBias;
             int flag2h;
             if (flag1 < (flag2h = flag2 ? 1 : 0))
             {
@@ -150,9 +150,9 @@ namespace Cyvivex {
             {
               return 1;
             }
-            float num16 = enm;
-            float num17 = obj.enm;
-            int num18 = num16 < num17 ? -1 : num16 > num17 ? 1 : num16 == num17 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, enm, obj.enm);
+            float num16 = _ropeBase;
+            float num17 = obj._ropeBase;
+            int num18 = num16 < num17 ? -1 : num16 > num17 ? 1 : num16 == num17 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, _ropeBase, obj._ropeBase);
             if (num18 < 0)
             {
               return -1;
@@ -161,11 +161,11 @@ namespace Cyvivex {
             {
               return 1;
             }
-            bool flag3 = enn;
+            bool flag3 = _weightTying;
             int num20;
             // The difference of the two 0/1 values is already -1, 0 or 1, so it is returned
             // directly.
-            if ((num20 = (flag3 ? 1 : 0) - (obj.enn ? 1 : 0)) < 0)
+            if ((num20 = (flag3 ? 1 : 0) - (obj._weightTying ? 1 : 0)) < 0)
             {
               return num20;
             }
@@ -173,8 +173,8 @@ namespace Cyvivex {
             {
               return num20;
             }
-            int num22 = eno;
-            int num23 = obj.eno;
+            int num22 = _ffnHiddenDim;
+            int num23 = obj._ffnHiddenDim;
             int num24;
             if ((num24 = (num22 < num23 ? -1 : num22 > num23 ? 1 : 0)) < 0)
             {
@@ -186,8 +186,8 @@ namespace Cyvivex {
             }
             // Nested values compare through their own CompareTo with GenericComparer, so their
             // ordering is defined by those types.
-            NormType num25 = enp;
-            NormType num26 = obj.enp;
+            NormType num25 = _normType;
+            NormType num26 = obj._normType;
             int num27;
             if ((num27 = num25.CompareTo((object) num26, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -197,8 +197,8 @@ namespace Cyvivex {
             {
               return num27;
             }
-            ActivationType num28 = enq;
-            ActivationType num29 = obj.enq;
+            ActivationType num28 = _activationType;
+            ActivationType num29 = obj._activationType;
             int num30;
             if ((num30 = num28.CompareTo((object) num29, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -210,8 +210,8 @@ namespace Cyvivex {
             }
             // For option fields, None and ValueNone sort before any Some value, following F# union
             // ordering.
-            FSharpValueOption<MoeConfig> num31 = enr;
-            FSharpValueOption<MoeConfig> num32 = obj.enr;
+            FSharpValueOption<MoeConfig> num31 = _moeConfig;
+            FSharpValueOption<MoeConfig> num32 = obj._moeConfig;
             int num33;
             if ((num33 = num31.CompareTo((object) num32, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -221,8 +221,8 @@ namespace Cyvivex {
             {
               return num33;
             }
-            FSharpOption<AdaptiveComputeConfig> num34 = ens;
-            FSharpOption<AdaptiveComputeConfig> num35 = obj.ens;
+            FSharpOption<AdaptiveComputeConfig> num34 = _adaptiveComputeConfig;
+            FSharpOption<AdaptiveComputeConfig> num35 = obj._adaptiveComputeConfig;
             int num36;
             if ((num36 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(LanguagePrimitives.GenericComparer, num34, num35)) < 0)
             {
@@ -232,8 +232,8 @@ namespace Cyvivex {
             {
               return num36;
             }
-            FSharpOption<QuantizationConfig> num37 = ent;
-            FSharpOption<QuantizationConfig> num38 = obj.ent;
+            FSharpOption<QuantizationConfig> num37 = _quantizationConfig;
+            FSharpOption<QuantizationConfig> num38 = obj._quantizationConfig;
             int num39;
             if ((num39 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(LanguagePrimitives.GenericComparer, num37, num38)) < 0)
             {
@@ -243,8 +243,8 @@ namespace Cyvivex {
             {
               return num39;
             }
-            FSharpOption<EvictionConfig> num40 = enu;
-            FSharpOption<EvictionConfig> num41 = obj.enu;
+            FSharpOption<EvictionConfig> num40 = _evictionConfig;
+            FSharpOption<EvictionConfig> num41 = obj._evictionConfig;
             int num42;
             if ((num42 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<EvictionConfig>>(LanguagePrimitives.GenericComparer, num40, num41)) < 0)
             {
@@ -254,8 +254,8 @@ namespace Cyvivex {
             {
               return num42;
             }
-            AttentionPattern num43 = env;
-            AttentionPattern num44 = obj.env;
+            AttentionPattern num43 = _attentionPattern;
+            AttentionPattern num44 = obj._attentionPattern;
             int num45;
             if ((num45 = num43.CompareTo((object) num44, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -265,8 +265,8 @@ namespace Cyvivex {
             {
               return num45;
             }
-            FSharpValueOption<RopeScalingType> num46 = enw;
-            FSharpValueOption<RopeScalingType> num47 = obj.enw;
+            FSharpValueOption<RopeScalingType> num46 = _ropeScaling;
+            FSharpValueOption<RopeScalingType> num47 = obj._ropeScaling;
             int num48;
             if ((num48 = num46.CompareTo((object) num47, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -276,8 +276,8 @@ namespace Cyvivex {
             {
               return num48;
             }
-            AttentionType num49 = enx;
-            AttentionType num50 = obj.enx;
+            AttentionType num49 = _attentionType;
+            AttentionType num50 = obj._attentionType;
             int num51;
             if ((num51 = num49.CompareTo((object) num50, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -287,8 +287,8 @@ namespace Cyvivex {
             {
               return num51;
             }
-            FSharpValueOption<MtpConfig> num52 = eny;
-            FSharpValueOption<MtpConfig> num53 = obj.eny;
+            FSharpValueOption<MtpConfig> num52 = _mtpConfig;
+            FSharpValueOption<MtpConfig> num53 = obj._mtpConfig;
             int num54;
             if ((num54 = num52.CompareTo((object) num53, LanguagePrimitives.GenericComparer)) < 0)
             {
@@ -298,8 +298,8 @@ namespace Cyvivex {
             {
               return num54;
             }
-            FSharpValueOption<MultiResolutionConfig> num55 = enz;
-            FSharpValueOption<MultiResolutionConfig> num56 = obj.enz;
+            FSharpValueOption<MultiResolutionConfig> num55 = _multiResolutionConfig;
+            FSharpValueOption<MultiResolutionConfig> num56 = obj._multiResolutionConfig;
             // The last field's result is returned unchanged, so configs that tie on every field
             // give 0.
             return num55.CompareTo((object) num56, LanguagePrimitives.GenericComparer);
@@ -333,95 +333,95 @@ namespace Cyvivex {
           if (@this != null)
           {
             int num2;
-            if ((num2 = (ene < @this.ene ? -1 : ene > @this.ene ? 1 : 0)) != 0)
+            if ((num2 = (_vocabSize < @this._vocabSize ? -1 : _vocabSize > @this._vocabSize ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (enf < @this.enf ? -1 : enf > @this.enf ? 1 : 0)) != 0)
+            if ((num2 = (_contextLength < @this._contextLength ? -1 : _contextLength > @this._contextLength ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (eng < @this.eng ? -1 : eng > @this.eng ? 1 : 0)) != 0)
+            if ((num2 = (_embDim < @this._embDim ? -1 : _embDim > @this._embDim ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (enh < @this.enh ? -1 : enh > @this.enh ? 1 : 0)) != 0)
+            if ((num2 = (_numHeads < @this._numHeads ? -1 : _numHeads > @this._numHeads ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (eni < @this.eni ? -1 : eni > @this.eni ? 1 : 0)) != 0)
+            if ((num2 = (_numKvHeads < @this._numKvHeads ? -1 : _numKvHeads > @this._numKvHeads ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (enj < @this.enj ? -1 : enj > @this.enj ? 1 : 0)) != 0)
+            if ((num2 = (_numLayers < @this._numLayers ? -1 : _numLayers > @this._numLayers ? 1 : 0)) != 0)
             {
               return num2;
             }
-            float num3 = enk;
-            float num4 = @this.enk;
+            float num3 = _dropRate;
+            float num4 = @this._dropRate;
             // The supplied comparer, not GenericComparer, settles the NaN case here.
-            int num5 = num3 < num4 ? -1 : num3 > num4 ? 1 : num3 == num4 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, enk, @this.enk);
+            int num5 = num3 < num4 ? -1 : num3 > num4 ? 1 : num3 == num4 ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, _dropRate, @this._dropRate);
             if (num5 != 0)
             {
               return num5;
             }
-            if ((num2 = (enl ? 1 : 0) - (@this.enl ? 1 : 0)) != 0)
+            if ((num2 = (_qkvBias ? 1 : 0) - (@this._qkvBias ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num5 = (enm < @this.enm ? -1 : enm > @this.enm ? 1 : enm == @this.enm ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, enm, @this.enm))) != 0)
+            if ((num5 = (_ropeBase < @this._ropeBase ? -1 : _ropeBase > @this._ropeBase ? 1 : _ropeBase == @this._ropeBase ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, _ropeBase, @this._ropeBase))) != 0)
             {
               return num5;
             }
-            if ((num2 = (enn ? 1 : 0) - (@this.enn ? 1 : 0)) != 0)
+            if ((num2 = (_weightTying ? 1 : 0) - (@this._weightTying ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = (eno < @this.eno ? -1 : eno > @this.eno ? 1 : 0)) != 0)
+            if ((num2 = (_ffnHiddenDim < @this._ffnHiddenDim ? -1 : _ffnHiddenDim > @this._ffnHiddenDim ? 1 : 0)) != 0)
             {
               return num2;
             }
-            if ((num2 = enp.CompareTo(@this.enp, comp)) != 0)
+            if ((num2 = _normType.CompareTo(@this._normType, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = enq.CompareTo(@this.enq, comp)) != 0)
+            if ((num2 = _activationType.CompareTo(@this._activationType, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = enr.CompareTo(@this.enr, comp)) != 0)
+            if ((num2 = _moeConfig.CompareTo(@this._moeConfig, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, ens, @this.ens)) != 0)
+            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, _adaptiveComputeConfig, @this._adaptiveComputeConfig)) != 0)
             {
               return num2;
             }
-            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, ent, @this.ent)) != 0)
+            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, _quantizationConfig, @this._quantizationConfig)) != 0)
             {
               return num2;
             }
-            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, enu, @this.enu)) != 0)
+            if ((num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, _evictionConfig, @this._evictionConfig)) != 0)
             {
               return num2;
             }
-            if ((num2 = env.CompareTo(@this.env, comp)) != 0)
+            if ((num2 = _attentionPattern.CompareTo(@this._attentionPattern, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = enw.CompareTo(@this.enw, comp)) != 0)
+            if ((num2 = _ropeScaling.CompareTo(@this._ropeScaling, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = enx.CompareTo(@this.enx, comp)) != 0)
+            if ((num2 = _attentionType.CompareTo(@this._attentionType, comp)) != 0)
             {
               return num2;
             }
-            if ((num2 = eny.CompareTo(@this.eny, comp)) != 0)
+            if ((num2 = _mtpConfig.CompareTo(@this._mtpConfig, comp)) != 0)
             {
               return num2;
             }
-            return enz.CompareTo(@this.enz, comp);
+            return _multiResolutionConfig.CompareTo(@this._multiResolutionConfig, comp);
           }
           return 1;
         }
@@ -440,34 +440,34 @@ namespace Cyvivex {
         if (this != null)
         {
           int num = 0;
-          // The hash is a fold that starts at zero and mixes fields from enz back to ene, so ene
+          // The hash is a fold that starts at zero and mixes fields from _multiResolutionConfig back to _vocabSize, so _vocabSize
           // goes in last. Each step is -1640531527 + (fieldHash + (num << 6) + (num >> 2)). With
           // num = 0 and a field hash of 5, the first step gives -1640531522. The additions wrap
           // silently on overflow, and >> is an arithmetic shift, so negative intermediate values
           // stay negative. Reordering these lines changes every hash.
-          num = -1640531527 + (enz.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (eny.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enx.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enw.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (env.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, enu) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, ent) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, ens) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enr.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enq.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enp.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (eno + ((num << 6) + (num >> 2)));
-          num = -1640531527 + ((enn ? 1 : 0) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, enm) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + ((enl ? 1 : 0) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, enk) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enj + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (eni + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enh + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (eng + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (enf + ((num << 6) + (num >> 2)));
-          // ene, the first field in the sort order, is the last one mixed in.
-          return -1640531527 + (ene + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_multiResolutionConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_mtpConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_attentionType.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_ropeScaling.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_attentionPattern.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, _evictionConfig) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, _quantizationConfig) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, _adaptiveComputeConfig) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_moeConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_activationType.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_normType.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_ffnHiddenDim + ((num << 6) + (num >> 2)));
+          num = -1640531527 + ((_weightTying ? 1 : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _ropeBase) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + ((_qkvBias ? 1 : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _dropRate) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_numLayers + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_numKvHeads + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_numHeads + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_embDim + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (_contextLength + ((num << 6) + (num >> 2)));
+          // _vocabSize, the first field in the sort order, is the last one mixed in.
+          return -1640531527 + (_vocabSize + ((num << 6) + (num >> 2)));
         }
         return 0;
       }
@@ -483,7 +483,7 @@ namespace Cyvivex {
       }
       /// <summary>
       /// Fields are checked in the same order as CompareTo, stopping at the first mismatch. Floats
-      /// use plain ==, so a NaN in enk or enm makes a config unequal even to a copy of itself. A
+      /// use plain ==, so a NaN in _dropRate or _ropeBase makes a config unequal even to a copy of itself. A
       /// null config equals only null.
       /// </summary>
       public bool Equals(ModelConfig obj, IEqualityComparer comp)
@@ -492,49 +492,49 @@ namespace Cyvivex {
         {
           if (obj != null)
           {
-            if (ene == obj.ene)
+            if (_vocabSize == obj._vocabSize)
             {
-              if (enf == obj.enf)
+              if (_contextLength == obj._contextLength)
               {
-                if (eng == obj.eng)
+                if (_embDim == obj._embDim)
                 {
-                  if (enh == obj.enh)
+                  if (_numHeads == obj._numHeads)
                   {
-                    if (eni == obj.eni)
+                    if (_numKvHeads == obj._numKvHeads)
                     {
-                      if (enj == obj.enj)
+                      if (_numLayers == obj._numLayers)
                       {
-                        if (enk == obj.enk)
+                        if (_dropRate == obj._dropRate)
                         {
-                          if (enl == obj.enl)
+                          if (_qkvBias == obj._qkvBias)
                           {
-                            if (enm == obj.enm)
+                            if (_ropeBase == obj._ropeBase)
                             {
-                              if (enn == obj.enn)
+                              if (_weightTying == obj._weightTying)
                               {
-                                if (eno == obj.eno)
+                                if (_ffnHiddenDim == obj._ffnHiddenDim)
                                 {
-                                  if (enp.Equals(obj.enp, comp))
+                                  if (_normType.Equals(obj._normType, comp))
                                   {
-                                    if (enq.Equals(obj.enq, comp))
+                                    if (_activationType.Equals(obj._activationType, comp))
                                     {
-                                      if (enr.Equals(obj.enr, comp))
+                                      if (_moeConfig.Equals(obj._moeConfig, comp))
                                       {
-                                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, ens, obj.ens))
+                                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<AdaptiveComputeConfig>>(comp, _adaptiveComputeConfig, obj._adaptiveComputeConfig))
                                         {
-                                          if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, ent, obj.ent))
+                                          if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<QuantizationConfig>>(comp, _quantizationConfig, obj._quantizationConfig))
                                           {
-                                            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, enu, obj.enu))
+                                            if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<EvictionConfig>>(comp, _evictionConfig, obj._evictionConfig))
                                             {
-                                              if (env.Equals(obj.env, comp))
+                                              if (_attentionPattern.Equals(obj._attentionPattern, comp))
                                               {
-                                                if (enw.Equals(obj.enw, comp))
+                                                if (_ropeScaling.Equals(obj._ropeScaling, comp))
                                                 {
-                                                  if (enx.Equals(obj.enx, comp))
+                                                  if (_attentionType.Equals(obj._attentionType, comp))
                                                   {
-                                                    if (eny.Equals(obj.eny, comp))
+                                                    if (_mtpConfig.Equals(obj._mtpConfig, comp))
                                                     {
-                                                      return enz.Equals(obj.enz, comp);
+                                                      return _multiResolutionConfig.Equals(obj._multiResolutionConfig, comp);
                                                     }
                                                     return false;
                                                   }
@@ -609,56 +609,56 @@ namespace Cyvivex {
         {
           if (obj != null)
           {
-            if (ene == obj.ene)
+            if (_vocabSize == obj._vocabSize)
             {
-              if (enf == obj.enf)
+              if (_contextLength == obj._contextLength)
               {
-                if (eng == obj.eng)
+                if (_embDim == obj._embDim)
                 {
-                  if (enh == obj.enh)
+                  if (_numHeads == obj._numHeads)
                   {
-                    if (eni == obj.eni)
+                    if (_numKvHeads == obj._numKvHeads)
                     {
-                      if (enj == obj.enj)
+                      if (_numLayers == obj._numLayers)
                       {
-                        float num = enk;
-                        float num2 = obj.enk;
+                        float num = _dropRate;
+                        float num2 = obj._dropRate;
                         // num != num is true only for NaN. So two NaN values count as equal here,
                         // while NaN against any number does not. Equals(ModelConfig,
                         // IEqualityComparer) uses plain == instead and never finds two NaNs equal.
                         if (num == num2 || (num != num ? num2 != num2 : false))
                         {
-                          if (enl == obj.enl)
+                          if (_qkvBias == obj._qkvBias)
                           {
-                            float num3 = enm;
-                            float num4 = obj.enm;
+                            float num3 = _ropeBase;
+                            float num4 = obj._ropeBase;
                             if (num3 == num4 || (num3 != num3 ? num4 != num4 : false))
                             {
-                              if (enn == obj.enn)
+                              if (_weightTying == obj._weightTying)
                               {
-                                if (eno == obj.eno)
+                                if (_ffnHiddenDim == obj._ffnHiddenDim)
                                 {
-                                  if (enp.Equals(obj.enp))
+                                  if (_normType.Equals(obj._normType))
                                   {
-                                    if (enq.Equals(obj.enq))
+                                    if (_activationType.Equals(obj._activationType))
                                     {
-                                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MoeConfig>>(enr, obj.enr))
+                                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MoeConfig>>(_moeConfig, obj._moeConfig))
                                       {
-                                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<AdaptiveComputeConfig>>(ens, obj.ens))
+                                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<AdaptiveComputeConfig>>(_adaptiveComputeConfig, obj._adaptiveComputeConfig))
                                         {
-                                          if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<QuantizationConfig>>(ent, obj.ent))
+                                          if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<QuantizationConfig>>(_quantizationConfig, obj._quantizationConfig))
                                           {
-                                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<EvictionConfig>>(enu, obj.enu))
+                                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<EvictionConfig>>(_evictionConfig, obj._evictionConfig))
                                             {
-                                              if (env.Equals(obj.env))
+                                              if (_attentionPattern.Equals(obj._attentionPattern))
                                               {
-                                                if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<RopeScalingType>>(enw, obj.enw))
+                                                if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<RopeScalingType>>(_ropeScaling, obj._ropeScaling))
                                                 {
-                                                  if (enx.Equals(obj.enx))
+                                                  if (_attentionType.Equals(obj._attentionType))
                                                   {
-                                                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MtpConfig>>(eny, obj.eny))
+                                                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MtpConfig>>(_mtpConfig, obj._mtpConfig))
                                                     {
-                                                      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MultiResolutionConfig>>(enz, obj.enz);
+                                                      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<MultiResolutionConfig>>(_multiResolutionConfig, obj._multiResolutionConfig);
                                                     }
                                                     return false;
                                                   }

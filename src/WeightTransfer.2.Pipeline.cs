@@ -154,7 +154,7 @@ namespace Cyvivex
             // count alone.
             if (config.cpj == null)
             {
-                keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cpg, model.Config.enj));
+                keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cpg, model.Config._numLayers));
             }
             else
             {
@@ -170,7 +170,7 @@ namespace Cyvivex
                         .Distinct()
                         .Count();
 
-                var targetLayers = model.Config.enj;
+                var targetLayers = model.Config._numLayers;
 
                 // When no key carries a section index, every skip index would be out of range and
                 // the layer counts could not match. The plain key map is used instead of failing

@@ -159,7 +159,7 @@ namespace Cyvivex
                 if (first.Value is not null)
                     model.to(first.Value.device);
 
-                var keyMap = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cqb, config.cqc.enj));
+                var keyMap = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cqb, config.cqc._numLayers));
                 var transferConfig = new WeightTransferConfig(config.cpx, config.cqb, Types.LayerFilter.AllLayers, null);
                 var stats = com(transferConfig, model, null, donorWeights, keyMap, null);
 
