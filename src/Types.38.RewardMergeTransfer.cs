@@ -452,27 +452,27 @@ public static partial class WeightTransfer
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class WeightTransferConfig
     {
-        internal string cpf;
-        internal DonorKeyMapping cpg;
-        internal Types.LayerFilter cph;
-        internal FSharpOption<LayerMappingStrategy> cpj;
+        internal string _donorPath;
+        internal DonorKeyMapping _mapping;
+        internal Types.LayerFilter _filter;
+        internal FSharpOption<LayerMappingStrategy> _layerMapping;
 
         public WeightTransferConfig(string donorPath, DonorKeyMapping mapping, Types.LayerFilter filter, FSharpOption<LayerMappingStrategy> layerMapping)
         {
-            cpf = donorPath;
-            cpg = mapping;
-            cph = filter;
-            cpj = layerMapping;
+            _donorPath = donorPath;
+            _mapping = mapping;
+            _filter = filter;
+            _layerMapping = layerMapping;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string DonorPath => cpf;
+        public string DonorPath => _donorPath;
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public DonorKeyMapping Mapping => cpg;
+        public DonorKeyMapping Mapping => _mapping;
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public Types.LayerFilter Filter => cph;
+        public Types.LayerFilter Filter => _filter;
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public FSharpOption<LayerMappingStrategy> LayerMapping => cpj;
+        public FSharpOption<LayerMappingStrategy> LayerMapping => _layerMapping;
     }
 
     /// <summary>Counts of one transfer, and the shape mismatches it met.</summary>
@@ -484,19 +484,19 @@ public static partial class WeightTransfer
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class ShardedIndex
     {
-        internal FSharpMap<string, string> cqd;
-        internal FSharpMap<string, string> cqe;
+        internal FSharpMap<string, string> _metadata;
+        internal FSharpMap<string, string> _weightMap;
 
         public ShardedIndex(FSharpMap<string, string> metadata, FSharpMap<string, string> weightMap)
         {
-            cqd = metadata;
-            cqe = weightMap;
+            _metadata = metadata;
+            _weightMap = weightMap;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public FSharpMap<string, string> Metadata => cqd;
+        public FSharpMap<string, string> Metadata => _metadata;
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public FSharpMap<string, string> WeightMap => cqe;
+        public FSharpMap<string, string> WeightMap => _weightMap;
     }
 
     /// <summary>WECHSEL embedding initialization: source and target FastText vectors, the number
@@ -505,31 +505,31 @@ public static partial class WeightTransfer
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class WechselConfig
     {
-        internal string cpr;
-        internal string cps;
-        internal int cpt;
-        internal float cpu;
-        internal AlignmentMethod cpw;
+        internal string _sourceFastTextPath;
+        internal string _targetFastTextPath;
+        internal int _topK;
+        internal float _temperature;
+        internal AlignmentMethod _alignment;
 
         public WechselConfig(string sourceFastTextPath, string targetFastTextPath, int topK, float temperature, AlignmentMethod alignment)
         {
-            cpr = sourceFastTextPath;
-            cps = targetFastTextPath;
-            cpt = topK;
-            cpu = temperature;
-            cpw = alignment;
+            _sourceFastTextPath = sourceFastTextPath;
+            _targetFastTextPath = targetFastTextPath;
+            _topK = topK;
+            _temperature = temperature;
+            _alignment = alignment;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string SourceFastTextPath => cpr;
+        public string SourceFastTextPath => _sourceFastTextPath;
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public string TargetFastTextPath => cps;
+        public string TargetFastTextPath => _targetFastTextPath;
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public int TopK => cpt;
+        public int TopK => _topK;
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public float Temperature => cpu;
+        public float Temperature => _temperature;
         [CompilationMapping(SourceConstructFlags.Field, 4)]
-        public AlignmentMethod Alignment => cpw;
+        public AlignmentMethod Alignment => _alignment;
     }
 
     /// <summary>Knowledge distillation: teacher weights, temperature, loss weight, mode, the key
@@ -538,35 +538,35 @@ public static partial class WeightTransfer
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class DistillationConfig
     {
-        internal string cpx;
-        internal float cpy;
-        internal float cpz;
-        internal DistillationMode cqa;
-        internal DonorKeyMapping cqb;
-        internal Types.ModelConfig cqc;
+        internal string _teacherPath;
+        internal float _temperature;
+        internal float _alpha;
+        internal DistillationMode _mode;
+        internal DonorKeyMapping _mapping;
+        internal Types.ModelConfig _teacherConfig;
 
         public DistillationConfig(string teacherPath, float temperature, float alpha, DistillationMode mode, DonorKeyMapping mapping, Types.ModelConfig teacherConfig)
         {
-            cpx = teacherPath;
-            cpy = temperature;
-            cpz = alpha;
-            cqa = mode;
-            cqb = mapping;
-            cqc = teacherConfig;
+            _teacherPath = teacherPath;
+            _temperature = temperature;
+            _alpha = alpha;
+            _mode = mode;
+            _mapping = mapping;
+            _teacherConfig = teacherConfig;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string TeacherPath => cpx;
+        public string TeacherPath => _teacherPath;
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public float Temperature => cpy;
+        public float Temperature => _temperature;
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public float Alpha => cpz;
+        public float Alpha => _alpha;
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public DistillationMode Mode => cqa;
+        public DistillationMode Mode => _mode;
         [CompilationMapping(SourceConstructFlags.Field, 4)]
-        public DonorKeyMapping Mapping => cqb;
+        public DonorKeyMapping Mapping => _mapping;
         [CompilationMapping(SourceConstructFlags.Field, 5)]
-        public Types.ModelConfig TeacherConfig => cqc;
+        public Types.ModelConfig TeacherConfig => _teacherConfig;
     }
 
     /// <summary>Which routed experts of a DeepSeek V3 MoE donor fill the Cyvivex expert slots.</summary>

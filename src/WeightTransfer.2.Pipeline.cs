@@ -28,7 +28,7 @@ namespace Cyvivex
                     {
                         // Keys absent from the index weight map are dropped without any report.
                         // The result can therefore cover fewer keys than were requested.
-                        var filename = MapModule.TryFind(key, index.cqe);
+                        var filename = MapModule.TryFind(key, index._weightMap);
                         return filename == null ? null : Tuple.Create(filename.Value, key);
                     })
                     .Where(pair => pair != null);
@@ -57,7 +57,7 @@ namespace Cyvivex
                 // Empty request: resolve every key in the weight map
                 var shardToKeys =
                     requestedTensors.IsEmpty
-                        ? resolveShardFiles(index, MapModule.Keys(index.cqe))
+                        ? resolveShardFiles(index, MapModule.Keys(index._weightMap))
                         : resolveShardFiles(index, requestedTensors);
 
                 // Validate that all shard files exist before loading
@@ -138,7 +138,7 @@ namespace Cyvivex
             FSharpOption<FSharpFunc<int, FSharpFunc<int, FSharpFunc<string, Unit>>>> progressCallback)
         {
             // 1. Load donor weights
-            var loaded = loadDonorWeights(config.cpf, device);
+            var loaded = loadDonorWeights(config._donorPath, device);
 
             if (loaded.IsError)
                 return FSharpResult<TransferStatistics, Types.CyvivexError>.NewError(loaded.ErrorValue);
@@ -150,15 +150,15 @@ namespace Cyvivex
             // tensors per layer, so counting keys would over-count.
             FSharpResult<FSharpMap<string, string>, Types.CyvivexError> keyMapResult;
 
-            // A null cpj means no mapping strategy, so the key map is built from the target layer
+            // A null _layerMapping means no mapping strategy, so the key map is built from the target layer
             // count alone.
-            if (config.cpj == null)
+            if (config._layerMapping == null)
             {
-                keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cpg, model.Config._numLayers));
+                keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config._mapping, model.Config._numLayers));
             }
             else
             {
-                var strategy = config.cpj.Value;
+                var strategy = config._layerMapping.Value;
 
                 // Example: three keys whose section indices are 0, 0 and 1 give two donor layers,
                 // not three.
@@ -176,9 +176,9 @@ namespace Cyvivex
                 // the layer counts could not match. The plain key map is used instead of failing
                 // validation.
                 if (donorLayers == 0)
-                    keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cpg, targetLayers));
+                    keyMapResult = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config._mapping, targetLayers));
                 else
-                    keyMapResult = buildMappedKeyMap(config.cpg, strategy, donorLayers, targetLayers);
+                    keyMapResult = buildMappedKeyMap(config._mapping, strategy, donorLayers, targetLayers);
             }
 
             if (keyMapResult.IsError)
@@ -299,11 +299,11 @@ namespace Cyvivex
             torch.Device device)
         {
             // 1. Load source and target word vectors
-            var sourceChoice = loadFastTextVectors(config.cpr);
+            var sourceChoice = loadFastTextVectors(config._sourceFastTextPath);
             // Both files are loaded before either result is checked, so when one load fails the
             // other's tensors must be disposed before returning. The returned error names only the
             // path, not the underlying load error.
-            var targetChoice = loadFastTextVectors(config.cps);
+            var targetChoice = loadFastTextVectors(config._targetFastTextPath);
 
             if (sourceChoice.IsError)
             {
@@ -315,7 +315,7 @@ namespace Cyvivex
                 }
 
                 return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(
-                    Types.CyvivexError.NewWechselAlignmentFailed("Failed to load source FastText from " + config.cpr));
+                    Types.CyvivexError.NewWechselAlignmentFailed("Failed to load source FastText from " + config._sourceFastTextPath));
             }
 
             if (targetChoice.IsError)
@@ -325,7 +325,7 @@ namespace Cyvivex
                 loadedSource.normalizedVectorTensor.Dispose();
 
                 return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(
-                    Types.CyvivexError.NewWechselAlignmentFailed("Failed to load target FastText from " + config.cps));
+                    Types.CyvivexError.NewWechselAlignmentFailed("Failed to load target FastText from " + config._targetFastTextPath));
             }
 
             var sourceFt = sourceChoice.ResultValue;
@@ -339,7 +339,7 @@ namespace Cyvivex
                 // 2. Compute alignment matrix based on selected method
                 FSharpResult<torch.Tensor, Types.CyvivexError> alignment;
 
-                switch (config.cpw)
+                switch (config._alignment)
                 {
                     case AlignmentMethod.PrecomputedMatrix precomputed:
                         alignment = loadPrecomputedAlignment(precomputed.matrixPath);
@@ -390,7 +390,7 @@ namespace Cyvivex
         {
             try
             {
-                var donor = loadDonorWeights(config.cpx, device);
+                var donor = loadDonorWeights(config._teacherPath, device);
 
                 if (donor.IsError)
                 {

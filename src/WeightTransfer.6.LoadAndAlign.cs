@@ -452,7 +452,7 @@ namespace Cyvivex
                     targets[name] = parameter;
 
                 var entries = keyMapResult.ResultValue
-                    .Where(kv => passesFilter(config.cph, kv.Value))
+                    .Where(kv => passesFilter(config._filter, kv.Value))
                     .ToArray();
 
                 int transferred = 0;

@@ -36,10 +36,10 @@ namespace Cyvivex
             var w = alignment.ResultValue;
             try
             {
-                if (config.cpt <= 0 || !(config.cpu > 0f))
+                if (config._topK <= 0 || !(config._temperature > 0f))
                 {
                     return FSharpResult<torch.Tensor, Types.CyvivexError>.NewError(
-                        Types.CyvivexError.NewWechselAlignmentFailed($"TopK must be positive and Temperature above 0 (got {config.cpt}, {config.cpu})"));
+                        Types.CyvivexError.NewWechselAlignmentFailed($"TopK must be positive and Temperature above 0 (got {config._topK}, {config._temperature})"));
                 }
 
                 if (donorEmbeddings.dim() != 2)
@@ -63,7 +63,7 @@ namespace Cyvivex
                 }
 
                 long embDim = donorEmbeddings.shape[1];
-                int k = (int)Math.Min(config.cpt, donorCount);
+                int k = (int)Math.Min(config._topK, donorCount);
 
                 // Row of the target FastText vectors for each Cyvivex token, -1 when it has none.
                 var rows = cyvivexVocab.Select(token => (long)fastTextRow(targetFt, token)).ToArray();
@@ -97,7 +97,7 @@ namespace Cyvivex
                             {
                                 var sims = targetVecs.slice(0, start, start + len, 1).matmul(aligned.t());
                                 var (values, indexes) = sims.topk(k, 1);
-                                var weights = torch.nn.functional.softmax(values / config.cpu, 1);
+                                var weights = torch.nn.functional.softmax(values / config._temperature, 1);
                                 // [len, k, embDim] neighbours weighted and summed over k.
                                 var neighbours = donorUsed.index_select(0, indexes.reshape(-1)).reshape(len, k, embDim);
                                 var rowsOut = (weights.unsqueeze(2) * neighbours).sum(1);
@@ -145,22 +145,22 @@ namespace Cyvivex
         {
             var donorWeights = donor.ResultValue;
 
-            if (config.cqc == null)
+            if (config._teacherConfig == null)
             {
                 disposeAllTensors(donorWeights);
                 return FSharpResult<Model.CyvivexModel, Types.CyvivexError>.NewError(
                     Types.CyvivexError.NewDistillationFailed("No teacher model config given"));
             }
 
-            var model = new Model.CyvivexModel("cyvivex", config.cqc);
+            var model = new Model.CyvivexModel("cyvivex", config._teacherConfig);
             try
             {
                 var first = donorWeights.FirstOrDefault();
                 if (first.Value is not null)
                     model.to(first.Value.device);
 
-                var keyMap = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config.cqb, config.cqc._numLayers));
-                var transferConfig = new WeightTransferConfig(config.cpx, config.cqb, Types.LayerFilter.AllLayers, null);
+                var keyMap = FSharpResult<FSharpMap<string, string>, Types.CyvivexError>.NewOk(buildKeyMap(config._mapping, config._teacherConfig._numLayers));
+                var transferConfig = new WeightTransferConfig(config._teacherPath, config._mapping, Types.LayerFilter.AllLayers, null);
                 var stats = com(transferConfig, model, null, donorWeights, keyMap, null);
 
                 if (stats.IsError)
@@ -181,7 +181,7 @@ namespace Cyvivex
                 {
                     model.Dispose();
                     return FSharpResult<Model.CyvivexModel, Types.CyvivexError>.NewError(
-                        Types.CyvivexError.NewDistillationFailed($"No teacher weight matched the {config.cqb} key mapping"));
+                        Types.CyvivexError.NewDistillationFailed($"No teacher weight matched the {config._mapping} key mapping"));
                 }
 
                 model.eval();
