@@ -246,7 +246,7 @@ namespace Cyvivex
             // to 0.7. When no scores are left, the result is ValueNone rather than 0.
             List<double> validScores =
                 scores
-                    .Select(s => (double)s.erq)
+                    .Select(s => (double)s.scoreOrNaN)
                     .Where(v => !double.IsNaN(v))
                     .ToList();
 
@@ -395,9 +395,9 @@ namespace Cyvivex
         public static FSharpList<EvaluationMetric> qualityResultToMetrics(Types.QualityEvalResult qr)
         {
             FSharpList<EvaluationMetric> scoreMetrics =
-                ListModule.OfSeq(qr.ess.Select<Types.QualityScore, EvaluationMetric>(s => new NumericMetric(s.epy, (double)s.erq, null)));
+                ListModule.OfSeq(qr.scoreList.Select<Types.QualityScore, EvaluationMetric>(s => new NumericMetric(s.dimensionName, (double)s.scoreOrNaN, null)));
 
-            double? overallValue = qr.est.IsSome ? qr.est.Item : (double?)null;
+            double? overallValue = qr.overallScoreOption.IsSome ? qr.overallScoreOption.Item : (double?)null;
             // "Overall" is always appended last. When no overall score is present, its value is
             // null.
             EvaluationMetric overallMetric = new NumericMetric("Overall", overallValue, null);

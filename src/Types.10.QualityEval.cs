@@ -65,10 +65,10 @@ namespace Cyvivex
             public TimeSpan EvaluationDuration { get; }
 
             /// <summary>The dimension's name, as metric name.</summary>
-            internal string epy => Eval.qualityDimensionToString(Dimension);
+            internal string dimensionName => Eval.qualityDimensionToString(Dimension);
 
             /// <summary>The score as a number; NaN when no score was produced.</summary>
-            internal double erq => Score.IsSome ? Score.Item : double.NaN;
+            internal double scoreOrNaN => Score.IsSome ? Score.Item : double.NaN;
 
             /// <summary>
             /// Keeps the public constructor, fields and properties under trimming, so
@@ -219,9 +219,9 @@ namespace Cyvivex
 
             public TimeSpan TotalDuration { get; }
 
-            internal FSharpList<QualityScore> ess => Scores;
+            internal FSharpList<QualityScore> scoreList => Scores;
 
-            internal FSharpValueOption<double> est => OverallScore;
+            internal FSharpValueOption<double> overallScoreOption => OverallScore;
 
             [DynamicDependency(DynamicallyAccessedMemberTypes.PublicConstructors | DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.PublicProperties, typeof(QualityEvalResult))]
             public QualityEvalResult(FSharpList<QualityScore> scores, FSharpValueOption<double> overallScore, DateTimeOffset timestamp, string modelId, TimeSpan totalDuration)
