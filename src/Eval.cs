@@ -379,11 +379,11 @@ namespace Cyvivex
             // style 2.
             return MapModule.OfSeq(
                 verdicts
-                    .SelectMany(v => v.etl)
-                    .GroupBy(s => s.ers)
+                    .SelectMany(v => v.scoreList)
+                    .GroupBy(s => s.dimension)
                     .Select(group =>
                     {
-                        double total = group.Sum(s => (double)s.erq);
+                        double total = group.Sum(s => (double)s.scoreOrZero);
                         int count = group.Count();
                         return Tuple.Create(group.Key, total / count);
                     }));
@@ -411,7 +411,7 @@ namespace Cyvivex
         public static FSharpList<EvaluationMetric> judgeVerdictToMetrics(Types.JudgeVerdict verdict)
         {
             return ListModule.OfSeq(
-                verdict.etl.Select<Types.JudgeScore, EvaluationMetric>(s => new NumericMetric(s.ers, (double)s.erq, null)));
+                verdict.scoreList.Select<Types.JudgeScore, EvaluationMetric>(s => new NumericMetric(s.dimension, (double)s.scoreOrZero, null)));
         }
 
         /// Convert a benchmark result to EvaluationMetric list

@@ -61,7 +61,7 @@ public static partial class Program
 
         public override FSharpOption<double> Invoke(Types.JudgeScore s)
         {
-            var score = s.eti;
+            var score = s.score;
             // A verdict score that is absent yields None (null) instead of zero, so unscored items
             // stay distinct from real zero scores.
             return score.IsSome
@@ -74,6 +74,6 @@ public static partial class Program
     {
         internal static readonly VerdictScores Instance = new();
 
-        public override FSharpList<Types.JudgeScore> Invoke(Types.JudgeVerdict v) => v.etl;
+        public override FSharpList<Types.JudgeScore> Invoke(Types.JudgeVerdict v) => v.scoreList;
     }
 }

@@ -182,10 +182,10 @@ namespace Cyvivex
         /// no parsable score for the dimension.
         public sealed record JudgeScore(string Dimension, FSharpValueOption<int> Score, string Analysis)
         {
-            internal string ers => Dimension;
+            internal string dimension => Dimension;
             /// The score as a number; an absent score counts as 0.
-            internal int erq => Score.IsSome ? Score.Item : 0;
-            internal FSharpValueOption<int> eti => Score;
+            internal int scoreOrZero => Score.IsSome ? Score.Item : 0;
+            internal FSharpValueOption<int> score => Score;
         }
     }
 }

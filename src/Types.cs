@@ -180,7 +180,7 @@ public static partial class Types
         public string Model { get; set; } = string.Empty;
         public string RawResponse { get; set; } = string.Empty;
         public IReadOnlyList<JudgeScore> Scores { get; set; } = [];
-        internal Microsoft.FSharp.Collections.FSharpList<JudgeScore> etl => Microsoft.FSharp.Collections.ListModule.OfSeq(Scores);
+        internal Microsoft.FSharp.Collections.FSharpList<JudgeScore> scoreList => Microsoft.FSharp.Collections.ListModule.OfSeq(Scores);
         public string Rationale { get; set; } = string.Empty;
         public string Instructions { get; set; } = string.Empty;
     }
