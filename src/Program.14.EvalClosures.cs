@@ -52,7 +52,7 @@ public static partial class Program
     {
         internal static readonly NlpEvalScore Instance = new();
 
-        public override double Invoke(Types.NlpEvalResult r) => r.esz;
+        public override double Invoke(Types.NlpEvalResult r) => r.headlineScore;
     }
 
     internal sealed class NormalizedJudgeScore : FSharpFunc<Types.JudgeScore, FSharpOption<double>>

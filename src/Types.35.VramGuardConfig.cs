@@ -207,7 +207,7 @@ namespace Cyvivex
         public sealed partial class NlpEvalResult
         {
             /// The BLEU score, the headline score of an NLP evaluation.
-            internal double esz => BleuScore;
+            internal double headlineScore => BleuScore;
         }
 
         public sealed partial class GenerationResult
