@@ -417,10 +417,10 @@ namespace Cyvivex
         /// Convert a benchmark result to EvaluationMetric list
         public static FSharpList<EvaluationMetric> benchmarkResultToMetrics(Types.BenchmarkResult br)
         {
-            EvaluationMetric headline = new NumericMetric(br.esc, (double)br.esd, null);
+            EvaluationMetric headline = new NumericMetric(br._benchmarkName, (double)br._score, null);
             FSharpList<EvaluationMetric> subMetrics =
                 ListModule.OfSeq(
-                    MapModule.ToList(br.esh)
+                    MapModule.ToList(br._subScores)
                         .Select<Tuple<string, float>, EvaluationMetric>(kv => new NumericMetric(kv.Item1, (double)kv.Item2, null)));
             // The headline metric comes first, followed by one metric per task in the map's key
             // order.

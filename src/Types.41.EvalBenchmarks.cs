@@ -159,38 +159,38 @@ namespace Cyvivex
         [Serializable]
         public sealed class BenchmarkResult : IEquatable<BenchmarkResult>, IStructuralEquatable, IComparable<BenchmarkResult>, IComparable, IStructuralComparable
         {
-            internal readonly string esc;
-            internal readonly float esd;
-            internal readonly EvalMetric ese;
-            internal readonly int esf;
-            internal readonly int esg;
-            internal readonly FSharpMap<string, float> esh;
-            internal readonly DateTimeOffset esi;
-            internal readonly ModelConfig esj;
-            internal readonly int esk;
+            internal readonly string _benchmarkName;
+            internal readonly float _score;
+            internal readonly EvalMetric _metric;
+            internal readonly int _numSamples;
+            internal readonly int _fewShot;
+            internal readonly FSharpMap<string, float> _subScores;
+            internal readonly DateTimeOffset _timestamp;
+            internal readonly ModelConfig _modelConfig;
+            internal readonly int _step;
 
-            public string BenchmarkName => esc;
-            public float Score => esd;
-            public EvalMetric Metric => ese;
-            public int NumSamples => esf;
-            public int FewShot => esg;
-            public FSharpMap<string, float> SubScores => esh;
-            public DateTimeOffset Timestamp => esi;
-            public ModelConfig ModelConfig => esj;
-            public int Step => esk;
+            public string BenchmarkName => _benchmarkName;
+            public float Score => _score;
+            public EvalMetric Metric => _metric;
+            public int NumSamples => _numSamples;
+            public int FewShot => _fewShot;
+            public FSharpMap<string, float> SubScores => _subScores;
+            public DateTimeOffset Timestamp => _timestamp;
+            public ModelConfig ModelConfig => _modelConfig;
+            public int Step => _step;
 
             public BenchmarkResult(string benchmarkName, float score, EvalMetric metric, int numSamples, int fewShot,
                                    FSharpMap<string, float> subScores, DateTimeOffset timestamp, ModelConfig modelConfig, int step)
             {
-                esc = benchmarkName;
-                esd = score;
-                ese = metric;
-                esf = numSamples;
-                esg = fewShot;
-                esh = subScores;
-                esi = timestamp;
-                esj = modelConfig;
-                esk = step;
+                _benchmarkName = benchmarkName;
+                _score = score;
+                _metric = metric;
+                _numSamples = numSamples;
+                _fewShot = fewShot;
+                _subScores = subScores;
+                _timestamp = timestamp;
+                _modelConfig = modelConfig;
+                _step = step;
             }
 
             public override string ToString() =>
@@ -204,23 +204,23 @@ namespace Cyvivex
             {
                 var o = (BenchmarkResult)obj;
                 if (o is null) return 1;
-                int c = string.CompareOrdinal(esc, o.esc);
+                int c = string.CompareOrdinal(_benchmarkName, o._benchmarkName);
                 if (c != 0) return c;
-                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, esd, o.esd);
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _score, o._score);
                 if (c != 0) return c;
-                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, ese, o.ese);
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _metric, o._metric);
                 if (c != 0) return c;
-                c = esf.CompareTo(o.esf);
+                c = _numSamples.CompareTo(o._numSamples);
                 if (c != 0) return c;
-                c = esg.CompareTo(o.esg);
+                c = _fewShot.CompareTo(o._fewShot);
                 if (c != 0) return c;
-                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, esh, o.esh);
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _subScores, o._subScores);
                 if (c != 0) return c;
-                c = esi.CompareTo(o.esi);
+                c = _timestamp.CompareTo(o._timestamp);
                 if (c != 0) return c;
-                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, esj, o.esj);
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _modelConfig, o._modelConfig);
                 if (c != 0) return c;
-                return esk.CompareTo(o.esk);
+                return _step.CompareTo(o._step);
             }
 
             private static int Mix(int acc, int hash) => -1640531527 + (hash + ((acc << 6) + (acc >> 2)));
@@ -228,15 +228,15 @@ namespace Cyvivex
             public int GetHashCode(IEqualityComparer comp)
             {
                 int h = 0;
-                h = Mix(h, esk);
-                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, esj));
-                h = Mix(h, esi.GetHashCode());
-                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, esh));
-                h = Mix(h, esg);
-                h = Mix(h, esf);
-                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ese));
-                h = Mix(h, esd.GetHashCode());
-                h = Mix(h, esc?.GetHashCode() ?? 0);
+                h = Mix(h, _step);
+                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _modelConfig));
+                h = Mix(h, _timestamp.GetHashCode());
+                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _subScores));
+                h = Mix(h, _fewShot);
+                h = Mix(h, _numSamples);
+                h = Mix(h, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _metric));
+                h = Mix(h, _score.GetHashCode());
+                h = Mix(h, _benchmarkName?.GetHashCode() ?? 0);
                 return h;
             }
 
@@ -244,29 +244,29 @@ namespace Cyvivex
 
             public bool Equals(BenchmarkResult obj, IEqualityComparer comp) =>
                 obj is not null
-                && string.Equals(esc, obj.esc)
-                && esd == obj.esd
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, ese, obj.ese)
-                && esf == obj.esf
-                && esg == obj.esg
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, esh, obj.esh)
-                && esi.Equals(obj.esi)
-                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, esj, obj.esj)
-                && esk == obj.esk;
+                && string.Equals(_benchmarkName, obj._benchmarkName)
+                && _score == obj._score
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _metric, obj._metric)
+                && _numSamples == obj._numSamples
+                && _fewShot == obj._fewShot
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _subScores, obj._subScores)
+                && _timestamp.Equals(obj._timestamp)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _modelConfig, obj._modelConfig)
+                && _step == obj._step;
 
             public bool Equals(object obj, IEqualityComparer comp) => obj is BenchmarkResult o && Equals(o, comp);
 
             public bool Equals(BenchmarkResult obj) =>
                 obj is not null
-                && string.Equals(esc, obj.esc)
-                && esd.Equals(obj.esd)
-                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(ese, obj.ese)
-                && esf == obj.esf
-                && esg == obj.esg
-                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(esh, obj.esh)
-                && esi.Equals(obj.esi)
-                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(esj, obj.esj)
-                && esk == obj.esk;
+                && string.Equals(_benchmarkName, obj._benchmarkName)
+                && _score.Equals(obj._score)
+                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_metric, obj._metric)
+                && _numSamples == obj._numSamples
+                && _fewShot == obj._fewShot
+                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_subScores, obj._subScores)
+                && _timestamp.Equals(obj._timestamp)
+                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_modelConfig, obj._modelConfig)
+                && _step == obj._step;
 
             public override bool Equals(object obj) => obj is BenchmarkResult o && Equals(o);
         }
