@@ -161,7 +161,7 @@ namespace Cyvivex
             else if (value.ValueKind != JsonValueKind.String
                      || !double.TryParse(value.GetString().Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
                 return FSharpValueOption<int>.ValueNone;
-            if (number != Math.Floor(number) || number < config.ete || number > config.etd)
+            if (number != Math.Floor(number) || number < config.minScore || number > config.maxScore)
                 return FSharpValueOption<int>.ValueNone;
             return FSharpValueOption<int>.NewValueSome((int)number);
         }

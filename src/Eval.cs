@@ -351,7 +351,7 @@ namespace Cyvivex
             // instructions.
             return "You are an impartial LLM judge. Evaluate the following response on these dimensions: " + dimsConcat + ".\r\n"
                 + "\r\n"
-                + "For each dimension, provide a brief analysis and a score from " + config.ete + " (worst) to " + config.etd + " (best).\r\n"
+                + "For each dimension, provide a brief analysis and a score from " + config.minScore + " (worst) to " + config.maxScore + " (best).\r\n"
                 + "\r\n"
                 + "Return ONLY valid JSON in this exact format:\r\n"
                 + "{\r\n"

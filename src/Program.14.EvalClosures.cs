@@ -65,7 +65,7 @@ public static partial class Program
             // A verdict score that is absent yields None (null) instead of zero, so unscored items
             // stay distinct from real zero scores.
             return score.IsSome
-                ? FSharpOption<double>.Some((double)score.Item / Types.JudgeConfig.Default.etd)
+                ? FSharpOption<double>.Some((double)score.Item / Types.JudgeConfig.Default.maxScore)
                 : null;
         }
     }

@@ -430,14 +430,14 @@ namespace Cyvivex
 
         /// <summary>
         /// LLM judge settings: the dimensions to score and the score scale, from etc (worst) to
-        /// etd (best).
+        /// maxScore (best).
         /// </summary>
         [Serializable]
         public sealed record JudgeConfig(FSharpList<JudgeDimension> Dimensions, int MaxScore, int MinScore)
         {
             internal FSharpList<JudgeDimension> etc => Dimensions;
-            internal int etd => MaxScore;
-            internal int ete => MinScore;
+            internal int maxScore => MaxScore;
+            internal int minScore => MinScore;
 
             /// <summary>Accuracy and style on a 1 to 5 scale.</summary>
             public static JudgeConfig Default { get; } =
