@@ -41,7 +41,7 @@ namespace Cyvivex
                 while (srcs.TailOrNull != null)
                 {
                     var s = srcs.HeadOrDefault;
-                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, FSharpFunc<string, Unit>>>, TextWriter, Unit, Unit, Tuple<int, string, string>>("  [%d] %s — %s")).Invoke(s.exv).Invoke(s.exw).Invoke(s.exx);
+                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, FSharpFunc<string, Unit>>>, TextWriter, Unit, Unit, Tuple<int, string, string>>("  [%d] %s — %s")).Invoke(s.citationNumber).Invoke(s.sourceTitle).Invoke(s.sourceUrl);
                     srcs = srcs.TailOrNull;
                 }
             }

@@ -109,9 +109,9 @@ public static partial class Types {
     public string Title => title;
     public string Url => url;
     public string UsedSnippet => usedSnippet;
-    internal int exv => index;
-    internal string exw => title;
-    internal string exx => url;
+    internal int citationNumber => index;
+    internal string sourceTitle => title;
+    internal string sourceUrl => url;
 
     public CitedSource(int index, string title, string url, string usedSnippet) {
       this.index = index;
