@@ -21,7 +21,7 @@ namespace Cyvivex
         {
             printWithThinking(result);
             if (showConfidence)
-                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(formatConfidenceLine(result.eyc, result.eyd));
+                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(formatConfidenceLine(result.confidenceSignals, result.reasonStopped));
             if (verificationDecision is not null)
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(formatVerificationLine(verificationDecision.Value));
             if (sentimentSignals is not null)
@@ -31,11 +31,11 @@ namespace Cyvivex
             }
             // An F# list is empty when its tail is null, so this is the test for "no sources".
             // With an empty list the "[sources]" header and its blank line are not printed.
-            if (result.eyj.TailOrNull != null)
+            if (result.citedSources.TailOrNull != null)
             {
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>(""));
                 Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("[sources]"));
-                var srcs = result.eyj;
+                var srcs = result.citedSources;
                 // Walks the cons cells until the empty terminator, whose tail is null. This prints
                 // every source once, in list order.
                 while (srcs.TailOrNull != null)

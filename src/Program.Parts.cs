@@ -85,7 +85,7 @@ namespace Cyvivex
         {
             var lines = new System.Collections.Generic.List<string> { result.Text };
             if (showConfidence)
-                lines.Add(formatConfidenceYaml(result.eyc, result.eyd));
+                lines.Add(formatConfidenceYaml(result.confidenceSignals, result.reasonStopped));
             if (verificationDecision is not null)
                 lines.Add(formatVerificationYaml(verificationDecision.Value));
             if (sentimentSignals is not null)

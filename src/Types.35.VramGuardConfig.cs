@@ -212,9 +212,9 @@ namespace Cyvivex
 
         public sealed partial class GenerationResult
         {
-            internal Types.ConfidenceSignals eyc => confidence;
-            internal Types.StopReason eyd => stopReason;
-            internal FSharpList<Types.CitedSource> eyj => citations;
+            internal Types.ConfidenceSignals confidenceSignals => confidence;
+            internal Types.StopReason reasonStopped => stopReason;
+            internal FSharpList<Types.CitedSource> citedSources => citations;
         }
     }
 }
