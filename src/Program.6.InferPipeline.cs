@@ -70,7 +70,7 @@ namespace Cyvivex
             {
                 // When no search config is present this reports 3, the same fallback used when the
                 // agent loop config is built.
-                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("[search] Web search enabled (max %d iterations)")).Invoke(searchConfig is null ? 3 : searchConfig.Value.fbp);
+                Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter(Console.Out, new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("[search] Web search enabled (max %d iterations)")).Invoke(searchConfig is null ? 3 : searchConfig.Value.iterationCap);
             }
             // Under --observe the generation is a span of the inference tracer, and its speed goes
             // to the tokens/s gauge, as train reports its own steps.
@@ -148,9 +148,9 @@ namespace Cyvivex
             var searchConfig = !searchFlag ? null : FSharpOption<Types.AgentLoopConfig>.Some(
                 new Types.AgentLoopConfig(
                     (maxSearchesOpt is null ? null : FSharpOption<int>.Some(int.Parse(maxSearchesOpt.Value))) is null ? 3 : (maxSearchesOpt is null ? null : FSharpOption<int>.Some(int.Parse(maxSearchesOpt.Value))).Value,
-                    Types.AgentLoopConfigs.defaultConfig.fbq,
-                    Types.AgentLoopConfigs.defaultConfig.fbr,
-                    Types.AgentLoopConfigs.defaultConfig.fbs));
+                    Types.AgentLoopConfigs.defaultConfig.minRelevance,
+                    Types.AgentLoopConfigs.defaultConfig.contextCharBudget,
+                    Types.AgentLoopConfigs.defaultConfig.duplicateThreshold));
             // The backend name is compared exactly and is case-sensitive, so "ONNX" is reported as
             // an unknown backend.
             if (backendOpt is not null && string.Equals(backendOpt.Value, "onnx"))

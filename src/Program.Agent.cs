@@ -144,7 +144,7 @@ namespace Cyvivex
             FSharpOption<string> endpointOpt, FSharpOption<string> apiKeyOpt, FSharpOption<string> modelOpt, FSharpOption<string> mcpConfigOpt,
             FSharpOption<string> stateDirOpt, bool resume, string task, Unit unitVar)
         {
-            int maxSearches = Types.AgentLoopConfigs.defaultConfig.fbp;
+            int maxSearches = Types.AgentLoopConfigs.defaultConfig.iterationCap;
             if (maxSearchesOpt != null && (!int.TryParse(maxSearchesOpt.Value, out maxSearches) || maxSearches < 0))
             {
                 Console.WriteLine($"Error: invalid --max-searches value: {maxSearchesOpt.Value}");

@@ -93,10 +93,10 @@ public struct AgentLoopConfig : IEquatable<Types.AgentLoopConfig>, IStructuralEq
 
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
   internal float deduplicationThreshold;
-  internal readonly int fbp => maxIterations;
-  internal readonly float fbq => relevanceThreshold;
-  internal readonly int fbr => maxContextChars;
-  internal readonly float fbs => deduplicationThreshold;
+  internal readonly int iterationCap => maxIterations;
+  internal readonly float minRelevance => relevanceThreshold;
+  internal readonly int contextCharBudget => maxContextChars;
+  internal readonly float duplicateThreshold => deduplicationThreshold;
 
   [CompilationMapping(SourceConstructFlags.Field, 0)]
   public readonly int MaxIterations
