@@ -136,7 +136,7 @@ namespace Cyvivex
             public override Tuple<string, FSharpList<string>> Invoke(string n)
             {
                 // Pairs n with its dependents. A node that nothing waits on gets an empty list.
-                return new Tuple<string, FSharpList<string>>(n, global::Microsoft.FSharp.Collections.ListModule.Choose<Tuple<string, string>, string>(new DependentsOf(n), graph.bqg));
+                return new Tuple<string, FSharpList<string>>(n, global::Microsoft.FSharp.Collections.ListModule.Choose<Tuple<string, string>, string>(new DependentsOf(n), graph.edges));
             }
         }
 
@@ -222,8 +222,8 @@ namespace Cyvivex
             {
                 // A node is ready when every edge ending at it starts at a completed node. A node
                 // with no incoming edges is ready at once, because ForAll over an empty list is
-                // true. Each check scans all edges in graph.bqg.
-                return global::Microsoft.FSharp.Collections.ListModule.ForAll<Tuple<string, string>>(new PrerequisiteCompleted(completed), global::Microsoft.FSharp.Collections.ListModule.Filter<Tuple<string, string>>(new IsEdgeInto(node), graph.bqg));
+                // true. Each check scans all edges in graph.edges.
+                return global::Microsoft.FSharp.Collections.ListModule.ForAll<Tuple<string, string>>(new PrerequisiteCompleted(completed), global::Microsoft.FSharp.Collections.ListModule.Filter<Tuple<string, string>>(new IsEdgeInto(node), graph.edges));
             }
         }
 

@@ -572,7 +572,7 @@ namespace Cyvivex
                 FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(KeyByDescription.bre, subs));
                 var allResults = new List<Types.AgentTaskResult>();
                 var completed = new HashSet<string>();
-                var remaining = new FSharpRef<FSharpSet<string>>(SetModule.OfList(graph.bqf));
+                var remaining = new FSharpRef<FSharpSet<string>>(SetModule.OfList(graph.nodes));
                 var keepGoing = new FSharpRef<bool>(true);
                 FSharpAsync<Unit> waves = Builder.While(
                     new KeepRunningWaves(remaining, keepGoing),

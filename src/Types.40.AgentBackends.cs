@@ -700,8 +700,8 @@ namespace Cyvivex
         [Serializable]
         public sealed record DependencyGraph(FSharpList<string> Nodes, FSharpList<Tuple<string, string>> Edges)
         {
-            internal FSharpList<string> bqf => Nodes;
-            internal FSharpList<Tuple<string, string>> bqg => Edges;
+            internal FSharpList<string> nodes => Nodes;
+            internal FSharpList<Tuple<string, string>> edges => Edges;
         }
 
         /// <summary>
