@@ -91,9 +91,9 @@ namespace Cyvivex
 
             public override Tuple<string, Types.SubInstance> Invoke(Types.SubInstance s)
             {
-                // The key is fao.eyt, the same field MarkCompleted records in completed. The names
+                // The key is agentTask.taskDescription, the same field MarkCompleted records in completed. The names
                 // in the graph and the completed set must use this value to match.
-                return new Tuple<string, Types.SubInstance>(s.fao.eyt, s);
+                return new Tuple<string, Types.SubInstance>(s.agentTask.taskDescription, s);
             }
 
             internal static readonly KeyByDescription @bre = new KeyByDescription();
@@ -255,7 +255,7 @@ namespace Cyvivex
 
             public override bool Invoke(Types.SubInstance s)
             {
-                return string.Equals(s.fao.eys, result.ezb);
+                return string.Equals(s.agentTask.taskId, result.ezb);
             }
         }
 
@@ -277,11 +277,11 @@ namespace Cyvivex
                 // result is still kept in allResults, but its dependents never become ready.
                 if (result.ezd.Tag == 2)
                 {
-                    // The result is matched to a sub-task by fao.eys against ezb, and the first
+                    // The result is matched to a sub-task by agentTask.taskId against ezb, and the first
                     // match in the wave wins. A result that matches no wave sub-task marks
                     // nothing.
                     FSharpOption<Types.SubInstance> matched = global::Microsoft.FSharp.Collections.ListModule.TryFind<Types.SubInstance>(new MatchesResult(result), waveSubs);
-                    FSharpOption<string> description = matched != null ? FSharpOption<string>.Some(matched.Value.fao.eyt) : null;
+                    FSharpOption<string> description = matched != null ? FSharpOption<string>.Some(matched.Value.agentTask.taskDescription) : null;
                     if (description != null)
                     {
                         completed.Add(description.Value);

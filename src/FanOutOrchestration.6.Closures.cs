@@ -276,7 +276,7 @@ namespace Cyvivex
             }
 
             public override FSharpAsync<Types.AgentTaskResult> Invoke(Unit unitVar) =>
-                Builder.Return(new Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, Types.AgentTaskStatus.NewFailed(error.Message), "", FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
+                Builder.Return(new Types.AgentTaskResult(sub.agentTask.taskId, sub.modelBackend.modelName, Types.AgentTaskStatus.NewFailed(error.Message), "", FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
         }
 
         internal sealed class FailureContinuation : FSharpFunc<Unit, FSharpAsync<Types.AgentTaskResult>>
@@ -331,11 +331,11 @@ namespace Cyvivex
                 FSharpOption<Activity> activity = null;
                 if (observabilityConfig.Value.blockTracingEnabled)
                 {
-                    Activity act = Logging.orchestrationTracer.StartActivity("subtask:" + sub.fao.eys);
+                    Activity act = Logging.orchestrationTracer.StartActivity("subtask:" + sub.agentTask.taskId);
                     if (act != null)
                     {
-                        act.SetTag("subtask.id", sub.fao.eys);
-                        act.SetTag("subtask.backend", sub.fap.fae);
+                        act.SetTag("subtask.id", sub.agentTask.taskId);
+                        act.SetTag("subtask.backend", sub.modelBackend.modelName);
                     }
                     activity = FSharpOption<Activity>.Some(act);
                 }
@@ -593,7 +593,7 @@ namespace Cyvivex
                 this.completedOutputs = completedOutputs;
             }
 
-            public override bool Invoke(Types.SubInstance s) => !completedOutputs.ContainsKey(s.fao.eyt);
+            public override bool Invoke(Types.SubInstance s) => !completedOutputs.ContainsKey(s.agentTask.taskDescription);
         }
 
         /// <summary>A checkpointed output comes back as a Completed result with zero duration.</summary>
@@ -608,10 +608,10 @@ namespace Cyvivex
 
             public override FSharpOption<Types.AgentTaskResult> Invoke(Types.SubInstance s)
             {
-                FSharpOption<string> output = MapModule.TryFind(s.fao.eyt, completedOutputs);
+                FSharpOption<string> output = MapModule.TryFind(s.agentTask.taskDescription, completedOutputs);
                 return output == null
                     ? null
-                    : FSharpOption<Types.AgentTaskResult>.Some(new Types.AgentTaskResult(s.fao.eys, s.fap.fae, Types.AgentTaskStatus.Completed, output.Value, FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
+                    : FSharpOption<Types.AgentTaskResult>.Some(new Types.AgentTaskResult(s.agentTask.taskId, s.modelBackend.modelName, Types.AgentTaskStatus.Completed, output.Value, FSharpList<Types.Artifact>.Empty, TimeSpan.Zero));
             }
         }
 
@@ -645,9 +645,9 @@ namespace Cyvivex
                     results.Add(result);
                     if (result.ezd.IsCompleted)
                     {
-                        outputs.contents = outputs.contents.Add(sub.fao.eyt, result.eze);
+                        outputs.contents = outputs.contents.Add(sub.agentTask.taskDescription, result.eze);
                         FSharpMap<string, string> done = outputs.contents;
-                        FSharpList<string> remainingTasks = ListModule.OfSeq(plan.fas.Select(s => s.fao.eyt).Where(desc => !done.ContainsKey(desc)));
+                        FSharpList<string> remainingTasks = ListModule.OfSeq(plan.fas.Select(s => s.agentTask.taskDescription).Where(desc => !done.ContainsKey(desc)));
                         AgentSession.saveOrchestrationCheckpoint(checkpointPath,
                             new Types.OrchestrationCheckpoint(runId, plan.far, done, remainingTasks, plan.fat, DateTimeOffset.UtcNow));
                     }

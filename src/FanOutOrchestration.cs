@@ -119,7 +119,7 @@ namespace Cyvivex
             // A configured timeout is cut to whole milliseconds by an unchecked int cast, so it
             // must stay below int.MaxValue ms (about 24.8 days) to fit. With no timeout set, the
             // limit is 300000 ms, which is five minutes.
-            global::Microsoft.FSharp.Core.FSharpValueOption<global::System.TimeSpan> configuredTimeout = sub.fao.eyx;
+            global::Microsoft.FSharp.Core.FSharpValueOption<global::System.TimeSpan> configuredTimeout = sub.agentTask.timeLimit;
             if (configuredTimeout.IsSome)
             {
                 timeoutMs = (int)configuredTimeout.Value.TotalMilliseconds;
@@ -131,7 +131,7 @@ namespace Cyvivex
             // The timed-out result is built before the run starts. Its duration is the timeout
             // limit, not the time that actually passed. Its output is empty and it has no
             // artifacts.
-            global::Cyvivex.Types.AgentTaskResult timedOutResult = new global::Cyvivex.Types.AgentTaskResult(sub.fao.eys, sub.fap.fae, global::Cyvivex.Types.AgentTaskStatus.TimedOut, "", global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.Artifact>.Empty, global::System.TimeSpan.FromMilliseconds((double)timeoutMs));
+            global::Cyvivex.Types.AgentTaskResult timedOutResult = new global::Cyvivex.Types.AgentTaskResult(sub.agentTask.taskId, sub.modelBackend.modelName, global::Cyvivex.Types.AgentTaskStatus.TimedOut, "", global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.Artifact>.Empty, global::System.TimeSpan.FromMilliseconds((double)timeoutMs));
             // Delay defers the work, so nothing runs and no timer starts until the returned async
             // is started. Each start runs the work again.
             return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Cyvivex.Types.AgentTaskResult>((global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Cyvivex.Types.AgentTaskResult>>)new FanOutOrchestration.RunIsolated(runner, sub, timeoutMs, timedOutResult));

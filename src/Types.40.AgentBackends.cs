@@ -354,7 +354,7 @@ namespace Cyvivex
             BackendStatus Status)
         {
             public string model => Model;
-            internal string fae => Model;
+            internal string modelName => Model;
         }
 
         /// <summary>
@@ -462,8 +462,8 @@ namespace Cyvivex
         [Serializable]
         public sealed record SubInstance(string id, AgentTask agent, ModelBackend backend, FSharpMap<string, string> settings)
         {
-            internal AgentTask fao => agent;
-            internal ModelBackend fap => backend;
+            internal AgentTask agentTask => agent;
+            internal ModelBackend modelBackend => backend;
         }
 
         /// <summary>
@@ -631,9 +631,9 @@ namespace Cyvivex
         [Serializable]
         public sealed record AgentTask(string id, string description, FSharpValueOption<TimeSpan> timeout)
         {
-            internal string eys => id;
-            internal string eyt => description;
-            internal FSharpValueOption<TimeSpan> eyx => timeout;
+            internal string taskId => id;
+            internal string taskDescription => description;
+            internal FSharpValueOption<TimeSpan> timeLimit => timeout;
         }
 
         /// <summary>
