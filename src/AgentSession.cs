@@ -22,11 +22,11 @@ namespace Cyvivex
             // If the step is absent, the list is unchanged but the step is still recorded below.
             var remaining = ListModule.Filter(
                 FSharpFunc<string, bool>.FromConverter(s => !string.Equals(s, stepDescription)),
-                session.fin);
+                session.plannedSteps);
 
             // The result goes at the end, so completed steps stay in the order they finished.
             var newCompleted = Operators.op_Append(
-                session.fim,
+                session.completedSteps,
                 FSharpList<Tuple<string, string>>.Cons(Tuple.Create(stepDescription, resultSummary), FSharpList<Tuple<string, string>>.Empty));
 
             // An empty F# list has a null TailOrNull, so the session moves to Reflecting once no
@@ -35,16 +35,16 @@ namespace Cyvivex
                 ? Types.SessionPhase.Reflecting
                 : Types.SessionPhase.Executing;
 
-            // fio goes up by one on every call, including repeated calls for the same step.
+            // iterationCount goes up by one on every call, including repeated calls for the same step.
             return new Types.AgentSessionState(
-                session.fij,
-                session.fik,
+                session.sessionIdentifier,
+                session.sessionGoal,
                 nextStep,
                 newCompleted,
                 remaining,
-                session.fio + 1,
-                session.fip,
-                session.fiq,
+                session.iterationCount + 1,
+                session.iterationLimit,
+                session.startedAt,
                 DateTimeOffset.UtcNow);
         }
 
@@ -56,10 +56,10 @@ namespace Cyvivex
             Types.AttemptOutcome outcome,
             string lesson)
         {
-            // For example, fij "s1" with fio 3 gives "s1-3".
+            // For example, sessionIdentifier "s1" with iterationCount 3 gives "s1-3".
             var taskId = PrintfModule.PrintFormatToStringThen<string>(
                 new PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, Tuple<string, int>>(
-                    "%P()-%P()", new object[] { session.fij, session.fio }, null));
+                    "%P()-%P()", new object[] { session.sessionIdentifier, session.iterationCount }, null));
 
             // A failure mode is recorded only for Failure and Exhausted; other outcomes store an
             // empty string.
@@ -79,7 +79,7 @@ namespace Cyvivex
 
             var entry = new Types.ExperienceEntry(
                 taskId,
-                session.fik,
+                session.sessionGoal,
                 stepDescription,
                 outcome,
                 failureMode,

@@ -528,13 +528,13 @@ namespace Cyvivex
             DateTimeOffset createdAt,
             DateTimeOffset updatedAt)
         {
-            internal string fij => sessionId;
-            internal string fik => goal;
-            internal FSharpList<Tuple<string, string>> fim => steps;
-            internal FSharpList<string> fin => remainingSteps;
-            internal int fio => iteration;
-            internal int fip => maxIterations;
-            internal DateTimeOffset fiq => createdAt;
+            internal string sessionIdentifier => sessionId;
+            internal string sessionGoal => goal;
+            internal FSharpList<Tuple<string, string>> completedSteps => steps;
+            internal FSharpList<string> plannedSteps => remainingSteps;
+            internal int iterationCount => iteration;
+            internal int iterationLimit => maxIterations;
+            internal DateTimeOffset startedAt => createdAt;
         }
 
         /// <summary>
