@@ -109,7 +109,7 @@ namespace Cyvivex
                 var checkpoint = AgentSession.loadOrchestrationCheckpoint(checkpointPath);
                 var completedOutputs = checkpoint == null
                     ? MapModule.Empty<string, string>()
-                    : checkpoint.Value.fiu;
+                    : checkpoint.Value.completedTaskOutputs;
 
                 // Both lists are built from the same checkpoint map, which is read once at the
                 // start of the run.

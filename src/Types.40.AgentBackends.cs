@@ -649,7 +649,7 @@ namespace Cyvivex
             AggregationStrategy Aggregation,
             DateTimeOffset UpdatedAt)
         {
-            internal FSharpMap<string, string> fiu => CompletedTasks;
+            internal FSharpMap<string, string> completedTaskOutputs => CompletedTasks;
         }
     }
 
