@@ -30,9 +30,9 @@ public static partial class FanOutOrchestration
         }
         else
         {
-            var withErrorValues =
+            var completedWithSubmission =
                 results.Where(r => r.status.Equals(AgentTaskStatus.Completed) && r.submitted != "").ToList();
-            parallelismRate = (double)withErrorValues.Count / totalSubs;
+            parallelismRate = (double)completedWithSubmission.Count / totalSubs;
         }
         var totalTokens =
             results.Sum(r => r.tokenUsage.promptTokens + r.tokenUsage.completionTokens);
