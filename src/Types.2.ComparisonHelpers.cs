@@ -61,14 +61,14 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders CyvivexAgentCard by ezn, ezo, ezp, ezq, then ezr, and returns the first nonzero result.
-    /// ezl and ezm are not compared.
+    /// Orders CyvivexAgentCard by _version, _url, _skills, _supportedProtocols, then _authentication, and returns the first nonzero result.
+    /// _name and _description are not compared.
     /// </summary>
     internal static int CompareAgentCardRest(CyvivexAgentCard @this, CyvivexAgentCard obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         // Ordinal and culture-independent; null sorts first.
-        num = string.CompareOrdinal(@this.ezn, obj.ezn);
+        num = string.CompareOrdinal(@this._version, obj._version);
         if (num < 0) {
             return num;
         }
@@ -77,7 +77,7 @@ public static partial class Types
         }
         else {
             genericComparer = LanguagePrimitives.GenericComparer;
-            int num2 = string.CompareOrdinal(@this.ezo, obj.ezo);
+            int num2 = string.CompareOrdinal(@this._url, obj._url);
             if (num2 < 0) {
                 return num2;
             }
@@ -87,8 +87,8 @@ public static partial class Types
             else {
                 genericComparer = LanguagePrimitives.GenericComparer;
                 int num3;
-                FSharpList<AgentSkill> flag = @this.ezp;
-                FSharpList<AgentSkill> flag2 = obj.ezp;
+                FSharpList<AgentSkill> flag = @this._skills;
+                FSharpList<AgentSkill> flag2 = obj._skills;
                 // The skill lists compare element by element with the generic comparer.
                 num3 = flag.CompareTo(flag2, genericComparer);
                 if (num3 < 0) {
@@ -100,8 +100,8 @@ public static partial class Types
                 else {
                     genericComparer = LanguagePrimitives.GenericComparer;
                     int num4;
-                    FSharpList<string> flag3 = @this.ezq;
-                    FSharpList<string> flag4 = obj.ezq;
+                    FSharpList<string> flag3 = @this._supportedProtocols;
+                    FSharpList<string> flag4 = obj._supportedProtocols;
                     num4 = flag3.CompareTo(flag4, genericComparer);
                     if (num4 < 0) {
                         return num4;
@@ -112,7 +112,7 @@ public static partial class Types
                     else {
                         // Only when every earlier field ties does the optional AuthRequirement
                         // decide.
-                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(LanguagePrimitives.GenericComparer, @this.ezr, obj.ezr);
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(LanguagePrimitives.GenericComparer, @this._authentication, obj._authentication);
                     }
                 }
             }
@@ -124,7 +124,7 @@ public static partial class Types
     /// stay ordinal whatever comp is.
     /// </summary>
     internal static int CompareAgentCardRestWith(IComparer comp, CyvivexAgentCard @this, CyvivexAgentCard objTemp, Unit unitVar) {
-        int num = string.CompareOrdinal(@this.ezn, objTemp.ezn);
+        int num = string.CompareOrdinal(@this._version, objTemp._version);
         if (num < 0) {
             return num;
         }
@@ -132,7 +132,7 @@ public static partial class Types
             return num;
         }
         else {
-            int num2 = string.CompareOrdinal(@this.ezo, objTemp.ezo);
+            int num2 = string.CompareOrdinal(@this._url, objTemp._url);
             if (num2 < 0) {
                 return num2;
             }
@@ -141,8 +141,8 @@ public static partial class Types
             }
             else {
                 int num3;
-                FSharpList<AgentSkill> flag = @this.ezp;
-                FSharpList<AgentSkill> flag2 = objTemp.ezp;
+                FSharpList<AgentSkill> flag = @this._skills;
+                FSharpList<AgentSkill> flag2 = objTemp._skills;
                 num3 = flag.CompareTo(flag2, comp);
                 if (num3 < 0) {
                     return num3;
@@ -152,8 +152,8 @@ public static partial class Types
                 }
                 else {
                     int num4;
-                    FSharpList<string> flag3 = @this.ezq;
-                    FSharpList<string> flag4 = objTemp.ezq;
+                    FSharpList<string> flag3 = @this._supportedProtocols;
+                    FSharpList<string> flag4 = objTemp._supportedProtocols;
                     num4 = flag3.CompareTo(flag4, comp);
                     if (num4 < 0) {
                         return num4;
@@ -162,7 +162,7 @@ public static partial class Types
                         return num4;
                     }
                     else {
-                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this.ezr, objTemp.ezr);
+                        return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this._authentication, objTemp._authentication);
                     }
                 }
             }
@@ -170,21 +170,21 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Hashes a CyvivexAgentCard from all seven fields, last field first: ezr, ezq, ezp, ezo, ezn,
-    /// ezm, ezl. Each step is num = -1640531527 + (fieldHash + (num &lt;&lt; 6) + (num &gt;&gt; 2))
+    /// Hashes a CyvivexAgentCard from all seven fields, last field first: _authentication, _supportedProtocols, _skills, _url, _version,
+    /// _description, _name. Each step is num = -1640531527 + (fieldHash + (num &lt;&lt; 6) + (num &gt;&gt; 2))
     /// in wrapping int arithmetic, so changing the step order changes every hash. CompareAgentCardRest and CompareAgentCardRestWith never
-    /// compare ezl or ezm, so two cards that differ only there compare as 0 but usually hash
+    /// compare _name or _description, so two cards that differ only there compare as 0 but usually hash
     /// differently.
     /// </summary>
     internal static int HashAgentCard(IEqualityComparer comp, CyvivexAgentCard @this, Unit unitVar) {
         int num = 0;
         // Worked: num starts at 0, so (0 << 6) + (0 >> 2) is 0 and the first step gives
         // -1640531527 plus the option's hash. The shifts only matter from the second step on.
-        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this.ezr) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ezq.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ezp.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<AuthRequirement>>(comp, @this._authentication) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._supportedProtocols.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._skills.GetHashCode(comp) + ((num <<6) + (num >> (int)(2u))));
         int h1 = -1640531527;
-        string value = @this.ezo;
+        string value = @this._url;
         int num2;
         // Strings are hashed with string.GetHashCode, not comp, and a null string counts as 0.
         // .NET randomizes string hashes per process, so these values change between runs and must
@@ -197,7 +197,7 @@ public static partial class Types
         }
         num = h1 + (num2 + ((num <<6) + (num >> (int)(2u))));
         int h2 = -1640531527;
-        value = @this.ezn;
+        value = @this._version;
         int num3;
         if (value == null) {
             num3 = 0;
@@ -207,7 +207,7 @@ public static partial class Types
         }
         num = h2 + (num3 + ((num <<6) + (num >> (int)(2u))));
         int h3 = -1640531527;
-        value = @this.ezm;
+        value = @this._description;
         int num4;
         if (value == null) {
             num4 = 0;
@@ -217,7 +217,7 @@ public static partial class Types
         }
         num = h3 + (num4 + ((num <<6) + (num >> (int)(2u))));
         int h4 = -1640531527;
-        value = @this.ezl;
+        value = @this._name;
         int num5;
         if (value == null) {
             num5 = 0;

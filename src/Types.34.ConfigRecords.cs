@@ -5661,20 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of CyvivexAgentCard read by CompareAgentCardRest/CompareAgentCardRestWith/HashAgentCard (Types.2.ComparisonHelpers.cs).
-        /// </summary>
-        public sealed partial class CyvivexAgentCard
-        {
-            internal string ezl => _name;
-            internal string ezm => _description;
-            internal string ezn => _version;
-            internal string ezo => _url;
-            internal FSharpList<AgentSkill> ezp => _skills;
-            internal FSharpList<string> ezq => _supportedProtocols;
-            internal FSharpOption<AuthRequirement> ezr => _authentication;
-        }
-
-        /// <summary>
         /// Compiled field names of AgentLoopResult read by CompareAgentLoopResultRest/CompareAgentLoopResultRestWith (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class AgentLoopResult
