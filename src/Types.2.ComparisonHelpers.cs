@@ -530,7 +530,7 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders AgentLoopResult by fbx, fby, fbz, then the value option fca through the generic
+    /// Orders AgentLoopResult by iterations, totalResultsRetrieved, earlyTermination, then the value option verification through the generic
     /// comparer.
     /// </summary>
     internal static int CompareAgentLoopResultRest(AgentLoopResult @this, AgentLoopResult obj, Unit unitVar) {
@@ -538,8 +538,8 @@ public static partial class Types
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
         int num2;
         int num3;
-        num2 = @this.fbx;
-        num3 = obj.fbx;
+        num2 = @this.iterations;
+        num3 = obj.iterations;
         // (a > b) - (a < b) always gives -1, 0 or 1 without subtracting the ints. A plain a - b
         // would overflow for int.MinValue against 1.
         num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
@@ -551,8 +551,8 @@ public static partial class Types
         }
         else {
             genericComparer = LanguagePrimitives.GenericComparer;
-            num3 = @this.fby;
-            int num4 = obj.fby;
+            num3 = @this.totalResultsRetrieved;
+            int num4 = obj.totalResultsRetrieved;
             num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
             if (num2 < 0) {
                 return num2;
@@ -564,8 +564,8 @@ public static partial class Types
                 genericComparer = LanguagePrimitives.GenericComparer;
                 bool flag;
                 bool flag2;
-                flag = @this.fbz;
-                flag2 = obj.fbz;
+                flag = @this.earlyTermination;
+                flag2 = obj.earlyTermination;
                 // false sorts before true: false against true gives 0 - 1 = -1.
                 num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                 if (num3 < 0) {
@@ -576,8 +576,8 @@ public static partial class Types
                 }
                 else {
                     genericComparer = LanguagePrimitives.GenericComparer;
-                    FSharpValueOption<AgentVerification> fSharpValueOption = @this.fca;
-                    FSharpValueOption<AgentVerification> fSharpValueOption2 = obj.fca;
+                    FSharpValueOption<AgentVerification> fSharpValueOption = @this.verification;
+                    FSharpValueOption<AgentVerification> fSharpValueOption2 = obj.verification;
                     return fSharpValueOption.CompareTo(fSharpValueOption2, genericComparer);
                 }
             }
@@ -596,8 +596,8 @@ public static partial class Types
             int num;
             int num2;
             int num3;
-            num2 = @this.fbx;
-            num3 = objTemp.fbx;
+            num2 = @this.iterations;
+            num3 = objTemp.iterations;
             num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
             if (num < 0) {
                 return num;
@@ -606,8 +606,8 @@ public static partial class Types
                 return num;
             }
             else {
-                num3 = @this.fby;
-                int num4 = objTemp.fby;
+                num3 = @this.totalResultsRetrieved;
+                int num4 = objTemp.totalResultsRetrieved;
                 num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
                 if (num2 < 0) {
                     return num2;
@@ -618,8 +618,8 @@ public static partial class Types
                 else {
                     bool flag;
                     bool flag2;
-                    flag = @this.fbz;
-                    flag2 = objTemp.fbz;
+                    flag = @this.earlyTermination;
+                    flag2 = objTemp.earlyTermination;
                     num3 = (flag ? 1 : 0) - (flag2 ? 1 : 0);
                     if (num3 < 0) {
                         return num3;
@@ -628,8 +628,8 @@ public static partial class Types
                         return num3;
                     }
                     else {
-                        FSharpValueOption<AgentVerification> fSharpValueOption = @this.fca;
-                        FSharpValueOption<AgentVerification> fSharpValueOption2 = objTemp.fca;
+                        FSharpValueOption<AgentVerification> fSharpValueOption = @this.verification;
+                        FSharpValueOption<AgentVerification> fSharpValueOption2 = objTemp.verification;
                         return fSharpValueOption.CompareTo(fSharpValueOption2, comp);
                     }
                 }

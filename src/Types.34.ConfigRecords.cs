@@ -5661,17 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of AgentLoopResult read by CompareAgentLoopResultRest/CompareAgentLoopResultRestWith (Types.2.ComparisonHelpers.cs).
-        /// </summary>
-        public sealed partial class AgentLoopResult
-        {
-            internal int fbx => iterations;
-            internal int fby => totalResultsRetrieved;
-            internal bool fbz => earlyTermination;
-            internal FSharpValueOption<AgentVerification> fca => verification;
-        }
-
-        /// <summary>
         /// Compiled field names of PerceiverConfig read by HashPerceiverConfig (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class PerceiverConfig
