@@ -881,19 +881,19 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Hashes PerceiverConfig the same way: fgi through comp, then the ints fgh down to fgb as
+    /// Hashes PerceiverConfig the same way: dropout through comp, then the ints outputDim down to numLatents as
     /// their own values.
     /// </summary>
     internal static int HashPerceiverConfig(IEqualityComparer comp, PerceiverConfig @this, Unit unitVar) {
         int num = 0;
-        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fgi) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgh + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgg + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgf + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fge + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgd + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgc + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fgb + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.dropout) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.outputDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.visionInputDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numHeads + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numSelfAttentionLayers + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numCrossAttentionLayers + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.latentDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this.numLatents + ((num <<6) + (num >> (int)(2u))));
         return num;
     }
 

@@ -5661,21 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of PerceiverConfig read by HashPerceiverConfig (Types.2.ComparisonHelpers.cs).
-        /// </summary>
-        public sealed partial class PerceiverConfig
-        {
-            internal int fgb => numLatents;
-            internal int fgc => latentDim;
-            internal int fgd => numCrossAttentionLayers;
-            internal int fge => numSelfAttentionLayers;
-            internal int fgf => numHeads;
-            internal int fgg => visionInputDim;
-            internal int fgh => outputDim;
-            internal float fgi => dropout;
-        }
-
-        /// <summary>
         /// Compiled field names of ExperienceEntry read by CompareExperienceEntryRest/CompareExperienceEntryRestWith (Types.2.ComparisonHelpers.cs).
         /// </summary>
         public sealed partial class ExperienceEntry
