@@ -916,12 +916,12 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders ExperienceEntry by fhz, the float fia, the DateTimeOffset fib, then fic.
+    /// Orders ExperienceEntry by _lesson, the float _lessonConfidence, the DateTimeOffset _timestamp, then _category.
     /// </summary>
     internal static int CompareExperienceEntryRest(ExperienceEntry @this, ExperienceEntry obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
-        num = string.CompareOrdinal(@this.fhz, obj.fhz);
+        num = string.CompareOrdinal(@this._lesson, obj._lesson);
         if (num < 0) {
             return num;
         }
@@ -933,8 +933,8 @@ public static partial class Types
             int num2;
             float num3;
             float num4;
-            num3 = @this.fia;
-            num4 = obj.fia;
+            num3 = @this._lessonConfidence;
+            num4 = obj._lessonConfidence;
             if (num3 < num4) {
                 num2 = -1;
             }
@@ -945,7 +945,7 @@ public static partial class Types
                 num2 = 0;
             }
             else {
-                // Reached only when fia is NaN on either side.
+                // Reached only when _lessonConfidence is NaN on either side.
                 num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num3, num4);
             }
             if (num2 < 0) {
@@ -956,8 +956,8 @@ public static partial class Types
             }
             else {
                 // DateTimeOffset compares the UTC instants. Two values naming the same moment with
-                // different offsets tie, and fic decides.
-                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(LanguagePrimitives.GenericComparer, @this.fib, obj.fib);
+                // different offsets tie, and _category decides.
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(LanguagePrimitives.GenericComparer, @this._timestamp, obj._timestamp);
                 if (num2 < 0) {
                     return num2;
                 }
@@ -966,17 +966,17 @@ public static partial class Types
                 }
                 else {
                     genericComparer = LanguagePrimitives.GenericComparer;
-                    return string.CompareOrdinal(@this.fic, obj.fic);
+                    return string.CompareOrdinal(@this._category, obj._category);
                 }
             }
         }
     }
 
     /// <summary>
-    /// Same order as CompareExperienceEntryRest, with the caller's comparer for NaN and for fib.
+    /// Same order as CompareExperienceEntryRest, with the caller's comparer for NaN and for _timestamp.
     /// </summary>
     internal static int CompareExperienceEntryRestWith(IComparer comp, ExperienceEntry @this, ExperienceEntry objTemp, Unit unitVar) {
-        int num = string.CompareOrdinal(@this.fhz, objTemp.fhz);
+        int num = string.CompareOrdinal(@this._lesson, objTemp._lesson);
         if (num < 0) {
             return num;
         }
@@ -987,8 +987,8 @@ public static partial class Types
             int num2;
             float num3;
             float num4;
-            num3 = @this.fia;
-            num4 = objTemp.fia;
+            num3 = @this._lessonConfidence;
+            num4 = objTemp._lessonConfidence;
             if (num3 < num4) {
                 num2 = -1;
             }
@@ -1009,7 +1009,7 @@ public static partial class Types
             }
             else {
                 // Same instant-based tie as in CompareExperienceEntryRest, but through the caller's comparer.
-                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(comp, @this.fib, objTemp.fib);
+                num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<DateTimeOffset>(comp, @this._timestamp, objTemp._timestamp);
                 if (num2 < 0) {
                     return num2;
                 }
@@ -1017,7 +1017,7 @@ public static partial class Types
                     return num2;
                 }
                 else {
-                    return string.CompareOrdinal(@this.fic, objTemp.fic);
+                    return string.CompareOrdinal(@this._category, objTemp._category);
                 }
             }
         }

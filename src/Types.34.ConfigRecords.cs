@@ -5661,17 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of ExperienceEntry read by CompareExperienceEntryRest/CompareExperienceEntryRestWith (Types.2.ComparisonHelpers.cs).
-        /// </summary>
-        public sealed partial class ExperienceEntry
-        {
-            internal string fhz => _lesson;
-            internal float fia => _lessonConfidence;
-            internal DateTimeOffset fib => _timestamp;
-            internal string fic => _category;
-        }
-
-        /// <summary>
         /// Compiled field names of SpeculationMetrics read by its ordering and equality (Types.20.GenerationResult.cs).
         /// </summary>
         public partial struct SpeculationMetrics
