@@ -30,19 +30,19 @@ public static partial class Types {
     }
 
     /// <summary>
-    /// Fields are compared in the order exo, exq, exr, exs, exu, and the first nonzero result wins.
-    /// Only exo and exs receive the supplied comparer.
+    /// Fields are compared in the order draftSource, totalDrafted, totalAccepted, acceptanceRate, iterations, and the first nonzero result wins.
+    /// Only draftSource and acceptanceRate receive the supplied comparer.
     /// </summary>
     int CompareFields(SpeculationMetrics other, IComparer comp) {
-      int c = exo.CompareTo(other.exo, comp);
+      int c = draftSource.CompareTo(other.draftSource, comp);
       if (c != 0) return c;
-      c = exq.CompareTo(other.exq);
+      c = totalDrafted.CompareTo(other.totalDrafted);
       if (c != 0) return c;
-      c = exr.CompareTo(other.exr);
+      c = totalAccepted.CompareTo(other.totalAccepted);
       if (c != 0) return c;
-      c = CompareSingle(exs, other.exs, comp);
+      c = CompareSingle(acceptanceRate, other.acceptanceRate, comp);
       if (c != 0) return c;
-      return exu.CompareTo(other.exu);
+      return iterations.CompareTo(other.iterations);
     }
 
     public int CompareTo(SpeculationMetrics obj) =>
@@ -58,16 +58,16 @@ public static partial class Types {
       CompareFields((SpeculationMetrics)obj, comp);
 
     /// <summary>
-    /// Fields fold in reverse of the comparison order, exu first and exo last. Values that Equals
+    /// Fields fold in reverse of the comparison order, iterations first and draftSource last. Values that Equals
     /// treats as equal must fold to the same hash, so a field added to Equals belongs here too.
     /// </summary>
     public int GetHashCode(IEqualityComparer comp) {
       int hash = 0;
-      hash = HashStep(hash, exu);
-      hash = HashStep(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, exs));
-      hash = HashStep(hash, exr);
-      hash = HashStep(hash, exq);
-      hash = HashStep(hash, exo.GetHashCode(comp));
+      hash = HashStep(hash, iterations);
+      hash = HashStep(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, acceptanceRate));
+      hash = HashStep(hash, totalAccepted);
+      hash = HashStep(hash, totalDrafted);
+      hash = HashStep(hash, draftSource.GetHashCode(comp));
       return hash;
     }
 
@@ -75,22 +75,22 @@ public static partial class Types {
       GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
     public bool Equals(SpeculationMetrics obj, IEqualityComparer comp) =>
-      exo.Equals(obj.exo, comp)
-      && exq == obj.exq
-      && exr == obj.exr
-      && exs == obj.exs
-      && exu == obj.exu;
+      draftSource.Equals(obj.draftSource, comp)
+      && totalDrafted == obj.totalDrafted
+      && totalAccepted == obj.totalAccepted
+      && acceptanceRate == obj.acceptanceRate
+      && iterations == obj.iterations;
 
     public bool Equals(object obj, IEqualityComparer comp) =>
       obj is SpeculationMetrics other && Equals(other, comp);
 
     // NaN rates compare equal to each other here, as in structural equality.
     public bool Equals(SpeculationMetrics obj) =>
-      exo.Equals(obj.exo)
-      && exq == obj.exq
-      && exr == obj.exr
-      && (exs == obj.exs || (float.IsNaN(exs) && float.IsNaN(obj.exs)))
-      && exu == obj.exu;
+      draftSource.Equals(obj.draftSource)
+      && totalDrafted == obj.totalDrafted
+      && totalAccepted == obj.totalAccepted
+      && (acceptanceRate == obj.acceptanceRate || (float.IsNaN(acceptanceRate) && float.IsNaN(obj.acceptanceRate)))
+      && iterations == obj.iterations;
 
     public override bool Equals(object obj) =>
       obj is SpeculationMetrics other && Equals(other);

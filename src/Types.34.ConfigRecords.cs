@@ -5661,18 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of SpeculationMetrics read by its ordering and equality (Types.20.GenerationResult.cs).
-        /// </summary>
-        public partial struct SpeculationMetrics
-        {
-            internal DraftSource exo => draftSource;
-            internal int exq => totalDrafted;
-            internal int exr => totalAccepted;
-            internal float exs => acceptanceRate;
-            internal int exu => iterations;
-        }
-
-        /// <summary>
         /// Compiled field names of ModelRef read by Types.7.DonorSpec.cs.
         /// </summary>
         public sealed partial class ModelRef
