@@ -5661,15 +5661,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of ModelRef read by Types.7.DonorSpec.cs.
-        /// </summary>
-        public sealed partial class ModelRef
-        {
-            internal string eou => Path;
-            internal string eov => Label;
-        }
-
-        /// <summary>
         /// Fields of QFormerConfig (its constructor and the other properties are in Types.29.VisionBridgeConfig.cs).
         /// </summary>
         public sealed partial class QFormerConfig

@@ -14,13 +14,13 @@ public static partial class Types
                 var _ = 0;
                 // Each hash step adds the fixed constant, the field's hash, and the running value
                 // shifted left 6 plus shifted right 2. The first step starts from 0, so it reduces
-                // to the constant plus the hash of eov, and a null field contributes 0. unchecked
+                // to the constant plus the hash of Label, and a null field contributes 0. unchecked
                 // lets the sum wrap instead of throwing in a checked context.
-                _ = unchecked(-1640531527 + ((this.eov == null ? 0 : (this.eov).GetHashCode()) + ((_ << 6) + (_ >> 2))));
-                // eou is mixed in after eov, so the order matters: swapping the two steps gives a
+                _ = unchecked(-1640531527 + ((this.Label == null ? 0 : (this.Label).GetHashCode()) + ((_ << 6) + (_ >> 2))));
+                // Path is mixed in after Label, so the order matters: swapping the two steps gives a
                 // different hash for the same value. The result only has to agree with Equals,
                 // which compares the same two strings. comp is not used for either field.
-                _ = unchecked(-1640531527 + ((this.eou == null ? 0 : (this.eou).GetHashCode()) + ((_ << 6) + (_ >> 2))));
+                _ = unchecked(-1640531527 + ((this.Path == null ? 0 : (this.Path).GetHashCode()) + ((_ << 6) + (_ >> 2))));
                 return _;
             }
             return 0;
@@ -41,12 +41,12 @@ public static partial class Types
             {
                 if (obj != null)
                 {
-                    // Ordinal, case-sensitive comparison of eou and then eov, where null equals
+                    // Ordinal, case-sensitive comparison of Path and then Label, where null equals
                     // only null. This stays consistent with GetHashCode, which hashes the same two
                     // fields.
-                    if (string.Equals(this.eou, obj.eou))
+                    if (string.Equals(this.Path, obj.Path))
                     {
-                        return string.Equals(this.eov, obj.eov);
+                        return string.Equals(this.Label, obj.Label);
                     }
                     return false;
                 }
@@ -70,9 +70,9 @@ public static partial class Types
             {
                 if (obj != null)
                 {
-                    if (string.Equals(this.eou, obj.eou))
+                    if (string.Equals(this.Path, obj.Path))
                     {
-                        return string.Equals(this.eov, obj.eov);
+                        return string.Equals(this.Label, obj.Label);
                     }
                     return false;
                 }
