@@ -526,7 +526,7 @@ namespace Cyvivex
                 // unrun by a blocked wave still count toward it.
                 Types.OrchestrationMetrics metrics = computeMetrics(subs.Length, finalResults);
                 // The same metrics sent to Observability are also stored in the returned result.
-                global::Cyvivex.Observability.setOrchestrationMetrics(metrics.fau, metrics.fav, metrics.faw, metrics.fax, metrics.fay);
+                global::Cyvivex.Observability.setOrchestrationMetrics(metrics._parallelismRate, metrics._completionRate, metrics._criticalPathMs, metrics._serialCollapseCount, metrics._spuriousSpawnCount);
                 OrchestrationResult result = new OrchestrationResult(aggregatedResult, finalResults, 0.0, stopwatch.Elapsed, metrics);
                 return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<OrchestrationResult>(new ReturnResult(result));
             }

@@ -6314,18 +6314,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of OrchestrationMetrics that the fan-out run reads when it reports them.
-        /// </summary>
-        public sealed partial class OrchestrationMetrics
-        {
-            internal double fau => _parallelismRate;
-            internal double fav => _completionRate;
-            internal double faw => _criticalPathMs;
-            internal int fax => _serialCollapseCount;
-            internal int fay => _spuriousSpawnCount;
-        }
-
-        /// <summary>
         /// The DPO prompt under the name the tokenizer step reads (stored as the user turn).
         /// </summary>
         public sealed partial class DpoExample
