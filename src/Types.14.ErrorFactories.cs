@@ -115,27 +115,27 @@ namespace Cyvivex
 			public int GetHashCode(IEqualityComparer comp)
 			{
 				int hash = 0;
-				hash = Mix(hash, this.ewl.GetHashCode(comp));
-				hash = Mix(hash, this.ewk.GetHashCode(comp));
-				hash = Mix(hash, this.ewj.GetHashCode(comp));
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.ewi));
-				hash = Mix(hash, this.ewh);
-				hash = Mix(hash, this.ewg ? 1 : 0);
-				hash = Mix(hash, this.ewf ? 1 : 0);
-				hash = Mix(hash, this.ewe ? 1 : 0);
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<OffloadConfig>>(comp, this.ewd));
-				hash = Mix(hash, this.ewc);
-				hash = Mix(hash, this.ewb ? 1 : 0);
-				hash = Mix(hash, this.ewa ? 1 : 0);
-				hash = Mix(hash, this.evz ? 1 : 0);
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.evy));
-				hash = Mix(hash, global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.evx));
-				hash = Mix(hash, this.evw.GetHashCode(comp));
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.evv));
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.evu));
-				hash = Mix(hash, this.evt);
-				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.evs));
-				hash = Mix(hash, this.evr);
+				hash = Mix(hash, this.CodeSampling.GetHashCode(comp));
+				hash = Mix(hash, this.TreeConfig.GetHashCode(comp));
+				hash = Mix(hash, this.DraftSource.GetHashCode(comp));
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.ConfidenceThreshold));
+				hash = Mix(hash, this.MaxDraftTokens);
+				hash = Mix(hash, this.SpeculativeDecoding ? 1 : 0);
+				hash = Mix(hash, this.MmapLoading ? 1 : 0);
+				hash = Mix(hash, this.PagedAttention ? 1 : 0);
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<OffloadConfig>>(comp, this.Offload));
+				hash = Mix(hash, this.MaxToolCalls);
+				hash = Mix(hash, this.ToolsEnabled ? 1 : 0);
+				hash = Mix(hash, this.HideThinking ? 1 : 0);
+				hash = Mix(hash, this.ThinkingEnabled ? 1 : 0);
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.StructuredSchema));
+				hash = Mix(hash, global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, this.Mode));
+				hash = Mix(hash, this.StopSequences.GetHashCode(comp));
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.RepetitionPenalty));
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.TopP));
+				hash = Mix(hash, this.TopK);
+				hash = Mix(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.Temperature));
+				hash = Mix(hash, this.MaxTokens);
 				return hash;
 			}
 
@@ -159,27 +159,27 @@ namespace Cyvivex
 					return false;
 				}
 
-				return this.evr == obj.evr
-					&& this.evs == obj.evs
-					&& this.evt == obj.evt
-					&& this.evu == obj.evu
-					&& this.evv == obj.evv
-					&& this.evw.Equals((object)obj.evw, comp)
-					&& global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.evx, obj.evx)
-					&& LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.evy, obj.evy)
-					&& this.evz == obj.evz
-					&& this.ewa == obj.ewa
-					&& this.ewb == obj.ewb
-					&& this.ewc == obj.ewc
-					&& LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<OffloadConfig>>(comp, this.ewd, obj.ewd)
-					&& this.ewe == obj.ewe
-					&& this.ewf == obj.ewf
-					&& this.ewg == obj.ewg
-					&& this.ewh == obj.ewh
-					&& this.ewi == obj.ewi
-					&& this.ewj.Equals(obj.ewj, comp)
-					&& this.ewk.Equals((object)obj.ewk, comp)
-					&& this.ewl.Equals((object)obj.ewl, comp);
+				return this.MaxTokens == obj.MaxTokens
+					&& this.Temperature == obj.Temperature
+					&& this.TopK == obj.TopK
+					&& this.TopP == obj.TopP
+					&& this.RepetitionPenalty == obj.RepetitionPenalty
+					&& this.StopSequences.Equals((object)obj.StopSequences, comp)
+					&& global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, this.Mode, obj.Mode)
+					&& LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.StructuredSchema, obj.StructuredSchema)
+					&& this.ThinkingEnabled == obj.ThinkingEnabled
+					&& this.HideThinking == obj.HideThinking
+					&& this.ToolsEnabled == obj.ToolsEnabled
+					&& this.MaxToolCalls == obj.MaxToolCalls
+					&& LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<OffloadConfig>>(comp, this.Offload, obj.Offload)
+					&& this.PagedAttention == obj.PagedAttention
+					&& this.MmapLoading == obj.MmapLoading
+					&& this.SpeculativeDecoding == obj.SpeculativeDecoding
+					&& this.MaxDraftTokens == obj.MaxDraftTokens
+					&& this.ConfidenceThreshold == obj.ConfidenceThreshold
+					&& this.DraftSource.Equals(obj.DraftSource, comp)
+					&& this.TreeConfig.Equals((object)obj.TreeConfig, comp)
+					&& this.CodeSampling.Equals((object)obj.CodeSampling, comp);
 			}
 
 			/// <summary>
@@ -201,27 +201,27 @@ namespace Cyvivex
 					return false;
 				}
 
-				return this.evr == obj.evr
-					&& FloatEqualsER(this.evs, obj.evs)
-					&& this.evt == obj.evt
-					&& FloatEqualsER(this.evu, obj.evu)
-					&& FloatEqualsER(this.evv, obj.evv)
-					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpList<string>>(this.evw, obj.evw)
-					&& this.evx.Equals(obj.evx)
-					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.evy, obj.evy)
-					&& this.evz == obj.evz
-					&& this.ewa == obj.ewa
-					&& this.ewb == obj.ewb
-					&& this.ewc == obj.ewc
-					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<OffloadConfig>>(this.ewd, obj.ewd)
-					&& this.ewe == obj.ewe
-					&& this.ewf == obj.ewf
-					&& this.ewg == obj.ewg
-					&& this.ewh == obj.ewh
-					&& FloatEqualsER(this.ewi, obj.ewi)
-					&& this.ewj.Equals(obj.ewj)
-					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<TreeConfig>>(this.ewk, obj.ewk)
-					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<CodeSamplingConfig>>(this.ewl, obj.ewl);
+				return this.MaxTokens == obj.MaxTokens
+					&& FloatEqualsER(this.Temperature, obj.Temperature)
+					&& this.TopK == obj.TopK
+					&& FloatEqualsER(this.TopP, obj.TopP)
+					&& FloatEqualsER(this.RepetitionPenalty, obj.RepetitionPenalty)
+					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpList<string>>(this.StopSequences, obj.StopSequences)
+					&& this.Mode.Equals(obj.Mode)
+					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.StructuredSchema, obj.StructuredSchema)
+					&& this.ThinkingEnabled == obj.ThinkingEnabled
+					&& this.HideThinking == obj.HideThinking
+					&& this.ToolsEnabled == obj.ToolsEnabled
+					&& this.MaxToolCalls == obj.MaxToolCalls
+					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<OffloadConfig>>(this.Offload, obj.Offload)
+					&& this.PagedAttention == obj.PagedAttention
+					&& this.MmapLoading == obj.MmapLoading
+					&& this.SpeculativeDecoding == obj.SpeculativeDecoding
+					&& this.MaxDraftTokens == obj.MaxDraftTokens
+					&& FloatEqualsER(this.ConfidenceThreshold, obj.ConfidenceThreshold)
+					&& this.DraftSource.Equals(obj.DraftSource)
+					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<TreeConfig>>(this.TreeConfig, obj.TreeConfig)
+					&& LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpValueOption<CodeSamplingConfig>>(this.CodeSampling, obj.CodeSampling);
 			}
 
 			public override bool Equals(object obj)

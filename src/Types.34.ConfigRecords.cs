@@ -5633,34 +5633,6 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Compiled field names of GenerationConfig that its equality and ordering (Types.13.GenerationConfig.cs, Types.14.ErrorFactories.cs) read.
-        /// </summary>
-        public sealed partial class GenerationConfig
-        {
-            internal int evr => MaxTokens;
-            internal float evs => Temperature;
-            internal int evt => TopK;
-            internal float evu => TopP;
-            internal float evv => RepetitionPenalty;
-            internal FSharpList<string> evw => StopSequences;
-            internal InferenceMode evx => Mode;
-            internal FSharpOption<string> evy => StructuredSchema;
-            internal bool evz => ThinkingEnabled;
-            internal bool ewa => HideThinking;
-            internal bool ewb => ToolsEnabled;
-            internal int ewc => MaxToolCalls;
-            internal FSharpOption<OffloadConfig> ewd => Offload;
-            internal bool ewe => PagedAttention;
-            internal bool ewf => MmapLoading;
-            internal bool ewg => SpeculativeDecoding;
-            internal int ewh => MaxDraftTokens;
-            internal float ewi => ConfidenceThreshold;
-            internal DraftSource ewj => DraftSource;
-            internal FSharpValueOption<TreeConfig> ewk => TreeConfig;
-            internal FSharpValueOption<CodeSamplingConfig> ewl => CodeSampling;
-        }
-
-        /// <summary>
         /// Fields of QFormerConfig (its constructor and the other properties are in Types.29.VisionBridgeConfig.cs).
         /// </summary>
         public sealed partial class QFormerConfig
