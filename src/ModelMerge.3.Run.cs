@@ -49,12 +49,12 @@ namespace Cyvivex
 
                 FSharpOption<TensorMap> normalizedFisher = null;
                 float ewcLambda = 0f;
-                if (config.ewc != null)
+                if (config.Ewc != null)
                 {
-                    var fisherDict = Safetensors.LoadStateDict(config.ewc.Value.fisherPath);
+                    var fisherDict = Safetensors.LoadStateDict(config.Ewc.Value.fisherPath);
                     var fisher = MapModule.OfSeq(fisherDict.Select(kv => Tuple.Create(kv.Key, kv.Value.to(torch.float32).to(device))));
-                    normalizedFisher = FSharpOption<TensorMap>.Some(normalizeFisher(fisher, config.ewc.Value.fisherThreshold));
-                    ewcLambda = config.ewc.Value.lambda;
+                    normalizedFisher = FSharpOption<TensorMap>.Some(normalizeFisher(fisher, config.Ewc.Value.fisherThreshold));
+                    ewcLambda = config.Ewc.Value.lambda;
                 }
 
                 var rng = new Random(42);

@@ -520,8 +520,8 @@ namespace Cyvivex
                 return FSharpResult<Unit, Types.CyvivexError>.NewError(donorError);
 
             // The Fisher path must be a file; a directory fails this check.
-            if (config.ewc != null && !File.Exists(config.ewc.Value.fisherPath))
-                return FSharpResult<Unit, Types.CyvivexError>.NewError(Types.CyvivexError.NewFisherMatrixNotFound(config.ewc.Value.fisherPath));
+            if (config.Ewc != null && !File.Exists(config.Ewc.Value.fisherPath))
+                return FSharpResult<Unit, Types.CyvivexError>.NewError(Types.CyvivexError.NewFisherMatrixNotFound(config.Ewc.Value.fisherPath));
 
             // Verify donor baseline references
             if (config.method.Tag == Types.MergeMethod.Tags.TaskArithmetic)

@@ -427,7 +427,6 @@ public static partial class Types
         internal MergeModelRef baseModel => Base;
         internal FSharpList<MergeDonor> donors => Donors;
         internal MergeMethod method => Method;
-        internal FSharpOption<MergeEwcConfig> ewc => Ewc;
         internal string outputPath => OutputPath;
     }
 
