@@ -77,35 +77,35 @@ namespace Cyvivex
     }
 
     /// <summary>
-    /// Checks the quantization settings only when _quantizationConfig is Some and its emf flag is set; otherwise
-    /// any combination passes. When emg has tag 1, both emh and emi must have tag 2. When emg has
-    /// tag 0, neither may have tag 2. The messages call these INT4, INT8 and PerGroup. Other emg
+    /// Checks the quantization settings only when _quantizationConfig is Some and its _enabled flag is set; otherwise
+    /// any combination passes. When _keyBits has tag 1, both _keyStrategy and _valueStrategy must have tag 2. When _keyBits has
+    /// tag 0, neither may have tag 2. The messages call these INT4, INT8 and PerGroup. Other _keyBits
     /// tags are not checked, and the first violation throws.
     /// </summary>
     public static void validateQuantizationConfig(global::Cyvivex.Types.ModelConfig config)
     {
       global::Microsoft.FSharp.Core.FSharpOption<global::Cyvivex.Types.QuantizationConfig> quantOption = config._quantizationConfig;
-      if (quantOption != null && quantOption.Value.emf)
+      if (quantOption != null && quantOption.Value._enabled)
       {
         global::Cyvivex.Types.QuantizationConfig quantCfg = quantOption.Value;
-        if (quantCfg.emg.Tag == 1)
+        if (quantCfg._keyBits.Tag == 1)
         {
-          if (quantCfg.emh.Tag != 2)
+          if (quantCfg._keyStrategy.Tag != 2)
           {
-            string error = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.QuantStrategy>("INT4 quantization requires PerGroup key strategy, got %P()", new object[] {quantCfg.emh}, null));
+            string error = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.QuantStrategy>("INT4 quantization requires PerGroup key strategy, got %P()", new object[] {quantCfg._keyStrategy}, null));
             throw new global::System.Exception(error);
           }
-          if (quantCfg.emi.Tag != 2)
+          if (quantCfg._valueStrategy.Tag != 2)
           {
-            string error = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.QuantStrategy>("INT4 quantization requires PerGroup value strategy, got %P()", new object[] {quantCfg.emi}, null));
+            string error = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Types.QuantStrategy>("INT4 quantization requires PerGroup value strategy, got %P()", new object[] {quantCfg._valueStrategy}, null));
             throw new global::System.Exception(error);
           }
         }
-        if (quantCfg.emg.Tag == 0 && quantCfg.emh.Tag == 2)
+        if (quantCfg._keyBits.Tag == 0 && quantCfg._keyStrategy.Tag == 2)
         {
           throw new global::System.Exception("PerGroup key quantization strategy is only supported with INT4. Use PerChannel or PerToken for INT8.");
         }
-        if (quantCfg.emg.Tag == 0 && quantCfg.emi.Tag == 2)
+        if (quantCfg._keyBits.Tag == 0 && quantCfg._valueStrategy.Tag == 2)
         {
           throw new global::System.Exception("PerGroup value quantization strategy is only supported with INT4. Use PerToken for INT8.");
         }

@@ -1226,51 +1226,51 @@ namespace Cyvivex
         public sealed partial class QuantizationConfig : IEquatable<QuantizationConfig>, IStructuralEquatable, IComparable<QuantizationConfig>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly bool emf;
+            internal readonly bool _enabled;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly QuantBitWidth emg;
+            internal readonly QuantBitWidth _keyBits;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly QuantStrategy emh;
+            internal readonly QuantStrategy _keyStrategy;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly QuantStrategy emi;
+            internal readonly QuantStrategy _valueStrategy;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public bool Enabled
             {
                 [DebuggerNonUserCode]
-                get { return emf; }
+                get { return _enabled; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public QuantBitWidth KeyBits
             {
                 [DebuggerNonUserCode]
-                get { return emg; }
+                get { return _keyBits; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public QuantStrategy KeyStrategy
             {
                 [DebuggerNonUserCode]
-                get { return emh; }
+                get { return _keyStrategy; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 3)]
             public QuantStrategy ValueStrategy
             {
                 [DebuggerNonUserCode]
-                get { return emi; }
+                get { return _valueStrategy; }
             }
 
             public QuantizationConfig(bool enabled, QuantBitWidth keyBits, QuantStrategy keyStrategy, QuantStrategy valueStrategy)
             {
-                emf = enabled;
-                emg = keyBits;
-                emh = keyStrategy;
-                emi = valueStrategy;
+                _enabled = enabled;
+                _keyBits = keyBits;
+                _keyStrategy = keyStrategy;
+                _valueStrategy = valueStrategy;
             }
 
             public override string ToString()
@@ -1294,19 +1294,19 @@ namespace Cyvivex
                 if (ReferenceEquals(this, other)) return 0;
                 if (other == null) return 1;
                 int num;
-                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<bool>(comp, emf, other.emf)) != 0) return num;
-                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantBitWidth>(comp, emg, other.emg)) != 0) return num;
-                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantStrategy>(comp, emh, other.emh)) != 0) return num;
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantStrategy>(comp, emi, other.emi);
+                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<bool>(comp, _enabled, other._enabled)) != 0) return num;
+                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantBitWidth>(comp, _keyBits, other._keyBits)) != 0) return num;
+                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantStrategy>(comp, _keyStrategy, other._keyStrategy)) != 0) return num;
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<QuantStrategy>(comp, _valueStrategy, other._valueStrategy);
             }
 
             public int GetHashCode(IEqualityComparer comp)
             {
                 int num = 0;
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantStrategy>(comp, emi) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantStrategy>(comp, emh) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantBitWidth>(comp, emg) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<bool>(comp, emf) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantStrategy>(comp, _valueStrategy) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantStrategy>(comp, _keyStrategy) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<QuantBitWidth>(comp, _keyBits) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<bool>(comp, _enabled) + ((num << 6) + (num >> 2)));
                 return num;
             }
 
@@ -1319,7 +1319,7 @@ namespace Cyvivex
             {
                 if (ReferenceEquals(this, obj)) return true;
                 if (obj == null) return false;
-                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<bool>(comp, emf, obj.emf) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantBitWidth>(comp, emg, obj.emg) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantStrategy>(comp, emh, obj.emh) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantStrategy>(comp, emi, obj.emi);
+                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<bool>(comp, _enabled, obj._enabled) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantBitWidth>(comp, _keyBits, obj._keyBits) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantStrategy>(comp, _keyStrategy, obj._keyStrategy) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<QuantStrategy>(comp, _valueStrategy, obj._valueStrategy);
             }
 
             public bool Equals(object obj, IEqualityComparer comp)
@@ -1331,7 +1331,7 @@ namespace Cyvivex
             {
                 if (ReferenceEquals(this, obj)) return true;
                 if (obj == null) return false;
-                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<bool>(emf, obj.emf) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantBitWidth>(emg, obj.emg) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantStrategy>(emh, obj.emh) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantStrategy>(emi, obj.emi);
+                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<bool>(_enabled, obj._enabled) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantBitWidth>(_keyBits, obj._keyBits) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantStrategy>(_keyStrategy, obj._keyStrategy) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<QuantStrategy>(_valueStrategy, obj._valueStrategy);
             }
 
             public sealed override bool Equals(object obj)
