@@ -5744,53 +5744,53 @@ namespace Cyvivex
         public sealed partial class DataSource
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eoa;
+            internal readonly string _path;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eob;
+            internal readonly string _domain;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly float eoc;
+            internal readonly float _weight;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly DataFormat eod;
+            internal readonly DataFormat _format;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpValueOption<long> eoe;
+            internal readonly FSharpValueOption<long> _tokenBudget;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public string Path
             {
                 [DebuggerNonUserCode]
-                get { return eoa; }
+                get { return _path; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public string Domain
             {
                 [DebuggerNonUserCode]
-                get { return eob; }
+                get { return _domain; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public float Weight
             {
                 [DebuggerNonUserCode]
-                get { return eoc; }
+                get { return _weight; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 3)]
             public DataFormat Format
             {
                 [DebuggerNonUserCode]
-                get { return eod; }
+                get { return _format; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 4)]
             public FSharpValueOption<long> TokenBudget
             {
                 [DebuggerNonUserCode]
-                get { return eoe; }
+                get { return _tokenBudget; }
             }
 
         }

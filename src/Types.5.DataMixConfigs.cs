@@ -17,11 +17,11 @@ public static partial class Types
 		[DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(DataSource))]
 		public DataSource(string path, string domain, float weight, DataFormat format, FSharpValueOption<long> maxTokens)
 		{
-			eoa = path;
-			eob = domain;
-			eoc = weight;
-			eod = format;
-			eoe = maxTokens;
+			_path = path;
+			_domain = domain;
+			_weight = weight;
+			_format = format;
+			_tokenBudget = maxTokens;
 		}
 
 		public override string ToString()
@@ -43,7 +43,7 @@ public static partial class Types
 					// and the first nonzero result decides. Strings compare ordinally, so the
 					// order is culture-independent, and a null string sorts before any non-null
 					// one.
-					num = string.CompareOrdinal(eoa, obj.eoa);
+					num = string.CompareOrdinal(_path, obj._path);
 					if (num < 0)
 					{
 						return num;
@@ -53,7 +53,7 @@ public static partial class Types
 						return num;
 					}
 					genericComparer = LanguagePrimitives.GenericComparer;
-					int num2 = string.CompareOrdinal(eob, obj.eob);
+					int num2 = string.CompareOrdinal(_domain, obj._domain);
 					if (num2 < 0)
 					{
 						return num2;
@@ -66,7 +66,7 @@ public static partial class Types
 					int num3 = 0;
 					// The ordinary float order decides whenever <, > or == holds. Only when none
 					// does, which means a NaN is involved, does it defer to F# generic comparison.
-					num3 = (eoc < obj.eoc) ? (-1) : ((eoc > obj.eoc) ? 1 : ((eoc == obj.eoc) ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, eoc, obj.eoc)));
+					num3 = (_weight < obj._weight) ? (-1) : ((_weight > obj._weight) ? 1 : ((_weight == obj._weight) ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, _weight, obj._weight)));
 					if (num3 < 0)
 					{
 						return num3;
@@ -77,7 +77,7 @@ public static partial class Types
 					}
 					genericComparer = LanguagePrimitives.GenericComparer;
 					int num4 = 0;
-					num4 = eod.CompareTo((object)obj.eod, genericComparer);
+					num4 = _format.CompareTo((object)obj._format, genericComparer);
 					if (num4 < 0)
 					{
 						return num4;
@@ -88,7 +88,7 @@ public static partial class Types
 					}
 					genericComparer = LanguagePrimitives.GenericComparer;
 					// An absent token cap (ValueNone) sorts before any present cap.
-					return eoe.CompareTo((object)obj.eoe, genericComparer);
+					return _tokenBudget.CompareTo((object)obj._tokenBudget, genericComparer);
 				}
 				return 1;
 			}
@@ -116,7 +116,7 @@ public static partial class Types
 				if (dataSource != null)
 				{
 					int num = 0;
-					num = string.CompareOrdinal(eoa, dataSource.eoa);
+					num = string.CompareOrdinal(_path, dataSource._path);
 					if (num < 0)
 					{
 						return num;
@@ -125,7 +125,7 @@ public static partial class Types
 					{
 						return num;
 					}
-					num = string.CompareOrdinal(eob, dataSource.eob);
+					num = string.CompareOrdinal(_domain, dataSource._domain);
 					if (num < 0)
 					{
 						return num;
@@ -137,7 +137,7 @@ public static partial class Types
 					int num2 = 0;
 					// Same weight rule as CompareTo(DataSource), but the fallback uses the
 					// caller's comparer rather than the default generic one.
-					num2 = (eoc < dataSource.eoc) ? (-1) : ((eoc > dataSource.eoc) ? 1 : ((eoc == dataSource.eoc) ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, eoc, dataSource.eoc)));
+					num2 = (_weight < dataSource._weight) ? (-1) : ((_weight > dataSource._weight) ? 1 : ((_weight == dataSource._weight) ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _weight, dataSource._weight)));
 					if (num2 < 0)
 					{
 						return num2;
@@ -147,7 +147,7 @@ public static partial class Types
 						return num2;
 					}
 					int num3 = 0;
-					num3 = eod.CompareTo((object)dataSource.eod, comp);
+					num3 = _format.CompareTo((object)dataSource._format, comp);
 					if (num3 < 0)
 					{
 						return num3;
@@ -156,7 +156,7 @@ public static partial class Types
 					{
 						return num3;
 					}
-					return eoe.CompareTo((object)dataSource.eoe, comp);
+					return _tokenBudget.CompareTo((object)dataSource._tokenBudget, comp);
 				}
 				return 1;
 			}
@@ -176,12 +176,12 @@ public static partial class Types
 				// Each step adds the field hash to a shifted mix of the accumulator, so swapping
 				// values between fields changes the result. On the first step num is 0, so num
 				// becomes -1640531527 plus the hash of maxTokens.
-				num = -1640531527 + (eoe.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-				num = -1640531527 + (eod.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-				num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, eoc) + ((num << 6) + (num >> 2)));
+				num = -1640531527 + (_tokenBudget.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+				num = -1640531527 + (_format.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+				num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _weight) + ((num << 6) + (num >> 2)));
 				// A null domain or path contributes 0 instead of throwing.
-				num = -1640531527 + ((eob?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-				return -1640531527 + ((eoa?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+				num = -1640531527 + ((_domain?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+				return -1640531527 + ((_path?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
 			}
 			return 0;
 		}
@@ -197,18 +197,18 @@ public static partial class Types
 			{
 				if (obj != null)
 				{
-					if (string.Equals(eoa, obj.eoa))
+					if (string.Equals(_path, obj._path))
 					{
-						if (string.Equals(eob, obj.eob))
+						if (string.Equals(_domain, obj._domain))
 						{
 							// Unlike Equals(DataSource), this overload uses plain ==, so a NaN
 							// weight makes two otherwise identical sources unequal when this path
 							// is used.
-							if (eoc == obj.eoc)
+							if (_weight == obj._weight)
 							{
-								if (eod.Equals(obj.eod, comp))
+								if (_format.Equals(obj._format, comp))
 								{
-									return eoe.Equals((object)obj.eoe, comp);
+									return _tokenBudget.Equals((object)obj._tokenBudget, comp);
 								}
 								return false;
 							}
@@ -239,22 +239,22 @@ public static partial class Types
 			{
 				if (obj != null)
 				{
-					if (string.Equals(eoa, obj.eoa))
+					if (string.Equals(_path, obj._path))
 					{
-						if (string.Equals(eob, obj.eob))
+						if (string.Equals(_domain, obj._domain))
 						{
-							float weight = eoc;
-							float weight2 = obj.eoc;
+							float weight = _weight;
+							float weight2 = obj._weight;
 							// Two NaN weights count as equal here (a NaN is the only float for
 							// which weight != weight holds), so a source with a NaN weight still
 							// equals itself and can be found in hash sets and dictionaries.
 							if ((weight == weight2) ? true : ((weight != weight) ? (!(weight2 == weight2)) : false))
 							{
-								if (eod.Equals(obj.eod))
+								if (_format.Equals(obj._format))
 								{
 									// maxTokens uses F# equivalence-relation equality, consistent
 									// with the NaN-tolerant weight check above.
-									return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(eoe, obj.eoe);
+									return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_tokenBudget, obj._tokenBudget);
 								}
 								return false;
 							}
