@@ -38,9 +38,9 @@ namespace Cyvivex
 
                 // ER equality treats NaN as equal to NaN, so two configs holding NaN still compare
                 // equal.
-                return LanguagePrimitives.GenericEqualityER(esl, obj.esl)
-                    && LanguagePrimitives.GenericEqualityER(esm, obj.esm)
-                    && LanguagePrimitives.GenericEqualityER(esn, obj.esn);
+                return LanguagePrimitives.GenericEqualityER(_dimensions, obj._dimensions)
+                    && LanguagePrimitives.GenericEqualityER(_maxSamples, obj._maxSamples)
+                    && LanguagePrimitives.GenericEqualityER(_timeout, obj._timeout);
             }
 
             public override bool Equals(object obj)

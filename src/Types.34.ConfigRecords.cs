@@ -5966,40 +5966,40 @@ namespace Cyvivex
         public sealed partial class QualityEvalConfig
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpList<QualityDimension> esl;
+            internal readonly FSharpList<QualityDimension> _dimensions;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpValueOption<int> esm;
+            internal readonly FSharpValueOption<int> _maxSamples;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly TimeSpan esn;
+            internal readonly TimeSpan _timeout;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public FSharpList<QualityDimension> Dimensions
             {
                 [DebuggerNonUserCode]
-                get { return esl; }
+                get { return _dimensions; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public FSharpValueOption<int> MaxSamples
             {
                 [DebuggerNonUserCode]
-                get { return esm; }
+                get { return _maxSamples; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public TimeSpan Timeout
             {
                 [DebuggerNonUserCode]
-                get { return esn; }
+                get { return _timeout; }
             }
 
             public QualityEvalConfig(FSharpList<QualityDimension> dimensions, FSharpValueOption<int> maxSamples, TimeSpan timeout)
             {
-                esl = dimensions;
-                esm = maxSamples;
-                esn = timeout;
+                _dimensions = dimensions;
+                _maxSamples = maxSamples;
+                _timeout = timeout;
             }
         }
 
