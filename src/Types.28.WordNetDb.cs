@@ -11,21 +11,21 @@ public static partial class Types
     public sealed partial class MultiLingualLemma : IEquatable<MultiLingualLemma>, IStructuralEquatable
     {
         /// <summary>
-        /// Fields are mixed in reverse order: few first, then fev, then feu. Each step adds the
+        /// Fields are mixed in reverse order: _synset first, then _language, then _lemma. Each step adds the
         /// field hash to (hash &lt;&lt; 6) + (hash &gt;&gt; 2), plus a fixed constant. For example,
         /// with hash = 4 the shift term is 256 + 1 = 257. Overflow wraps silently.
         /// </summary>
         public int GetHashCode(IEqualityComparer comp)
         {
             int hash = 0;
-            Types.SynsetId synsetId = few;
+            Types.SynsetId synsetId = _synset;
             // Starting from hash = 0 the shift term is 0, so after this step hash is just
-            // -1640531527 plus the hash of few.
+            // -1640531527 plus the hash of _synset.
             hash = -1640531527 + (synsetId.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
             // A null string contributes 0. string.GetHashCode is randomized per process on .NET,
             // so these hashes must not be stored or compared across runs.
-            hash = -1640531527 + ((fev == null ? 0 : fev.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-            hash = -1640531527 + ((feu == null ? 0 : feu.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + ((_language == null ? 0 : _language.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + ((_lemma == null ? 0 : _lemma.GetHashCode()) + ((hash << 6) + (hash >> 2)));
             return hash;
         }
 
@@ -48,18 +48,18 @@ public static partial class Types
             {
                 return false;
             }
-            // Strings are compared ordinally, and null equals only null. Checking them before few
+            // Strings are compared ordinally, and null equals only null. Checking them before _synset
             // changes only where the check stops, not the result.
-            if (!string.Equals(feu, obj.feu))
+            if (!string.Equals(_lemma, obj._lemma))
             {
                 return false;
             }
-            if (!string.Equals(fev, obj.fev))
+            if (!string.Equals(_language, obj._language))
             {
                 return false;
             }
-            Types.SynsetId synsetId = few;
-            return synsetId.Equals(obj.few, comp);
+            Types.SynsetId synsetId = _synset;
+            return synsetId.Equals(obj._synset, comp);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ public static partial class Types
         }
 
         /// <summary>
-        /// The same field checks as the comparer overload, except that few uses its own Equals.
+        /// The same field checks as the comparer overload, except that _synset uses its own Equals.
         /// </summary>
         public bool Equals(MultiLingualLemma obj)
         {
@@ -85,16 +85,16 @@ public static partial class Types
             {
                 return false;
             }
-            if (!string.Equals(feu, obj.feu))
+            if (!string.Equals(_lemma, obj._lemma))
             {
                 return false;
             }
-            if (!string.Equals(fev, obj.fev))
+            if (!string.Equals(_language, obj._language))
             {
                 return false;
             }
-            Types.SynsetId synsetId = few;
-            return synsetId.Equals(obj.few);
+            Types.SynsetId synsetId = _synset;
+            return synsetId.Equals(obj._synset);
         }
 
         public sealed override bool Equals(object obj)

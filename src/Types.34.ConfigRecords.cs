@@ -5923,40 +5923,40 @@ namespace Cyvivex
         public sealed partial class MultiLingualLemma
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string feu;
+            internal readonly string _lemma;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string fev;
+            internal readonly string _language;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly SynsetId few;
+            internal readonly SynsetId _synset;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public string Lemma
             {
                 [DebuggerNonUserCode]
-                get { return feu; }
+                get { return _lemma; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public string Language
             {
                 [DebuggerNonUserCode]
-                get { return fev; }
+                get { return _language; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public SynsetId Synset
             {
                 [DebuggerNonUserCode]
-                get { return few; }
+                get { return _synset; }
             }
 
             public MultiLingualLemma(string lemma, string language, SynsetId synset)
             {
-                feu = lemma;
-                fev = language;
-                few = synset;
+                _lemma = lemma;
+                _language = language;
+                _synset = synset;
             }
         }
 
