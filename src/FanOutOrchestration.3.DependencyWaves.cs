@@ -49,16 +49,16 @@ namespace Cyvivex
                 // with no activity.
                 if (observabilityConfig.Value.blockTracingEnabled)
                 {
-                    activity = Logging.orchestrationTracer.StartActivity("block:" + plan.far);
+                    activity = Logging.orchestrationTracer.StartActivity("block:" + plan._goal);
                     // StartActivity can return null when nothing listens to the source. The tags
                     // are set only when an activity was created.
                     if (activity != null)
                     {
-                        tagged = activity.SetTag("plan.parent_task", plan.far);
-                        tagged = activity.SetTag("plan.subtask_count", plan.fas.Length);
+                        tagged = activity.SetTag("plan.parent_task", plan._goal);
+                        tagged = activity.SetTag("plan.subtask_count", plan._subInstances.Length);
                         // The aggregation strategy is rendered with %A, F#'s structural formatter,
                         // so the tag carries the case name and its fields.
-                        tagged = activity.SetTag("plan.aggregation", global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<Types.AggregationStrategy, string>>(new PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<Types.AggregationStrategy, string>, Unit, string, string, Types.AggregationStrategy>("%A")).Invoke(plan.fat));
+                        tagged = activity.SetTag("plan.aggregation", global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<Types.AggregationStrategy, string>>(new PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<Types.AggregationStrategy, string>, Unit, string, string, Types.AggregationStrategy>("%A")).Invoke(plan._aggregation));
                     }
                     maybeActivity = FSharpOption<Activity>.Some(activity);
                 }

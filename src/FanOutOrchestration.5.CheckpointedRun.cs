@@ -114,9 +114,9 @@ namespace Cyvivex
                 // Both lists are built from the same checkpoint map, which is read once at the
                 // start of the run.
                 var pending = ListModule.Filter<Types.SubInstance>(
-                    new FanOutOrchestration.IsPendingSubtask(completedOutputs), plan.fas);
+                    new FanOutOrchestration.IsPendingSubtask(completedOutputs), plan._subInstances);
                 var restored = ListModule.Choose<Types.SubInstance, Types.AgentTaskResult>(
-                    new FanOutOrchestration.RestoreResult(completedOutputs), plan.fas);
+                    new FanOutOrchestration.RestoreResult(completedOutputs), plan._subInstances);
 
                 var results = new List<Types.AgentTaskResult>();
                 // This shared cell starts from the restored outputs and is handed to RunPendingAndCheckpoint for the

@@ -481,10 +481,10 @@ namespace Cyvivex
                 var p = plan;
                 var path = telemetryPath;
                 var block = blockActivity;
-                return Builder.Bind(spawnSubInstances(runner, p.fas), FSharpFunc<FSharpList<Types.AgentTaskResult>, FSharpAsync<OrchestrationResult>>.FromConverter(results =>
+                return Builder.Bind(spawnSubInstances(runner, p._subInstances), FSharpFunc<FSharpList<Types.AgentTaskResult>, FSharpAsync<OrchestrationResult>>.FromConverter(results =>
                 {
                     stopwatch.Stop();
-                    OrchestrationResult result = finishRun(p.fat, p.fas.Length, results, stopwatch.Elapsed);
+                    OrchestrationResult result = finishRun(p._aggregation, p._subInstances.Length, results, stopwatch.Elapsed);
                     if (block != null && block.Value != null)
                     {
                         block.Value.SetTag("metrics.parallelism_rate", result.Metrics.ParallelismRate);
@@ -493,7 +493,7 @@ namespace Cyvivex
                     }
                     if (path != null)
                     {
-                        writeTelemetryLine(path.Value, shortId(), p.far, result.Metrics, stopwatch.Elapsed.TotalMilliseconds);
+                        writeTelemetryLine(path.Value, shortId(), p._goal, result.Metrics, stopwatch.Elapsed.TotalMilliseconds);
                     }
                     return Builder.Return(result);
                 }));
@@ -647,9 +647,9 @@ namespace Cyvivex
                     {
                         outputs.contents = outputs.contents.Add(sub.agentTask.taskDescription, result.eze);
                         FSharpMap<string, string> done = outputs.contents;
-                        FSharpList<string> remainingTasks = ListModule.OfSeq(plan.fas.Select(s => s.agentTask.taskDescription).Where(desc => !done.ContainsKey(desc)));
+                        FSharpList<string> remainingTasks = ListModule.OfSeq(plan._subInstances.Select(s => s.agentTask.taskDescription).Where(desc => !done.ContainsKey(desc)));
                         AgentSession.saveOrchestrationCheckpoint(checkpointPath,
-                            new Types.OrchestrationCheckpoint(runId, plan.far, done, remainingTasks, plan.fat, DateTimeOffset.UtcNow));
+                            new Types.OrchestrationCheckpoint(runId, plan._goal, done, remainingTasks, plan._aggregation, DateTimeOffset.UtcNow));
                     }
                     return Builder.Zero();
                 }));
@@ -682,10 +682,10 @@ namespace Cyvivex
             {
                 stopwatch.Stop();
                 FSharpList<Types.AgentTaskResult> all = Operators.op_Append(restored, SeqModule.ToList(results));
-                OrchestrationResult result = finishRun(plan.fat, plan.fas.Length, all, stopwatch.Elapsed);
+                OrchestrationResult result = finishRun(plan._aggregation, plan._subInstances.Length, all, stopwatch.Elapsed);
                 if (telemetryPath != null)
                 {
-                    writeTelemetryLine(telemetryPath.Value, runId, plan.far, result.Metrics, stopwatch.Elapsed.TotalMilliseconds);
+                    writeTelemetryLine(telemetryPath.Value, runId, plan._goal, result.Metrics, stopwatch.Elapsed.TotalMilliseconds);
                 }
                 return Builder.Return(result);
             }

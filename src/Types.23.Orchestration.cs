@@ -15,7 +15,7 @@ namespace Cyvivex
         public sealed partial class OrchestrationPlan : IEquatable<OrchestrationPlan>, IStructuralEquatable, IComparable<OrchestrationPlan>, IComparable, IStructuralComparable
         {
             /// <summary>
-            /// Orders plans by far (ordinal), then the fas list, then fat. The first nonzero result
+            /// Orders plans by _goal (ordinal), then the _subInstances list, then _aggregation. The first nonzero result
             /// decides. A null argument sorts before any plan, so it gets 1.
             /// </summary>
             public int CompareTo(OrchestrationPlan obj)
@@ -26,7 +26,7 @@ namespace Cyvivex
                     {
                         int num;
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
-                        num = string.CompareOrdinal(far, obj.far);
+                        num = string.CompareOrdinal(_goal, obj._goal);
                         // The raw CompareOrdinal value is returned unchanged, so callers must test
                         // only the sign and must not expect exactly -1 or 1.
                         if (num < 0)
@@ -39,10 +39,10 @@ namespace Cyvivex
                         }
                         genericComparer = LanguagePrimitives.GenericComparer;
                         int num2;
-                        FSharpList<SubInstance> value = fas;
-                        FSharpList<SubInstance> other = obj.fas;
+                        FSharpList<SubInstance> value = _subInstances;
+                        FSharpList<SubInstance> other = obj._subInstances;
                         // The list is compared element by element with the generic comparer. A
-                        // null fas on either side throws here.
+                        // null _subInstances on either side throws here.
                         num2 = value.CompareTo(other, genericComparer);
                         if (num2 < 0)
                         {
@@ -53,8 +53,8 @@ namespace Cyvivex
                             return num2;
                         }
                         genericComparer = LanguagePrimitives.GenericComparer;
-                        AggregationStrategy value2 = fat;
-                        AggregationStrategy other2 = obj.fat;
+                        AggregationStrategy value2 = _aggregation;
+                        AggregationStrategy other2 = obj._aggregation;
                         return value2.CompareTo(other2, genericComparer);
                     }
                     return 1;
@@ -77,8 +77,8 @@ namespace Cyvivex
 
             /// <summary>
             /// This has the same field order as the typed overload, but the supplied comparer is
-            /// used for fas and fat. Results can therefore differ from CompareTo(OrchestrationPlan)
-            /// when comp differs from the generic comparer. far is always compared ordinally.
+            /// used for _subInstances and _aggregation. Results can therefore differ from CompareTo(OrchestrationPlan)
+            /// when comp differs from the generic comparer. _goal is always compared ordinally.
             /// </summary>
             public int CompareTo(object obj, IComparer comp)
             {
@@ -87,7 +87,7 @@ namespace Cyvivex
                 {
                     if ((OrchestrationPlan)obj != null)
                     {
-                        int num = string.CompareOrdinal(far, orchestrationPlan.far);
+                        int num = string.CompareOrdinal(_goal, orchestrationPlan._goal);
                         if (num < 0)
                         {
                             return num;
@@ -97,8 +97,8 @@ namespace Cyvivex
                             return num;
                         }
                         int num2;
-                        FSharpList<SubInstance> value = fas;
-                        FSharpList<SubInstance> other = orchestrationPlan.fas;
+                        FSharpList<SubInstance> value = _subInstances;
+                        FSharpList<SubInstance> other = orchestrationPlan._subInstances;
                         num2 = value.CompareTo(other, comp);
                         if (num2 < 0)
                         {
@@ -108,8 +108,8 @@ namespace Cyvivex
                         {
                             return num2;
                         }
-                        AggregationStrategy value2 = fat;
-                        AggregationStrategy other2 = orchestrationPlan.fat;
+                        AggregationStrategy value2 = _aggregation;
+                        AggregationStrategy other2 = orchestrationPlan._aggregation;
                         return value2.CompareTo(other2, comp);
                     }
                     return 1;
@@ -122,10 +122,10 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Fields are folded in reverse order: fat, fas, far. Each step adds the constant, the
+            /// Fields are folded in reverse order: _aggregation, _subInstances, _goal. Each step adds the constant, the
             /// field hash and a shifted copy of the running value. Example: from num = 0 the
             /// shifted part is (0 &lt;&lt; 6) + (0 &gt;&gt; 2) = 0, so after the first step num =
-            /// -1640531527 + hash(fat). The sums are expected to wrap on int overflow rather than
+            /// -1640531527 + hash(_aggregation). The sums are expected to wrap on int overflow rather than
             /// throw.
             /// </summary>
             public int GetHashCode(IEqualityComparer comp)
@@ -133,12 +133,12 @@ namespace Cyvivex
                 if (this != null)
                 {
                     int num = 0;
-                    num = -1640531527 + (fat.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (fas.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (_aggregation.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (_subInstances.GetHashCode(comp) + ((num << 6) + (num >> 2)));
                     int num2 = -1640531527;
-                    string text = far;
+                    string text = _goal;
                     int num3;
-                    // A null far contributes 0 instead of throwing, in line with string.Equals,
+                    // A null _goal contributes 0 instead of throwing, in line with string.Equals,
                     // which accepts null.
                     if (text == null)
                     {
@@ -167,7 +167,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Two plans are equal only when far matches ordinally and fas and fat both match under
+            /// Two plans are equal only when _goal matches ordinally and _subInstances and _aggregation both match under
             /// comp.
             /// </summary>
             public bool Equals(OrchestrationPlan obj, IEqualityComparer comp)
@@ -176,14 +176,14 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        if (string.Equals(far, obj.far))
+                        if (string.Equals(_goal, obj._goal))
                         {
-                            FSharpList<SubInstance> x = fas;
-                            FSharpList<SubInstance> other = obj.fas;
+                            FSharpList<SubInstance> x = _subInstances;
+                            FSharpList<SubInstance> other = obj._subInstances;
                             if (x.Equals(other, comp))
                             {
-                                AggregationStrategy x2 = fat;
-                                AggregationStrategy other2 = obj.fat;
+                                AggregationStrategy x2 = _aggregation;
+                                AggregationStrategy other2 = obj._aggregation;
                                 return x2.Equals(other2, comp);
                             }
                             return false;
@@ -210,8 +210,8 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Performs the same checks as the comparer overload. Here fas uses
-            /// equivalence-relation equality and fat uses its own Equals.
+            /// Performs the same checks as the comparer overload. Here _subInstances uses
+            /// equivalence-relation equality and _aggregation uses its own Equals.
             /// </summary>
             public bool Equals(OrchestrationPlan obj)
             {
@@ -219,11 +219,11 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        if (string.Equals(far, obj.far))
+                        if (string.Equals(_goal, obj._goal))
                         {
-                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(fas, obj.fas))
+                            if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_subInstances, obj._subInstances))
                             {
-                                return fat.Equals(obj.fat);
+                                return _aggregation.Equals(obj._aggregation);
                             }
                             return false;
                         }

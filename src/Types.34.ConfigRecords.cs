@@ -5880,40 +5880,40 @@ namespace Cyvivex
         public sealed partial class OrchestrationPlan
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string far;
+            internal readonly string _goal;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpList<SubInstance> fas;
+            internal readonly FSharpList<SubInstance> _subInstances;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly AggregationStrategy fat;
+            internal readonly AggregationStrategy _aggregation;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public string Goal
             {
                 [DebuggerNonUserCode]
-                get { return far; }
+                get { return _goal; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public FSharpList<SubInstance> SubInstances
             {
                 [DebuggerNonUserCode]
-                get { return fas; }
+                get { return _subInstances; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public AggregationStrategy Aggregation
             {
                 [DebuggerNonUserCode]
-                get { return fat; }
+                get { return _aggregation; }
             }
 
             public OrchestrationPlan(string goal, FSharpList<SubInstance> subInstances, AggregationStrategy aggregation)
             {
-                far = goal;
-                fas = subInstances;
-                fat = aggregation;
+                _goal = goal;
+                _subInstances = subInstances;
+                _aggregation = aggregation;
             }
         }
 
