@@ -255,7 +255,7 @@ namespace Cyvivex
 
             public override bool Invoke(Types.SubInstance s)
             {
-                return string.Equals(s.agentTask.taskId, result.ezb);
+                return string.Equals(s.agentTask.taskId, result._taskId);
             }
         }
 
@@ -273,11 +273,11 @@ namespace Cyvivex
 
             public override Microsoft.FSharp.Control.FSharpAsync<Unit> Invoke(Types.AgentTaskResult result)
             {
-                // Only results whose ezd case has tag 2 mark a sub-task completed. Any other
+                // Only results whose _status case has tag 2 mark a sub-task completed. Any other
                 // result is still kept in allResults, but its dependents never become ready.
-                if (result.ezd.Tag == 2)
+                if (result._status.Tag == 2)
                 {
-                    // The result is matched to a sub-task by agentTask.taskId against ezb, and the first
+                    // The result is matched to a sub-task by agentTask.taskId against _taskId, and the first
                     // match in the wave wins. A result that matches no wave sub-task marks
                     // nothing.
                     FSharpOption<Types.SubInstance> matched = global::Microsoft.FSharp.Collections.ListModule.TryFind<Types.SubInstance>(new MatchesResult(result), waveSubs);

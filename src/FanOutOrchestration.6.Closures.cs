@@ -152,21 +152,21 @@ namespace Cyvivex
         internal sealed class CompletedOutput : FSharpFunc<Types.AgentTaskResult, FSharpOption<string>>
         {
             public override FSharpOption<string> Invoke(Types.AgentTaskResult r) =>
-                r.ezd.IsCompleted ? FSharpOption<string>.Some(r.eze) : null;
+                r._status.IsCompleted ? FSharpOption<string>.Some(r._output) : null;
 
             internal static readonly CompletedOutput Instance = new CompletedOutput();
         }
 
         internal sealed class IsCompletedResult : FSharpFunc<Types.AgentTaskResult, bool>
         {
-            public override bool Invoke(Types.AgentTaskResult r) => r.ezd.IsCompleted;
+            public override bool Invoke(Types.AgentTaskResult r) => r._status.IsCompleted;
 
             internal static readonly IsCompletedResult Instance = new IsCompletedResult();
         }
 
         internal sealed class CountsAsFailed : FSharpFunc<Types.AgentTaskResult, bool>
         {
-            public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r.ezd);
+            public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r._status);
 
             internal static readonly CountsAsFailed Instance = new CountsAsFailed();
         }
@@ -435,21 +435,21 @@ namespace Cyvivex
 
         internal sealed class IsSucceeded : FSharpFunc<Types.AgentTaskResult, bool>
         {
-            public override bool Invoke(Types.AgentTaskResult r) => r.ezd.IsCompleted;
+            public override bool Invoke(Types.AgentTaskResult r) => r._status.IsCompleted;
 
             internal static readonly IsSucceeded Instance = new IsSucceeded();
         }
 
         internal sealed class LatencyMs : FSharpFunc<Types.AgentTaskResult, double>
         {
-            public override double Invoke(Types.AgentTaskResult r) => r.ezg.TotalMilliseconds;
+            public override double Invoke(Types.AgentTaskResult r) => r._duration.TotalMilliseconds;
 
             internal static readonly LatencyMs Instance = new LatencyMs();
         }
 
         internal sealed class IsFailedTask : FSharpFunc<Types.AgentTaskResult, bool>
         {
-            public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r.ezd);
+            public override bool Invoke(Types.AgentTaskResult r) => isFailedStatus(r._status);
 
             internal static readonly IsFailedTask Instance = new IsFailedTask();
         }
@@ -643,9 +643,9 @@ namespace Cyvivex
                 return Builder.Bind(runWithIsolation(runner, sub), FSharpFunc<Types.AgentTaskResult, FSharpAsync<Unit>>.FromConverter(result =>
                 {
                     results.Add(result);
-                    if (result.ezd.IsCompleted)
+                    if (result._status.IsCompleted)
                     {
-                        outputs.contents = outputs.contents.Add(sub.agentTask.taskDescription, result.eze);
+                        outputs.contents = outputs.contents.Add(sub.agentTask.taskDescription, result._output);
                         FSharpMap<string, string> done = outputs.contents;
                         FSharpList<string> remainingTasks = ListModule.OfSeq(plan._subInstances.Select(s => s.agentTask.taskDescription).Where(desc => !done.ContainsKey(desc)));
                         AgentSession.saveOrchestrationCheckpoint(checkpointPath,

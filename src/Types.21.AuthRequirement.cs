@@ -560,15 +560,15 @@ namespace Cyvivex
       {
         // Fields are set once and never changed, so the hash stays stable while an instance sits
         // in a dictionary. No argument is checked here.
-        ezb = taskId;
-        ezc = agentId;
-        ezd = status;
-        eze = output;
+        _taskId = taskId;
+        _agentId = agentId;
+        _status = status;
+        _output = output;
         // artifacts is dereferenced without a null check by CompareTo, GetHashCode and
         // Equals(object, IEqualityComparer), so a null list makes those throw. Pass an empty list
         // instead.
-        ezf = artifacts;
-        ezg = duration;
+        _artifacts = artifacts;
+        _duration = duration;
       }
 
       public override string ToString()
@@ -593,28 +593,28 @@ namespace Cyvivex
             int num2;
             // Strings compare ordinally and culture-free. A null string sorts before any non-null
             // one.
-            if ((num = string.CompareOrdinal(ezb, obj.ezb)) != 0)
+            if ((num = string.CompareOrdinal(_taskId, obj._taskId)) != 0)
               return num;
 
-            if ((num = string.CompareOrdinal(ezc, obj.ezc)) != 0)
+            if ((num = string.CompareOrdinal(_agentId, obj._agentId)) != 0)
               return num;
 
             IComparer GenericComparer = LanguagePrimitives.GenericComparer;
             // status and artifacts are compared with the generic comparer. Their own CompareTo
             // decides the order within each field.
-            if ((num = ezd.CompareTo(obj.ezd, GenericComparer)) != 0)
+            if ((num = _status.CompareTo(obj._status, GenericComparer)) != 0)
               return num;
 
             GenericComparer = LanguagePrimitives.GenericComparer;
-            if ((num = string.CompareOrdinal(eze, obj.eze)) != 0)
+            if ((num = string.CompareOrdinal(_output, obj._output)) != 0)
               return num;
 
             GenericComparer = LanguagePrimitives.GenericComparer;
-            if ((num2 = ezf.CompareTo(obj.ezf, GenericComparer)) != 0)
+            if ((num2 = _artifacts.CompareTo(obj._artifacts, GenericComparer)) != 0)
               return num2;
 
             // duration is compared last, so it only breaks ties when every other field is equal.
-            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, ezg, obj.ezg);
+            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, _duration, obj._duration);
           }
           else
           {
@@ -650,22 +650,22 @@ namespace Cyvivex
           {
             int num;
             int num2;
-            if ((num = string.CompareOrdinal(ezb, obj2.ezb)) != 0)
+            if ((num = string.CompareOrdinal(_taskId, obj2._taskId)) != 0)
               return num;
 
-            if ((num = string.CompareOrdinal(ezc, obj2.ezc)) != 0)
+            if ((num = string.CompareOrdinal(_agentId, obj2._agentId)) != 0)
               return num;
 
-            if ((num = ezd.CompareTo(obj2.ezd, comp)) != 0)
+            if ((num = _status.CompareTo(obj2._status, comp)) != 0)
               return num;
 
-            if ((num = string.CompareOrdinal(eze, obj2.eze)) != 0)
+            if ((num = string.CompareOrdinal(_output, obj2._output)) != 0)
               return num;
 
-            if ((num2 = ezf.CompareTo(obj2.ezf, comp)) != 0)
+            if ((num2 = _artifacts.CompareTo(obj2._artifacts, comp)) != 0)
               return num2;
 
-            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, ezg, obj2.ezg);
+            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, _duration, obj2._duration);
           }
           else
           {
@@ -695,17 +695,17 @@ namespace Cyvivex
           // -1640531527 plus the duration hash.
           int num = 0;
 
-          num = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ezg) + ((num << 6) + (num >> 2));
+          num = -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _duration) + ((num << 6) + (num >> 2));
 
-          num = -1640531527 + ezf.GetHashCode(comp) + ((num << 6) + (num >> 2));
+          num = -1640531527 + _artifacts.GetHashCode(comp) + ((num << 6) + (num >> 2));
 
-          num = -1640531527 + (((eze != null) ? eze.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (((_output != null) ? _output.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
 
-          num = -1640531527 + ezd.GetHashCode(comp) + ((num << 6) + (num >> 2));
+          num = -1640531527 + _status.GetHashCode(comp) + ((num << 6) + (num >> 2));
 
-          num = -1640531527 + (((ezc != null) ? ezc.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (((_agentId != null) ? _agentId.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
 
-          num = -1640531527 + (((ezb != null) ? ezb.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (((_taskId != null) ? _taskId.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
 
           return num;
         }
@@ -730,17 +730,17 @@ namespace Cyvivex
         {
           if (obj != null)
           {
-            if (string.Equals(ezb, obj.ezb))
+            if (string.Equals(_taskId, obj._taskId))
             {
-              if (string.Equals(ezc, obj.ezc))
+              if (string.Equals(_agentId, obj._agentId))
               {
-                if (ezd.Equals(obj.ezd, comp))
+                if (_status.Equals(obj._status, comp))
                 {
-                  if (string.Equals(eze, obj.eze))
+                  if (string.Equals(_output, obj._output))
                   {
-                    if (ezf.Equals(obj.ezf, comp))
+                    if (_artifacts.Equals(obj._artifacts, comp))
                     {
-                      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, ezg, obj.ezg);
+                      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, _duration, obj._duration);
                     }
                     else
                     {
@@ -800,20 +800,20 @@ namespace Cyvivex
         {
           if (obj != null)
           {
-            if (string.Equals(ezb, obj.ezb))
+            if (string.Equals(_taskId, obj._taskId))
             {
-              if (string.Equals(ezc, obj.ezc))
+              if (string.Equals(_agentId, obj._agentId))
               {
-                if (ezd.Equals(obj.ezd))
+                if (_status.Equals(obj._status))
                 {
-                  if (string.Equals(eze, obj.eze))
+                  if (string.Equals(_output, obj._output))
                   {
                     // This overload uses the generic equivalence-relation equality instead of a
                     // caller-supplied comparer. For element types with NaN-like values it can
                     // therefore disagree with Equals(AgentTaskResult, IEqualityComparer).
-                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(ezf, obj.ezf))
+                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_artifacts, obj._artifacts))
                     {
-                      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(ezg, obj.ezg);
+                      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(_duration, obj._duration);
                     }
                     else
                     {

@@ -5801,63 +5801,63 @@ namespace Cyvivex
         public sealed partial class AgentTaskResult
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string ezb;
+            internal readonly string _taskId;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string ezc;
+            internal readonly string _agentId;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly AgentTaskStatus ezd;
+            internal readonly AgentTaskStatus _status;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eze;
+            internal readonly string _output;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpList<Artifact> ezf;
+            internal readonly FSharpList<Artifact> _artifacts;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly TimeSpan ezg;
+            internal readonly TimeSpan _duration;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public string TaskId
             {
                 [DebuggerNonUserCode]
-                get { return ezb; }
+                get { return _taskId; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public string AgentId
             {
                 [DebuggerNonUserCode]
-                get { return ezc; }
+                get { return _agentId; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public AgentTaskStatus Status
             {
                 [DebuggerNonUserCode]
-                get { return ezd; }
+                get { return _status; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 3)]
             public string Output
             {
                 [DebuggerNonUserCode]
-                get { return eze; }
+                get { return _output; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 4)]
             public FSharpList<Artifact> Artifacts
             {
                 [DebuggerNonUserCode]
-                get { return ezf; }
+                get { return _artifacts; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 5)]
             public TimeSpan Duration
             {
                 [DebuggerNonUserCode]
-                get { return ezg; }
+                get { return _duration; }
             }
 
         }
