@@ -17,7 +17,7 @@ namespace Cyvivex
                 [System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return ewy;
+                    return _name;
                 }
             }
 
@@ -27,7 +27,7 @@ namespace Cyvivex
                 [System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return ewz;
+                    return _arguments;
                 }
             }
 
@@ -42,8 +42,8 @@ namespace Cyvivex
                 // Neither argument is checked. A null Name or Arguments is kept as is: it hashes
                 // to 0, equals only another null, and sorts before any string under
                 // CompareOrdinal.
-                ewy = name;
-                ewz = arguments;
+                _name = name;
+                _arguments = arguments;
             }
 
             public override string ToString()
@@ -68,7 +68,7 @@ namespace Cyvivex
                     if (obj != null)
                     {
                         int a;
-                        a = string.CompareOrdinal(ewy, obj.ewy);
+                        a = string.CompareOrdinal(_name, obj._name);
                         if (a < 0)
                         {
                             return a;
@@ -79,7 +79,7 @@ namespace Cyvivex
                         }
                         else
                         {
-                            return string.CompareOrdinal(ewz, obj.ewz);
+                            return string.CompareOrdinal(_arguments, obj._arguments);
                         }
                     }
                     else
@@ -117,7 +117,7 @@ namespace Cyvivex
                     if ((ToolCallInfo)obj != null)
                     {
                         int a;
-                        a = string.CompareOrdinal(ewy, objTyped.ewy);
+                        a = string.CompareOrdinal(_name, objTyped._name);
                         if (a < 0)
                         {
                             return a;
@@ -128,7 +128,7 @@ namespace Cyvivex
                         }
                         else
                         {
-                            return string.CompareOrdinal(ewz, objTyped.ewz);
+                            return string.CompareOrdinal(_arguments, objTyped._arguments);
                         }
                     }
                     else
@@ -156,7 +156,7 @@ namespace Cyvivex
                     // With a null Arguments the first step gives -1640531527 + 0 + (0 + 0) =
                     // -1640531527. Sums wrap on overflow in the default unchecked context.
                     int tupledArg = -1640531527;
-                    string objTyped = ewz;
+                    string objTyped = _arguments;
                     int x;
                     if (objTyped == null)
                     {
@@ -171,7 +171,7 @@ namespace Cyvivex
                     }
                     hashCode = (tupledArg + (x + ((hashCode << 6) + (hashCode >> 2))));
                     int tupledArg2 = -1640531527;
-                    string objTyped2 = ewy;
+                    string objTyped2 = _name;
                     int y;
                     if (objTyped2 == null)
                     {
@@ -207,9 +207,9 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        if (string.Equals(ewy, obj.ewy))
+                        if (string.Equals(_name, obj._name))
                         {
-                            return string.Equals(ewz, obj.ewz);
+                            return string.Equals(_arguments, obj._arguments);
                         }
                         else
                         {
@@ -248,9 +248,9 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        if (string.Equals(ewy, obj.ewy))
+                        if (string.Equals(_name, obj._name))
                         {
-                            return string.Equals(ewz, obj.ewz);
+                            return string.Equals(_arguments, obj._arguments);
                         }
                         else
                         {

@@ -5868,10 +5868,10 @@ namespace Cyvivex
         public sealed partial class ToolCallInfo
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string ewy;
+            internal readonly string _name;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string ewz;
+            internal readonly string _arguments;
         }
 
         /// <summary>
