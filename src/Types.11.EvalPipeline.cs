@@ -783,7 +783,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return euj;
+                    return _modelConfig;
                 }
             }
 
@@ -793,7 +793,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return euk;
+                    return _trainingStep;
                 }
             }
 
@@ -803,7 +803,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return eul;
+                    return _epoch;
                 }
             }
 
@@ -813,7 +813,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return eum;
+                    return _learningRate;
                 }
             }
 
@@ -823,7 +823,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return eun;
+                    return _trainLoss;
                 }
             }
 
@@ -836,7 +836,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCode]
                 get
                 {
-                    return euo;
+                    return _validLoss;
                 }
             }
         }

@@ -105,34 +105,34 @@ public static partial class Types
     public sealed partial class CheckpointMetadata : global::System.IEquatable<global::Cyvivex.Types.CheckpointMetadata>, global::System.Collections.IStructuralEquatable, global::System.IComparable<global::Cyvivex.Types.CheckpointMetadata>, global::System.IComparable, global::System.Collections.IStructuralComparable
     {
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
-        public string CorpusHash { [global::System.Diagnostics.DebuggerNonUserCode] get { return eup; } }
+        public string CorpusHash { [global::System.Diagnostics.DebuggerNonUserCode] get { return _corpusHash; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
-        public long CorpusPosition { [global::System.Diagnostics.DebuggerNonUserCode] get { return euq; } }
+        public long CorpusPosition { [global::System.Diagnostics.DebuggerNonUserCode] get { return _corpusPosition; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
-        public string TokenizerHash { [global::System.Diagnostics.DebuggerNonUserCode] get { return eur; } }
+        public string TokenizerHash { [global::System.Diagnostics.DebuggerNonUserCode] get { return _tokenizerHash; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
-        public string RuntimeVersion { [global::System.Diagnostics.DebuggerNonUserCode] get { return eus; } }
+        public string RuntimeVersion { [global::System.Diagnostics.DebuggerNonUserCode] get { return _runtimeVersion; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
-        public global::System.DateTimeOffset Timestamp { [global::System.Diagnostics.DebuggerNonUserCode] get { return eut; } }
+        public global::System.DateTimeOffset Timestamp { [global::System.Diagnostics.DebuggerNonUserCode] get { return _timestamp; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 11)]
-        public string CyvivexVersion { [global::System.Diagnostics.DebuggerNonUserCode] get { return euu; } }
+        public string CyvivexVersion { [global::System.Diagnostics.DebuggerNonUserCode] get { return _cyvivexVersion; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 12)]
-        public global::Cyvivex.Types.FineTuningStage FineTuningStage { [global::System.Diagnostics.DebuggerNonUserCode] get { return euv; } }
+        public global::Cyvivex.Types.FineTuningStage FineTuningStage { [global::System.Diagnostics.DebuggerNonUserCode] get { return _fineTuningStage; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 13)]
-        public global::Microsoft.FSharp.Core.FSharpOption<string> BaseCheckpointPath { [global::System.Diagnostics.DebuggerNonUserCode] get { return euw; } }
+        public global::Microsoft.FSharp.Core.FSharpOption<string> BaseCheckpointPath { [global::System.Diagnostics.DebuggerNonUserCode] get { return _baseCheckpointPath; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 14)]
-        public global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.BenchmarkResult> BenchmarkResults { [global::System.Diagnostics.DebuggerNonUserCode] get { return eux; } }
+        public global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.BenchmarkResult> BenchmarkResults { [global::System.Diagnostics.DebuggerNonUserCode] get { return _benchmarkResults; } }
 
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 15)]
-        public global::Cyvivex.Types.MixedPrecisionMode EffectiveMixedPrecision { [global::System.Diagnostics.DebuggerNonUserCode] get { return euy; } }
+        public global::Cyvivex.Types.MixedPrecisionMode EffectiveMixedPrecision { [global::System.Diagnostics.DebuggerNonUserCode] get { return _effectiveMixedPrecision; } }
 
         /// <summary>
         /// Every argument is stored as given, with no checks. Each CompilationMapping index equals
@@ -142,22 +142,22 @@ public static partial class Types
         [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Types.CheckpointMetadata))]
         public CheckpointMetadata(global::Cyvivex.Types.ModelConfig modelConfig, int trainingStep, int epoch, float learningRate, float trainLoss, global::Microsoft.FSharp.Core.FSharpValueOption<float> validLoss, string corpusHash, long corpusPosition, string tokenizerHash, string runtimeVersion, global::System.DateTimeOffset timestamp, string cyvivexVersion, global::Cyvivex.Types.FineTuningStage fineTuningStage, global::Microsoft.FSharp.Core.FSharpOption<string> baseCheckpointPath, global::Microsoft.FSharp.Collections.FSharpList<global::Cyvivex.Types.BenchmarkResult> benchmarkResults, global::Cyvivex.Types.MixedPrecisionMode effectiveMixedPrecision)
         {
-            euj = modelConfig;
-            euk = trainingStep;
-            eul = epoch;
-            eum = learningRate;
-            eun = trainLoss;
-            euo = validLoss;
-            eup = corpusHash;
-            euq = corpusPosition;
-            eur = tokenizerHash;
-            eus = runtimeVersion;
-            eut = timestamp;
-            euu = cyvivexVersion;
-            euv = fineTuningStage;
-            euw = baseCheckpointPath;
-            eux = benchmarkResults;
-            euy = effectiveMixedPrecision;
+            _modelConfig = modelConfig;
+            _trainingStep = trainingStep;
+            _epoch = epoch;
+            _learningRate = learningRate;
+            _trainLoss = trainLoss;
+            _validLoss = validLoss;
+            _corpusHash = corpusHash;
+            _corpusPosition = corpusPosition;
+            _tokenizerHash = tokenizerHash;
+            _runtimeVersion = runtimeVersion;
+            _timestamp = timestamp;
+            _cyvivexVersion = cyvivexVersion;
+            _fineTuningStage = fineTuningStage;
+            _baseCheckpointPath = baseCheckpointPath;
+            _benchmarkResults = benchmarkResults;
+            _effectiveMixedPrecision = effectiveMixedPrecision;
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ public static partial class Types
 
         /// <summary>
         /// Fields are compared in declaration order and the first difference decides. Checkpoints
-        /// are ordered by euj before the training step, so the step only orders entries whose euj
+        /// are ordered by _modelConfig before the training step, so the step only orders entries whose _modelConfig
         /// values compare equal.
         /// </summary>
         public int CompareTo(global::Cyvivex.Types.CheckpointMetadata obj)
@@ -177,30 +177,30 @@ public static partial class Types
             // This overload always uses the F# generic comparer for nested fields. The IComparer
             // overload runs the same steps with the caller's comparer.
             global::System.Collections.IComparer comparer = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
-            int num = euj.CompareTo((object)obj.euj, comparer);
+            int num = _modelConfig.CompareTo((object)obj._modelConfig, comparer);
             int num2 = (num != 0) ? num : 0;
             if (num2 != 0) { return num2; }
-            int num3 = (euk > obj.euk) ? 1 : ((euk < obj.euk) ? (-1) : 0);
+            int num3 = (_trainingStep > obj._trainingStep) ? 1 : ((_trainingStep < obj._trainingStep) ? (-1) : 0);
             int num4 = (num3 != 0) ? num3 : 0;
             if (num4 != 0) { return num4; }
-            int num5 = (eul > obj.eul) ? 1 : ((eul < obj.eul) ? (-1) : 0);
+            int num5 = (_epoch > obj._epoch) ? 1 : ((_epoch < obj._epoch) ? (-1) : 0);
             int num6 = (num5 != 0) ? num5 : 0;
             if (num6 != 0) { return num6; }
-            float num7 = eum;
-            float num8 = obj.eum;
+            float num7 = _learningRate;
+            float num8 = obj._learningRate;
             // NaN fails all three tests, so the comparer is consulted only when a NaN is involved.
             // Where NaN sorts against numbers is up to that comparer.
             int num9 = ((num7 < num8) ? (-1) : ((num7 > num8) ? 1 : ((num7 == num8) ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comparer, num7, num8))));
             int num10 = (num9 != 0) ? num9 : 0;
             if (num10 != 0) { return num10; }
-            float num11 = eun;
-            float num12 = obj.eun;
+            float num11 = _trainLoss;
+            float num12 = obj._trainLoss;
             int num13 = ((num11 < num12) ? (-1) : ((num11 > num12) ? 1 : ((num11 == num12) ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comparer, num11, num12))));
             int num14 = (num13 != 0) ? num13 : 0;
             if (num14 != 0) { return num14; }
-            // euo is a value-option struct and is never null, so calling its method directly needs
+            // _validLoss is a value-option struct and is never null, so calling its method directly needs
             // no null check.
-            int num15 = euo.CompareTo((object)obj.euo, comparer);
+            int num15 = _validLoss.CompareTo((object)obj._validLoss, comparer);
             int num16 = (num15 != 0) ? num15 : 0;
             if (num16 != 0) { return num16; }
             int num17 = string.CompareOrdinal(CorpusHash, obj.CorpusHash);
@@ -255,26 +255,26 @@ public static partial class Types
             // cast and yields 1.
             global::Cyvivex.Types.CheckpointMetadata obj2 = (global::Cyvivex.Types.CheckpointMetadata)obj;
             if (object.ReferenceEquals(obj2, null)) { return 1; }
-            int num = euj.CompareTo((object)obj2.euj, comp);
+            int num = _modelConfig.CompareTo((object)obj2._modelConfig, comp);
             int num2 = (num != 0) ? num : 0;
             if (num2 != 0) { return num2; }
-            int num3 = (euk > obj2.euk) ? 1 : ((euk < obj2.euk) ? (-1) : 0);
+            int num3 = (_trainingStep > obj2._trainingStep) ? 1 : ((_trainingStep < obj2._trainingStep) ? (-1) : 0);
             int num4 = (num3 != 0) ? num3 : 0;
             if (num4 != 0) { return num4; }
-            int num5 = (eul > obj2.eul) ? 1 : ((eul < obj2.eul) ? (-1) : 0);
+            int num5 = (_epoch > obj2._epoch) ? 1 : ((_epoch < obj2._epoch) ? (-1) : 0);
             int num6 = (num5 != 0) ? num5 : 0;
             if (num6 != 0) { return num6; }
-            float num7 = eum;
-            float num8 = obj2.eum;
+            float num7 = _learningRate;
+            float num8 = obj2._learningRate;
             int num9 = ((num7 < num8) ? (-1) : ((num7 > num8) ? 1 : ((num7 == num8) ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, num7, num8))));
             int num10 = (num9 != 0) ? num9 : 0;
             if (num10 != 0) { return num10; }
-            float num11 = eun;
-            float num12 = obj2.eun;
+            float num11 = _trainLoss;
+            float num12 = obj2._trainLoss;
             int num13 = ((num11 < num12) ? (-1) : ((num11 > num12) ? 1 : ((num11 == num12) ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, num11, num12))));
             int num14 = (num13 != 0) ? num13 : 0;
             if (num14 != 0) { return num14; }
-            int num15 = euo.CompareTo((object)obj2.euo, comp);
+            int num15 = _validLoss.CompareTo((object)obj2._validLoss, comp);
             int num16 = (num15 != 0) ? num15 : 0;
             if (num16 != 0) { return num16; }
             int num17 = string.CompareOrdinal(CorpusHash, obj2.CorpusHash);
@@ -312,7 +312,7 @@ public static partial class Types
             int num = 0;
 
             // Fields are folded in reverse declaration order, EffectiveMixedPrecision first and
-            // euj last. Moving any of these lines changes every hash value. Each step adds a
+            // _modelConfig last. Moving any of these lines changes every hash value. Each step adds a
             // constant and the running value mixed as (num << 6) + (num >> 2). Overflow wraps in
             // C#'s default unchecked context and would throw if checked arithmetic were turned on.
             num = -1640531527 + (EffectiveMixedPrecision.GetHashCode(comp) + ((num << 6) + (num >> 2)));
@@ -329,13 +329,13 @@ public static partial class Types
             // can still collide.
             num = -1640531527 + (CorpusPosition.GetHashCode() + ((num << 6) + (num >> 2)));
             num = -1640531527 + ((CorpusHash?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (euo.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, eun) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, eum) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_validLoss.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _trainLoss) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _learningRate) + ((num << 6) + (num >> 2)));
             // The step and epoch ints are added as they are, with no separate hashing.
-            num = -1640531527 + (eul + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (euk + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (euj.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_epoch + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_trainingStep + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_modelConfig.GetHashCode(comp) + ((num << 6) + (num >> 2)));
             return num;
         }
 
@@ -350,20 +350,20 @@ public static partial class Types
         {
             if ((object)obj != null)
             {
-                if (euj.Equals(obj.euj, comp))
+                if (_modelConfig.Equals(obj._modelConfig, comp))
                 {
-                    if (euk == obj.euk)
+                    if (_trainingStep == obj._trainingStep)
                     {
-                        if (eul == obj.eul)
+                        if (_epoch == obj._epoch)
                         {
                             // Plain == on floats makes any NaN learning rate or train loss
                             // unequal, even when a record is compared with itself. The IEquatable
                             // overload below treats two NaNs as equal.
-                            if (eum == obj.eum)
+                            if (_learningRate == obj._learningRate)
                             {
-                                if (eun == obj.eun)
+                                if (_trainLoss == obj._trainLoss)
                                 {
-                                    if (euo.Equals((object)obj.euo, comp))
+                                    if (_validLoss.Equals((object)obj._validLoss, comp))
                                     {
                                         if (string.Equals(CorpusHash, obj.CorpusHash))
                                         {
@@ -436,14 +436,14 @@ public static partial class Types
         {
             if ((object)obj != null)
             {
-                if (euj.Equals(obj.euj))
+                if (_modelConfig.Equals(obj._modelConfig))
                 {
-                    if (euk == obj.euk)
+                    if (_trainingStep == obj._trainingStep)
                     {
-                        if (eul == obj.eul)
+                        if (_epoch == obj._epoch)
                         {
-                            float num = eum;
-                            float num2 = obj.eum;
+                            float num = _learningRate;
+                            float num2 = obj._learningRate;
                             // Two NaN learning rates count as equal here, because num != num is
                             // true only for NaN. The IEqualityComparer overload above uses plain
                             // == instead, so the two Equals paths disagree when a float field is
@@ -452,9 +452,9 @@ public static partial class Types
                             {
                                 // Same NaN rule for the train loss: the values are equal when both
                                 // are NaN.
-                                if (((eun == obj.eun) ? true : ((eun != eun) ? (obj.eun != obj.eun) : false)))
+                                if (((_trainLoss == obj._trainLoss) ? true : ((_trainLoss != _trainLoss) ? (obj._trainLoss != obj._trainLoss) : false)))
                                 {
-                                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<float>>(euo, obj.euo))
+                                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Microsoft.FSharp.Core.FSharpValueOption<float>>(_validLoss, obj._validLoss))
                                     {
                                         if (string.Equals(CorpusHash, obj.CorpusHash))
                                         {

@@ -5684,58 +5684,58 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Storage of CheckpointMetadata under its compiled field names; the constructor (Types.12.CheckpointMetadata.cs) sets them and the
+        /// Storage of CheckpointMetadata, named after its properties; the constructor (Types.12.CheckpointMetadata.cs) sets them and the
         /// properties (Types.11.EvalPipeline.cs, Types.12.CheckpointMetadata.cs) read them.
         /// </summary>
         public sealed partial class CheckpointMetadata
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly ModelConfig euj;
+            internal readonly ModelConfig _modelConfig;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int euk;
+            internal readonly int _trainingStep;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int eul;
+            internal readonly int _epoch;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly float eum;
+            internal readonly float _learningRate;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly float eun;
+            internal readonly float _trainLoss;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpValueOption<float> euo;
+            internal readonly FSharpValueOption<float> _validLoss;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eup;
+            internal readonly string _corpusHash;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly long euq;
+            internal readonly long _corpusPosition;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eur;
+            internal readonly string _tokenizerHash;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string eus;
+            internal readonly string _runtimeVersion;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly DateTimeOffset eut;
+            internal readonly DateTimeOffset _timestamp;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly string euu;
+            internal readonly string _cyvivexVersion;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FineTuningStage euv;
+            internal readonly FineTuningStage _fineTuningStage;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpOption<string> euw;
+            internal readonly FSharpOption<string> _baseCheckpointPath;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly FSharpList<BenchmarkResult> eux;
+            internal readonly FSharpList<BenchmarkResult> _benchmarkResults;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly MixedPrecisionMode euy;
+            internal readonly MixedPrecisionMode _effectiveMixedPrecision;
         }
 
         /// <summary>
