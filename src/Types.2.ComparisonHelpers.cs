@@ -864,19 +864,19 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Hashes QFormerConfig: the float fga goes through comp, then the int fields from ffz down to
-    /// fft enter as their own values. A field holding 0 adds nothing but the mixing step.
+    /// Hashes QFormerConfig: the float _dropout goes through comp, then the int fields from _outputDim down to
+    /// _numQueries enter as their own values. A field holding 0 adds nothing but the mixing step.
     /// </summary>
     internal static int HashQFormerConfig(IEqualityComparer comp, QFormerConfig @this, Unit unitVar) {
         int num = 0;
-        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this.fga) + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffz + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffy + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffx + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffw + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffv + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.ffu + ((num <<6) + (num >> (int)(2u))));
-        num = -1640531527 + (@this.fft + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, @this._dropout) + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._outputDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._visionInputDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._feedForwardDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._numHeads + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._numLayers + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._queryDim + ((num <<6) + (num >> (int)(2u))));
+        num = -1640531527 + (@this._numQueries + ((num <<6) + (num >> (int)(2u))));
         return num;
     }
 

@@ -21,7 +21,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
                 get
                 {
-                    return this.ffw;
+                    return this._numHeads;
                 }
             }
 
@@ -31,7 +31,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
                 get
                 {
-                    return this.ffx;
+                    return this._feedForwardDim;
                 }
             }
 
@@ -41,7 +41,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
                 get
                 {
-                    return this.ffy;
+                    return this._visionInputDim;
                 }
             }
 
@@ -51,7 +51,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
                 get
                 {
-                    return this.ffz;
+                    return this._outputDim;
                 }
             }
 
@@ -61,7 +61,7 @@ namespace Cyvivex
                 [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
                 get
                 {
-                    return this.fga;
+                    return this._dropout;
                 }
             }
 
@@ -74,14 +74,14 @@ namespace Cyvivex
             {
                 // Values are stored as given with no range checks, so zero or negative counts and
                 // sizes pass through. Nothing is mutated after construction.
-                this.fft = numQueries;
-                this.ffu = queryDim;
-                this.ffv = numLayers;
-                this.ffw = numHeads;
-                this.ffx = feedForwardDim;
-                this.ffy = visionInputDim;
-                this.ffz = outputDim;
-                this.fga = dropout;
+                this._numQueries = numQueries;
+                this._queryDim = queryDim;
+                this._numLayers = numLayers;
+                this._numHeads = numHeads;
+                this._feedForwardDim = feedForwardDim;
+                this._visionInputDim = visionInputDim;
+                this._outputDim = outputDim;
+                this._dropout = dropout;
             }
 
             public override string ToString()
@@ -90,7 +90,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Orders by fft (numQueries in the constructor) first. Only on a tie does ejv decide.
+            /// Orders by _numQueries (numQueries in the constructor) first. Only on a tie does ejv decide.
             /// </summary>
             public int CompareTo(QFormerConfig obj)
             {
@@ -99,10 +99,10 @@ namespace Cyvivex
                     if (obj != null)
                     {
                         int result;
-                        int thisValue = fft;
-                        int thatValue = obj.fft;
+                        int thisValue = _numQueries;
+                        int thatValue = obj._numQueries;
                         // Yields -1, 0 or 1 without subtracting, so extreme values cannot
-                        // overflow. For fft 5 against 3 it gives 1 - 0 = 1.
+                        // overflow. For _numQueries 5 against 3 it gives 1 - 0 = 1.
                         result = ((thisValue > thatValue) ? 1 : 0) - ((thisValue < thatValue) ? 1 : 0);
                         if (result < 0)
                         {
@@ -112,7 +112,7 @@ namespace Cyvivex
                         {
                             return result;
                         }
-                        // Reached only when fft is equal on both sides.
+                        // Reached only when _numQueries is equal on both sides.
                         return Types.ejv(this, obj, null);
                     }
 
@@ -135,7 +135,7 @@ namespace Cyvivex
 
             /// <summary>
             /// Unlike CompareTo(QFormerConfig), this goes straight to ejx with the caller's
-            /// comparer and has no fft shortcut.
+            /// comparer and has no _numQueries shortcut.
             /// </summary>
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
@@ -185,23 +185,23 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        if (fft == obj.fft)
+                        if (_numQueries == obj._numQueries)
                         {
-                            if (ffu == obj.ffu)
+                            if (_queryDim == obj._queryDim)
                             {
-                                if (ffv == obj.ffv)
+                                if (_numLayers == obj._numLayers)
                                 {
-                                    if (ffw == obj.ffw)
+                                    if (_numHeads == obj._numHeads)
                                     {
-                                        if (ffx == obj.ffx)
+                                        if (_feedForwardDim == obj._feedForwardDim)
                                         {
-                                            if (ffy == obj.ffy)
+                                            if (_visionInputDim == obj._visionInputDim)
                                             {
-                                                if (ffz == obj.ffz)
+                                                if (_outputDim == obj._outputDim)
                                                 {
                                                     // Dropout is a float compared with ==, so a NaN
                                                     // dropout never matches, not even its own value.
-                                                    return fga == obj.fga;
+                                                    return _dropout == obj._dropout;
                                                 }
                                                 return false;
                                             }

@@ -5536,13 +5536,13 @@ namespace Cyvivex
         internal static int ejv(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             int num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffu, obj.ffu)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffv, obj.ffv)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffw, obj.ffw)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffx, obj.ffx)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffy, obj.ffy)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.ffz, obj.ffz)) != 0) return num;
-            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, @this.fga, obj.fga);
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._queryDim, obj._queryDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._numLayers, obj._numLayers)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._numHeads, obj._numHeads)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._feedForwardDim, obj._feedForwardDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._visionInputDim, obj._visionInputDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._outputDim, obj._outputDim)) != 0) return num;
+            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, @this._dropout, obj._dropout);
         }
 
         /// <summary>
@@ -5551,14 +5551,14 @@ namespace Cyvivex
         internal static int ejx(IComparer comp, QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             int num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.fft, obj.fft)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffu, obj.ffu)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffv, obj.ffv)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffw, obj.ffw)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffx, obj.ffx)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffy, obj.ffy)) != 0) return num;
-            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.ffz, obj.ffz)) != 0) return num;
-            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, @this.fga, obj.fga);
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._numQueries, obj._numQueries)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._queryDim, obj._queryDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._numLayers, obj._numLayers)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._numHeads, obj._numHeads)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._feedForwardDim, obj._feedForwardDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._visionInputDim, obj._visionInputDim)) != 0) return num;
+            if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._outputDim, obj._outputDim)) != 0) return num;
+            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, @this._dropout, obj._dropout);
         }
 
         /// <summary>
@@ -5567,7 +5567,7 @@ namespace Cyvivex
         internal static bool ejz(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             if (obj == null) return false;
-            return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.fft, obj.fft) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffu, obj.ffu) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffv, obj.ffv) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffw, obj.ffw) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffx, obj.ffx) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffy, obj.ffy) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.ffz, obj.ffz) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this.fga, obj.fga);
+            return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numQueries, obj._numQueries) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._queryDim, obj._queryDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numLayers, obj._numLayers) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numHeads, obj._numHeads) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._feedForwardDim, obj._feedForwardDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._visionInputDim, obj._visionInputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._outputDim, obj._outputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._dropout, obj._dropout);
         }
 
         /// <summary>
@@ -5638,48 +5638,48 @@ namespace Cyvivex
         public sealed partial class QFormerConfig
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int fft;
+            internal readonly int _numQueries;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffu;
+            internal readonly int _queryDim;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffv;
+            internal readonly int _numLayers;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffw;
+            internal readonly int _numHeads;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffx;
+            internal readonly int _feedForwardDim;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffy;
+            internal readonly int _visionInputDim;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly int ffz;
+            internal readonly int _outputDim;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly float fga;
+            internal readonly float _dropout;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
             public int NumQueries
             {
                 [DebuggerNonUserCode]
-                get { return fft; }
+                get { return _numQueries; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
             public int QueryDim
             {
                 [DebuggerNonUserCode]
-                get { return ffu; }
+                get { return _queryDim; }
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
             public int NumLayers
             {
                 [DebuggerNonUserCode]
-                get { return ffv; }
+                get { return _numLayers; }
             }
         }
 
