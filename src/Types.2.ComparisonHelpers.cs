@@ -423,12 +423,12 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Orders SearchResult by fbl, fbm and fbn ordinally, then by the float fbo.
+    /// Orders SearchResult by _title, _url and _snippet ordinally, then by the float _score.
     /// </summary>
     internal static int CompareSearchResults(SearchResult @this, SearchResult obj, Unit unitVar) {
         int num;
         IComparer genericComparer = LanguagePrimitives.GenericComparer;
-        num = string.CompareOrdinal(@this.fbl, obj.fbl);
+        num = string.CompareOrdinal(@this._title, obj._title);
         if (num < 0) {
             return num;
         }
@@ -437,7 +437,7 @@ public static partial class Types
         }
         else {
             genericComparer = LanguagePrimitives.GenericComparer;
-            int num2 = string.CompareOrdinal(@this.fbm, obj.fbm);
+            int num2 = string.CompareOrdinal(@this._url, obj._url);
             if (num2 < 0) {
                 return num2;
             }
@@ -446,7 +446,7 @@ public static partial class Types
             }
             else {
                 genericComparer = LanguagePrimitives.GenericComparer;
-                int num3 = string.CompareOrdinal(@this.fbn, obj.fbn);
+                int num3 = string.CompareOrdinal(@this._snippet, obj._snippet);
                 if (num3 < 0) {
                     return num3;
                 }
@@ -457,8 +457,8 @@ public static partial class Types
                     genericComparer = LanguagePrimitives.GenericComparer;
                     float num4;
                     float num5;
-                    num4 = @this.fbo;
-                    num5 = obj.fbo;
+                    num4 = @this._score;
+                    num5 = obj._score;
                     if (num4 < num5) {
                         return -1;
                     }
@@ -480,10 +480,10 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same order as CompareSearchResults. The caller's comparer is used only when fbo is NaN.
+    /// Same order as CompareSearchResults. The caller's comparer is used only when _score is NaN.
     /// </summary>
     internal static int CompareSearchResultsWith(IComparer comp, SearchResult @this, SearchResult objTemp, Unit unitVar) {
-        int num = string.CompareOrdinal(@this.fbl, objTemp.fbl);
+        int num = string.CompareOrdinal(@this._title, objTemp._title);
         if (num < 0) {
             return num;
         }
@@ -491,7 +491,7 @@ public static partial class Types
             return num;
         }
         else {
-            int num2 = string.CompareOrdinal(@this.fbm, objTemp.fbm);
+            int num2 = string.CompareOrdinal(@this._url, objTemp._url);
             if (num2 < 0) {
                 return num2;
             }
@@ -499,7 +499,7 @@ public static partial class Types
                 return num2;
             }
             else {
-                int num3 = string.CompareOrdinal(@this.fbn, objTemp.fbn);
+                int num3 = string.CompareOrdinal(@this._snippet, objTemp._snippet);
                 if (num3 < 0) {
                     return num3;
                 }
@@ -509,8 +509,8 @@ public static partial class Types
                 else {
                     float num4;
                     float num5;
-                    num4 = @this.fbo;
-                    num5 = objTemp.fbo;
+                    num4 = @this._score;
+                    num5 = objTemp._score;
                     if (num4 < num5) {
                         return -1;
                     }

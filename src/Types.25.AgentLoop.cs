@@ -47,10 +47,10 @@ public sealed partial class SearchResult : IEquatable<Types.SearchResult>, IStru
     // the float score. Two hits with NaN scores count as equal.
     if (this != null)
       if (obj != null)
-        if (string.Equals(fbl, obj.fbl))
-          if (string.Equals(fbm, obj.fbm))
-            if (string.Equals(fbn, obj.fbn))
-              return EqualsSingle(fbo, obj.fbo);
+        if (string.Equals(_title, obj._title))
+          if (string.Equals(_url, obj._url))
+            if (string.Equals(_snippet, obj._snippet))
+              return EqualsSingle(_score, obj._score);
             else
               return false;
           else

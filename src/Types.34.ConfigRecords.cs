@@ -3899,35 +3899,35 @@ namespace Cyvivex
         public sealed partial class SearchResult
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal string fbl;
+            internal string _title;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal string fbm;
+            internal string _url;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal string fbn;
+            internal string _snippet;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal float fbo;
+            internal float _score;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
-            public string Title => fbl;
+            public string Title => _title;
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
-            public string Url => fbm;
+            public string Url => _url;
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
-            public string Snippet => fbn;
+            public string Snippet => _snippet;
 
             [CompilationMapping(SourceConstructFlags.Field, 3)]
-            public float Score => fbo;
+            public float Score => _score;
 
             public SearchResult(string title, string url, string snippet, float score)
             {
-                fbl = title;
-                fbm = url;
-                fbn = snippet;
-                fbo = score;
+                _title = title;
+                _url = url;
+                _snippet = snippet;
+                _score = score;
             }
 
             public override string ToString()
@@ -3956,10 +3956,10 @@ namespace Cyvivex
             public int GetHashCode(IEqualityComparer comp)
             {
                 int num = 0;
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, fbo) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + ((fbn?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + ((fbm?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-                return -1640531527 + ((fbl?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _score) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + ((_snippet?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+                num = -1640531527 + ((_url?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+                return -1640531527 + ((_title?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
             }
 
             public sealed override int GetHashCode()
@@ -3969,7 +3969,7 @@ namespace Cyvivex
 
             public bool Equals(object obj, IEqualityComparer comp)
             {
-                return obj is SearchResult other && string.Equals(fbl, other.fbl) && string.Equals(fbm, other.fbm) && string.Equals(fbn, other.fbn) && fbo == other.fbo;
+                return obj is SearchResult other && string.Equals(_title, other._title) && string.Equals(_url, other._url) && string.Equals(_snippet, other._snippet) && _score == other._score;
             }
         }
 
