@@ -23,19 +23,19 @@ namespace Cyvivex
                     int num = 0;
                     // Fields are folded from the last declared to the first, each step computing
                     // num = -1640531527 + (fieldHash + (num << 6) + (num >> 2)). Because num
-                    // starts at 0, the first step is just -1640531527 + hash(etz). The sums
+                    // starts at 0, the first step is just -1640531527 + hash(_threshold). The sums
                     // overflow and wrap, since C# integer arithmetic is unchecked by default, and
                     // num >> 2 keeps the sign bit. Reordering these steps changes every hash value
                     // but leaves equality unchanged.
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, etz) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ety) + ((num << 6) + (num >> 2)));
-                    // etx, etw and etv are added as their own values rather than hashed through
-                    // comp, so comp only affects the contributions of etz and ety.
-                    num = -1640531527 + (etx + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (etw + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (etv + ((num << 6) + (num >> 2)));
-                    // The bool etu enters the last step as 1 for true and 0 for false.
-                    return -1640531527 + ((etu ? 1 : 0) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _threshold) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, _score) + ((num << 6) + (num >> 2)));
+                    // _failedChecks, _passedChecks and _totalChecks are added as their own values rather than hashed through
+                    // comp, so comp only affects the contributions of _threshold and _score.
+                    num = -1640531527 + (_failedChecks + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (_passedChecks + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (_totalChecks + ((num << 6) + (num >> 2)));
+                    // The bool _passed enters the last step as 1 for true and 0 for false.
+                    return -1640531527 + ((_passed ? 1 : 0) + ((num << 6) + (num >> 2)));
                 }
                 return 0;
             }
@@ -49,24 +49,24 @@ namespace Cyvivex
 
             public bool Equals(global::Cyvivex.Types.QualityGateResult obj, global::System.Collections.IEqualityComparer comp)
             {
-                // The fields are tested with == in the order etu, etv, etw, etx, ety, etz, and the
+                // The fields are tested with == in the order _passed, _totalChecks, _passedChecks, _failedChecks, _score, _threshold, and the
                 // first mismatch returns false. comp is never consulted, so every comparer gives
                 // the same answer here.
                 if (this != null)
                 {
                     if ((object)obj != null)
                     {
-                        if (etu == obj.etu)
+                        if (_passed == obj._passed)
                         {
-                            if (etv == obj.etv)
+                            if (_totalChecks == obj._totalChecks)
                             {
-                                if (etw == obj.etw)
+                                if (_passedChecks == obj._passedChecks)
                                 {
-                                    if (etx == obj.etx)
+                                    if (_failedChecks == obj._failedChecks)
                                     {
-                                        if (ety == obj.ety)
+                                        if (_score == obj._score)
                                         {
-                                            return etz == obj.etz;
+                                            return _threshold == obj._threshold;
                                         }
                                         return false;
                                     }

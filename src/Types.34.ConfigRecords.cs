@@ -3980,49 +3980,49 @@ namespace Cyvivex
         public sealed partial class QualityGateResult
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal bool etu;
+            internal bool _passed;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal int etv;
+            internal int _totalChecks;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal int etw;
+            internal int _passedChecks;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal int etx;
+            internal int _failedChecks;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal double ety;
+            internal double _score;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal double etz;
+            internal double _threshold;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
-            public bool Passed => etu;
+            public bool Passed => _passed;
 
             [CompilationMapping(SourceConstructFlags.Field, 1)]
-            public int TotalChecks => etv;
+            public int TotalChecks => _totalChecks;
 
             [CompilationMapping(SourceConstructFlags.Field, 2)]
-            public int PassedChecks => etw;
+            public int PassedChecks => _passedChecks;
 
             [CompilationMapping(SourceConstructFlags.Field, 3)]
-            public int FailedChecks => etx;
+            public int FailedChecks => _failedChecks;
 
             [CompilationMapping(SourceConstructFlags.Field, 4)]
-            public double Score => ety;
+            public double Score => _score;
 
             [CompilationMapping(SourceConstructFlags.Field, 5)]
-            public double Threshold => etz;
+            public double Threshold => _threshold;
 
             public QualityGateResult(bool passed, int totalChecks, int passedChecks, int failedChecks, double score, double threshold)
             {
-                etu = passed;
-                etv = totalChecks;
-                etw = passedChecks;
-                etx = failedChecks;
-                ety = score;
-                etz = threshold;
+                _passed = passed;
+                _totalChecks = totalChecks;
+                _passedChecks = passedChecks;
+                _failedChecks = failedChecks;
+                _score = score;
+                _threshold = threshold;
             }
 
             public override string ToString()
@@ -4046,12 +4046,12 @@ namespace Cyvivex
                 if (ReferenceEquals(this, other)) return 0;
                 if (other == null) return 1;
                 int num;
-                if ((num = etu.CompareTo(other.etu)) != 0) return num;
-                if ((num = etv.CompareTo(other.etv)) != 0) return num;
-                if ((num = etw.CompareTo(other.etw)) != 0) return num;
-                if ((num = etx.CompareTo(other.etx)) != 0) return num;
-                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, ety, other.ety)) != 0) return num;
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, etz, other.etz);
+                if ((num = _passed.CompareTo(other._passed)) != 0) return num;
+                if ((num = _totalChecks.CompareTo(other._totalChecks)) != 0) return num;
+                if ((num = _passedChecks.CompareTo(other._passedChecks)) != 0) return num;
+                if ((num = _failedChecks.CompareTo(other._failedChecks)) != 0) return num;
+                if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, _score, other._score)) != 0) return num;
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, _threshold, other._threshold);
             }
         }
 
@@ -5327,7 +5327,7 @@ namespace Cyvivex
         internal static bool ehn(QualityGateResult @this, QualityGateResult obj, Unit unitVar)
         {
             if (obj == null) return false;
-            return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<bool>(@this.etu, obj.etu) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.etv, obj.etv) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.etw, obj.etw) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.etx, obj.etx) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this.ety, obj.ety) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this.etz, obj.etz);
+            return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<bool>(@this._passed, obj._passed) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._totalChecks, obj._totalChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._passedChecks, obj._passedChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._failedChecks, obj._failedChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._score, obj._score) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._threshold, obj._threshold);
         }
 
         /// <summary>
