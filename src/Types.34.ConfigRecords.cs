@@ -5613,7 +5613,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders SelfPacedConfig by threshold, growth rate, then update interval.
         /// </summary>
-        internal static int egw(SelfPacedConfig @this, SelfPacedConfig obj, Unit unitVar)
+        internal static int CompareSelfPacedConfig(SelfPacedConfig @this, SelfPacedConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, @this._initialThreshold, obj._initialThreshold)) != 0) return num;
@@ -5622,9 +5622,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as egw with the caller's comparer.
+        /// Same order as CompareSelfPacedConfig with the caller's comparer.
         /// </summary>
-        internal static int egx(IComparer comp, SelfPacedConfig @this, SelfPacedConfig obj, Unit unitVar)
+        internal static int CompareSelfPacedConfigWithComparer(IComparer comp, SelfPacedConfig @this, SelfPacedConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, @this._initialThreshold, obj._initialThreshold)) != 0) return num;

@@ -579,7 +579,7 @@ public static partial class Types
 				{
 					// Reached only with two non-null instances, because null ordering is settled
 					// by the branches around it.
-					return Types.egw(this, obj, null);
+					return Types.CompareSelfPacedConfig(this, obj, null);
 				}
 				return 1;
 			}
@@ -604,7 +604,7 @@ public static partial class Types
 			{
 				if (selfPacedConfig != null)
 				{
-					return Types.egx(comp, this, selfPacedConfig, null);
+					return Types.CompareSelfPacedConfigWithComparer(comp, this, selfPacedConfig, null);
 				}
 				return 1;
 			}
