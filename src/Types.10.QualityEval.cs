@@ -249,7 +249,7 @@ namespace Cyvivex
                     return 1;
                 }
 
-                return Types.ehc(this, obj, null);
+                return Types.CompareQualityEvalResult(this, obj, null);
             }
 
             public int CompareTo(object obj)
@@ -269,7 +269,7 @@ namespace Cyvivex
                     return 1;
                 }
 
-                return Types.ehd(comp, this, other, null);
+                return Types.CompareQualityEvalResultWithComparer(comp, this, other, null);
             }
 
             /// <summary>
@@ -413,7 +413,7 @@ namespace Cyvivex
                     return result;
                 }
 
-                return Types.ehe(this, obj, null);
+                return Types.CompareNlpEvalResultRest(this, obj, null);
             }
 
             public int CompareTo(object obj)
@@ -439,7 +439,7 @@ namespace Cyvivex
                     return result;
                 }
 
-                return Types.ehf(comp, this, other, null);
+                return Types.CompareNlpEvalResultRestWithComparer(comp, this, other, null);
             }
         }
     }

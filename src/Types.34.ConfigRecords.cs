@@ -5274,7 +5274,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders QualityEvalResult by Scores, OverallScore, Timestamp, ModelId, then TotalDuration.
         /// </summary>
-        internal static int ehc(QualityEvalResult @this, QualityEvalResult obj, Unit unitVar)
+        internal static int CompareQualityEvalResult(QualityEvalResult @this, QualityEvalResult obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpList<QualityScore>>(LanguagePrimitives.GenericComparer, @this.Scores, obj.Scores)) != 0) return num;
@@ -5285,9 +5285,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as ehc with the caller's comparer.
+        /// Same order as CompareQualityEvalResult with the caller's comparer.
         /// </summary>
-        internal static int ehd(IComparer comp, QualityEvalResult @this, QualityEvalResult obj, Unit unitVar)
+        internal static int CompareQualityEvalResultWithComparer(IComparer comp, QualityEvalResult @this, QualityEvalResult obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpList<QualityScore>>(comp, @this.Scores, obj.Scores)) != 0) return num;
@@ -5300,7 +5300,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders NlpEvalResult after its BLEU tie: GleuScore, TokenF1Score, Reference, Candidate.
         /// </summary>
-        internal static int ehe(NlpEvalResult @this, NlpEvalResult obj, Unit unitVar)
+        internal static int CompareNlpEvalResultRest(NlpEvalResult @this, NlpEvalResult obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(LanguagePrimitives.GenericComparer, @this.GleuScore, obj.GleuScore)) != 0) return num;
@@ -5310,9 +5310,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as ehe with the caller's comparer.
+        /// Same order as CompareNlpEvalResultRest with the caller's comparer.
         /// </summary>
-        internal static int ehf(IComparer comp, NlpEvalResult @this, NlpEvalResult obj, Unit unitVar)
+        internal static int CompareNlpEvalResultRestWithComparer(IComparer comp, NlpEvalResult @this, NlpEvalResult obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, @this.GleuScore, obj.GleuScore)) != 0) return num;
