@@ -100,9 +100,9 @@ namespace Cyvivex
             {
                 if (this != null)
                 {
-                    // The field test is done in Types.ehn, which is passed null as its third
+                    // The field test is done in Types.EqualsQualityGateResult, which is passed null as its third
                     // argument.
-                    return global::Cyvivex.Types.ehn(this, obj, null);
+                    return global::Cyvivex.Types.EqualsQualityGateResult(this, obj, null);
                 }
                 return (object)obj == null;
             }
@@ -546,13 +546,13 @@ namespace Cyvivex
                     {
                         // F# lists compare element by element, and a list that is a prefix of a
                         // longer one sorts first. A negative result returns straight away. A zero
-                        // or positive num is passed on to Types.eho, together with both records.
+                        // or positive num is passed on to Types.CompareEvalPipelineResultTail, together with both records.
                         int num = qualityResults.CompareTo(obj.qualityResults, (global::System.Collections.IComparer)global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
                         if (num < 0)
                         {
                             return num;
                         }
-                        return global::Cyvivex.Types.eho(this, obj, num, null);
+                        return global::Cyvivex.Types.CompareEvalPipelineResultTail(this, obj, num, null);
                     }
                     return 1;
                 }
@@ -579,13 +579,13 @@ namespace Cyvivex
                     {
                         // The lists are ordered with the supplied comp rather than
                         // GenericComparer. A negative result returns here, and any other num is
-                        // passed on to Types.ehp along with comp.
+                        // passed on to Types.CompareEvalPipelineResultTailWithComparer along with comp.
                         int num = qualityResults.CompareTo(evalQualityPipelineResult.qualityResults, comp);
                         if (num < 0)
                         {
                             return num;
                         }
-                        return global::Cyvivex.Types.ehp(comp, this, evalQualityPipelineResult, num, null);
+                        return global::Cyvivex.Types.CompareEvalPipelineResultTailWithComparer(comp, this, evalQualityPipelineResult, num, null);
                     }
                     // A non-null result sorts after null, and two nulls compare as 0.
                     return 1;

@@ -5324,7 +5324,7 @@ namespace Cyvivex
         /// <summary>
         /// Field equality of QualityGateResult; a null obj is unequal.
         /// </summary>
-        internal static bool ehn(QualityGateResult @this, QualityGateResult obj, Unit unitVar)
+        internal static bool EqualsQualityGateResult(QualityGateResult @this, QualityGateResult obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<bool>(@this._passed, obj._passed) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._totalChecks, obj._totalChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._passedChecks, obj._passedChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._failedChecks, obj._failedChecks) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._score, obj._score) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._threshold, obj._threshold);
@@ -5333,7 +5333,7 @@ namespace Cyvivex
         /// <summary>
         /// After the quality results: a positive n is returned as is, otherwise NLP results, judge verdicts, gate result, then duration decide.
         /// </summary>
-        internal static int eho(EvalQualityPipelineResult @this, EvalQualityPipelineResult obj, int n, Unit unitVar)
+        internal static int CompareEvalPipelineResultTail(EvalQualityPipelineResult @this, EvalQualityPipelineResult obj, int n, Unit unitVar)
         {
             if (n > 0) return n;
             int num;
@@ -5344,9 +5344,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as eho with the caller's comparer.
+        /// Same order as CompareEvalPipelineResultTail with the caller's comparer.
         /// </summary>
-        internal static int ehp(IComparer comp, EvalQualityPipelineResult @this, EvalQualityPipelineResult obj, int n, Unit unitVar)
+        internal static int CompareEvalPipelineResultTailWithComparer(IComparer comp, EvalQualityPipelineResult @this, EvalQualityPipelineResult obj, int n, Unit unitVar)
         {
             if (n > 0) return n;
             int num;
