@@ -379,11 +379,11 @@ namespace Cyvivex{
           if(num != 0)
             return num;
           // MaxTokenEntropy is the second key. A negative result returns at once; otherwise the
-          // remaining work passes to ehs along with num.
+          // remaining work passes to CompareConfidenceSignalsTail along with num.
           num = LanguagePrimitives.GenericComparer.Compare(_maxTokenEntropy, obj._maxTokenEntropy);
           if(num < 0)
             return num;
-          return ehs(this, obj, num, null);
+          return CompareConfidenceSignalsTail(this, obj, num, null);
         }
         return 1;
       }
@@ -398,11 +398,11 @@ namespace Cyvivex{
           return (ConfidenceSignals)obj == null? 0 : -1;
         if((ConfidenceSignals)obj != null){
           // This overload takes the element comparer from the caller instead of the generic
-          // comparer. Equal means go on to ehv, and any other result returns immediately.
+          // comparer. Equal means go on to CompareConfidenceSignalsRestWithComparer, and any other result returns immediately.
           int num = comp.Compare(_meanTokenEntropy, obj2._meanTokenEntropy);
           if(num >= 0){
             if(num <= 0)
-              return ehv(comp, this, obj2, null);
+              return CompareConfidenceSignalsRestWithComparer(comp, this, obj2, null);
             return num;
           }
           return num;
@@ -415,7 +415,7 @@ namespace Cyvivex{
       public int GetHashCode(IEqualityComparer comp){
         if(this == null)
           return 0;
-        return ehw(comp, this, null);
+        return HashConfidenceSignals(comp, this, null);
       }
       public sealed override int GetHashCode(){
         // Uses the generic equality comparer, so the hash follows the same field-wise view as
@@ -428,7 +428,7 @@ namespace Cyvivex{
         if(obj != null){
           // Plain float == is used here, so a NaN mean never matches, not even another NaN.
           if(_meanTokenEntropy == obj._meanTokenEntropy)
-            return ehx(this, obj, null);
+            return EqualsConfidenceSignalsRest(this, obj, null);
           return false;
         }
         return false;
@@ -447,7 +447,7 @@ namespace Cyvivex{
           // Unlike the comparer overload, this Equals treats two NaN means as equal (num != num is
           // true only for NaN). Because of this, a record holding NaN still equals itself in
           // dictionaries and sets.
-          if((num == num2 || (num != num && num2 != num2)) && ehz(this, obj, null))
+          if((num == num2 || (num != num && num2 != num2)) && EqualsConfidenceSignalsRestER(this, obj, null))
             return true;
           return false;
         }

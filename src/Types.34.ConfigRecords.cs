@@ -6006,7 +6006,7 @@ namespace Cyvivex
         /// <summary>
         /// After the mean and max entropy: a positive n is returned as is, otherwise the remaining signals decide in declaration order.
         /// </summary>
-        internal static int ehs(ConfidenceSignals @this, ConfidenceSignals obj, int n, Unit unitVar)
+        internal static int CompareConfidenceSignalsTail(ConfidenceSignals @this, ConfidenceSignals obj, int n, Unit unitVar)
         {
             if (n > 0) return n;
             int num;
@@ -6023,7 +6023,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders ConfidenceSignals once the mean entropy ties, with the caller's comparer.
         /// </summary>
-        internal static int ehv(IComparer comp, ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
+        internal static int CompareConfidenceSignalsRestWithComparer(IComparer comp, ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, @this._maxTokenEntropy, obj._maxTokenEntropy)) != 0) return num;
@@ -6040,7 +6040,7 @@ namespace Cyvivex
         /// <summary>
         /// Hash of ConfidenceSignals over all fields, folded last to first.
         /// </summary>
-        internal static int ehw(IEqualityComparer comp, ConfidenceSignals @this, Unit unitVar)
+        internal static int HashConfidenceSignals(IEqualityComparer comp, ConfidenceSignals @this, Unit unitVar)
         {
             int num = 0;
             num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<int>(comp, @this._responseLength) + ((num << 6) + (num >> 2)));
@@ -6059,7 +6059,7 @@ namespace Cyvivex
         /// <summary>
         /// Equality of ConfidenceSignals once the mean entropy matches (plain float equality).
         /// </summary>
-        internal static bool ehx(ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
+        internal static bool EqualsConfidenceSignalsRest(ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._maxTokenEntropy, obj._maxTokenEntropy) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._entropyVariance, obj._entropyVariance) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._meanVarentropy, obj._meanVarentropy) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._topTokenProbMean, obj._topTokenProbMean) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._energySpillScore, obj._energySpillScore) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._repetitionRate, obj._repetitionRate) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float>(LanguagePrimitives.GenericEqualityComparer, @this._uniqueTokenRatio, obj._uniqueTokenRatio) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int>(LanguagePrimitives.GenericEqualityComparer, @this._hedgingTokenCount, obj._hedgingTokenCount) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int>(LanguagePrimitives.GenericEqualityComparer, @this._responseLength, obj._responseLength);
@@ -6068,7 +6068,7 @@ namespace Cyvivex
         /// <summary>
         /// Equality of ConfidenceSignals once the mean entropy matches, NaN equal to NaN.
         /// </summary>
-        internal static bool ehz(ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
+        internal static bool EqualsConfidenceSignalsRestER(ConfidenceSignals @this, ConfidenceSignals obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._maxTokenEntropy, obj._maxTokenEntropy) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._entropyVariance, obj._entropyVariance) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._meanVarentropy, obj._meanVarentropy) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._topTokenProbMean, obj._topTokenProbMean) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._energySpillScore, obj._energySpillScore) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._repetitionRate, obj._repetitionRate) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._uniqueTokenRatio, obj._uniqueTokenRatio) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._hedgingTokenCount, obj._hedgingTokenCount) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._responseLength, obj._responseLength);
