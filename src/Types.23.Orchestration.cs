@@ -341,7 +341,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Orders by parallelism rate, then completion rate. Types.eiu receives both records
+            /// Orders by parallelism rate, then completion rate. Types.CompareOrchestrationMetricsTail receives both records
             /// and the completion result for the rest of the decision.
             /// </summary>
             public int CompareTo(OrchestrationMetrics obj)
@@ -371,13 +371,13 @@ namespace Cyvivex
                         rhs = obj._completionRate;
                         int num4 = (num2 < rhs) ? (-1) : ((!(num2 > rhs)) ? ((num2 == rhs) ? 0 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, num2, rhs)) : 1);
                         // Only a negative completion result returns here. Zero or positive is
-                        // passed on to Types.eiu together with both records.
+                        // passed on to Types.CompareOrchestrationMetricsTail together with both records.
                         int num5 = num4;
                         if (num5 < 0)
                         {
                             return num5;
                         }
-                        return Types.eiu(this, obj, num5, null);
+                        return Types.CompareOrchestrationMetricsTail(this, obj, num5, null);
                     }
                     return 1;
                 }
@@ -395,7 +395,7 @@ namespace Cyvivex
 
             /// <summary>
             /// Unlike the typed overload, this compares only the parallelism rate itself. Any
-            /// positive or negative result returns at once. On a tie, Types.eiv receives comp and
+            /// positive or negative result returns at once. On a tie, Types.CompareOrchestrationMetricsRestWithComparer receives comp and
             /// both records.
             /// </summary>
             public int CompareTo(object obj, IComparer comp)
@@ -418,7 +418,7 @@ namespace Cyvivex
                         {
                             return num;
                         }
-                        return Types.eiv(comp, this, orchestrationMetrics, null);
+                        return Types.CompareOrchestrationMetricsRestWithComparer(comp, this, orchestrationMetrics, null);
                     }
                     return 1;
                 }
@@ -505,8 +505,8 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        // For two non-null records the result comes entirely from Types.eiw.
-                        return Types.eiw(this, obj, null);
+                        // For two non-null records the result comes entirely from Types.EqualsOrchestrationMetrics.
+                        return Types.EqualsOrchestrationMetrics(this, obj, null);
                     }
                     return false;
                 }

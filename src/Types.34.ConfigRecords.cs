@@ -5476,7 +5476,7 @@ namespace Cyvivex
         /// <summary>
         /// After parallelism and completion rates: a positive n is returned as is, otherwise critical path, serial collapses, then spurious spawns decide.
         /// </summary>
-        internal static int eiu(OrchestrationMetrics @this, OrchestrationMetrics obj, int n, Unit unitVar)
+        internal static int CompareOrchestrationMetricsTail(OrchestrationMetrics @this, OrchestrationMetrics obj, int n, Unit unitVar)
         {
             if (n > 0) return n;
             int num;
@@ -5488,7 +5488,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders OrchestrationMetrics once the parallelism rate ties, with the caller's comparer.
         /// </summary>
-        internal static int eiv(IComparer comp, OrchestrationMetrics @this, OrchestrationMetrics obj, Unit unitVar)
+        internal static int CompareOrchestrationMetricsRestWithComparer(IComparer comp, OrchestrationMetrics @this, OrchestrationMetrics obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, @this._completionRate, obj._completionRate)) != 0) return num;
@@ -5500,7 +5500,7 @@ namespace Cyvivex
         /// <summary>
         /// Field equality of OrchestrationMetrics.
         /// </summary>
-        internal static bool eiw(OrchestrationMetrics @this, OrchestrationMetrics obj, Unit unitVar)
+        internal static bool EqualsOrchestrationMetrics(OrchestrationMetrics @this, OrchestrationMetrics obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._parallelismRate, obj._parallelismRate) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._completionRate, obj._completionRate) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<double>(@this._criticalPathMs, obj._criticalPathMs) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._serialCollapseCount, obj._serialCollapseCount) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._spuriousSpawnCount, obj._spuriousSpawnCount);
