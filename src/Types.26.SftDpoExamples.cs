@@ -430,7 +430,7 @@ namespace Cyvivex
         result = this.trainingConfig.CompareTo((object)obj.trainingConfig, LanguagePrimitives.GenericComparer);
         if (result != 0)
           return result;
-        return Types.ejd(this, obj, null);
+        return Types.CompareDpoConfigRest(this, obj, null);
       }
 
       public int CompareTo(object obj)
@@ -449,7 +449,7 @@ namespace Cyvivex
         result = this.trainingConfig.CompareTo((object)dpoConfig.trainingConfig, comp);
         if (result != 0)
           return result;
-        return Types.eje(comp, this, dpoConfig, null);
+        return Types.CompareDpoConfigRestWithComparer(comp, this, dpoConfig, null);
       }
 
       public int GetHashCode(IEqualityComparer comp)

@@ -5509,7 +5509,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders DpoConfig after its LoRA and training configs: beta, max length, reference model, label smoothing.
         /// </summary>
-        internal static int ejd(DpoConfig @this, DpoConfig obj, Unit unitVar)
+        internal static int CompareDpoConfigRest(DpoConfig @this, DpoConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(LanguagePrimitives.GenericComparer, @this.beta, obj.beta)) != 0) return num;
@@ -5519,9 +5519,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as ejd with the caller's comparer.
+        /// Same order as CompareDpoConfigRest with the caller's comparer.
         /// </summary>
-        internal static int eje(IComparer comp, DpoConfig @this, DpoConfig obj, Unit unitVar)
+        internal static int CompareDpoConfigRestWithComparer(IComparer comp, DpoConfig @this, DpoConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, @this.beta, obj.beta)) != 0) return num;
