@@ -90,7 +90,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Orders by _numQueries (numQueries in the constructor) first. Only on a tie does ejv decide.
+            /// Orders by _numQueries (numQueries in the constructor) first. Only on a tie does CompareQFormerConfigRest decide.
             /// </summary>
             public int CompareTo(QFormerConfig obj)
             {
@@ -113,7 +113,7 @@ namespace Cyvivex
                             return result;
                         }
                         // Reached only when _numQueries is equal on both sides.
-                        return Types.ejv(this, obj, null);
+                        return Types.CompareQFormerConfigRest(this, obj, null);
                     }
 
                     // A non-null config sorts after null.
@@ -134,7 +134,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Unlike CompareTo(QFormerConfig), this goes straight to ejx with the caller's
+            /// Unlike CompareTo(QFormerConfig), this goes straight to CompareQFormerConfigWithComparer with the caller's
             /// comparer and has no _numQueries shortcut.
             /// </summary>
             public int CompareTo(object obj, System.Collections.IComparer comp)
@@ -145,7 +145,7 @@ namespace Cyvivex
                 {
                     if ((global::Cyvivex.Types.QFormerConfig)obj != null)
                     {
-                        return Types.ejx(comp, this, that, null);
+                        return Types.CompareQFormerConfigWithComparer(comp, this, that, null);
                     }
 
                     return 1;
@@ -239,7 +239,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Delegates to ejz with no comparer. The IEqualityComparer overload compares the
+            /// Delegates to EqualsQFormerConfig with no comparer. The IEqualityComparer overload compares the
             /// fields itself.
             /// </summary>
             public bool Equals(QFormerConfig obj)
@@ -248,7 +248,7 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        return Types.ejz(this, obj, null);
+                        return Types.EqualsQFormerConfig(this, obj, null);
                     }
 
                     return false;
@@ -411,7 +411,7 @@ namespace Cyvivex
 
             /// <summary>
             /// Orders by numLatents first with the same -1/0/1 step as QFormerConfig. Ties go to
-            /// ekb.
+            /// ComparePerceiverConfigRest.
             /// </summary>
             public int CompareTo(PerceiverConfig obj)
             {
@@ -431,7 +431,7 @@ namespace Cyvivex
                         {
                             return result;
                         }
-                        return Types.ekb(this, obj, null);
+                        return Types.ComparePerceiverConfigRest(this, obj, null);
                     }
 
                     // A non-null config sorts after null.
@@ -451,7 +451,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Goes straight to ekd with the caller's comparer and has no numLatents shortcut.
+            /// Goes straight to ComparePerceiverConfigWithComparer with the caller's comparer and has no numLatents shortcut.
             /// </summary>
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
@@ -461,7 +461,7 @@ namespace Cyvivex
                 {
                     if ((global::Cyvivex.Types.PerceiverConfig)obj != null)
                     {
-                        return Types.ekd(comp, this, that, null);
+                        return Types.ComparePerceiverConfigWithComparer(comp, this, that, null);
                     }
 
                     return 1;
@@ -553,7 +553,7 @@ namespace Cyvivex
             }
 
             /// <summary>
-            /// Delegates to ekf with no comparer.
+            /// Delegates to EqualsPerceiverConfig with no comparer.
             /// </summary>
             public bool Equals(PerceiverConfig obj)
             {
@@ -561,7 +561,7 @@ namespace Cyvivex
                 {
                     if (obj != null)
                     {
-                        return Types.ekf(this, obj, null);
+                        return Types.EqualsPerceiverConfig(this, obj, null);
                     }
 
                     return false;

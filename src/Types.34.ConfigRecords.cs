@@ -5533,7 +5533,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders QFormerConfig once the query count ties, field by field.
         /// </summary>
-        internal static int ejv(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
+        internal static int CompareQFormerConfigRest(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._queryDim, obj._queryDim)) != 0) return num;
@@ -5548,7 +5548,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders QFormerConfig field by field with the caller's comparer.
         /// </summary>
-        internal static int ejx(IComparer comp, QFormerConfig @this, QFormerConfig obj, Unit unitVar)
+        internal static int CompareQFormerConfigWithComparer(IComparer comp, QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._numQueries, obj._numQueries)) != 0) return num;
@@ -5564,7 +5564,7 @@ namespace Cyvivex
         /// <summary>
         /// Field equality of QFormerConfig.
         /// </summary>
-        internal static bool ejz(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
+        internal static bool EqualsQFormerConfig(QFormerConfig @this, QFormerConfig obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numQueries, obj._numQueries) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._queryDim, obj._queryDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numLayers, obj._numLayers) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._numHeads, obj._numHeads) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._feedForwardDim, obj._feedForwardDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._visionInputDim, obj._visionInputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this._outputDim, obj._outputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this._dropout, obj._dropout);
@@ -5573,7 +5573,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders PerceiverConfig once the latent count ties, field by field.
         /// </summary>
-        internal static int ekb(PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
+        internal static int ComparePerceiverConfigRest(PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this.latentDim, obj.latentDim)) != 0) return num;
@@ -5588,7 +5588,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders PerceiverConfig field by field with the caller's comparer.
         /// </summary>
-        internal static int ekd(IComparer comp, PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
+        internal static int ComparePerceiverConfigWithComparer(IComparer comp, PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this.numLatents, obj.numLatents)) != 0) return num;
@@ -5604,7 +5604,7 @@ namespace Cyvivex
         /// <summary>
         /// Field equality of PerceiverConfig.
         /// </summary>
-        internal static bool ekf(PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
+        internal static bool EqualsPerceiverConfig(PerceiverConfig @this, PerceiverConfig obj, Unit unitVar)
         {
             if (obj == null) return false;
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.numLatents, obj.numLatents) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.latentDim, obj.latentDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.numCrossAttentionLayers, obj.numCrossAttentionLayers) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.numSelfAttentionLayers, obj.numSelfAttentionLayers) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.numHeads, obj.numHeads) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.visionInputDim, obj.visionInputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<int>(@this.outputDim, obj.outputDim) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<float>(@this.dropout, obj.dropout);
