@@ -523,7 +523,7 @@ public static partial class Types
 
     /// <summary>
     /// Orders by strategy, then by category, both ordinal. When both tie, the result comes from
-    /// ekv.
+    /// CompareStrategyLessonRest.
     /// </summary>
     public int CompareTo(global::Cyvivex.Types.StrategyLesson obj)
     {
@@ -545,7 +545,7 @@ public static partial class Types
       {
         return result;
       }
-      return ekv(this, obj, null);
+      return CompareStrategyLessonRest(this, obj, null);
     }
 
     public int CompareTo(object obj) => this.CompareTo((global::Cyvivex.Types.StrategyLesson)obj);
@@ -571,7 +571,7 @@ public static partial class Types
       {
         return result;
       }
-      return ekw(comp, this, other, null);
+      return CompareStrategyLessonRestWithComparer(comp, this, other, null);
     }
 
     public int GetHashCode(global::System.Collections.IEqualityComparer comp)

@@ -6077,7 +6077,7 @@ namespace Cyvivex
         /// <summary>
         /// Orders StrategyLesson once strategy and category tie: successes, failures, success rate, last update.
         /// </summary>
-        internal static int ekv(StrategyLesson @this, StrategyLesson obj, Unit unitVar)
+        internal static int CompareStrategyLessonRest(StrategyLesson @this, StrategyLesson obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(LanguagePrimitives.GenericComparer, @this._successes, obj._successes)) != 0) return num;
@@ -6087,9 +6087,9 @@ namespace Cyvivex
         }
 
         /// <summary>
-        /// Same order as ekv with the caller's comparer.
+        /// Same order as CompareStrategyLessonRest with the caller's comparer.
         /// </summary>
-        internal static int ekw(IComparer comp, StrategyLesson @this, StrategyLesson obj, Unit unitVar)
+        internal static int CompareStrategyLessonRestWithComparer(IComparer comp, StrategyLesson @this, StrategyLesson obj, Unit unitVar)
         {
             int num;
             if ((num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int>(comp, @this._successes, obj._successes)) != 0) return num;
