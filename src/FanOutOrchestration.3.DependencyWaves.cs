@@ -96,7 +96,7 @@ namespace Cyvivex
                 return new Tuple<string, Types.SubInstance>(s.agentTask.taskDescription, s);
             }
 
-            internal static readonly KeyByDescription @bre = new KeyByDescription();
+            internal static readonly KeyByDescription Instance = new KeyByDescription();
         }
 
         internal sealed class DependentsOf : Microsoft.FSharp.Core.FSharpFunc<Tuple<string, string>, FSharpOption<string>>

@@ -569,7 +569,7 @@ namespace Cyvivex
             public override FSharpAsync<OrchestrationResult> Invoke(Unit unitVar)
             {
                 var stopwatch = Stopwatch.StartNew();
-                FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(KeyByDescription.bre, subs));
+                FSharpMap<string, Types.SubInstance> subByDesc = MapModule.OfList(ListModule.Map(KeyByDescription.Instance, subs));
                 var allResults = new List<Types.AgentTaskResult>();
                 var completed = new HashSet<string>();
                 var remaining = new FSharpRef<FSharpSet<string>>(SetModule.OfList(graph.nodes));
