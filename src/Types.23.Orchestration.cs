@@ -536,7 +536,7 @@ namespace Cyvivex
             [Serializable]
             [SpecialName]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            [DebuggerTypeProxy(typeof(bdp))]
+            [DebuggerTypeProxy(typeof(StdioDebugTypeProxy))]
             public class Stdio : McpTransport
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]

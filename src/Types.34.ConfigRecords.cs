@@ -2063,18 +2063,6 @@ namespace Cyvivex
             }
         }
 
-        public partial class McpTransport
-        {
-            /// <summary>Debugger view of the Stdio case (Types.23.Orchestration.cs): its command and arguments.</summary>
-            internal class bdp
-            {
-                internal Stdio _obj;
-                public bdp(Stdio obj) { _obj = obj; }
-                public string command => _obj._command;
-                public FSharpList<string> args => _obj._args;
-            }
-        }
-
         /// <summary>
         /// How much reasoning compute a request gets: a fixed standard amount, or chosen per request.
         /// </summary>
