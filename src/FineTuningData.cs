@@ -240,61 +240,59 @@ public static partial class FineTuningData
 
   public static TokenizedDpoExample tokenizeDpoExample(Microsoft.ML.Tokenizers.BpeTokenizer tokenizer, int maxLen, DpoExample example)
   {
-    SftExample @object = new SftExample(example.system, example.prompt, "");
-    string text = buildTemplate(@object, false);
-    int[] array = Tokenizer.encode(tokenizer, text);
+    SftExample promptOnly = new SftExample(example.system, example.prompt, "");
+    string promptText = buildTemplate(promptOnly, false);
+    int[] promptTokens = Tokenizer.encode(tokenizer, promptText);
     // "<|end|>" is appended so that each response is trained to finish with the end marker.
-    int[] array2 = Tokenizer.encode(tokenizer, example.chosen + "<|end|>");
-    int[] array3 = Tokenizer.encode(tokenizer, example.rejected + "<|end|>");
+    int[] chosenTokens = Tokenizer.encode(tokenizer, example.chosen + "<|end|>");
+    int[] rejectedTokens = Tokenizer.encode(tokenizer, example.rejected + "<|end|>");
     // An empty response would make an example with nothing to score, so it fails loudly instead of
     // being skipped.
-    if (array2.Length == 0)
+    if (chosenTokens.Length == 0)
     {
       throw new Exception("DPO chosen response tokenized to empty sequence");
     }
-    if (array3.Length == 0)
+    if (rejectedTokens.Length == 0)
     {
       throw new Exception("DPO rejected response tokenized to empty sequence");
     }
 
     // The prompt is cut to at most maxLen - 1 tokens, which always leaves room for at least one
     // response token.
-    int[] array4 = ((array.Length < maxLen)
-        ? array
+    int[] promptTruncated = ((promptTokens.Length < maxLen)
+        ? promptTokens
         : ArrayModule.GetSubArray<int>(
-          array,
+          promptTokens,
           0,
-          Math.Max(0, (Math.Min(maxLen - 2, (array.Length - 1))) - 0 + 1)
+          Math.Max(0, (Math.Min(maxLen - 2, (promptTokens.Length - 1))) - 0 + 1)
         )
     );
 
     // Chosen and rejected each get the same remaining budget on their own, so prompt+chosen and
     // prompt+rejected each stay within maxLen.
-    int maxLength2 = maxLen - array4.Length;
-    int previousCount2 = Math.Max(0, maxLength2);
+    int chosenBudget = Math.Max(0, maxLen - promptTruncated.Length);
 
-    int[] chosenTruncated = ((array2.Length <= previousCount2)
-        ? array2
+    int[] chosenTruncated = ((chosenTokens.Length <= chosenBudget)
+        ? chosenTokens
         : ArrayModule.GetSubArray<int>(
-          array2,
+          chosenTokens,
           0,
-          (Math.Min(previousCount2 - 1, (array2.Length - 1))) - 0 + 1
+          (Math.Min(chosenBudget - 1, (chosenTokens.Length - 1))) - 0 + 1
         )
     );
 
-    int maxLength3 = maxLen - array4.Length;
-    int previousCount3 = Math.Max(0, maxLength3);
+    int rejectedBudget = Math.Max(0, maxLen - promptTruncated.Length);
 
-    int[] rejectedTruncated = ((array3.Length <= previousCount3)
-      ? array3
+    int[] rejectedTruncated = ((rejectedTokens.Length <= rejectedBudget)
+      ? rejectedTokens
       : ArrayModule.GetSubArray<int>(
-        array3,
+        rejectedTokens,
         0,
-        (Math.Min(previousCount3 - 1, (array3.Length - 1))) - 0 + 1
+        (Math.Min(rejectedBudget - 1, (rejectedTokens.Length - 1))) - 0 + 1
       )
     );
 
-    return new TokenizedDpoExample(array4, chosenTruncated, rejectedTruncated, array4.Length, chosenTruncated.Length, rejectedTruncated.Length);
+    return new TokenizedDpoExample(promptTruncated, chosenTruncated, rejectedTruncated, promptTruncated.Length, chosenTruncated.Length, rejectedTruncated.Length);
   }
 
   internal static FSharpOption<RlExample> tryParseRlLine(string line)
