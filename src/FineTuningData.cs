@@ -270,25 +270,23 @@ public static partial class FineTuningData
 
     // Chosen and rejected each get the same remaining budget on their own, so prompt+chosen and
     // prompt+rejected each stay within maxLen.
-    int chosenBudget = Math.Max(0, maxLen - promptTruncated.Length);
+    int responseBudget = Math.Max(0, maxLen - promptTruncated.Length);
 
-    int[] chosenTruncated = ((chosenTokens.Length <= chosenBudget)
+    int[] chosenTruncated = ((chosenTokens.Length <= responseBudget)
         ? chosenTokens
         : ArrayModule.GetSubArray<int>(
           chosenTokens,
           0,
-          (Math.Min(chosenBudget - 1, (chosenTokens.Length - 1))) - 0 + 1
+          (Math.Min(responseBudget - 1, (chosenTokens.Length - 1))) - 0 + 1
         )
     );
 
-    int rejectedBudget = Math.Max(0, maxLen - promptTruncated.Length);
-
-    int[] rejectedTruncated = ((rejectedTokens.Length <= rejectedBudget)
+    int[] rejectedTruncated = ((rejectedTokens.Length <= responseBudget)
       ? rejectedTokens
       : ArrayModule.GetSubArray<int>(
         rejectedTokens,
         0,
-        (Math.Min(rejectedBudget - 1, (rejectedTokens.Length - 1))) - 0 + 1
+        (Math.Min(responseBudget - 1, (rejectedTokens.Length - 1))) - 0 + 1
       )
     );
 
