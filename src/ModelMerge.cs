@@ -162,9 +162,8 @@ namespace Cyvivex
             var keepRate = 1.0f - dropRate;
             var probTensor = torch.full_like(delta, keepRate);
             // Without a generator, bernoulli draws from one seeded by rng.
-            var mask = generator != null
-                ? torch.bernoulli(probTensor, generator.Value)
-                : torch.bernoulli(probTensor, new torch.Generator(unchecked((ulong)rng.NextInt64()), delta.device));
+            using var seeded = generator == null ? new torch.Generator(unchecked((ulong)rng.NextInt64()), delta.device) : null;
+            var mask = torch.bernoulli(probTensor, generator != null ? generator.Value : seeded);
             // A drop rate of 1 leaves nothing to rescale, so zeros are returned instead of
             // dividing by zero. Example: dropRate 0.9 keeps about a tenth of the elements and
             // multiplies them by 10.
@@ -190,8 +189,7 @@ namespace Cyvivex
         public static TensorMap applyDare(TensorMap delta, float dropRate, int seed)
         {
             var rng = new Random(seed);
-            var generator = FSharpOption<torch.Generator>.Some(new torch.Generator(unchecked((ulong)seed)));
-            return MapModule.OfSeq(delta.Select((kv, i) => Tuple.Create(kv.Key, dareDrop(kv.Value, dropRate, rng, generator))));
+            return MapModule.OfSeq(delta.Select((kv, i) => Tuple.Create(kv.Key, dareDrop(kv.Value, dropRate, rng, null))));
         }
 
         /// Apply DARE to a delta map, then TIES merge across multiple models.
