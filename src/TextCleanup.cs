@@ -200,15 +200,14 @@ namespace Cyvivex
                 {
                     string line = lines[idx];
                     string trimmedEnd = line.TrimEnd();
-                    // A fence line flips the state before the checks below, so an opening fence is
-                    // copied unchanged, and a closing fence is joined only if later rules allow
-                    // it.
+                    // A fence line flips the state before the checks below; an opening or a
+                    // closing fence is copied unchanged, like the code between them.
                     insideCode = trimmedEnd.StartsWith("```") ? !insideCode : insideCode;
                     if (idx == lines.Length - 1)
                     {
                         sb.Append(line);
                     }
-                    else if (insideCode)
+                    else if (insideCode || trimmedEnd.StartsWith("```"))
                     {
                         sb.Append(line).Append('\n');
                     }

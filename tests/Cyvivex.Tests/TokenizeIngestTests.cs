@@ -153,6 +153,8 @@ namespace Cyvivex.Tests
         public void Every_document_format_is_read_and_cleaned()
         {
             var docs = Documents();
+            // A closing fence stays on its own line (the cleanup then drops both fence lines).
+            File.WriteAllText(Path.Combine(docs, "h.txt"), "Intro:\n```\nx = 1\n```\nand then the prose\ngoes on.\n");
             var documents = Discover(docs);
             string textOf(string file) =>
                 string.Join("\n", documents.Where(d => Path.GetFileName(d.Source) == file).Select(d => d.Text));
@@ -166,6 +168,7 @@ namespace Cyvivex.Tests
             Assert.Contains("Chapter One", textOf("f.epub"));
             Assert.Contains("The epub chapter text.", textOf("f.epub"));
             Assert.Equal("Parquet row one.\nParquet row two.", textOf("g.parquet"));
+            Assert.Equal("Intro:\nx = 1\nand then the prose goes on.", textOf("h.txt"));
         }
     }
 }
