@@ -347,9 +347,9 @@ public static partial class AdvancedReasoning
         FSharpFunc<string, Types.GenerationResult> generateFn,
         string prompt)
     {
-        // Direct and ChainOfThought both make one plain call here. The 1.0 confidence is fixed,
-        // not measured.
-        if (pipeline.IsDirect)
+        // Direct, SinglePass and ChainOfThought make one plain call here. The 1.0 confidence is
+        // fixed, not measured.
+        if (pipeline.IsDirect || pipeline.IsSinglePass)
         {
             var result = generateFn.Invoke(prompt);
             return new MultiCandidateResult(
@@ -414,7 +414,7 @@ public static partial class AdvancedReasoning
         // The policy is normalized once here and passed as-is to every branch below.
         policy = Verifier.VerificationPolicyModule.normalize(policy);
 
-        if (pipeline.IsDirect)
+        if (pipeline.IsDirect || pipeline.IsSinglePass)
         {
             var result = generateFn.Invoke(prompt);
             var candidateWithoutReasoning = withoutReasoning(result);
