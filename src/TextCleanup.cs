@@ -202,12 +202,13 @@ namespace Cyvivex
                     string trimmedEnd = line.TrimEnd();
                     // A fence line flips the state before the checks below; an opening or a
                     // closing fence is copied unchanged, like the code between them.
-                    insideCode = trimmedEnd.StartsWith("```") ? !insideCode : insideCode;
+                    bool fence = trimmedEnd.StartsWith("```");
+                    insideCode = fence ? !insideCode : insideCode;
                     if (idx == lines.Length - 1)
                     {
                         sb.Append(line);
                     }
-                    else if (insideCode || trimmedEnd.StartsWith("```"))
+                    else if (insideCode || fence)
                     {
                         sb.Append(line).Append('\n');
                     }
